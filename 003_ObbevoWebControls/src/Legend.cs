@@ -1,0 +1,17 @@
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Security.Permissions;
+namespace Obbevo.Web.Controls
+{
+    public class Legend : LocalizableLabel
+    {
+        protected override HtmlTextWriterTag TagKey
+        {
+            get
+            {
+                return HtmlTextWriterTag.Legend;
+            }
+        }
+
+    }
+}

@@ -1,0 +1,27 @@
+namespace Obbevo.Web.Controls
+{
+    using Obbevo.Web.Core;
+    using Obbevo.Web.Text;
+
+    /// <summary>
+    /// Choices for where a label is shown next to its control.
+    /// </summary>
+    public enum DisplayLabelOptions
+    {
+        None,
+        AsRow,
+        TopLeft,
+        DxControl
+    }
+
+    /// <summary>
+    /// Choices for how inline help is shown.
+    /// </summary>
+    public enum InlineHelpDisplayOptions
+    {
+        None,
+        AsImage,
+        SimpleText
+    }
+
+}

@@ -1,0 +1,88 @@
+using Obbevo.Core;
+using Obbevo.Data;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.License;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.Security;
+using Obbevo.Ems.Web.Sites.VirtualEms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Security;
+using Obbevo.Web.Controls;
+using Obbevo.Web.Core;
+using Newtonsoft.Json;
+using Resources;
+using System;
+using System.Text;
+using System.Threading;
+using System.Web;
+using System.Web.UI;
+
+public partial class LocateGroup : BasePage, ICallbackEventHandler
+{
+	private static BasePageUtilities _basePageUtils = new BasePageUtilities();
+
+	protected HelpButton VEMSLocateGroupHelp;
+	protected string LocateModelJson = string.Empty;
+	protected string srchString = string.Empty;
+
+	protected void Page_Load(object sender, EventArgs e)
+	{
+		if (!BasePage.IsAvailableToGuest(VemsRoles.Browser))
+		{
+			if (this.DidSessionTimeout())
+				return;
+		}
+
+		if (!Page.IsPostBack)
+		{
+			Title = string.Format(PageTitles.LocateGroup, EmsParameters.GroupTitlePlural);
+			AllowedRoles.Add(VemsRoles.Browser);
+
+			SetDefaultHelpLookupKey("vemslocateGroupHelp");
+
+			// declare server values to client
+			StringBuilder sb = new StringBuilder();
+			sb.AppendFormat("webServiceUrl = \"{0}\", ", EmsParameters.FloorMappingWebServiceUrl);
+			sb.AppendFormat("roomLabel = \"{0}\", ", EmsParameters.RoomTitleSingular);
+			sb.AppendFormat("product = 1,");
+			string[] dbInfo = DatabaseFactory.GetActiveServerAndDBNames();
+			sb.AppendFormat("server = \"{0}\",", HttpUtility.UrlEncode(FloorPlanCrypto.TripleDESEncrypt(dbInfo[0])));
+			sb.AppendFormat("database = \"{0}\",", HttpUtility.UrlEncode(FloorPlanCrypto.TripleDESEncrypt(dbInfo[1])));
+			sb.AppendFormat("browserLocale = \"{0}\"; ", Thread.CurrentThread.CurrentCulture.Name);
+			Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "ClientIds", sb.ToString(), true);
+
+			EmsLicense license = _basePageUtils.CurrentLicense;
+
+			if (!string.IsNullOrEmpty(Request.QueryString["srchstring"]))
+				srchString = Request.QueryString["srchstring"].CleanStringParameter().ToString();
+
+			LocateGroupModel model = new LocateGroupModel();
+			model.FloorMapHash = SecurityHash.GetFloorMapHash();
+			model.SearchString = srchString;
+			model.HasFloorMapLicense = license.HasFloorMapLicense;
+			model.HasHotelingLicense = license.HasHotelingLicense;
+			model.ShowCheckinCol = model.CanCheckIn;
+			model.ShowViewMapCol = WebUser.Roles != null
+				&& WebUser.IsInRole(VemsRoles.Member, WebUser.Roles)
+				&& license.HasFloorMapLicense;
+
+			LocateModelJson = JsonConvert.SerializeObject(model);
+
+
+		}
+	}
+
+	#region Properties
+	/// <summary>
+	/// Access the master page we need to present for this particular page
+	/// </summary>
+	public new BaseMasterPage Master
+	{
+		get
+		{
+			return (BaseMasterPage)base.Master;
+		}
+	}
+	#endregion
+}

@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using AutoMapper;
+using Obbevo.Security;
+using Obbevo.Web.Core;
+using Obbevo.Web.Core.Controls;
+using Obbevo.Web.Text;
+using Obbevo.Ems.Web.Sites.VirtualEms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Configuration;
+using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
+using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
+using Obbevo.Ems.Web.Sites.VirtualEms.GUI.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
+using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.WebText;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.License;
+using Obbevo.Ems.Reservations.Models;
+using Obbevo.ExceptionHandling.Service.DataAccess.Client;
+using Obbevo.ExceptionHandling.Service.DataAccess.Client.Model;
+using Obbevo.ExceptionHandling.Service.DataAccess.Core;
+using Obbevo.ExceptionHandling.Service.DataAccess.Core.Model;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Resources;
+using Obbevo.Ems.GUI.Core.Models;
+using Obbevo.ExceptionHandling.Service.DataAccess;
+using Obbevo.ExceptionHandling.Service.DataAccess.Model;
+using Obbevo.ExceptionHandling;
+using Newtonsoft.Json;
+using Obbevo.Ems.Categories;
+using Obbevo.Ems.Reservations.Permissions;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.WebText;
+using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
+using System.Data;
+using Obbevo.Ems.Web.Sites.VirtualEms.Services;
+
+namespace Obbevo.Ems.Web.Sites.VirtualEms
+{
+  public class CancelServices : BasePage, ICallbackEventHandler
+  {
+    protected Obbevo.Web.Controls.HelpButton VEMSCancelServicesHelp;
+
+    #region Control Events and Overrides
+
+    #region Page Level Events
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+      if (DidSessionTimeout())
+      {
+        return;
+      }
+      // Cancelling services requires the resources license; without it the user sees the license
+      // error.
+      if (!License.HasResourcesLicense)
+      {
+        Utilities.RedirectToExpectedError("NoLicense");
+        return;
+      }
+
+      int reservationId = -1;
+      int processTemplateId = -1;
+      NameValueCollection queryString = Utilities.DecryptedQueryString;
+      // Both ids are read as required values from the decrypted query string.
+      GetItemFromQueryString(ref reservationId, "ReservationId", queryString, true);
+      GetItemFromQueryString(ref processTemplateId, "ProcessTemplateId", queryString, true);
+
+      if (!Page.IsPostBack)
+      {
+        CancelServicesModel csm = new CancelServicesModel();
+        csm.ReservationId = reservationId;
+        csm.ProcessTemplateId = processTemplateId;
+
+        VEMSCancelServicesHelp.ParentId = processTemplateId;
+
+        // The loader returns named tables, ReservationDetails and ServiceCategories, which are
+        // read by name below.
+        DataSet ds = ServiceOrdersDatabase.CancelServicesLoadData(csm.ReservationId);
+        DataTable reservationDetails = ds.Tables["ReservationDetails"];
+        DataTable serviceCategories = ds.Tables["ServiceCategories"];
+        // With no detail row the event name stays empty, which leads to the no-access redirect
+        // further down.
+        if (reservationDetails.Rows.Count > 0)
+        {
+          csm.EventName = reservationDetails.Rows[0].Field<string>("EventName");
+        }
+        // Categories stay unset when the reservation has none, so the model keeps its default
+        // list.
+        if (serviceCategories.Rows.Count > 0)
+        {
+          csm.ServiceCategories = serviceCategories.AsEnumerable()
+            .Select(row => new KeyValuePair<int, string>(row.Field<int>("CategoryId"), row.Field<string>("CategoryDescription")))
+            .ToList();
+        }
+
+        // A missing event name is treated as no access to this reservation.
+        if (!String.IsNullOrEmpty(csm.EventName))
+        {
+          Master.SetDefaultHelpParentValues("VEMSCancelServicesHelp", ParentTypes.Building | ParentTypes.BuildingSecondary | ParentTypes.Room | ParentTypes.RoomSecondary, processTemplateId);
+          QSBuilder["ReservationId"] = csm.ReservationId.ToString();
+          csm.BreadcrumbLink = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
+
+          jsonViewModel = JsonConvert.SerializeObject(csm);
+
+          return;
+        }
+        else
+        {
+          Utilities.RedirectToExpectedError("NoAccessToItem");
+          return;
+        }
+      }
+    }
+    #endregion Page Level Events
+
+    #endregion Control Events and Overrides
+
+    #region Public Properties
+
+    public new BaseMasterPage Master
+    {
+      get { return (BaseMasterPage)base.Master; }
+    }
+    protected string jsonViewModel = string.Empty;
+    #endregion Public Properties
+
+  }
+}

@@ -1,0 +1,75 @@
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Obbevo.Web.Core;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Web.Core.Extensions;
+using Obbevo.Web.Text;
+using System;
+using System.Collections.Specialized;
+using Newtonsoft.Json;
+
+namespace Obbevo.Ems.Web.Sites.VirtualEms
+{
+    public partial class EditBookings : BasePage, System.Web.UI.ICallbackEventHandler, IRegisterHolidays
+    {
+        protected Obbevo.Web.Controls.HelpButton VEMSEditBookingsHelp;
+
+        protected string jsonViewModel = string.Empty;
+
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (DidSessionTimeout()) return;
+
+            Int32 reservationId = -1;
+            Int32 processTemplateId = -1;
+
+            NameValueCollection querystring = Utilities.DecryptedQueryString;
+
+            GetItemFromQueryString(ref reservationId, "ReservationId", querystring, false);
+            GetItemFromQueryString(ref processTemplateId, "ProcessTemplateId", querystring, false);
+
+            if (reservationId == -1)
+            {
+                Utilities.RedirectToExpectedError("MissingOrInvalidExpectedQuerystring");
+            }
+
+            if (!Page.IsPostBack)
+            {
+                VEMSEditBookingsHelp.ParentId = processTemplateId;
+
+                BookingToolsModel model = new BookingToolsModel();
+
+                model.ReservationId = reservationId;
+                model.ProcessTemplateId = processTemplateId;
+
+                model = JsonConvert.DeserializeObject<BookingToolsModel>(ServerApi.PopulateBookingToolsList(model));
+
+
+                // If no event, user does not has rights 
+                if (!string.IsNullOrEmpty(model.EventName))
+                {
+                    Master.SetDefaultHelpParentValues("VemsEditBookingsHelp", ParentTypes.MeetingType, model.ProcessTemplateId);
+
+                    QSBuilder["ReservationId"] = model.ReservationId.ToString();
+
+                    //set the breadcrumb link here
+                    model.BreadcrumbLink = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
+
+                    jsonViewModel = JsonConvert.SerializeObject(model);
+
+                }
+                else
+                {
+                    Utilities.RedirectToExpectedError("NoAccessToItem");
+                }
+
+            }
+        }
+
+        public new Obbevo.Web.Core.BaseMasterPage Master
+        {
+            get { return (Obbevo.Web.Core.BaseMasterPage)base.Master; }
+        }
+    }
+}

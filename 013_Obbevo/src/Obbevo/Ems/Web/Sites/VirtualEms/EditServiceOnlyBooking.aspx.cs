@@ -1,0 +1,113 @@
+using System;
+using System.Data;
+using System.Linq;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
+using Obbevo.Web.Controls;
+using Obbevo.Web.Core;
+using Obbevo.Web.Text;
+using System.Collections.Specialized;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Newtonsoft.Json;
+using Booking = Obbevo.Ems.Web.Sites.VirtualEms.Reservations.Booking;
+using Room = Obbevo.Ems.Facilities.Room;
+
+namespace Obbevo.Ems.Web.Sites.VirtualEms
+{
+    public partial class EditServiceOnlyBooking: BasePage, ICallbackEventHandler, IRegisterHolidays
+    {
+        private Booking _booking;
+        private int _bookingId = -1;
+        private int _reservationId = -1;
+        private int _processTemplateId = -1;
+
+        protected Obbevo.Web.Controls.HelpButton VEMSEditServiceOnlyBooking;
+
+        public string PageData = "{}";
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (DidSessionTimeout())
+                return;
+            
+            if (!License.HasReserveLicense)
+            {
+                Utilities.RedirectToExpectedError("NoLicense");
+                return;
+            }
+
+            // Booking, reservation and template ids all come from the encrypted query string and
+            // stay -1 when absent.
+            NameValueCollection queryString = Utilities.DecryptedQueryString;
+            GetItemFromQueryString(ref _bookingId, "BookingId", queryString, true);
+            GetItemFromQueryString(ref _reservationId, "ReservationId", queryString, true);
+            GetItemFromQueryString(ref _processTemplateId, "ProcessTemplateId", queryString, true);
+
+            if (!Page.IsPostBack)
+            {
+                Master.SetDefaultHelpParentValues("VEMSEditServiceOnlyBooking", ParentTypes.All, _processTemplateId);
+
+                // A null result or an empty DataSet means the user can't load this item, so the
+                // user is redirected instead of letting row access throw.
+                var eventData = ReservationsDatabase.EditServiceOnlyBookingLoadData(_reservationId, _bookingId);
+
+                if (eventData == null || eventData.Tables.Count == 0)
+                {
+                    Utilities.RedirectToExpectedError("NoAccessToItem");
+                    return;
+                }
+
+                // Unlike EditReservation, the help parent here is the template id taken from the
+                // query string.
+                VEMSEditServiceOnlyBooking.ParentId = _processTemplateId;
+
+                //this is the first table for event details
+                DataRow eventRow = eventData.Tables["EventDetails"].Rows[0];
+
+                // The booking is rebuilt from the event row, change counter included, and kept in
+                // session for later requests.
+                _booking = new Booking(_bookingId);
+                _booking.ChangeCounter = Utilities.GetInt(eventRow["ChangeCounter"]);
+                ((Obbevo.Ems.Reservations.Booking)_booking).Room = new Room(Utilities.GetInt(eventRow["RoomId"]));
+                ((Obbevo.Ems.Reservations.Booking)_booking).SetupCount = Utilities.GetInt(eventRow["SetupCount"]);
+                _booking.SetupTypeId = Utilities.GetInt(eventRow["SetupTypeId"]);
+                Session["Booking"] = _booking;
+
+                // Service orders are loaded from the whole DataSet, not a single table.
+                ServiceOrdersCollection soCollection = new ServiceOrdersCollection();
+                soCollection.LoadCollectionFromTable(eventData);
+
+                var templateData = SecurityDatabase.GetProcessTemplateData(_processTemplateId, WebUser);
+                MakeReservationProcessTemplate template = new MakeReservationProcessTemplate();
+                template.Load(templateData.Tables[0], templateData.Tables["Parameters"]);
+                QSBuilder["ReservationId"] = _reservationId.ToString();
+
+                // The casts on EventTypeId, SetupTypeId and SetupCount throw if those columns are
+                // DBNull. Event types with no description are left out. The summary URL carries
+                // only the reservation id.
+                PageData = JsonConvert.SerializeObject(new
+                {
+                    Template = template,
+                    EventName = eventRow["EventName"].ToString(),
+                    EventTypeId = (int)eventRow["EventTypeId"],
+                    SetupTypeId = (int)eventRow["SetupTypeId"],
+                    SetupCount = (int)eventRow["SetupCount"],
+                    EventTypes = eventData.Tables["EventTypes"].AsEnumerable().Where(et => !string.IsNullOrEmpty(et.Field<string>("Description"))).Select(et => new { Id = et.Field<int>("ID"), Description = et.Field<string>("Description") }),
+                    EventStart = Utilities.GetDate(eventRow["TimeEventStart"]),
+                    EventStartDate = Utilities.GetDate(eventRow["TimeEventStart"]),
+                    EventEnd = Utilities.GetDate(eventRow["TimeEventEnd"]),
+                    RoomDescription = eventRow["TempRoomDescription"].ToString(),
+                    ServiceOrders = soCollection,
+                    Title = eventRow["EventName"].ToString(),
+                    SummaryUrl = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString),
+                    ReservationId =_reservationId,
+                    BookingId = _bookingId,
+                    RoomId = ((Obbevo.Ems.Reservations.Booking)_booking).Room.Id,
+                    ChangeCounter = _booking.ChangeCounter
+                });
+            }
+        }
+
+        public Obbevo.Web.Core.BaseMasterPage Master { get { return (Obbevo.Web.Core.BaseMasterPage)base.Master; } }
+}
+}

@@ -1,0 +1,755 @@
+namespace Obbevo.Ems.Web.Sites.VirtualEms
+{
+    using AutoMapper;
+    using Obbevo.Core;
+    using Obbevo.Ems.Configuration;
+    using Obbevo.Ems.License;
+    using Obbevo.Ems.Reservations;
+    using Obbevo.Ems.Security;
+    using Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure;
+    using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+    using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+    using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+    using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
+    using Obbevo.Security;
+    using Obbevo.Web.Controls;
+    using Obbevo.Web.Core;
+    using Newtonsoft.Json;
+    using Resources;
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Linq;
+    using System.Web.UI;
+
+    public class Reservations_RoomRequest : BaseRoomRequest, ICallbackEventHandler, IRegisterHolidays
+    {
+        private Reservations.Booking _booking;
+
+        public string PamOptions = "{}";
+        public string CategoryAvailabilityData = "[]";
+        public string ServiceData = "[]";
+        public string FloorMapHash = string.Empty;
+        public string FloorMapWebServiceUrl = string.Empty;
+        public string PAMServiceError = string.Empty;
+        
+        private int _isPamEdit = -1;
+        private int _isPamAdd = -1;
+        private int _isEdit = -1;
+
+        
+
+        public bool AllowPAMAttachments;
+        private PAMServiceHelper _pamHelper;
+        private DataTable _categoryBuildings = null;
+
+        protected HelpButton VEMSAddBookingHelp;
+        protected HelpButton VEMSEditBookingHelp;
+        protected HelpButton VEMSResDetailsEventHelp;
+        protected HelpButton VEMSResCheckoutMessageHelp;
+        protected HelpButton VEMSResDetailsGroupHelp;
+        protected HelpButton VEMSResDetailsTicklerHelp;
+        protected HelpButton VemsResDetailsPayHelp;
+        protected HelpButton VEMSManageUserGroupsHelp;
+        protected HelpButton VEMSFindContacts;
+        protected HelpButton VEMSReservationSummaryHelp;
+        protected HelpButton VEMSReservationRecurrenceHelp;
+
+        public PageMode PageMode { get; set; }
+        public int ReservationID => _reservationId;
+        public int BookingID => _bookingId;
+        public int DefaultAttendanceValue { get; set; }
+        public string BreadcrumbText { get; set; }
+        public string BreadcrumbLink { get; set; }
+        public string BreadcrumbBookingUpdatedLink { get; set; }
+
+        public string WebTemplates { get; set; }
+        public string TemplateRules { get; set; }
+        public string UDFs { get; set; }
+        public string AvailableGroups { get; set; }
+        public string AvailableContacts { get; set; }
+        public string Attendees { get; set; }
+
+        public string CommentLabel { get; set; }
+        public bool ShowComment => !string.IsNullOrEmpty(CommentLabel);
+        public int SetupTypeValidation { get; set; }
+        public bool ShowAttendance { get; set; }
+        public bool AllowAttachments { get; set; }
+        public bool HasFloors { get; set; }
+        public bool HasSetupTypes { get; set; }
+        public bool HasRoomTypes { get; set; }
+        public bool HasFeatures { get; set; }
+        public bool DefaultStartConfigured { get; set; }
+        public bool DefaultEndConfigured { get; set; }
+        public IDictionary<string, string> Defaults { get; set; }
+
+        public string PhoneLabel => GroupContactHelper.GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
+        public string PhoneTwoLabel => GroupContactHelper.GetPhoneLabel(EmsParameters.DefaultFaxLabel);
+        public int TemplateId => _templateId;
+
+        public bool HasFloorMap { get; set; }
+
+        public string BookingTabLabel { get; set; }
+
+        /// <summary>
+        /// Runs on every request, including postbacks. The query string and page mode are read
+        /// first because the license redirect, the help popups and the session flags all depend on
+        /// them.
+        /// </summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+
+            SetQueryStringValues();
+            SetPageMode();
+
+            // The license redirect happens only when the session is still live.
+            if (!DidSessionTimeout() && !License.HasReserveLicense)
+            {
+                Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoLicense");
+                return;
+            }
+
+            // The floor map values below are set before the postback return, so they are refreshed
+            // on every request.
+            HasFloorMap = License.HasFloorMapLicense &&
+                          CurrentPrincipal.IsInRole(VemsRoles.FloorMapper);
+
+            FloorMapHash = SecurityHash.GetFloorMapHash();
+            FloorMapWebServiceUrl = EmsParameters.FloorMappingWebServiceUrl;
+
+            // On a postback, everything below is skipped: template data, defaults, groups,
+            // attendees and breadcrumbs are built only on the first load.
+            if (Page.IsPostBack) return;
+
+            SetWebTemplateCollectionJSON();
+
+            // values necessary that appear on the template-directed lookup screens (building, room, calendar)
+            var viewModel = new RoomRequestBaseModel();
+
+            // This stays null when there is no template id; the view model then keeps its empty
+            // defaults.
+            DataSet initialDataSet = null;
+            if (_templateId > 0)
+            {
+                VEMSResCheckoutMessageHelp.ParentId = _templateId;
+                VEMSResDetailsEventHelp.ParentId = _templateId;
+                VEMSResDetailsGroupHelp.ParentId = _templateId;
+                VemsResDetailsPayHelp.ParentId = _templateId;
+                VEMSResDetailsTicklerHelp.ParentId = _templateId;
+                VEMSManageUserGroupsHelp.ParentId = _templateId;
+                VEMSFindContacts.ParentId = _templateId;
+                VEMSReservationSummaryHelp.ParentId = _templateId;
+                VEMSReservationRecurrenceHelp.ParentId = _templateId;
+
+                VEMSAddBookingHelp.ParentId = _templateId;
+                VEMSEditBookingHelp.ParentId = _templateId;
+
+                initialDataSet = ReservationsDatabase.GetRoomRequestLoadData(_templateId, _reservationId, _bookingId, (int)PageMode, WebUser);
+                viewModel = new RoomRequestBaseModel(initialDataSet);
+
+                // if only service orders were possible, override the page mode state
+                if (viewModel.ProcessTemplateData.Mode == (int)Mode.SERVICESONLY)
+                {
+                    PageMode = PageMode.ServiceOnlyRequest;
+                }
+
+                // A list whose only entry has Id -1 counts as having no real choices, so the
+                // filter is hidden. The same rule applies to setup types, room types and features.
+                HasFloors = viewModel.ProcessTemplateData.Parameters.ShowFloorFilter && viewModel.ProcessTemplateData.Floors.Any() && !(viewModel.ProcessTemplateData.Floors.Count() == 1 && viewModel.ProcessTemplateData.Floors.First().Id == -1);
+                HasSetupTypes = viewModel.ProcessTemplateData.SetupTypes.Any() && !(viewModel.ProcessTemplateData.SetupTypes.Count() == 1 && viewModel.ProcessTemplateData.SetupTypes.First().Id == -1);
+                HasRoomTypes = viewModel.ProcessTemplateData.Parameters.ShowRoomTypeFilter && viewModel.ProcessTemplateData.RoomTypes.Any() && !(viewModel.ProcessTemplateData.RoomTypes.Count() == 1 && viewModel.ProcessTemplateData.RoomTypes.First().Id == -1);
+                HasFeatures = viewModel.ProcessTemplateData.Parameters.ShowFeatureFilter && viewModel.ProcessTemplateData.Features.Any() && !(viewModel.ProcessTemplateData.Features.Count() == 1 && viewModel.ProcessTemplateData.Features.First().Id == -1);
+                CommentLabel = viewModel.CommentLabel;
+                AllowPAMAttachments = EmsParameters.PamAllowAttachments;
+                SetupTypeValidation = viewModel.ProcessTemplateData.Parameters.SetupTypeValidation;
+                ShowAttendance = viewModel.ProcessTemplateData.Parameters.ShowAttendance;
+                // The label mentions attendees only when invitations are allowed; otherwise it is
+                // just the plural room title.
+                if (!viewModel.ProcessTemplateData.AllowInvitations && (viewModel.ProcessTemplateData.ServicesPossible == 0))
+                {
+                    BookingTabLabel = EmsParameters.RoomTitlePlural;
+                }
+                else
+                {
+                    BookingTabLabel = viewModel.ProcessTemplateData.AllowInvitations
+                        ? string.Format(Resources.ScreenText.RoomsAndAttendees, EmsParameters.RoomTitlePlural)
+                        : EmsParameters.RoomTitlePlural;
+                }
+
+                var availableGroups = Mapper.DynamicMap<IDataReader, List<Group>>(
+                    Groups.GroupsDatabase.GetGroupsWebUserCanBookFor(_templateId, WebUser.UserId).CreateDataReader());
+
+                // With more than one group, a blank Group is inserted at index 0 so that no real
+                // group is preselected.
+                if (availableGroups.Count > 1)
+                {
+                    availableGroups.Insert(0, new Group());
+                }
+                else if (availableGroups.Count == 1)
+                {
+                    var singleGroup = availableGroups.FirstOrDefault();
+                    // Fax and website are included when the group requires contacts, or when the
+                    // template requires a contact phone or email.
+                    var includeFaxAndWebsite = (singleGroup?.ContactsRequired ?? false) ||
+                                               (viewModel.ProcessTemplateData.Parameters.GetBoolParam("VEMS_Reservations_RequireContactPhone", EmsParameters.ReservationsRequireContactPhone) ||
+                                                viewModel.ProcessTemplateData.Parameters.GetBoolParam("VEMS_Reservations_RequireContactEmail", EmsParameters.ReservationsRequireContactEmail));
+
+                    // Bug #37964 - pull contacts for group if only one is in the list
+                    var groupContacts = GroupContactHelper.GetContactsModelForGroup(availableGroups
+                        .Select(x => x.GroupId)
+                        .FirstOrDefault(), TemplateId, includeFaxAndWebsite);
+
+                    viewModel.Contacts = groupContacts.Contacts;
+                }
+
+                // An empty group list becomes an empty string here. It is turned into "[]" further
+                // down so the page always gets valid JSON.
+                AvailableGroups = availableGroups.Any() ? JsonConvert.SerializeObject(availableGroups) : string.Empty;
+                DefaultAttendanceValue = viewModel.ProcessTemplateData.Parameters.GetIntParam("VEMS_Reservations_DefaultAttendance", EmsParameters.ReservationsDefaultAttendance);
+            }
+
+            Defaults = SetDefaultsForViewModel(viewModel.ProcessTemplateData);
+
+            // if the querystring has a start, end, and roomId, set the defaults based on that
+            if (QS.AllKeys.Contains("start") && QS.AllKeys.Contains("end") && QS.AllKeys.Contains("roomid"))
+            {
+                DateTime start = new DateTime();
+                DateTime end = new DateTime();
+                int roomid = 0, timezoneid = 0;
+                BasePage.GetItemFromQueryString(ref start, "start", QS);
+                BasePage.GetItemFromQueryString(ref end, "end", QS);
+                BasePage.GetItemFromQueryString(ref roomid, "roomid", QS);
+                BasePage.GetItemFromQueryString(ref timezoneid, "timezoneid", QS);
+
+                Defaults["Date"] = JsonConvert.SerializeObject(start.Date);
+                // Times are sent as minutes since midnight; for example, a start of 09:30 gives
+                // "570".
+                Defaults["StartTime"] = start.TimeOfDay.TotalMinutes.ToString();
+                Defaults["EndTime"] = end.TimeOfDay.TotalMinutes.ToString();
+                Defaults["RoomId"] = roomid.ToString();
+                Defaults["Timezone"] = timezoneid.ToString();
+            }
+
+            var pamAttendees = new PamAttendeesCollection();
+
+            // The current user is always added as the owning invitee. If the service URL is
+            // missing, or building the attendee throws, only PAMServiceError is set and the page
+            // still loads.
+            if (viewModel.ProcessTemplateData != null && viewModel.ProcessTemplateData.AllowInvitations)
+            {
+                if (string.IsNullOrEmpty(EmsParameters.PamWebServiceUrl))
+                {
+                    PAMServiceError = Resources.Messages.PamErrorAccessingService;
+                }
+                else
+                {
+                    try
+                    {
+                        var attendee = new PamAttendee(
+                            WebUser.Name,
+                            WebUser.EmailAddress,
+                            false,
+                            true) {IsOwner = true};
+                        pamAttendees.Add(attendee);
+                    }
+                    catch (Exception)
+                    {
+                        PAMServiceError = Resources.Messages.PamErrorAccessingService;
+                    }
+                }
+            }
+
+            // since the session is set when they go into the 'add booking' from the 'select calendar' page, all the
+            // changes to the reservation should be saved when they return
+            var session = (Reservations.Reservation)Session["Reservation" + _templateId];
+
+            // if the user selected to edit a pam booking, bind existing booking data to the view
+            if (PageMode == PageMode.EditPamLocation && session != null && session.Attendees.Count > 0)
+            {
+                // Email is compared case-insensitively, so the user's own attendee entry is
+                // flagged as owner whatever its casing.
+                foreach (var attendee in session.Attendees)
+                {
+                    if (attendee.Email.ToLower() == WebUser.EmailAddress.ToLower())
+                    {
+                        attendee.IsOwner = true;
+                    }
+                }
+
+                // In PAM edit mode the session attendees replace the default owner-only list built
+                // above.
+                Attendees = JsonConvert.SerializeObject(session.Attendees.ToList());
+                PamOptions = JsonConvert.SerializeObject(new {
+                    reminder = session.PamOriginalSubject,
+                    timeRestriction = session.PamOriginalBody
+                });
+            }
+            else
+            {
+                Attendees = JsonConvert.SerializeObject(pamAttendees);
+            }
+
+            if (string.IsNullOrEmpty(AvailableGroups))
+            {
+                AvailableGroups = "[]";
+            }
+
+            AvailableContacts = JsonConvert.SerializeObject(viewModel.Contacts);
+
+            // if the mode is only service orders, remove all the existing facilities except the charge ones
+
+            if (PageMode == PageMode.ServiceOnlyRequest)
+            {
+                viewModel.ProcessTemplateData.Facilities = viewModel.ProcessTemplateData.Facilities
+                    .Where(f => f.Id > 0 && f.OptType == 2).ToList();
+            }
+
+            SetDefaultHelpLookupKey("VemsRoomRequestHelp");
+
+            // Breadcrumbs and edit data are built only for the add, edit and PAM modes, not for a
+            // new request or a services-only request.
+            if (PageMode != PageMode.Default && PageMode != PageMode.ServiceOnlyRequest)
+            {
+                if (PageMode == PageMode.EditBooking || PageMode == PageMode.EditPamLocation)
+                {
+                    var summaryData = ReservationsDatabase.GetReservationSummaryBookings(_reservationId, WebUser.UserId);
+                    var bookingData = summaryData.AsEnumerable().FirstOrDefault(b => b.Field<int>("Id") == _bookingId);
+                    
+                    // if we are in edit mode, ensure that they have access to edit the current booking
+                    if (bookingData == null || !bookingData.Field<bool>("CanEditBooking"))
+                    {
+                        Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoAccessToItem");
+                    }
+                    
+                    // if itemid is null, this is not a pam reservation
+                    if (summaryData.Columns.Contains("ItemId") && string.IsNullOrEmpty(bookingData["ItemId"].ToString()))
+                    {
+                        viewModel.ProcessTemplateData.AllowInvitations = false;
+                    }
+
+                    // set the page up with the correct booking data for this booking
+                    var editBookingModel = viewModel.Bookings.FirstOrDefault(b => b.Id == _bookingId);
+                    if (editBookingModel == null)
+                    {
+                        Obbevo.Web.Core.Utilities.RedirectToExpectedError("MissingOrInvalidExpectedQuerystring");
+                    }
+
+                    Page.ClientScript.RegisterClientScriptBlock(Page.GetType(), "roomRequestEditData",
+                        $"var roomRequestEditData = {JsonConvert.SerializeObject(editBookingModel)};", true);
+                }
+
+                if (PageMode == PageMode.EditPamLocation || PageMode == PageMode.AddPamLocation)
+                {
+                    _booking = new Reservations.Booking();
+                    // The PAM booking is loaded from the first BookingDetails row.
+                    var row = initialDataSet.Tables["BookingDetails"].Rows[0];
+                    _booking.Load(row);
+
+                    // st and et are minute offsets from the base date bd. For example, bd of a
+                    // given day with st=480 and et=540 gives 08:00 to 09:00.
+                    var addMinutes = Request.QueryString["st"];
+                    var retainMinutes = Request.QueryString["et"];
+                    var baseDate = Request.QueryString["bd"];
+                    var timezoneId = Request.QueryString["tzId"];
+
+                    // Any parse or lookup failure is swallowed. The defaults set earlier then stay
+                    // in place, and none of the values below are applied.
+                    try
+                    {
+                        var date = DateTime.Parse(baseDate);
+                        var startTime = date.AddMinutes(int.Parse(addMinutes));
+                        var endTime = date.AddMinutes(int.Parse(retainMinutes));
+                        // The session booking always takes the query timezone, but the loaded
+                        // booking takes it only when the id is positive.
+                        session.Bookings.GetById(_bookingId).TimeZoneId = timezoneId.GetInt();
+                        if (_booking != null && timezoneId.GetInt() > 0)
+                        {
+                            _booking.TimeZoneId = timezoneId.GetInt();
+                        }
+                        _booking.TimeEventStart = startTime;
+                        _booking.TimeEventEnd = endTime;
+
+                        Defaults["Date"] = JsonConvert.SerializeObject(date);
+                        Defaults["StartTime"] = addMinutes;
+                        Defaults["EndTime"] = retainMinutes;
+                        Defaults["Timezone"] = timezoneId;
+                        DefaultStartConfigured = !string.IsNullOrEmpty(addMinutes);
+                        DefaultEndConfigured = !string.IsNullOrEmpty(retainMinutes);
+                    }
+                    catch
+                    {
+                    }
+                }
+
+                SetBreadcrumbData(viewModel);
+            }
+
+            TemplateRules = JsonConvert.SerializeObject(viewModel.ProcessTemplateData);
+
+            UDFs = JsonConvert.SerializeObject(viewModel.UserDefinedFields.OrderBy(udf => udf.Sequence).ThenBy(udf => udf.Prompt));
+
+            if (PageMode == PageMode.ServiceOnlyRequest)
+            {
+                SetCategoryAvailabilityData(_templateId);
+            }
+        }
+
+        /// <summary>
+        /// Session keys are suffixed with the template id so that values for different templates do
+        /// not mix.
+        /// </summary>
+        private void setSessionValue(string key, object value)
+        {
+            Session[key + _templateId] = value;
+        }
+
+        /// <summary>
+        /// Each field keeps its -1 initial value when its key is absent from the query string.
+        /// </summary>
+        private void SetQueryStringValues()
+        {
+            BasePage.GetItemFromQueryString(ref _isPamEdit, "IsPamEdit", QS);
+            BasePage.GetItemFromQueryString(ref _isPamAdd, "IsPamAdd", QS);
+            BasePage.GetItemFromQueryString(ref _isEdit, "IsEdit", QS);
+            BasePage.GetItemFromQueryString(ref _reservationId, "ReservationId", QS);
+            BasePage.GetItemFromQueryString(ref _bookingId, "BookingId", QS);
+            BasePage.GetItemFromQueryString(ref _templateId, "ProcessTemplateId", QS);
+
+            // Bug #33744 - send back to Calendar Fails - when they are creating a new reservation and selecting
+            // a booking time from the list of room availability, the querystring is updated with a default reservation
+            // and booking id (-2) but the booking is set to the current BookingID property (which forwards on to _bookingId) -1
+            // so, check the query string for the BookingId value
+            if (_bookingId == -1 && Request.QueryString.AllKeys.Contains("BookingId"))
+            {
+                _bookingId = Request.QueryString["BookingId"].GetInt();
+            }
+        }
+
+        /// <summary>
+        /// Precedence matters: a PAM add flag wins over a PAM edit flag, and both win over the
+        /// reservation and booking ids.
+        /// </summary>
+        private void SetPageMode()
+        {
+            if (_isPamAdd != -1)
+            {
+                PageMode = PageMode.AddPamLocation;
+                Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                return;
+            }
+
+            if (_isPamEdit != -1)
+            {
+                PageMode = PageMode.EditPamLocation;
+                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                return;
+            }
+
+            // No reservation and no booking means a brand-new request.
+            if (_reservationId == -1 && _bookingId == -1)
+            {
+                PageMode = PageMode.InitialRequest;
+                setSessionValue("AllowAddFromLocationDetails", true);
+                Master.SetDefaultHelpParentValues("VemsRoomRequestHelpPopup", ParentTypes.VemsResources, _templateId);
+                return;
+            }
+
+            // A positive booking id means an existing booking; any other combination is treated as
+            // adding a booking to a reservation.
+            if (_bookingId > 0)
+            {
+                PageMode = PageMode.EditBooking;
+                setSessionValue("AllowAddFromLocationDetails", true);
+                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                return;
+            }
+
+            PageMode = PageMode.AddBooking;
+            setSessionValue("AllowAddFromLocationDetails", true);
+            Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+        }
+
+        private void SetBreadcrumbData(RoomRequestBaseModel roomRequestData)
+        {
+            // These query values are set before either link is built, so both links carry the same
+            // ids.
+            QSBuilder["ReservationId"] = _reservationId.ToString();
+            QSBuilder["ProcessTemplateId"] = _templateId.ToString();
+            QSBuilder["BookingId"] = _bookingId.ToString();
+
+            if (PageMode == PageMode.AddPamLocation || PageMode == PageMode.EditPamLocation)
+            {
+
+                BreadcrumbText = ScreenText.BackToManageBookings;
+                // The back link is built before the added or edited flag is set, so only
+                // BreadcrumbBookingUpdatedLink carries that flag.
+                BreadcrumbLink = Obbevo.Web.Core.Utilities.BuildVirtualPath("PamManageBookings.aspx?" + QSBuilder.EncryptedString);
+                if (PageMode == PageMode.AddPamLocation) QSBuilder["BookingAdded"] = "1";
+                if (PageMode == PageMode.EditPamLocation) QSBuilder["BookingEdited"] = "1";
+                BreadcrumbBookingUpdatedLink = Obbevo.Web.Core.Utilities.BuildVirtualPath("PamManageBookings.aspx?" + QSBuilder.EncryptedString);
+            }
+
+            if (PageMode == PageMode.AddBooking || PageMode == PageMode.EditBooking)
+            {
+                var booking = roomRequestData.Bookings == null ?
+                    null :
+                    roomRequestData.Bookings.FirstOrDefault(b => b.Id == _bookingId);
+                // When the booking is not found, for example while adding, the reservation's event
+                // name is used instead.
+                BreadcrumbText = booking != null ? booking.EventName : roomRequestData.ReservationDetails.EventName;
+                BreadcrumbLink = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
+                if (PageMode == PageMode.AddBooking) QSBuilder["BookingAdded"] = "1";
+                if (PageMode == PageMode.EditBooking) QSBuilder["BookingEdited"] = "1";
+                BreadcrumbBookingUpdatedLink = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
+            }
+        }
+
+        private void SetWebTemplateCollectionJSON()
+        {
+            var principal = new ObbevoPrincipal(System.Web.HttpContext.Current.User.Identity);
+            var menuHelper = new MenuHelper(principal.Identity as VirtualIdentity, principal);
+            WebTemplates = JsonConvert.SerializeObject(menuHelper.BuildTemplateItems());
+        }
+
+        /// <summary>
+        /// Returns the user's saved option when it is present and non-empty; otherwise returns
+        /// defaultValue.ToString(), so defaultValue must not be null.
+        /// </summary>
+        private string GetDefault(IDictionary<string, string> userOptions, string key, object defaultValue)
+        {
+
+            if (userOptions.ContainsKey(key) && !string.IsNullOrEmpty(userOptions[key]))
+            {
+                return userOptions[key];
+            }
+            return defaultValue.ToString();
+        }
+
+        /// <summary>
+        /// Builds the search defaults sent to the client. Ids are strings, "-1" means All, "0"
+        /// means none or no preference, and times are minutes since midnight.
+        /// </summary>
+        private IDictionary<string, string> SetDefaultsForViewModel(RoomRequestProcessTemplateModel templateData)
+        {
+            var defaults = new Dictionary<string, string>
+            {
+                {"ResultsAs", "0"},
+                {"Facility", "-1"},
+                {"FacilityDescription", ScreenText.DropDownAll},
+                {"SetupType", string.Empty},
+                {"SetupTypeDescription", string.Empty},
+                {"RoomType", string.Empty},
+                {"RoomTypeDescription", string.Empty},
+                {"Floor", string.Empty},
+                {"FloorDescription", string.Empty},
+                {"Feature", string.Empty},
+                {"Timezone", "0"},
+                {"EventType", "0"},
+                {"Attendance", string.Empty},
+                {"EventName", string.Empty},
+                {"StartTime", string.Empty},
+                {"EndTime", string.Empty},
+                {"PamShowTimeAs", "BUSY"},
+                {"PamReminder", "-1"}
+            };
+
+            if (templateData != null)
+            {
+                SetDefaultForResultsAs(templateData, defaults);
+
+                // any previously saved selected locations
+                var templateUserDefaults = string.Empty;
+                templateUserDefaults = GetDefault(templateData.UserOptions, "Location", templateData.BuildingId);
+
+                defaults["Facility"] = templateUserDefaults;
+                
+                // multi selection when applicable
+                string[] defaultFacilityValues = templateUserDefaults.Split(',');
+                if (templateData.Facilities.Any(f => defaultFacilityValues.Any(df => df == f.Id.ToString())))
+                {
+                    var descriptions = new List<string>();
+                    foreach(var fac in defaultFacilityValues)
+                    {
+                        var facility = templateData.Facilities.FirstOrDefault(f => f.Id.ToString() == fac);
+                        if(facility != null)
+                            descriptions.Add(facility.Description);
+                    }
+                    defaults["FacilityDescription"] = string.Join(", ", descriptions); 
+                }
+                else
+                {
+                    // When no saved id matches a template facility, the value drops to "0" and is
+                    // then turned into All just below.
+                    defaults["Facility"] = "0";
+                }
+
+                // default to All when no facility configured or the configured location doesn't belong to the current process template.
+                if (defaults["Facility"] == "0")
+                {
+                    defaults["Facility"] = "-1";
+                    defaults["FacilityDescription"] = ScreenText.DropDownAll;
+                }
+
+                string defaultSetupTypeId = GetDefault(templateData.UserOptions, "SetupType", templateData.DefaultSetupTypeID);
+                defaults["SetupType"] = defaultSetupTypeId;
+
+                if (templateData.SetupTypes.Any(f => f.Id.ToString() == defaultSetupTypeId))
+                {
+                    defaults["SetupTypeDescription"] = templateData.SetupTypes.First(f => f.Id.ToString() == defaultSetupTypeId).Description;
+                }
+                else
+                {
+                    defaults["SetupType"] = "0";
+                    defaults["SetupTypeDescription"] = ScreenText.NoPreference;
+                }
+
+                string defaultRoomType = GetDefault(templateData.UserOptions, "RoomType", "-1");
+                defaults["RoomType"] = defaultRoomType;
+
+                // An unmatched room type or floor keeps its value and keeps an empty description.
+                if (templateData.RoomTypes.Any(f => f.Id.ToString() == defaultRoomType))
+                {
+                    defaults["RoomTypeDescription"] = templateData.RoomTypes.First(f => f.Id.ToString() == defaultRoomType).Description.Replace("(all)", ScreenText.DropDownAll);
+                }
+
+                string defaultFloor = GetDefault(templateData.UserOptions, "Floor", "-1");
+                defaults["Floor"] = defaultFloor;
+
+                if (templateData.Floors.Any(f => f.Id.ToString() == defaultFloor))
+                {
+                    defaults["FloorDescription"] = templateData.Floors.First(f => f.Id.ToString() == defaultFloor).Description.Replace("(all)", ScreenText.DropDownAll);
+                }
+
+                defaults["Timezone"] = GetDefault(templateData.UserOptions, "Timezone", templateData.TimeZoneId);
+                // A template timezone of -1 or 0 falls back to the user's own timezone, but only
+                // when that timezone is positive.
+                if (defaults["Timezone"] == "-1" || defaults["Timezone"] == "0")
+                {
+                    if (WebUser.TimeZoneId> 0)
+                    {
+                     defaults["Timezone"] = WebUser.TimeZoneId.ToString();   
+                    }
+                }
+                defaults["EventType"] = GetDefault(templateData.UserOptions, "EventType", templateData.EventTypeId);
+                defaults["EventName"] = GetDefault(templateData.UserOptions, "EventName", templateData.EventName);
+                defaults["Attendance"] = GetDefault(templateData.UserOptions, "Attendance", templateData.Parameters.DefaultAttendance);
+                // Attendance is never sent as empty or zero; it falls back to 1.
+                if (string.IsNullOrEmpty(defaults["Attendance"]) || defaults["Attendance"] == "0") defaults["Attendance"] = "1";
+
+                // the new VEMS admin defaults are stored in GMT so that we can translate them relative to the current user's timezone
+                var startTime = GetDefault(templateData.UserOptions, "StartTime", templateData.StartTime.HasValue ? templateData.StartTime.Value.ToShortTimeString() : string.Empty);
+                var endTime = GetDefault(templateData.UserOptions, "EndTime", templateData.EndTime.HasValue ? templateData.EndTime.Value.ToShortTimeString() : string.Empty);
+
+                DefaultStartConfigured = !string.IsNullOrEmpty(startTime);
+                DefaultEndConfigured = !string.IsNullOrEmpty(endTime);
+
+                // A saved "1:30 PM" is localized and sent as "810". When no start or end time is
+                // configured, the value is "0".
+                defaults["StartTime"] = DefaultStartConfigured ? Obbevo.Core.Utilities.GetLocalizedTime(startTime).TimeOfDay.TotalMinutes.ToString() : "0";
+                defaults["EndTime"] = DefaultEndConfigured ? Obbevo.Core.Utilities.GetLocalizedTime(endTime).TimeOfDay.TotalMinutes.ToString() : "0";
+                defaults["PamShowTimeAs"] = GetDefault(templateData.UserOptions, "PamShowTimeAs", "BUSY");
+                defaults["PamReminder"] = GetDefault(templateData.UserOptions, "PamReminder", "-1");
+            }
+            else
+            {
+                defaults["StartTime"] = "0";
+                defaults["EndTime"] = "0";
+            }
+
+            // For video conference templates, the template's feature is preselected.
+            if (templateData != null && templateData.VideoConference)
+            {
+                defaults["Feature"] = templateData.FeatureID.ToString();
+            }
+
+            return defaults;
+        }
+
+        /// <summary>
+        /// Edit mode always shows the grid, whatever the user or template prefers.
+        /// </summary>
+        private void SetDefaultForResultsAs(RoomRequestProcessTemplateModel templateData, IDictionary<string, string> defaults)
+        {
+            if(PageMode == PageMode.EditBooking)
+            {
+                defaults["ResultsAs"] = ((int)DisplayResultsAs.AsGrid).ToString();
+                return;
+            }
+
+            // the parameter is an integer value which is default if no user option is defined
+            var resultsAsValue = string.Empty;
+            // A user option may hold a short name such as "Grid", while the template parameter
+            // yields the enum name such as "AsGrid". Both spellings are matched below, and any
+            // other value falls back to list.
+            if (templateData.UserOptions.ContainsKey("ResultsAs"))
+            {
+                resultsAsValue = templateData.UserOptions["ResultsAs"];
+            }
+            else
+            {
+                resultsAsValue = ((DisplayResultsAs)templateData.Parameters.DefaultDisplayResultsAs).ToString();
+            }
+
+            // list, grid, floormap (matching the javascript enum)
+            switch (resultsAsValue)
+            {
+                case "List":
+                case "AsList":
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsList).ToString();
+                    break;
+                case "Grid":
+                case "AsGrid":
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsGrid).ToString();
+                    break;
+                case "FloorMap":
+                case "AsFloorMap":
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsFloorMap).ToString();
+                    break;
+                default:
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsList).ToString();
+                    break;
+            }
+        }
+
+        private void SetCategoryAvailabilityData(int templateId)
+        {
+
+            // Called only in services-only mode; -1 is passed as the second argument.
+            var dataSet = ServiceOrdersDatabase.CategoryAvailabilityLoadData(templateId, -1);
+
+            var availableBuildings = dataSet.Tables["AvailableToBuildings"];
+            var categories = dataSet.Tables["Categories"];
+
+            var buildings = Mapper.DynamicMap<IDataReader, List<CategoryBuildingModel>>(availableBuildings.CreateDataReader());
+            var cats = Mapper.DynamicMap<IDataReader, List<AvailableCategoryModel>>(categories.CreateDataReader());
+
+            foreach (var cat in cats)
+            {
+                /* Bug 36658 */
+                if (cat.UseCutOff)
+                {
+                    var date = cat.CutOffTime.GetDate();
+                    cat.TimeRestriction = Obbevo.Core.Utilities.SafeStringFormat(ScreenText.CutoffTime, date, cat.CutOffDays);
+                }
+                else
+                {
+                    cat.TimeRestriction = Obbevo.Core.Utilities.SafeStringFormat(ScreenText.CutoffHours, cat.CutOffHours);
+                }
+                
+                // Each category gets only the buildings whose CategoryId matches its ID. A
+                // category with no rows gets an empty list.
+                cat.CategoryBuildings = buildings.Where(x => x.CategoryId == cat.ID).ToList();
+            }
+
+            CategoryAvailabilityData = JsonConvert.SerializeObject(cats);
+        }
+
+        protected string GetAvailableToBuildingsText()
+        {
+            return Obbevo.Core.Utilities.SafeStringFormat(ScreenText.AvailableToBuildings, EmsParameters.BuildingTitlePlural);
+        }
+
+        public BaseMasterPage Master => (BaseMasterPage)Page.Master;
+    }
+}

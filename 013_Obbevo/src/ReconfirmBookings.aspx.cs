@@ -1,0 +1,84 @@
+using System;
+using System.Security.Principal;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Data;
+using System.Web.UI.HtmlControls;
+using System.Resources;
+using System.Collections.Specialized;
+
+using Obbevo.Core;
+using Obbevo.License;
+using Obbevo.Web.Core;
+using Obbevo.ExceptionHandling;
+using Obbevo.Configuration;
+using Obbevo.Security;
+using Obbevo.ExceptionHandling;
+using Obbevo.Web.Text;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.License;
+using Obbevo.Ems.Web.Sites.VirtualEms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
+using Obbevo.Ems.Web.Sites.VirtualEms.Control;
+using Obbevo.Ems.Web.Sites.VirtualEms.LicensedFeatures;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+
+using Newtonsoft.Json;
+
+public partial class ReconfirmBookings : BasePage, ICallbackEventHandler
+{
+    private int _statusId = -1;
+    private int _bookingId = -1;
+    protected string jsonViewModel = string.Empty;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        NameValueCollection qs = Utilities.DecryptedQueryString;
+
+        GetItemFromQueryString(ref _statusId, "StatusId", qs, true);
+        GetItemFromQueryString(ref _bookingId, "BookingId", qs, true);
+
+        if(_bookingId == -1 && _statusId == -1)
+        {
+            Utilities.RedirectToExpectedError("MissingOrInvalidExpectedQuerystring");
+        }
+
+        if (DidSessionTimeout())
+        {
+            return;
+        }
+
+        if (!Page.IsPostBack)
+        {
+            DataSet reconfirmData = ReservationsDatabase.ReconfirmBookingsLoadData(_bookingId, this.WebUser);
+            
+            if (reconfirmData.Tables["ReservationDetails"] != null && reconfirmData.Tables["ReservationDetails"].Rows.Count > 0)
+            {
+                // figure out if we can display this reservation
+                int templateId = Obbevo.Core.Utilities.GetInt(reconfirmData.Tables["ReservationDetails"].Rows[0]["ProcessTemplateId"]);
+                int reservationId = Obbevo.Core.Utilities.GetInt(reconfirmData.Tables["ReservationDetails"].Rows[0]["ReservationId"]);
+
+                VEMSReconfirmBookingsHelp.ParentId = templateId;
+                Master.SetDefaultHelpParentValues("VemsReconfirmBookingsHelp", ParentTypes.SiteContent, templateId);
+
+                ReconfirmBookingsModel model = new ReconfirmBookingsModel(reconfirmData, templateId, _statusId, _bookingId, this.WebUser);
+
+                QSBuilder["ReservationId"] = reconfirmData.Tables["ReservationDetails"].Rows[0]["ReservationId"].ToString();
+                model.BreadcrumbLink = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
+
+                jsonViewModel = JsonConvert.SerializeObject(model);
+
+                return;
+            }
+
+            // no access to this template
+            Utilities.RedirectToExpectedError("NoAccessToItem");
+          }
+    }
+
+    public BaseMasterPage Master
+    {
+        get { return (BaseMasterPage)this.Page.Master; }
+    }
+}

@@ -1,0 +1,4 @@
+public partial class ReconfirmBookings
+{
+    protected global::Obbevo.Web.Controls.HelpButton VEMSReconfirmBookingsHelp;
+}

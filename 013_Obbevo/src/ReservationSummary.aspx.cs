@@ -1,0 +1,414 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Web.UI.WebControls;
+using System.Collections.Specialized;
+using System.Data;
+
+using Resources;
+
+using Obbevo.Web.Controls;
+
+using Obbevo.Core;
+using Obbevo.Web.Core;
+using Obbevo.Web.Text;
+using Obbevo.Ems.Web.Sites.VirtualEms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Dbms;
+using Obbevo.Ems.Dbms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Email;
+using Obbevo.Ems.Configuration;
+
+using Newtonsoft.Json;
+
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+
+/// <summary>
+/// NOTE: When updating the reservation summary request page, please check if the reservation summaries of the
+/// forms need to be updated as well.
+/// </summary>
+public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.ICallbackEventHandler
+{
+    protected int showCheckinSuccess = -1;
+    protected int showCheckinUnavailable = -1;
+
+    public int SetupTypeValidation { get; set; }
+    public string ViewModelData { get; set; }
+    public bool ShowBookingAddedMessage { get; set; }
+    public bool ShowBookingEditedMessage { get; set; }
+    public bool ShowAttendeesUpdateMessage { get; set; }
+    public bool ShowServicesCancelledMessage { get; set; }
+    public int CancelledServicesCount { get; set; }
+    public bool ShowServicesAddedMessage { get; set; }
+    public int AddedServicesCount { get; set; }
+    public string GetAvailableToBuildingsText { get; set; }
+    public bool HideSetupEditOnGrid { get; set; }
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        // Stops all further processing once the session has timed out.
+        if (DidSessionTimeout()) { return; }
+        // Either the reserve or the request license is enough; with neither, the user is sent to
+        // the NoLicense error.
+        if (License.HasReserveLicense || License.HasRequestLicense)
+        {
+
+            NameValueCollection qs = Utilities.DecryptedQueryString;
+            int reservationId = 0;
+            GetItemFromQueryString(ref reservationId, "ReservationId", qs);
+            int showAddedMessage = 0;
+            int showUpdatedMessage = 0;
+            GetItemFromQueryString(ref showAddedMessage, "BookingAdded", qs, false);
+            GetItemFromQueryString(ref showUpdatedMessage, "BookingEdited", qs, false);
+            ShowBookingAddedMessage = (showAddedMessage == 1);
+            ShowBookingEditedMessage = (showUpdatedMessage == 1);
+
+            int attsUpdated = 0;
+            GetItemFromQueryString(ref attsUpdated, "AttendeesUpdated", qs, false);
+            ShowAttendeesUpdateMessage = (attsUpdated == 1);
+
+            int cancelledServices = 0;
+            GetItemFromQueryString(ref cancelledServices, "ServicesCancelled", qs, false);
+            // Zero or a missing value keeps the message hidden; a positive value is both the flag
+            // and the count shown to the user.
+            if (cancelledServices > 0)
+            {
+                ShowServicesCancelledMessage = true;
+                CancelledServicesCount = cancelledServices;
+            }
+
+            int addedServices = 0;
+            GetItemFromQueryString(ref addedServices, "ServicesAdded", qs, false);
+            if (addedServices > 0)
+            {
+                ShowServicesAddedMessage = true;
+                AddedServicesCount = addedServices;
+            }
+            // These stay at -1 when absent, so markup can tell "not given" apart from an explicit
+            // 0.
+            GetItemFromQueryString(ref showCheckinSuccess, "ShowCheckInSuccess", qs, false);
+            GetItemFromQueryString(ref showCheckinUnavailable, "ShowCheckInUnavailable", qs, false);
+
+            // The summary model is built and serialized only on the first request; postbacks leave
+            // ViewModelData null.
+            if (!Page.IsPostBack)
+            {
+                var summaryModel = ServerApi.LoadReservationSummaryData(
+                    reservationId, WebUser);
+
+                // When loading a reservation created by another user, or cross user requests, it is assumed that the current user is a 'Viewer'
+                if (!summaryModel.WebUserIsOwner && !summaryModel.CanView)
+                {
+                    summaryModel.ViewOnly = true;
+                }
+
+                // Master data is the first row in the resulting data set.
+                DataRow reservationRow = summaryModel.ReservationData.Rows[0];
+
+                // Build the query string that goes to the more info button on the custom fields (lime
+                // colored custom fields have no help, yellow colored fields need a parent id link
+                // back to the template or request.
+                QSBuilder["ReservationId"] = reservationId.ToString();
+                // QSBuilder keeps these keys, and every link built from EncryptedString below,
+                // including the ones in BuildReservationActions, carries both ids.
+                QSBuilder["ProcessTemplateId"] = summaryModel.templateRules.Id.ToString();
+                // Show the correct links for available actions on the given reservation
+                string editReservationLink = Utilities.GetBool(reservationRow["AllowReservationEdit"])
+                    && Utilities.GetInt(reservationRow["WebRequestId"]) <= 0 &&
+                    Utilities.GetInt(reservationRow["StatusTypeId"]) != (int)ReservationStatuses.Pending ? Utilities.BuildVirtualPath("EditReservation.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                // Cancelling needs CanCancel, a web template (id > 0) and at least one booking.
+                string cancelBookingsLink = Utilities.GetBool(reservationRow["CanCancel"]) && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Utilities.BuildVirtualPath("CancelBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                // Adding a booking is refused for service-only templates, web requests
+                // (WebRequestId not 0) and reservations without a template or bookings.
+                string addBookingLink = Utilities.GetBool(reservationRow["AllowAddBooking"]) && (Utilities.GetInt(reservationRow["TemplateMode"]) != (int) TemplateTypes.ServiceOnlyRequest) && Utilities.GetInt(reservationRow["WebRequestId"]) == 0 && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Utilities.BuildVirtualPath("RoomRequest.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                // Multi-edit is gated only by CanCancel at this point; the calendar-item and
+                // video-conference checks below may still clear it.
+                string multiEditBookingLink = Utilities.GetBool(reservationRow["CanCancel"]) ? Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                
+                // A non-empty ItemId or ChangeKey marks a reservation tied to a calendar item. A
+                // DBNull value also yields an empty string here, so it counts as absent.
+                var hasGuidCalendarItemReservationOnly = !string.IsNullOrEmpty(reservationRow["ItemId"].ToString()) || !string.IsNullOrEmpty(reservationRow["ChangeKey"].ToString());
+                var videoConference = Utilities.GetBool(reservationRow["VideoConference"]);
+
+                // Skip showing booking options based on criteria (pam resres can't view booking details)
+                if (hasGuidCalendarItemReservationOnly)
+                {
+                    // Clearing a link to an empty string hides that action, the same way a failed
+                    // condition above does.
+                    cancelBookingsLink = string.Empty;
+                    addBookingLink = string.Empty;
+                    multiEditBookingLink = string.Empty;
+                }
+
+                // Rooms cannot be added for virtual conference bookings.
+                if (videoConference)
+                {
+                    multiEditBookingLink = string.Empty;
+                    addBookingLink = string.Empty;
+                }
+
+                // The edit link is left as built; only the booking links are affected by the
+                // calendar and video checks.
+                summaryModel.CancelBookingsLink = cancelBookingsLink;
+                summaryModel.AddBookingLink = addBookingLink;
+                summaryModel.MultiEditBookingLink = multiEditBookingLink;
+                summaryModel.EditReservationLink = editReservationLink;
+                summaryModel.ServiceOnly = Utilities.GetInt(reservationRow["TemplateMode"]) == (int) TemplateTypes.ServiceOnlyRequest;
+
+                GetAvailableToBuildingsText = summaryModel.GetAvailableToBuildingsText;
+                // The setup edit is hidden when there is no template (Id 0 or below) or when the
+                // current user does not own the reservation.
+                HideSetupEditOnGrid = summaryModel.templateRules.Id <= 0 || !summaryModel.WebUserIsOwner;
+
+                VEMSReservationSummaryQMark.ParentId = summaryModel.templateRules.Id;
+                VEMSCategoryAvailabilityHelp.ParentId = summaryModel.templateRules.Id;
+
+                // Anonymous users (UserId 0 or below) get 0, which turns setup type validation
+                // off.
+                SetupTypeValidation = (WebUser.UserId > 0) ? summaryModel.templateRules.Parameters.SetupTypeValidation : 0;
+                
+                Master.SetDefaultHelpParentValues("VEMSReservationSummaryQMark",
+                    ParentTypes.VEMSReportRequest |
+                    ParentTypes.VEMSTemplate |
+                       ParentTypes.VEMSReservationSummary |
+                       ParentTypes.VEMSReportReservation |
+                       ParentTypes.VEMSReport |
+                       ParentTypes.VEMSReportDetails | ParentTypes.VEMSReportBuildingList | ParentTypes.VEMSReportGroupList,
+                       summaryModel.templateRules.Id);
+
+                // Apply Json converter
+                summaryModel.ReservationActions = BuildReservationActions(summaryModel.ReservationData, summaryModel.BookingData.Count, reservationId, WebUser.UserId);
+                // Both builders add "rr"=1 to the shared QSBuilder, so EncryptedString values read
+                // after this point include it, while the links above were built without it.
+                summaryModel.ReservationViewActions = BuildReservationViewActions(summaryModel.ReservationData, summaryModel.BookingData.Count, reservationId, WebUser.UserId, summaryModel.templateRules);
+
+                // The action lists are set before serialization so they are included in the JSON
+                // handed to the page.
+                ViewModelData = JsonConvert.SerializeObject(summaryModel);
+            }
+        }
+        else
+        {
+            Utilities.RedirectToExpectedError("NoLicense");
+        }
+    }
+
+    /// <summary>
+    /// Every action is first added on its own flag and then removed by later rules. Actions are
+    /// matched by their localized Description, so two actions sharing a text would make Single
+    /// throw.
+    /// </summary>
+    private IList<ReservationSummaryActionModel> BuildReservationActions(DataTable reservationDetails, int bookingCount, int reservationId, int webUserId)
+    {
+        var reservationRow = reservationDetails.Rows[0];
+
+        var actions = new List<ReservationSummaryActionModel>();
+
+        // The caller always passes WebUser.UserId, so this check holds on every call made from
+        // this page.
+        if (webUserId == WebUser.UserId)
+        {
+            // This change stays on QSBuilder, so every link built after it carries rr=1.
+            QSBuilder["rr"] = "1";
+            if (bookingCount > 0)
+            {
+                actions.Add(new ReservationSummaryActionModel
+                {
+                    Description = ScreenText.ManageAttendees,
+                    Link = Utilities.BuildVirtualPath("PamManageResAttendees.aspx?" + QSBuilder.EncryptedString)
+                });
+
+                // The column is checked first because ShowAddServices is not always present in the
+                // result set.
+                if (reservationRow.Table.Columns.Contains("ShowAddServices") && Utilities.GetInt(reservationRow["ShowAddServices"]) > 0)
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.AddServices,
+                        Link = Utilities.BuildVirtualPath("AddServices.aspx?" + QSBuilder.EncryptedString)
+                    });
+                }
+
+                if (Utilities.GetInt(reservationRow["ShowCancelServices"]) > 0)
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.CancelServices,
+                        Link = Utilities.BuildVirtualPath("CancelServices.aspx?" + QSBuilder.EncryptedString)
+                    });
+                }
+
+                var videoConference = Utilities.GetBool(reservationRow["VideoConference"]);
+                if (!videoConference && Utilities.GetBool(reservationRow["AllowReservationEdit"]))
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.BookingTools,
+                        Link = Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString)
+                    });
+                }
+
+                // The cancel action has no link; the client handles it from the icon and
+                // description.
+                if (Utilities.GetBool(reservationRow["CanCancel"]))
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.CancelReservation,
+                        Icon = "fa fa-times"
+                    });
+                }
+            }
+
+            // This is the same calendar-item test as in Page_Load and it runs even with no
+            // bookings, though the removals below then find nothing.
+            var hasGuidCalendarItemReservationOnly = !string.IsNullOrEmpty(reservationRow["ItemId"].ToString()) || !string.IsNullOrEmpty(reservationRow["ChangeKey"].ToString());
+            if (hasGuidCalendarItemReservationOnly)
+            {
+                // On calendar-linked reservations, attendees stay manageable only when critical
+                // changes are allowed and invitations are on.
+                if (!EmsParameters.PamAllowCriticalBookingChanges || !Utilities.GetBool(reservationRow["AllowInvitations"]))
+                {
+                    if (actions.Any(r => r.Description == ScreenText.ManageAttendees))
+                    {
+                        actions.Remove(actions.Single(r => r.Description == ScreenText.ManageAttendees));
+                    }
+                }
+                // When invitations are on, booking tools are withdrawn for calendar-linked
+                // reservations.
+                if (Utilities.GetBool(reservationRow["AllowInvitations"]))
+                {
+                    if (actions.Any(r => r.Description == ScreenText.BookingTools))
+                    {
+                        actions.Remove(actions.Single(r => r.Description == ScreenText.BookingTools));
+                    }
+                }
+            }
+            else
+            {
+                // Reservations not linked to a calendar item never keep Manage Attendees, so it
+                // only survives on calendar-linked ones.
+                if (actions.Any(r => r.Description == ScreenText.ManageAttendees))
+            {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.ManageAttendees));
+                }
+            }
+
+            if (Utilities.GetInt(reservationRow["WebRequestId"]) > 0)
+            {
+                // CategoryAvailability is never added in this method, so this removal never
+                // changes anything here.
+                if (actions.Any(r => r.Description == ScreenText.CategoryAvailability))
+                {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.CategoryAvailability));
+                }
+
+                if (actions.Any(r => r.Description == ScreenText.CancelServices))
+                {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.CancelServices));
+                }
+            }
+
+            // With no web template, cancelling services is withdrawn, on top of the web-request
+            // rule above.
+            if (Utilities.GetInt(reservationRow["WebTemplateId"]) == 0)
+            {
+                if (actions.Any(r => r.Description == ScreenText.CancelServices))
+            {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.CancelServices));
+                }
+            }
+        }
+
+        return actions;
+    }
+
+    private IList<ReservationSummaryActionModel> BuildReservationViewActions(DataTable reservationDetails, int bookingCount, int reservationId, int webUserId, RoomRequestProcessTemplateModel templateRules)
+    {
+        var reservationRow = reservationDetails.Rows[0];
+        var actions = new List<ReservationSummaryActionModel>();
+
+        if (webUserId == WebUser.UserId)
+        {
+            QSBuilder["rr"] = "1";
+            if (bookingCount > 0)
+            {
+                // The summary view is offered only when a confirmation exists and there is at
+                // least one booking.
+                if (Utilities.GetInt(reservationRow["HasConfirmation"]) > 0)
+            {
+                actions.Add(new ReservationSummaryActionModel
+                {
+                        Description = ScreenText.ViewReservationSummary,
+                        Link = Utilities.BuildVirtualPath("ViewReservationSummary.aspx?" + QSBuilder.EncryptedString)
+                    });
+                }
+
+                // This also overwrites GetAvailableToBuildingsText, replacing the value copied
+                // from the model in Page_Load.
+                if (templateRules.Parameters.ShowServiceAvailability && reservationRow.Table.Columns.Contains("TemplateHasCategories") && Utilities.GetInt(reservationRow["TemplateHasCategories"]) == 1)
+                {
+                    GetAvailableToBuildingsText = Utilities.SafeStringFormat(ScreenText.AvailableToBuildings, EmsParameters.BuildingTitlePlural);
+
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.CategoryAvailability,
+                        ClickAction = "showServiceAvailability()"
+                    });
+                    }
+                if (EmsParameters.ShowSendInvitaionOnReservationSummary && Emailer.HaveEmailParameters)
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                    {
+                        Description = ScreenText.SendInvitation,
+                        ClickAction = "showIcsModal()"
+                    });
+                }
+                if (EmsParameters.ShowAddToPersonalCalendarOnVirtual)
+                {
+                    actions.Add(new ReservationSummaryActionModel
+                {
+                        Description = ScreenText.DownloadIcs,
+                        Icon = "fa fa-download",
+                        ClickAction = "vems.GetICSDownload(0, "+reservationId+", null)"
+                    });
+                }
+            }
+
+            // Web requests never show category availability, even when the template has
+            // categories.
+            if (Utilities.GetInt(reservationRow["WebRequestId"]) > 0)
+            {
+                if (actions.Any(r => r.Description == ScreenText.CategoryAvailability))
+                {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.CategoryAvailability));
+            }
+            }
+            // Don't show download ics links when
+            // Do Not Show Download ICS Links On Virtual is checked
+            if (!EmsParameters.ShowAddToPersonalCalendarOnVirtual)
+            {
+                if (actions.Any(r => r.Description == ScreenText.DownloadIcs))
+                {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.DownloadIcs));
+                }
+            }
+            if (!EmsParameters.ShowSendInvitaionOnReservationSummary || !Emailer.HaveEmailParameters)
+            {
+                if (actions.Any(r => r.Description == ScreenText.SendInvitation))
+                {
+                    actions.Remove(actions.Single(r => r.Description == ScreenText.SendInvitation));
+                }
+            }
+        }
+
+        return actions;
+    }
+
+	public BaseMasterPage Master
+	{
+		get { return (BaseMasterPage)base.Master; }
+	}
+}

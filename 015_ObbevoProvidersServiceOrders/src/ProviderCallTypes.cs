@@ -1,0 +1,9 @@
+namespace Obbevo.Providers.ServiceOrders
+{
+   public enum ProviderCallTypes
+   {
+      PostForm = 1,
+      WebService,
+      GetCall
+   }
+}

@@ -1,0 +1,9 @@
+namespace Obbevo.License
+{
+    public interface ILicenseDb
+    {
+        string GetLicense(int LicenseId);
+
+        int WebUserCount { get; }
+    }
+}
