@@ -828,6 +828,34 @@ namespace Obbevo.Core
 		#endregion
 	}
 	#endregion
+
+	#region UtilityExtensions
+	/// <summary>
+	/// Extension forms of the <see cref="Utilities" /> converters
+	/// </summary>
+	public static class UtilityExtensions
+	{
+		public static int GetInt(this object o) {
+			return Utilities.GetInt(o);
+		}
+
+		public static double GetDouble(this object o) {
+			return Utilities.GetDouble(o);
+		}
+
+		public static DateTime GetDate(this object o) {
+			return Utilities.GetDate(o);
+		}
+
+		public static bool GetBool(this object o) {
+			return Utilities.GetBool(o);
+		}
+
+		public static object CleanStringParameter(this string s) {
+			return Utilities.CleanStringParameter(s);
+		}
+	}
+	#endregion
 }
 namespace Obbevo.Core
 {
@@ -1837,6 +1865,12 @@ namespace Obbevo.Core.Configuration {
     /// <summary>
     /// Describes all configuration sources in the framework
     /// </summary>
+    /// <summary>
+    /// A parameter that a configuration source adds to or removes from a section
+    /// </summary>
+    public interface IConfigurationParameter {
+    }
+
     public interface IConfigurationSource {
         ConfigurationSection GetSection(string sectionName);
         /// <summary>
