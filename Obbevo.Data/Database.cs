@@ -24,7 +24,7 @@ namespace Obbevo.Data
 {
     public class Database
     {
-        private static readonly ConcurrentDictionary<string, string[]> declaredParameters = new ConcurrentDictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
+        private static readonly ConcurrentDictionary<string, KeyValuePair<string, ParameterDirection>[]> declaredParameters = new ConcurrentDictionary<string, KeyValuePair<string, ParameterDirection>[]>(StringComparer.OrdinalIgnoreCase);
         private static readonly Regex ifElse = new Regex(@"^\s*IF\s+(.+?)\s+BEGIN\s(.*)\sEND\s+ELSE\s+BEGIN\s(.*)\sEND\s*$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private static readonly Regex newStatement = new Regex(@"(?<=\S)(?<!\(|;|\bTHEN|\bELSE)(\s*\n\s*)(?=(SELECT|UPDATE|INSERT|DELETE|ELSE|END IF)\b)", RegexOptions.IgnoreCase);
         private static readonly Regex isNull = new Regex(@"\bISNULL\s*\(", RegexOptions.IgnoreCase);
@@ -139,8 +139,16 @@ namespace Obbevo.Data
 
         public IDataReader ExecuteReader(DbCommand command)
         {
-            Open(command);
-            return command.ExecuteReader(CommandBehavior.CloseConnection);
+            DbConnection connection = Open(command);
+            try
+            {
+                return command.ExecuteReader(CommandBehavior.CloseConnection);
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
         }
 
         public IDataReader ExecuteReader(CommandType commandType, string commandText)
@@ -159,26 +167,26 @@ namespace Obbevo.Data
             command.Connection = connection;
             if (command.CommandType == CommandType.StoredProcedure)
             {
-                foreach (string name in Declared(connection, command.CommandText))
+                foreach (var declared in Declared(connection, command.CommandText))
                 {
-                    if (!command.Parameters.Contains(name))
-                        AddInParameter(command, name, DbType.String, DBNull.Value);
+                    if (!command.Parameters.Contains(declared.Key))
+                        AddParameter(command, declared.Key, DbType.String, declared.Value, null, DataRowVersion.Default, DBNull.Value);
                 }
             }
             return connection;
         }
 
-        private static string[] Declared(MySqlConnection connection, string procedure)
+        private static KeyValuePair<string, ParameterDirection>[] Declared(MySqlConnection connection, string procedure)
         {
             return declaredParameters.GetOrAdd(connection.Database + "." + procedure, key =>
             {
-                var names = new List<string>();
-                var query = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND PARAMETER_NAME IS NOT NULL ORDER BY ORDINAL_POSITION", connection);
+                var names = new List<KeyValuePair<string, ParameterDirection>>();
+                var query = new MySqlCommand("SELECT PARAMETER_NAME, PARAMETER_MODE FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() AND SPECIFIC_NAME = @name AND PARAMETER_NAME IS NOT NULL ORDER BY ORDINAL_POSITION", connection);
                 query.Parameters.AddWithValue("name", procedure);
                 using (var reader = query.ExecuteReader())
                 {
                     while (reader.Read())
-                        names.Add(reader.GetString(0));
+                        names.Add(new KeyValuePair<string, ParameterDirection>(reader.GetString(0), reader.GetString(1) == "IN" ? ParameterDirection.Input : reader.GetString(1) == "OUT" ? ParameterDirection.Output : ParameterDirection.InputOutput));
                 }
                 return names.ToArray();
             });

@@ -61,7 +61,7 @@ namespace Obbevo.Ems.Security
 
         public bool IsAdministrator
         {
-            get { return (UserType == EmsUserTypes.Admin); }
+            get { return (UserType == EmsUserTypes.Administrator); }
         }
 
         /// <summary>

@@ -69,7 +69,7 @@ namespace Obbevo.Ems.Security
             switch (matchCount)
             {
                 case 0:
-                    campusIdentity.LoginResult = LoginResult.InvalidCredentials;
+                    campusIdentity.LoginResult = LoginResult.UserNotFound;
                     return;
                 case 1:
                     DataRow drValidUser = dtValidUser.Rows[0];
@@ -99,7 +99,7 @@ namespace Obbevo.Ems.Security
                     }
 
                     campusIdentity.IsAuthenticated = true;
-                    campusIdentity.LoginResult = LoginResult.Success;
+                    campusIdentity.LoginResult = LoginResult.LoginSuccess;
                     campusIdentity.Name = drValidUser["UserName"].ToString();
                     campusIdentity.AuditName = drValidUser["UserNameInternal"].ToString();
                     campusIdentity.UserNameInternal = drValidUser["UserNameInternal"].ToString();
@@ -177,7 +177,7 @@ namespace Obbevo.Ems.Security
                     }
                     break;
                 default:
-                    campusIdentity.LoginResult = LoginResult.DuplicateUsernameFound;
+                    campusIdentity.LoginResult = LoginResult.AmbiguousUserFound;
                     break;
             }
         }

@@ -212,7 +212,7 @@ namespace Obbevo.Web.Controls
                 }
             }
 
-            sb.AppendFormat("var imgDir = '{0}';", Utilities.PathToImages);
+            sb.AppendFormat("var imgDir = '{0}';", Obbevo.Web.Core.Utilities.PathToImages);
             sb.Append("var img\t= new Array();");
 
             string[] imageNames = { "drop1.gif", "drop2.gif", "left1.gif", "left2.gif", "right1.gif", "right2.gif", "close.gif" };

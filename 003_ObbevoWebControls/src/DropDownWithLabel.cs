@@ -353,7 +353,7 @@ namespace Obbevo.Web.Controls
                     }
                     break;
                 default:
-                case DisplayLabelOptions.Left:
+                case DisplayLabelOptions.AsRow:
                     this.Controls.Add(_ddl);
                     if (!string.IsNullOrEmpty(InlineHelpText))
                     {

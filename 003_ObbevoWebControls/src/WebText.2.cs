@@ -24,4 +24,14 @@ namespace Obbevo.Web.Controls
         SimpleText
     }
 
+    /// <summary>
+    /// Which date the calendar's today arrow points at (the script's showToday).
+    /// </summary>
+    public enum TodaysDateOption
+    {
+        Today,
+        DateInTextBox,
+        DateInCalendar
+    }
+
 }

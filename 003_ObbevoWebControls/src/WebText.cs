@@ -153,9 +153,9 @@ namespace Obbevo.Web.Controls
         private string buildEditPath()
         {
             if (string.IsNullOrEmpty(EditPage))
-                return Utilities.PathToEditWebText(LookupKey, ParentId, ParentType);
+                return Obbevo.Web.Core.Utilities.PathToEditWebText(LookupKey, ParentId, ParentType);
 
-            return Utilities.PathToEditWebText(EditPage, LookupKey, ParentId, ParentType);
+            return Obbevo.Web.Core.Utilities.PathToEditWebText(EditPage, LookupKey, ParentId, ParentType);
         }
 
         /// <summary>

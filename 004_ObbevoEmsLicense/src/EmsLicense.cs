@@ -114,7 +114,7 @@ namespace Obbevo.Ems.License
         {
             get
             {
-                return this.LicensedKeys.Contains(LicenseKey.Virtual);
+                return this.LicensedKeys.Contains(LicenseKey.VirtualEMS);
 
             }
         }
@@ -123,7 +123,7 @@ namespace Obbevo.Ems.License
         {
             get
             {
-                return this.LicensedKeys.Contains(LicenseKey.Authentication);
+                return this.LicensedKeys.Contains(LicenseKey.IntegratedAuthentication);
 
             }
         }
@@ -132,7 +132,7 @@ namespace Obbevo.Ems.License
         {
             get
             {
-                return this.LicensedKeys.Contains(LicenseKey.ExchangePam);
+                return this.LicensedKeys.Contains(LicenseKey.PAMExchange);
 
             }
         }
@@ -141,7 +141,7 @@ namespace Obbevo.Ems.License
         {
             get
             {
-                return this.LicensedKeys.Contains(LicenseKey.LotusPam);
+                return this.LicensedKeys.Contains(LicenseKey.PAMLotusNotes);
 
             }
         }
@@ -171,7 +171,7 @@ namespace Obbevo.Ems.License
                 // A reserve licence implies the request feature even without the Request key.
                 if (this.HasReserveLicense) return true;
 
-                return this.LicensedKeys.Contains(LicenseKey.Request);
+                return this.LicensedKeys.Contains(LicenseKey.VirtualRequestOnly);
 
             }
         }
@@ -183,11 +183,11 @@ namespace Obbevo.Ems.License
                 // The Request key rules out reserve. Reserve needs Virtual plus at least one
                 // allowed web user and one allowed template, e.g. Virtual with 0 templates is not
                 // reserve.
-                if (this.LicensedKeys.Contains(LicenseKey.Request))
+                if (this.LicensedKeys.Contains(LicenseKey.VirtualRequestOnly))
                 {
                     return false;
                 }
-                else if (this.LicensedKeys.Contains(LicenseKey.Virtual) && this.AllowedNumberOfWebUsers > 0 && this.AllowedNumberOfWebTemplates > 0)
+                else if (this.LicensedKeys.Contains(LicenseKey.VirtualEMS) && this.AllowedNumberOfWebUsers > 0 && this.AllowedNumberOfWebTemplates > 0)
                 {
                     return true;
                 }
@@ -230,7 +230,7 @@ namespace Obbevo.Ems.License
         {
             get
             {
-                return this.LicensedKeys.Contains(LicenseKey.FloorMap);
+                return this.LicensedKeys.Contains(LicenseKey.FloorPlanDiagrams);
             }
         }
 

@@ -1,10 +1,6 @@
-using Obbevo.Core.Framework;
-using Obbevo.Core.Reflection;
 using Obbevo.Data;
-using Obbevo.Data.Concurrency;
 using Obbevo.Ems.Reservations;
 using Obbevo.Security;
-using Obbevo.Security.Util;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlTypes;

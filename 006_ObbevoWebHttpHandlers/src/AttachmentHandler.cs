@@ -52,7 +52,7 @@ namespace Obbevo.Web.HttpHandlers {
             if(cookie != null && cookie.Value != null && cookie.Value.Length > 0) {
                 FormsAuthenticationTicket authTicket = FormsAuthentication.Decrypt(cookie.Value);
                 if(authTicket != null) {
-                    SecurityUser securityUser = WebHelpers.Deserialize(authTicket.UserData);
+                    CookieData securityUser = WebHelpers.Deserialize(authTicket.UserData);
                     currentUserId = securityUser.CurrentUserId;
                 }
             }

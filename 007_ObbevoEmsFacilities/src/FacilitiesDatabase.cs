@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using Obbevo.Ems.Security;
 using Obbevo.Web.Core;
-using Obbevo.Core.Exceptions;
 using System.Data.Common;
 using Obbevo.Ems.Configuration;
 using System.Threading;

@@ -2,8 +2,6 @@ using System;
 using System.Data;
 using System.Configuration;
 using Obbevo.Core;
-using Obbevo.Core.IO;
-using Obbevo.Core.Exceptions;
 using Obbevo.Data;
 using Obbevo.Security;
 

@@ -214,7 +214,7 @@ namespace Obbevo.Ems.Configuration
             var dt = db.ExecuteDataSet(dbCommand).Tables[0];
             // Text columns are encoded in place before the table is returned, according to the
             // encoding setting.
-            Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, dt);
+            Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, dt);
             return dt;
         }
 

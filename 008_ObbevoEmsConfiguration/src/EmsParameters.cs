@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using Obbevo.Core;
 using Obbevo.Web.Core;
+using Utilities = Obbevo.Core.Utilities;
 using System.ComponentModel;
 
 namespace Obbevo.Ems.Configuration
@@ -1216,8 +1217,8 @@ namespace Obbevo.Ems.Configuration
         {
             get
             {
-                // The fallback is SecurityState.Extranet for web users with no stored state.
-                return (Core.SecurityState)_getter.GetNumber(defaultWebUserSecurityStateKey, Utilities.GetInt(Core.SecurityState.Extranet));
+                // The fallback is SecurityState.Pending for web users with no stored state.
+                return (Core.SecurityState)_getter.GetNumber(defaultWebUserSecurityStateKey, Utilities.GetInt(Core.SecurityState.Pending));
             }
         }
 
@@ -1232,7 +1233,7 @@ namespace Obbevo.Ems.Configuration
             {
                 // Authenticated users land on the Welcome page by default, and unauthenticated
                 // users on the Login page.
-                return (Core.HomePageTypes)_getter.GetNumber(defaultHomePageKey, Utilities.GetInt(Core.HomePageTypes.Welcome));
+                return (Core.HomePageTypes)_getter.GetNumber(defaultHomePageKey, Utilities.GetInt(Core.HomePageTypes.SiteHome));
             }
         }
 
@@ -1246,7 +1247,7 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 return (Core.HomePageTypes)_getter.GetNumber(defaultHomePageUnauthenticatedKey,
-                                                             Utilities.GetInt(Core.HomePageTypes.Login));
+                                                             Utilities.GetInt(Core.HomePageTypes.MyHome));
             }
         }
 

@@ -293,7 +293,9 @@ namespace Obbevo.Ems.Configuration
         ATT = 1,//Attribute
         NOT = 2, //Note
         RES = 3,//Restriction
-        RSO = 4//Resource Owner
+        RSO = 4,//Resource Owner
+        Lodging = 5,
+        Rooms = 6
     }
     #endregion
 

@@ -31,6 +31,14 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Personalization
             return db.ExecuteReader(cmd);
         }
 
+        /// <summary>
+        /// Per-profile loading is not available. Only the current user's options can be read.
+        /// </summary>
+        public IDataReader GetParameters(int profileId)
+        {
+            throw new NotSupportedException();
+        }
+
         #endregion GetPersonzalizationOptions
 
         private BaseIdentity user

@@ -317,7 +317,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Facilities
         /// Takes the web user explicitly instead of reading the thread principal, so it can be
         /// called for any identity.
         /// </summary>
-        public static Building GetLocationDetails(int buildingId, int roomId, VirtualIdentity webUser)
+        public static Ems.Facilities.Building GetLocationDetails(int buildingId, int roomId, VirtualIdentity webUser)
         {
             Database db = getDb;
             DbCommand dbCommand = db.GetStoredProcCommand("webapp_LocationDetails_LoadData");
@@ -352,7 +352,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Facilities
             // The building is built from the first details row together with its image and
             // user-defined-field tables. Any of these tables is null when the procedure returns
             // fewer result sets than names listed above.
-            Building building = new Building(ds.Tables["BuildingDetails"].Rows[0], ds.Tables["BuildingImages"], ds.Tables["BuildingUdfs"],  ds.Tables["BuildingUdfAnswers"]);
+            Ems.Facilities.Building building = new Ems.Facilities.Building(ds.Tables["BuildingDetails"].Rows[0], ds.Tables["BuildingImages"], ds.Tables["BuildingUdfs"],  ds.Tables["BuildingUdfAnswers"]);
 
             // The floor map id is used only when FloorMap holds exactly one row. A missing table,
             // zero rows or two or more rows all give -1; for example, two matching maps yield -1,
@@ -361,8 +361,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Facilities
                                 ? Obbevo.Core.Utilities.GetInt(ds.Tables["FloorMap"].Rows[0][0])
                                 : -1;
 
-            Room room =
-                new Room(ds.Tables["RoomDetails"].Rows[0],
+            Ems.Facilities.Room room =
+                new Ems.Facilities.Room(ds.Tables["RoomDetails"].Rows[0],
                         ds.Tables["RoomSetupTypes"],
                         ds.Tables["RoomFeatures"],
                         ds.Tables["RoomImages"],

@@ -7,6 +7,7 @@ using Obbevo.Core.Configuration;
 using Obbevo.Data;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Web.Core;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 /// <summary>
 /// Shows product, server and database interface versions and whether the database could be reached.

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.DirectoryServices;
 using System.Linq;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class Admin_LdapConfiguration : BasePage
 {

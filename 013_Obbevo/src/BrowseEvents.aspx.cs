@@ -12,7 +12,6 @@ using Obbevo.Ems.Facilities;
 using Obbevo.Security;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
-using MvcSiteMapProvider;
 using Newtonsoft.Json;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 

@@ -10,6 +10,7 @@ using Obbevo.Core;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Web.Core;
 using System.Text;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class Controls_CancelReasonsDiag : System.Web.UI.UserControl {
     private int _requireCancelReason;

@@ -9,6 +9,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using System.Data;
 using Newtonsoft.Json;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class CustomBrowseEvents : BaseBrowseEvents
 {

@@ -5,6 +5,7 @@ using Obbevo.Security;
 using Obbevo.Web.Core;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using System.Web;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 /// <summary>
 /// This class creates an .ICS file from one of the parameters passed into the URL.

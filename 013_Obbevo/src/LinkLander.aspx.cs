@@ -4,6 +4,7 @@ using Obbevo.Web.Core;
 using System;
 using System.Collections.Specialized;
 using System.Web;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class LinkLander : BasePage, IExternalRequestHandler
 {

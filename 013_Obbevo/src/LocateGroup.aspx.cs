@@ -17,6 +17,7 @@ using System.Text;
 using System.Threading;
 using System.Web;
 using System.Web.UI;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class LocateGroup : BasePage, ICallbackEventHandler
 {

@@ -11,6 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 
 	public partial class LocationDetails : BasePage, IPopupWindow

@@ -14,6 +14,7 @@ using System.Configuration;
 using System.Data;
 using System.Globalization;
 using System.Web;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class ObbevoLogin : BasePage
 {

@@ -3,6 +3,7 @@ using Obbevo.Web.Controls;
 using Obbevo.Web.Core;
 using System;
 using System.Configuration;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class Logout : BasePage
 {

@@ -18,6 +18,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Resources;
 using Obbevo.Security;
 using MenuItem = Obbevo.Ems.Web.Sites.VirtualEms.Models.MenuItem;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public class MasterEms : BaseMasterPage
 {

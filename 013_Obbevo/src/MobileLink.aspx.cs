@@ -8,6 +8,7 @@ using Obbevo.Web.Core;
 using System.Web;
 using System.Collections.Specialized;
 using Obbevo.Web.Controls;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class MobileLink : BasePage, IExternalRequestHandler
 {

@@ -23,6 +23,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
 using Obbevo.Ems.Web.Sites.VirtualEms.Control;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class PONumberLookup : BasePage, ICallbackEventHandler, IPopupWindow
 {

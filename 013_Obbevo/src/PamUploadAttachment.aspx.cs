@@ -19,6 +19,7 @@ using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Control;
 using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class PamUploadAttachment : BasePage, IPopupWindow
 {

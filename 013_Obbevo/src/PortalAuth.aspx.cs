@@ -21,6 +21,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using System.Collections.Specialized;
 using System.Globalization;
 using Obbevo.Ems.Web.Sites.VirtualEms.LicensedFeatures;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class PortalAuth : BasePage
 {

@@ -25,6 +25,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.LicensedFeatures;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 
 using Newtonsoft.Json;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public partial class ReconfirmBookings : BasePage, ICallbackEventHandler
 {

@@ -11,6 +11,7 @@ using System.Security.AccessControl;
 using System.Web.UI.HtmlControls;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Newtonsoft.Json;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 public class Admin_RestAdmin : BasePage
 {

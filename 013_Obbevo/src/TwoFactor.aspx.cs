@@ -7,6 +7,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Security;
 using Obbevo.Web.Core;
+using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 /// <summary>
 /// Shows the signed-in user's two-factor secret, and an enrolment link only for an unconfirmed

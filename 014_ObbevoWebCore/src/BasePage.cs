@@ -17,6 +17,7 @@ namespace Obbevo.Web.Core
 	using Obbevo.ExceptionHandling;
 	using Obbevo.Security;
 	using Obbevo.Web.Text;
+	using Obbevo.Web.Core.Properties;
 
 	/// <summary>
 	/// Provides the functionality to maintain a common TranslationDictionary
@@ -450,13 +451,13 @@ namespace Obbevo.Web.Core
 		/// </summary>
 		public virtual void LoadCallbackArguments(string jsonString, Dictionary<string, object> callbackDictionary)
 		{
-			using (JsonReader jsonReader = new JsonReader(new StringReader(jsonString)))
+			using (Newtonsoft.Json.JsonTextReader jsonReader = new Newtonsoft.Json.JsonTextReader(new StringReader(jsonString)) { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })
 			{
 				if (jsonReader.Read())
 				{
 					while (jsonReader.Read())
 					{
-						if (jsonReader.TokenType == JsonToken.EndObject) // } encountered.
+						if (jsonReader.TokenType == Newtonsoft.Json.JsonToken.EndObject) // } encountered.
 						{
 							return;
 						}
@@ -532,7 +533,7 @@ namespace Obbevo.Web.Core
 							login = this.Session[searchFor].ToString();
 						break;
 
-					case PortalAuthenticationMethod.QueryString :
+					case PortalAuthenticationMethod.Querystring :
 						if (this.Request.QueryString[searchFor] != null)
 							login = this.Request.QueryString[searchFor];
 						break;

@@ -5,6 +5,7 @@ using System.Web.Security;
 using Obbevo.ExceptionHandling;
 using System.Security.Principal;
 using System.Web.Configuration;
+using Obbevo.Web.Core.Properties;
 
 namespace Obbevo.Web.Core
 {

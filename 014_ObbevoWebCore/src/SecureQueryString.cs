@@ -160,6 +160,35 @@ namespace Obbevo.Web.Core
 		#region TripleDES Encryption
 
 		/// <summary>
+		/// Derives the key from the validation key as CryptoAPI's CryptDeriveKey does (what
+		/// PasswordDeriveBytes.CryptDeriveKey calls, and Mono lacks): DES takes the first 8 bytes
+		/// of the MD5 hash; TripleDES hashes the SHA1 hash XORed into 64 bytes of 0x36 and of 0x5C
+		/// and takes the first 24 bytes of the two results.
+		/// </summary>
+		private byte[] deriveKey(bool useDes)
+		{
+			byte[] password = Encoding.UTF8.GetBytes(_validationKey);
+			byte[] key = new byte[useDes ? 8 : 24];
+			if (useDes)
+			{
+				Array.Copy(MD5.Create().ComputeHash(password), key, 8);
+				return key;
+			}
+			byte[] hash = SHA1.Create().ComputeHash(password);
+			byte[] inner = new byte[64];
+			byte[] outer = new byte[64];
+			for (int i = 0; i < 64; i++)
+			{
+				byte h = i < hash.Length ? hash[i] : (byte)0;
+				inner[i] = (byte)(0x36 ^ h);
+				outer[i] = (byte)(0x5C ^ h);
+			}
+			Array.Copy(SHA1.Create().ComputeHash(inner), key, 20);
+			Array.Copy(SHA1.Create().ComputeHash(outer), 0, key, 20, 4);
+			return key;
+		}
+
+		/// <summary>
 		/// Encrypts the specified string using the TripleDES algorithm.  For more information 
 		/// about Encryption, see:<br/>http://msdn.microsoft.com/library/en-us/dv_vstechart/html/vbtchencryptiondecryptionsolution.asp
 		/// </summary>
@@ -171,12 +200,11 @@ namespace Obbevo.Web.Core
 			{
 				Byte[] toEncrypt = Encoding.ASCII.GetBytes(queryString);
 				// Build the encrypter 
-				PasswordDeriveBytes objPwdDeriveKey = new PasswordDeriveBytes(_validationKey, null);
 			
 				byte[] desKey;
 				if (_useDes)
 				{
-					desKey = objPwdDeriveKey.CryptDeriveKey("DES", "MD5", 64, _initailVector);
+					desKey = deriveKey(true);
 					DESCryptoServiceProvider desProvider = new DESCryptoServiceProvider();
 					desProvider.Key = desKey;
 					desProvider.IV = _initailVector;
@@ -184,7 +212,7 @@ namespace Obbevo.Web.Core
 				}
 				else
 				{
-					desKey = objPwdDeriveKey.CryptDeriveKey("TripleDES", "SHA1", 192, _initailVector);
+					desKey = deriveKey(false);
 					TripleDESCryptoServiceProvider objTDESProvider = new TripleDESCryptoServiceProvider();
 					objTDESProvider.Key = desKey;
 					objTDESProvider.IV = _initailVector;
@@ -211,18 +239,17 @@ namespace Obbevo.Web.Core
 				{
 					Byte[] toDecrypt = Convert.FromBase64String(encryptedQueryString.Replace(' ', '+'));
 					// Build the encrypter 
-					PasswordDeriveBytes objPwdDeriveKey = new PasswordDeriveBytes(_validationKey, null);
 			
 					byte[] desKey;
 					if (_useDes)
 					{
-						desKey = objPwdDeriveKey.CryptDeriveKey("DES", "MD5", 64, _initailVector);
+						desKey = deriveKey(true);
 						DESCryptoServiceProvider desProvider = new DESCryptoServiceProvider();
 						desProvider.Key = desKey;
 						desProvider.IV = _initailVector;
 						return Encoding.ASCII.GetString(desProvider.CreateDecryptor().TransformFinalBlock(toDecrypt, 0, toDecrypt.Length));
 					}
-					desKey = objPwdDeriveKey.CryptDeriveKey("TripleDES", "SHA1", 192, _initailVector);
+					desKey = deriveKey(false);
 					TripleDESCryptoServiceProvider triDesProvider = new TripleDESCryptoServiceProvider();
 					triDesProvider.Key = desKey;
 					triDesProvider.IV = _initailVector;

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Web.Configuration;
 using Obbevo.Web.Core;
 using Obbevo.Web.Text;
+using Obbevo.Web.Core.Properties;
 
 namespace Obbevo.Web.Core 
 {

@@ -103,7 +103,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders
 
                 // Attendee orders are written by AttendeesToXml, so their details are left out
                 // here.
-                if (so.CategoryTypeCode != CategoryTypeCodes.Attendees)
+                if (so.CategoryTypeCode != CategoryTypeCodes.ATT)
                 {
                     writer.WriteRaw(ServiceOrderDetailListToXml(so.ServiceOrderDetails));
                 }
@@ -136,7 +136,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders
             System.Text.StringBuilder xmlStr = new StringBuilder();
             foreach (ServiceOrder so in soList)
             {
-                if (so.CategoryTypeCode == CategoryTypeCodes.Attendees)
+                if (so.CategoryTypeCode == CategoryTypeCodes.ATT)
                 {
                     System.Xml.XmlTextWriter writer = new System.Xml.XmlTextWriter(new System.IO.StringWriter(xmlStr, System.Globalization.CultureInfo.InvariantCulture));
                     writer.WriteStartElement("sods");

@@ -82,7 +82,7 @@ namespace Obbevo.Security
     {
 	    None = 0,
 	    AcademicBook = -307,
-	    AcademicBrowser = -308
+	    AcademicBrowser = -308, WebUser = -1, Admin = -2
     }
 
     public enum MCRoles

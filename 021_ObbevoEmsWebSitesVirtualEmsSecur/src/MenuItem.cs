@@ -274,7 +274,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 			switch (menuId)
 			{
 				case "mnu-5":
-					if(currentUser.IsInRole(VemsRoles.Admin))
+					if(currentUser.IsInRole(VemsRoles.admin))
 					{
 						return true;
 					}
@@ -282,19 +282,19 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 				case "mnu-21": //bulletin board
 					return false;
 				case "mnu-23":
-					if (currentUser.IsInRole(VemsRoles.RoomReservationAdmin))
+					if (currentUser.IsInRole(VemsRoles.spacebrowser))
 					{
 						return true;
 					}
 					break;
 				case "mnu-10":
-					if (currentUser.IsInRole(VemsRoles.MyConferences))
+					if (currentUser.IsInRole(VemsRoles.login))
 					{
 						return true;
 					}
 					break;
 				case "mnu-12":
-					if (currentUser.IsInRole(VemsRoles.Tasks))
+					if (currentUser.IsInRole(VemsRoles.createaccount))
 					{
 						return true;
 					}
@@ -306,13 +306,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 					}
 					break;
 				case "mnu-22": //reports
-					if (currentUser.IsInRole(VemsRoles.Reports))
+					if (currentUser.IsInRole(VemsRoles.locategroup))
 					{
 						return true;
 					}
 					break;
 				case "mnu-32":
-					if (currentUser.IsInRole(VemsRoles.ContactMgmt))
+					if (currentUser.IsInRole(VemsRoles.allowcheckin))
 					{
 						return true;
 					}
@@ -320,7 +320,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 				case "mnu-15":
 				case "mnu-20":
 				case "mnu-30":
-					if (currentUser.IsInRole(VemsRoles.UserAdmin))
+					if (currentUser.IsInRole(VemsRoles.admin))
 					{
 						return true;
 					}

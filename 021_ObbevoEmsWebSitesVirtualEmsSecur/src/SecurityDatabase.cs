@@ -197,7 +197,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                 END
                 ");
             db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId);
-            SecurityState defaultSecurityState = EmsParameters.DefaultWebUserSecurityState;
+            Obbevo.Core.SecurityState defaultSecurityState = EmsParameters.DefaultWebUserSecurityState;
             db.AddInParameter(cmd, "DefaultSecurityState", DbType.Int32, defaultSecurityState);
             return (UserSecurityState)Utilities.GetInt(db.ExecuteDataSet(cmd).Tables[0].Rows[0]["SecurityStatus"]);
         }

@@ -44,7 +44,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
         /// <summary>
         /// New identities start out allowed to log in until a loader changes the state.
         /// </summary>
-        private UserSecurityState _securityState = UserSecurityState.LoginAllowed;
+        private UserSecurityState _securityState = UserSecurityState.Active;
         #endregion
 
         #region Constructors
@@ -64,7 +64,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
             {
                 // Under either directory sign-in method the logon name is the network ID. It is
                 // null until NetworkId is set, even if the base class holds a name.
-                if (this.Authentication == AuthenticationMethod.ActiveDirectoryForms || this.Authentication == AuthenticationMethod.ActiveDirectoryWindows)
+                if (this.Authentication == AuthenticationMethod.DirectoryService || this.Authentication == AuthenticationMethod.WindowsAuthentication)
                 {
                     return this.NetworkId;
                 }

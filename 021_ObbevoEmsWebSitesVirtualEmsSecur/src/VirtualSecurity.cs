@@ -129,9 +129,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
             var virtualIdentity = new VirtualIdentity();
             XmlWriter userDSGroupsWriter = XmlHelper.GetWriter(new StringBuilder(), "userDSGroups");
 
-            virtualIdentity.LoginResult = LoginResult.LdapAuthenticationFailed;
+            virtualIdentity.LoginResult = LoginResult.DirectoryServiceAuthenticationFailure;
             handleLdap(loginName, password, virtualIdentity, userDSGroupsWriter, sb);
-            if (virtualIdentity.LoginResult != LoginResult.LdapAuthenticationFailed)
+            if (virtualIdentity.LoginResult != LoginResult.DirectoryServiceAuthenticationFailure)
             {
                 XmlHelper.CleanUpWriter(userDSGroupsWriter);
             }
@@ -299,7 +299,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                     && loginName.IndexOf("@") == -1
                     && !string.IsNullOrEmpty(password))
                 {
-                    vemsIdentity.Authentication = AuthenticationMethod.Impersonation;
+                    vemsIdentity.Authentication = AuthenticationMethod.DirectoryService;
                     ILdapAuthAndGroupMembership ldapCommunicator =
                         getCommunicator(EmsParameters.LdapDomainAndUser,
                         EmsParameters.LdapPassword, true);
@@ -316,7 +316,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                             if (string.IsNullOrEmpty(ldapUserSearchPath))
                             {
                                 sb.AppendFormat("Authentication FAILED - User Bindable Path returned empty{0}", rtn);
-                                vemsIdentity.LoginResult = LoginResult.LdapAuthenticationFailed;
+                                vemsIdentity.LoginResult = LoginResult.DirectoryServiceAuthenticationFailure;
                                 XmlHelper.CleanUpWriter(userDSGroupsWriter);
                                 return;
                             }
@@ -341,7 +341,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                         else
                         {
                             sb.AppendFormat("Authentication FAILED{0}", rtn);
-                            vemsIdentity.LoginResult = LoginResult.LdapAuthenticationFailed;
+                            vemsIdentity.LoginResult = LoginResult.DirectoryServiceAuthenticationFailure;
                             XmlHelper.CleanUpWriter(userDSGroupsWriter);
                         }
                     }
@@ -367,7 +367,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                         col.Add("Ldap Group Member user Name: ", EmsParameters.LdapGroupMemberUserName);
                         ExceptionPrep.LogError(ldapException, "Error in HandleLdap", "", col);
 
-                        vemsIdentity.LoginResult = LoginResult.LdapAuthenticationFailed;
+                        vemsIdentity.LoginResult = LoginResult.DirectoryServiceAuthenticationFailure;
                         XmlHelper.CleanUpWriter(userDSGroupsWriter);
                     }
                 }
@@ -454,11 +454,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
         {
             if (vemsIdentity == null)
             {
-                throw new ArgumentNullException("virtualIdentity", Resources.IdentityCantBeNull);
+                throw new ArgumentNullException("virtualIdentity", Properties.Resources.IdentityCantBeNull);
             }
             if (password == null)
             {
-                throw new ArgumentNullException("password", Resources.PasswordCantBeNull);
+                throw new ArgumentNullException("password", Properties.Resources.PasswordCantBeNull);
             }
 
             StringBuilder userDSGroupsStringBuilder = new StringBuilder();
@@ -468,7 +468,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
             //Logon Ldap
             handleLdap(loginName, password, vemsIdentity, userDSGroupsWriter, logXml);
 
-            if (vemsIdentity.LoginResult == LoginResult.LdapAuthenticationFailed)
+            if (vemsIdentity.LoginResult == LoginResult.DirectoryServiceAuthenticationFailure)
             {
                 return;
             }
@@ -487,10 +487,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
             switch (checkForSingleBrowser)
             {
                 case 0: // 0 used for no user found on basic case
-                    if (vemsIdentity.Authentication == AuthenticationMethod.Basic)
+                    if (vemsIdentity.Authentication == AuthenticationMethod.Standard)
                     {
                         // not even a user login exists, have to go no further
-                        vemsIdentity.LoginResult = LoginResult.InvalidUsername;
+                        vemsIdentity.LoginResult = LoginResult.UserNotFound;
                         return;
                     }
                     else
@@ -508,18 +508,18 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                                 if (!createWebUserDatabaseRecord(loginName, vemsIdentity,
                                     userDSGroupsStringBuilder.ToString(), allowedNumberOfWebUsers))
                                 {
-                                    vemsIdentity.LoginResult = LoginResult.NoTemplateAssigned;
+                                    vemsIdentity.LoginResult = LoginResult.InvalidDefaultTemplate;
                                 }
                             }
                             else
                             {
                                 vemsIdentity.Roles = "authenticated";
-                                vemsIdentity.LoginResult = LoginResult.NoTemplateAssigned;
+                                vemsIdentity.LoginResult = LoginResult.InvalidDefaultTemplate;
                             }
                         }
                         else
                         {
-                            vemsIdentity.LoginResult = LoginResult.InvalidUsername;
+                            vemsIdentity.LoginResult = LoginResult.UserNotFound;
                         }
                         return;
                     }
@@ -532,7 +532,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                     string encryptedPassword;
                     string passwordFromDatabase;
 
-                    if ((vemsIdentity.Authentication == AuthenticationMethod.Impersonation)
+                    if ((vemsIdentity.Authentication == AuthenticationMethod.DirectoryService)
                         && EmsParameters.LdapUpdateUserFromDirectoryServices)
                     {
                         SecurityDatabase.UpdateWebUserInformation(vuserId,
@@ -544,7 +544,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                     }
                     else
                     {
-                        if (vemsIdentity.Authentication == AuthenticationMethod.Basic)
+                        if (vemsIdentity.Authentication == AuthenticationMethod.Standard)
                         {
                             passwordFromDatabase = foundUserRow["Password"].ToString();
 
@@ -601,7 +601,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                         vemsIdentity.Fax = foundUserRow["Fax"].ToString();
                     }
                     var securityState = (UserSecurityState)Utilities.GetInt(foundUserRow["SecurityState"]);
-                    if (!Utilities.GetBool(foundUserRow["Validated"]) && securityState == UserSecurityState.Approved)
+                    if (!Utilities.GetBool(foundUserRow["Validated"]) && securityState == UserSecurityState.Active)
                     {
                         // user security state not validated - email validation
                         vemsIdentity.LoginResult = LoginResult.UserNotValidated;
@@ -615,8 +615,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                         if (!createWebUserDatabaseRecord(loginName, vemsIdentity, userDSGroupsStringBuilder.ToString(),
                             allowedNumberOfWebUsers))
                         {
-                            vemsIdentity.LoginResult = LoginResult.NoTemplateAssigned;
-                            vemsIdentity.Roles = VemsRoles.Inactive.ToString();
+                            vemsIdentity.LoginResult = LoginResult.InvalidDefaultTemplate;
+                            vemsIdentity.Roles = VemsRoles.None.ToString();
                         }
                         return;
                     }
@@ -637,18 +637,18 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                         // try to locate a template and fix the record
                         if (!createWebUserDatabaseRecord(loginName, vemsIdentity, userDSGroupsStringBuilder.ToString(), allowedNumberOfWebUsers))
                         {
-                            if (securityState == UserSecurityState.ReadyForTraining)
+                            if (securityState == UserSecurityState.ActivateOnLogin)
                             {
                                 vemsIdentity.SecurityState = securityState;
-                                vemsIdentity.Roles = VemsRoles.Inactive.ToString();
+                                vemsIdentity.Roles = VemsRoles.None.ToString();
                             }
-                            vemsIdentity.LoginResult = LoginResult.NoTemplateAssigned;
+                            vemsIdentity.LoginResult = LoginResult.InvalidDefaultTemplate;
                         }
-                        if (hasSecurityQuestions && securityState == UserSecurityState.ReadyForTraining)
+                        if (hasSecurityQuestions && securityState == UserSecurityState.ActivateOnLogin)
                         {
                             vemsIdentity.SecurityState = securityState;
-                            vemsIdentity.Roles = VemsRoles.Inactive.ToString();
-                            vemsIdentity.LoginResult = LoginResult.NoTemplateAssigned;
+                            vemsIdentity.Roles = VemsRoles.None.ToString();
+                            vemsIdentity.LoginResult = LoginResult.InvalidDefaultTemplate;
                         }
                         return;
                     }
@@ -658,7 +658,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                     break;
                 default:
                     // anything more than one user found, or for LDAP, finding a user that already exists 
-                    vemsIdentity.LoginResult = LoginResult.DuplicateLogin;
+                    vemsIdentity.LoginResult = LoginResult.AmbiguousUserFound;
                     break;
             }
         }
@@ -677,7 +677,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
         {
             DataRow row = ds.Tables["User"].Rows[0];
             vemsIdentity.IsAuthenticated = true;
-            vemsIdentity.LoginResult = LoginResult.Success;
+            vemsIdentity.LoginResult = LoginResult.LoginSuccess;
             vemsIdentity.WebTemplateId = Utilities.GetInt(row["TemplateID"]);
             vemsIdentity.CalendarPathText = row["CustomPAMPath"].ToString();
             vemsIdentity.Delegates = ds.Tables["Delegates"];
@@ -748,7 +748,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
         {
             UserSecurityState securityState = vemsIdentity.SecurityState;
 
-            if (securityState == UserSecurityState.ReadyForTraining)
+            if (securityState == UserSecurityState.ActivateOnLogin)
             {
                 return SecurityDatabase.ActivateOnLogin(vemsIdentity.UserId, allowedNumberOfWebUsers);
             }

@@ -648,7 +648,7 @@ namespace Obbevo.Core
 		///		Utilities.SafeStringFormat(currentReservationTracking.ReservationInformation, new object[] {GE(resource.ReservationPrefix, reservationID)}); 
 		///	</code> 
 		///	</example>
-		public static string SafeStringFormat(string s, object[] args)
+		public static string SafeStringFormat(string s, params object[] args)
 		{
 			// With no arguments the string is returned untouched, so text holding literal braces
 			// is never run through String.Format.

@@ -121,7 +121,7 @@ namespace Obbevo.License
             SaveEmailAttachments,
             BillingReferencePONumberStorage,
             AdvancedSecurity,
-            KioskAPI
+            KioskAPI, CC, Conference, Catering, Equipment, Service, Security
         }
 
         private Collection<LicenseKey> _licenseKeys = new Collection<LicenseKey>();

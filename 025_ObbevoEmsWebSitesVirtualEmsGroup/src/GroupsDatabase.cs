@@ -6,11 +6,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Groups
     using System.Data.Common;
     using System.Threading;
     using Core.Configuration;
-    using Core.Domain;
     using Data;
     using Ems.Configuration;
     using Security;
-    using Web.Core;
+    using Obbevo.Web.Core;
 
     /// <summary>
     /// Contains the database methods for Locate Group

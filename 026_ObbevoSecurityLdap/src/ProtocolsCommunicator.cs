@@ -494,7 +494,7 @@ namespace Obbevo.Security.Ldap
 					SearchResponse searchResponse = (SearchResponse)connection.SendRequest(searchRequest);
 
 					// Load the group names into the GroupMembers collection
-					GroupMembers[] groups = new GroupMembers[searchResponse.Entries.Count];
+					BaseWebLdap.GroupMembers[] groups = new BaseWebLdap.GroupMembers[searchResponse.Entries.Count];
 					// Each slot in groups comes from its own entry, so groups[i] lines up with
 					// Entries[i]. An entry without CN or objectGUID leaves that field at its
 					// default.
@@ -568,7 +568,7 @@ namespace Obbevo.Security.Ldap
 					// Send request to server, then search result is retrieved from SearchResponse object 
 					SearchResponse searchResponse = (SearchResponse)connection.SendRequest(sr);
 
-					List<GroupMembers> groups = new List<GroupMembers>();
+					List<BaseWebLdap.GroupMembers> groups = new List<BaseWebLdap.GroupMembers>();
 
 					int counter = 0;
 
@@ -577,7 +577,7 @@ namespace Obbevo.Security.Ldap
 						// An entry is kept only if its member values contain the user's value.
 						if (this.IsUserInGroup(result, cn))
 						{
-							GroupMembers gm = new GroupMembers();
+							BaseWebLdap.GroupMembers gm = new BaseWebLdap.GroupMembers();
 							string groupName = result.Attributes[this.LdapGroupName].GetValues(typeof(string))[0].ToString();
 							gm.GroupName = groupName;
 							bool hasGuid = false;
@@ -610,7 +610,7 @@ namespace Obbevo.Security.Ldap
 					}
 
 					// counter equals groups.Count, so the array is sized exactly for CopyTo.
-					GroupMembers[] requestedGroups = new GroupMembers[counter];
+					BaseWebLdap.GroupMembers[] requestedGroups = new BaseWebLdap.GroupMembers[counter];
 					groups.CopyTo(requestedGroups);
 
 					return requestedGroups;
@@ -619,7 +619,7 @@ namespace Obbevo.Security.Ldap
 			else
 			{
 				// With no configured groups no connection is made and the result is empty.
-				return new GroupMembers[0];
+				return new BaseWebLdap.GroupMembers[0];
 			}
 		}
 

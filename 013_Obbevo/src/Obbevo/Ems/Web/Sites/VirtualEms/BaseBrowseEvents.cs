@@ -22,7 +22,6 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Security;
 using Obbevo.Web.Controls;
 using Obbevo.Web.Utilities;
-using Resources = Obbevo.Ems.WebText;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms {
     public class BaseBrowseEvents : BasePage, ICallbackEventHandler, IRegisterHolidays {

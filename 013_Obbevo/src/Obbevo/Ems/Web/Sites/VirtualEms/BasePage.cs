@@ -8,15 +8,15 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using Obbevo.Configuration;
 using Obbevo.Data;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Personalization;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Security;
-using Obbevo.Tellera.WebText;
+using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Obbevo.Ems.WebText;
 using Obbevo.License;
 using Obbevo.Security;
 using Obbevo.Web.Core;
 using Obbevo.Web.Text;
 
-namespace Obbevo.Tellera.Web.Sites.VirtualTellera
+namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     public class BasePage : Obbevo.Web.Core.BasePage, System.Web.UI.ICallbackEventHandler
     {
@@ -37,9 +37,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         private readonly System.Web.Caching.Cache _cache = System.Web.HttpContext.Current.Cache;
         private Configuration.ParameterUtility _parameterObject;
         private Personalization.PersonalizationUtility _personalizationObject;
-        private TelleraTextDatabase _textDatabaseObject;
+        private EmsTextDatabase _textDatabaseObject;
 
-        private readonly Obbevo.Tellera.Facilities.HolidaysCollection _telleraHolidays = new Obbevo.Tellera.Facilities.HolidaysCollection();
+        private readonly Obbevo.Ems.Facilities.HolidaysCollection _emsHolidays = new Obbevo.Ems.Facilities.HolidaysCollection();
         protected System.Collections.Generic.Dictionary<string, object> _callbackParameters = new System.Collections.Generic.Dictionary<string, object>();
         #endregion
 
@@ -72,7 +72,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                         return false;
                     }
                     var ua = this.Request.UserAgent.ToLower();
-                    var mobileList = Obbevo.Tellera.Configuration.TelleraParameters.MobileDevicesList;
+                    var mobileList = Obbevo.Ems.Configuration.EmsParameters.MobileDevicesList;
                     if (!string.IsNullOrEmpty(mobileList))
                     {
                         var list = mobileList.Split('|');
@@ -103,7 +103,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 return string.IsNullOrEmpty(System.Configuration.ConfigurationManager.AppSettings["loginOverrideUrl"]) ? "Default.aspx" : System.Configuration.ConfigurationManager.AppSettings["loginOverrideUrl"];
             }
         }
-        public string TimeoutRedirect { get { return Obbevo.Web.Core.JsonBuilder.ToTimeoutString(Tellera.Web.Sites.VirtualTellera.Resources.Messages.YourSessionTimedOut); } }
+        public string TimeoutRedirect { get { return Obbevo.Web.Core.JsonBuilder.ToTimeoutString(global::Resources.Messages.YourSessionTimedOut); } }
 
         public string SessionTimeoutJsonString
         {
@@ -112,7 +112,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 System.Text.StringBuilder response = new System.Text.StringBuilder();
                 response.Append("{");
                 response.Append(BuildJsonPair("success", "0", true));
-                response.Append(BuildJsonPair("msg", Tellera.Web.Sites.VirtualTellera.Resources.Messages.SessionTimedOut, false));
+                response.Append(BuildJsonPair("msg", global::Resources.Messages.SessionTimedOut, false));
                 response.Append("}");
                 return response.ToString();
             }
@@ -147,19 +147,19 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             {
                 try
                 {
-                    if (_pam == null && Obbevo.Tellera.Configuration.TelleraParameters.PamWebServiceUrl.IndexOf("service.asmx", StringComparison.InvariantCultureIgnoreCase) > 0)
+                    if (_pam == null && Obbevo.Ems.Configuration.EmsParameters.PamWebServiceUrl.IndexOf("service.asmx", StringComparison.InvariantCultureIgnoreCase) > 0)
                     {
                         _pam = new Service.PlanAMeeting.Service();
-                        switch (Obbevo.Tellera.Configuration.TelleraParameters.PamSerivceAuthType)
+                        switch (Obbevo.Ems.Configuration.EmsParameters.PamSerivceAuthType)
                         {
                             case 1:
                                 _pam.UseDefaultCredentials = true;
                                 break;
                             case 2:
-                                _pam.Credentials = new System.Net.NetworkCredential(Obbevo.Tellera.Configuration.TelleraParameters.PamCallingUser, Obbevo.Security.PasswordHelper.TripleDESDecrypt(Configuration.TelleraParameters.PamCallingUserPwd));
+                                _pam.Credentials = new System.Net.NetworkCredential(Obbevo.Ems.Configuration.EmsParameters.PamCallingUser, Obbevo.Security.PasswordHelper.TripleDESDecrypt(Configuration.EmsParameters.PamCallingUserPwd));
                                 break;
                         }
-                        _pam.Url = Obbevo.Tellera.Configuration.TelleraParameters.PamWebServiceUrl;
+                        _pam.Url = Obbevo.Ems.Configuration.EmsParameters.PamWebServiceUrl;
                     }
                 }
                 catch
@@ -197,7 +197,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                     for (i = 0; i < size; i++)
                     {
                         var assembly = referencedAssemblies[i];
-                        if (assembly.Name.StartsWith("Obbevo") && string.Equals("Obbevo.Tellera.License", assembly.Name, StringComparison.InvariantCultureIgnoreCase))
+                        if (assembly.Name.StartsWith("Obbevo") && string.Equals("Obbevo.Ems.License", assembly.Name, StringComparison.InvariantCultureIgnoreCase))
                         {
                             _serverVersionFromLicenseDll = assembly.Version.Major;
                             _serverMinorVersionFromLicenseDll = assembly.Version.Minor;
@@ -211,7 +211,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         #endregion
 
         #region Protected Properties
-        public Tellera.License.TelleraLicense License { get { return _basePageUtils.CurrentLicense; } }
+        public Ems.License.EmsLicense License { get { return _basePageUtils.CurrentLicense; } }
         public override string IsRequiredErroMessageFormat { get { return Resources.Messages.IsRequiredFormat; } }
 
         protected DataTable Holidays
@@ -219,10 +219,10 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             get
             {
                 DataTable toBeFilled = null;
-                string key = DatabaseFactory.ActiveDbInfo() + "telleraHolidays";
+                string key = DatabaseFactory.ActiveDbInfo() + Constants.CacheKeys.Holidays;
                 if (_cache[key] == null)
                 {
-                    toBeFilled = Obbevo.Tellera.Configuration.TelleraConfigurationDb.GetHolidays();
+                    toBeFilled = Obbevo.Ems.Configuration.EmsConfigurationDb.GetHolidays();
                     _cache.Add(key, toBeFilled, null, System.Web.Caching.Cache.NoAbsoluteExpiration, TimeSpan.FromHours(4), System.Web.Caching.CacheItemPriority.Normal, null);
                 }
                 else
@@ -233,15 +233,15 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             }
         }
 
-        public Obbevo.Tellera.Facilities.HolidaysCollection TelleraHolidays
+        public Obbevo.Ems.Facilities.HolidaysCollection EmsHolidays
         {
             get
             {
-                if (_telleraHolidays.Count == 0)
+                if (_emsHolidays.Count == 0)
                 {
-                    _telleraHolidays.LoadCollectionFromTable(Holidays);
+                    _emsHolidays.LoadCollectionFromTable(Holidays);
                 }
-                return _telleraHolidays;
+                return _emsHolidays;
             }
         }
 
@@ -249,7 +249,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         {
             get
             {
-                string key = DatabaseFactory.ActiveDbInfo() + "telleraToolTipFields" + WebUser.WebTemplateId.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string key = DatabaseFactory.ActiveDbInfo() + Constants.CacheKeys.ToolTipFields + WebUser.WebTemplateId.ToString(System.Globalization.CultureInfo.InvariantCulture);
                 var toBeFilled = new System.Collections.Generic.List<string>();
                 if (_cache[key] == null)
                 {
@@ -282,30 +282,30 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         #endregion
 
         #region database
-        public static Obbevo.Tellera.Facilities.BuildingsCollection BuildingsDataSource(DataTable buildingsTable)
+        public static Obbevo.Ems.Facilities.BuildingsCollection BuildingsDataSource(DataTable buildingsTable)
         {
             return BuildingsDataSource(buildingsTable, false);
         }
-        public static Obbevo.Tellera.Facilities.BuildingsCollection BuildingsDataSource(DataTable buildingsTable, bool suppressOptGroups)
+        public static Obbevo.Ems.Facilities.BuildingsCollection BuildingsDataSource(DataTable buildingsTable, bool suppressOptGroups)
         {
-            Obbevo.Tellera.Facilities.BuildingsCollection coll = Obbevo.Tellera.Facilities.BuildingsCollection.BuildingsDataSource(buildingsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
+            Obbevo.Ems.Facilities.BuildingsCollection coll = Obbevo.Ems.Facilities.BuildingsCollection.BuildingsDataSource(buildingsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
             return coll;
         }
 
-        public static Obbevo.Tellera.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable)
+        public static Obbevo.Ems.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable)
         {
             return RoomsDataSource(roomsTable, false);
         }
-        public static Obbevo.Tellera.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable, bool suppressOptGroups)
+        public static Obbevo.Ems.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable, bool suppressOptGroups)
         {
-            Obbevo.Tellera.Facilities.RoomsCollection coll = Obbevo.Tellera.Facilities.RoomsCollection.RoomsDataSource(roomsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
+            Obbevo.Ems.Facilities.RoomsCollection coll = Obbevo.Ems.Facilities.RoomsCollection.RoomsDataSource(roomsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
             return coll;
         }
         #endregion
         #region System Page Methods
         protected void ClearMessagesAndParameters()
         {
-            Obbevo.Tellera.Configuration.TelleraParameters.Refresh();
+            Obbevo.Ems.Configuration.EmsParameters.Refresh();
             Obbevo.Web.Text.WebTextCollection.ClearList();
         }
 
@@ -354,7 +354,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             {
                 if (_textDatabaseObject == null)
                 {
-                    _textDatabaseObject = new TelleraTextDatabase();
+                    _textDatabaseObject = new EmsTextDatabase();
                 }
                 return _textDatabaseObject;
             }
@@ -393,9 +393,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         protected bool DidSessionTimeout()
         {
 
-            HttpCookie telleraCookie = Request.Cookies["TELLERACookie"];
+            HttpCookie emsCookie = Request.Cookies["EMSCookie"];
 
-            int was_loggedIn = Convert.ToInt32(telleraCookie != null ? telleraCookie["loggedIn"] : "0");
+            int was_loggedIn = Convert.ToInt32(emsCookie != null ? emsCookie["loggedIn"] : "0");
             // No identity or they attempting to access a secure pages
             if (WebUser == null || WebUser.UserId <= 0)
             {// user is guest
@@ -717,19 +717,19 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
             Session.Clear();
             Session["obbevoCSRFToken"] = currentValue;
-            Session["TelleraDbConn"] = DatabaseFactory.GetDatabaseConnectionName(databaseConnectionName, dbServer, dbName, applicationName);
+            Session["EmsDbConn"] = DatabaseFactory.GetDatabaseConnectionName(databaseConnectionName, dbServer, dbName, applicationName);
             VirtualSecurity.SetForUnauthenticated(null);
             SetPrincipal(SecurityObject.UnauthenticatedIdentity);
             if (!String.IsNullOrEmpty(applicationName))
                 Session["Host"] = applicationName;
             if (userWasLoggedOn)
             {
-                switch (Obbevo.Tellera.Configuration.TelleraParameters.FieldForAuthentication)
+                switch (Obbevo.Ems.Configuration.EmsParameters.FieldForAuthentication)
                 {
-                    case Obbevo.Tellera.Configuration.AuthenticationFields.ExternalReference:
+                    case Obbevo.Ems.Configuration.AuthenticationFields.ExternalReference:
                         email = extRef;
                         break;
-                    case Obbevo.Tellera.Configuration.AuthenticationFields.NetworkId:
+                    case Obbevo.Ems.Configuration.AuthenticationFields.NetworkId:
                         email = networkId;
                         break;
                     default:
@@ -798,9 +798,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
         private string getValueFromCookie(string key)
         {
             string cookieValue = string.Empty;
-            if (Request.Cookies[Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationVariable] != null)
+            if (Request.Cookies[Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationVariable] != null)
             {
-                System.Web.HttpCookie cookie = Request.Cookies[Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationVariable];
+                System.Web.HttpCookie cookie = Request.Cookies[Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationVariable];
                 cookieValue = cookie.Values[key];
                 if (string.IsNullOrEmpty(cookieValue))
                     cookieValue = cookie.Value;
@@ -810,12 +810,12 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
         private void populateIdentityFromPortal(VirtualIdentity id, Func<string, string> getValueFromKey)
         {
-            id.EmailAddress = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationEmailVariable);
-            id.Name = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationNameVariable);
-            id.Phone = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationPhoneVariable);
-            id.Fax = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationFaxVariable);
-            id.NetworkId = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationVariable);
-            id.ExternalReference = getValueFromKey(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationExternalRefernceVariable);
+            id.EmailAddress = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationEmailVariable);
+            id.Name = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationNameVariable);
+            id.Phone = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationPhoneVariable);
+            id.Fax = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationFaxVariable);
+            id.NetworkId = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationVariable);
+            id.ExternalReference = getValueFromKey(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationExternalRefernceVariable);
         }
 
         protected override void ProcessLogin(string passToLogon, AuthenticationMethod authenticationMethod, bool setNotFoundToUnauthenticated)
@@ -827,9 +827,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 return;
             }
             VirtualIdentity userIdentity = new VirtualIdentity();
-            if (authenticationMethod == AuthenticationMethod.Portal && Obbevo.Tellera.Configuration.TelleraParameters.AutoCreateUsers)
+            if (authenticationMethod == AuthenticationMethod.Portal && Obbevo.Ems.Configuration.EmsParameters.AutoCreateUsers)
             {
-                switch (Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationMethod)
+                switch (Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationMethod)
                 {
                     case Obbevo.Core.PortalAuthenticationMethod.ServerVariableVariable:
                         populateIdentityFromPortal(userIdentity, getValueFromServerOrHeader);
@@ -912,16 +912,16 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
 
         #endregion
-        public static Obbevo.Tellera.Web.Sites.VirtualTellera.Security.VirtualIdentity GetIdentityForStaticContext()
+        public static Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualIdentity GetIdentityForStaticContext()
         {
 
-            Obbevo.Tellera.Web.Sites.VirtualTellera.Security.VirtualIdentity currentUser = (Obbevo.Tellera.Web.Sites.VirtualTellera.Security.VirtualIdentity)System.Web.HttpContext.Current.Session["ObbevoUser"];
+            Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualIdentity currentUser = (Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualIdentity)System.Web.HttpContext.Current.Session["ObbevoUser"];
             if (currentUser == null)
             {
-                currentUser = new Obbevo.Tellera.Web.Sites.VirtualTellera.Security.VirtualIdentity();
+                currentUser = new Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualIdentity();
                 try
                 {
-                    Obbevo.Tellera.Web.Sites.VirtualTellera.Security.VirtualSecurity.SetForUnauthenticated(currentUser);
+                    Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualSecurity.SetForUnauthenticated(currentUser);
                 }
                 catch (System.Exception)
                 {
@@ -956,7 +956,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                     {
                         if (Request[key].Contains("<") || Request[key].Contains(">"))
                         {
-                            throw new Exception(string.Format(System.Globalization.CultureInfo.CurrentCulture, Obbevo.Tellera.Web.Sites.VirtualTellera.Resources.Messages.InitDotNetCSSXDetection, key, System.Web.HttpUtility.HtmlEncode(Request[key])));
+                            throw new Exception(string.Format(System.Globalization.CultureInfo.CurrentCulture, global::Resources.Messages.InitDotNetCSSXDetection, key, System.Web.HttpUtility.HtmlEncode(Request[key])));
                         }
         
                     }
@@ -976,7 +976,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             if (Session["ObbevoUser"] == null && HasAuthentication)
             {
                 // Sets to guest if don't previous auth something else
-                PreformPortalAuthentication(Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationMethod, Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationVariable, Obbevo.Tellera.Configuration.TelleraParameters.PortalAuthenticationCookieKey);
+                PreformPortalAuthentication(Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationMethod, Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationVariable, Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationCookieKey);
             }
             if (WebUser != null && WebUser.UserId > 0 && string.IsNullOrEmpty(WebUser.EmailAddress) && !Obbevo.Web.Core.Utilities.IsSpecificPage("AccountManagement.aspx"))
             {
@@ -987,12 +987,12 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             // ---------------------------------------------------
             if (string.IsNullOrEmpty(Page.MasterPageFile))
             {
-                Page.MasterPageFile = "~/" + Obbevo.Tellera.Configuration.TelleraParameters.VemsMasterPage;
+                Page.MasterPageFile = "~/" + Obbevo.Ems.Configuration.EmsParameters.VemsMasterPage;
             }
 
             if (string.IsNullOrEmpty(Page.Theme))
             {
-                string themeName = Obbevo.Tellera.Configuration.TelleraParameters.VemsTheme;
+                string themeName = Obbevo.Ems.Configuration.EmsParameters.VemsTheme;
                 if (System.IO.Directory.Exists(Server.MapPath("~/App_Themes/" + themeName)))
                 {
                     Page.Theme = themeName;
@@ -1000,7 +1000,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             }
             if (string.IsNullOrEmpty(Page.Theme))
             {
-                string themeName = Obbevo.Tellera.Configuration.TelleraParameters.VemsTheme;
+                string themeName = Obbevo.Ems.Configuration.EmsParameters.VemsTheme;
                 if (System.IO.Directory.Exists(Server.MapPath("~/App_Themes/" + themeName)))
                 {
                     Page.Theme = themeName;
@@ -1056,7 +1056,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
 
                 if (string.IsNullOrEmpty(Page.Header.Title) || Page.Header.Title == "Untitled Page")
-                    Page.Header.Title = Obbevo.Tellera.Configuration.TelleraParameters.VirtualTelleraTitle(Resources.PageTitles.DefaultTitle);
+                    Page.Header.Title = Obbevo.Ems.Configuration.EmsParameters.VirtualEmsTitle(Resources.PageTitles.DefaultTitle);
                 else
                     Page.Header.Title = string.Format("{0} / {1}", Page.Header.Title, Resources.PageTitles.DefaultTitle);
 
@@ -1064,32 +1064,32 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
 
                 var sb = new System.Text.StringBuilder();
-                sb.AppendFormat("var tellera_Help = \"{0}\",", Server.HtmlEncode(Resources.ScreenText.HelpIcoAltText));
-                sb.AppendFormat("tellera_timeSep = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.TimeSeparator);
-                sb.AppendFormat("tellera_AM = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.AMDesignator);
-                sb.AppendFormat("tellera_PM = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.PMDesignator);
-                sb.AppendFormat("tellera_timeFormat = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortTimePattern);
-                sb.AppendFormat("tellera_timePicker = \"{0}\",", Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.TimePicker);
-                sb.AppendFormat("tellera_useHelpIcon = {0},", Configuration.TelleraParameters.UseHelpTextIcon ? 1 : 0);
-                sb.AppendFormat("tellera_UnhandledCallback = \"{0}\",", Server.HtmlEncode(Resources.Messages.UnhandledCallback));
-                sb.AppendFormat("tellera_FailedToLoadCallbackXml = \"{0}\",", Server.HtmlEncode(Resources.Messages.ErrorLoadingCallbackXml));
-                sb.AppendFormat("tellera_NoItemSelected = \"{0}\",", Server.HtmlEncode(Resources.Messages.NoItemSelected));
-                sb.AppendFormat("tellera_InvalidTime = \"{0}\",", Server.HtmlEncode(Resources.Messages.InvalidTime));
-                sb.AppendFormat("tellera_FirstDateViolation = \"{0}\",", Server.HtmlEncode(Resources.Messages.FirstDateViolation));
-                sb.AppendFormat("tellera_LastDateViolation = \"{0}\",", Server.HtmlEncode(Resources.Messages.LastDateViolation));
-                sb.AppendFormat("tellera_InvalidDate = \"{0}\",", Server.HtmlEncode(Resources.Messages.InvalidDate));
-                sb.AppendFormat("tellera_CloseTheCalendar = \"{0}\",", Server.HtmlEncode(Resources.ScreenText.CloseTheCalendar));
-                sb.AppendFormat("tellera_LocDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.LocationDetails));
-                sb.AppendFormat("tellera_ResourceDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.ResourceDetails));
-                sb.AppendFormat("tellera_BookingDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.BookingDetails));
-                sb.AppendFormat("tellera_ResDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.ReservationDetails));
-                sb.AppendFormat("tellera_cookieHash = \"{0}\",", DatabaseFactory.DatabaseConnectionName);
+                sb.AppendFormat("var ems_Help = \"{0}\",", Server.HtmlEncode(Resources.ScreenText.HelpIcoAltText));
+                sb.AppendFormat("ems_timeSep = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.TimeSeparator);
+                sb.AppendFormat("ems_AM = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.AMDesignator);
+                sb.AppendFormat("ems_PM = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.PMDesignator);
+                sb.AppendFormat("ems_timeFormat = \"{0}\",", System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortTimePattern);
+                sb.AppendFormat("ems_timePicker = \"{0}\",", global::Resources.ScreenText.TimePicker);
+                sb.AppendFormat("ems_useHelpIcon = {0},", Configuration.EmsParameters.UseHelpTextIcon ? 1 : 0);
+                sb.AppendFormat("ems_UnhandledCallback = \"{0}\",", Server.HtmlEncode(Resources.Messages.UnhandledCallback));
+                sb.AppendFormat("ems_FailedToLoadCallbackXml = \"{0}\",", Server.HtmlEncode(Resources.Messages.ErrorLoadingCallbackXml));
+                sb.AppendFormat("ems_NoItemSelected = \"{0}\",", Server.HtmlEncode(Resources.Messages.NoItemSelected));
+                sb.AppendFormat("ems_InvalidTime = \"{0}\",", Server.HtmlEncode(Resources.Messages.InvalidTime));
+                sb.AppendFormat("ems_FirstDateViolation = \"{0}\",", Server.HtmlEncode(Resources.Messages.FirstDateViolation));
+                sb.AppendFormat("ems_LastDateViolation = \"{0}\",", Server.HtmlEncode(Resources.Messages.LastDateViolation));
+                sb.AppendFormat("ems_InvalidDate = \"{0}\",", Server.HtmlEncode(Resources.Messages.InvalidDate));
+                sb.AppendFormat("ems_CloseTheCalendar = \"{0}\",", Server.HtmlEncode(Resources.ScreenText.CloseTheCalendar));
+                sb.AppendFormat("ems_LocDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.LocationDetails));
+                sb.AppendFormat("ems_ResourceDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.ResourceDetails));
+                sb.AppendFormat("ems_BookingDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.BookingDetails));
+                sb.AppendFormat("ems_ResDetails = \"{0}\",", Server.HtmlEncode(Resources.PageTitles.ReservationDetails));
+                sb.AppendFormat("ems_cookieHash = \"{0}\",", DatabaseFactory.DatabaseConnectionName);
                 sb.AppendFormat("obbevoCSRFTokenField = \"{0}\",", "obbevoCSRFToken");
-                sb.AppendFormat("tellera_MultipleHolidaysLabel = \"{0}\",", Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.MultipleHolidays);
+                sb.AppendFormat("ems_MultipleHolidaysLabel = \"{0}\",", global::Resources.ScreenText.MultipleHolidays);
                 sb.AppendFormat("sSelectedColor = \"rgb(255,255,255)\";");
                 sb.AppendFormat("vems.isAuthd = {0};", System.Web.HttpContext.Current.Request.IsAuthenticated.ToString().ToLower());
-                sb.AppendFormat("vems.is24HrFormat = {0};", Tellera.Web.Sites.VirtualTellera.Helpers.CultureLocaleHelpers.IsLocale24HrFormat(Request).ToString().ToLower());
-                string cancelReasons = Obbevo.Tellera.Web.Sites.VirtualTellera.ServerApi.GetCancelReasons();
+                sb.AppendFormat("vems.is24HrFormat = {0};", Ems.Web.Sites.VirtualEms.Helpers.CultureLocaleHelpers.IsLocale24HrFormat(Request).ToString().ToLower());
+                string cancelReasons = Obbevo.Ems.Web.Sites.VirtualEms.ServerApi.GetCancelReasons();
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "userLanguage",
                     string.Format("var vems = vems || {{}}; vems.userLanguage = \"{0}\";", System.Web.HttpUtility.JavaScriptStringEncode(Request.UserLanguages != null && Request.UserLanguages.Length > 0 ? Request.UserLanguages[0] : string.Empty)), true);
 
@@ -1099,7 +1099,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "hasBrowseForSpace",
                     string.Format("vems.hasBrowseForSpace = {0};", CurrentPrincipal.IsInRole(VemsRoles.BrowseForSpace) ? 1 : 0), true);
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "disableSocialMedia",
-                    string.Format("vems.enableSocialMedia = {0};", Configuration.TelleraParameters.ShowSocialNetworkingOptions ? 1 : 0), true);
+                    string.Format("vems.enableSocialMedia = {0};", Configuration.EmsParameters.ShowSocialNetworkingOptions ? 1 : 0), true);
                 if (!(Page is IMobilePage) && !Obbevo.Web.Core.Utilities.IsSpecificPage("ExpectedError.aspx"))
                 {
                     SecureQueryString parms = new SecureQueryString();
@@ -1114,7 +1114,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
                 if (Page is System.Web.UI.ICallbackEventHandler)
                 {
-                    Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "Callback", "Obbevo.pageCallback = function (telleraObject) { " + GetScriptCallbackEventReference("' + Obbevo.JSON.stringify(telleraObject) + '", "' + telleraObject.router + '") + "};", true);
+                    Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "Callback", "Obbevo.pageCallback = function (emsObject) { " + GetScriptCallbackEventReference("' + Obbevo.JSON.stringify(emsObject) + '", "' + emsObject.router + '") + "};", true);
                 }
                 #endregion
                 #region holidays
@@ -1292,7 +1292,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 WebTextCollection fakeColl = new WebTextCollection();
                 fakeColl.AllowEmpty = false;
                 fakeColl.DatabaseObject = TextDatabaseObject;
-                WebText theText = fakeColl.GetByLookupKey(key, -1, ParentTypes.WebTemplate, 0);
+                Obbevo.Web.Text.WebText theText = fakeColl.GetByLookupKey(key, -1, ParentTypes.WebTemplate, 0);
                 return theText.Text;
 
             }
@@ -1332,44 +1332,44 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
         private void PopulateLabelParameterOverrides()
         {
-            Configuration.TelleraParameters.DefaultPhoneLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.DefaultPhoneLabelOverride;
-            Configuration.TelleraParameters.DefaultFaxLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.DefaultFaxLabelOverride;
-            Configuration.TelleraParameters.RoomSizeLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.RoomSizeLabelOverride;
-            Configuration.TelleraParameters.BuildingTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.BuildingTitleSingularOverride;
-            Configuration.TelleraParameters.BuildingTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.BuildingTitlePluralOverride;
-            Configuration.TelleraParameters.RoomTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.RoomTitleSingularOverride;
-            Configuration.TelleraParameters.RoomTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.RoomTitlePluralOverride;
-            Configuration.TelleraParameters.AcademicUnitTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AcademicUnitTitleSingularOverride;
-            Configuration.TelleraParameters.AcademicUnitTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AcademicUnitTitlePluralOverride;
-            Configuration.TelleraParameters.SubjectTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.SubjectTitleSingularOverride;
-            Configuration.TelleraParameters.SubjectTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.SubjectTitlePluralOverride;
-            Configuration.TelleraParameters.DomainTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.DomainTitleSingularOverride;
-            Configuration.TelleraParameters.DomainTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.DomainTitlePluralOverride;
-            Configuration.TelleraParameters.EventsTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.EventsTitleSingularOverride;
-            Configuration.TelleraParameters.EventsTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.EventsTitlePluralOverride;
-            Configuration.TelleraParameters.GroupTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.GroupTitleSingularOverride;
-            Configuration.TelleraParameters.GroupTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.GroupTitlePluralOverride;
-            Configuration.TelleraParameters.FirstContactTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.FirstContactTitleOverride;
-            Configuration.TelleraParameters.AlternateContactTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AlternateContactTitleOverride;
-            Configuration.TelleraParameters.SalesCategoryTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.SalesCategoryTitleSingularOverride;
-            Configuration.TelleraParameters.EventCoordinatorTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.EventCoordinatorTitleOverride;
-            Configuration.TelleraParameters.SalesCategoryTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.SalesCategoryTitlePluralOverride;
-            Configuration.TelleraParameters.BillingReferenceTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.BillingReferenceTitleSingularOverride;
-            Configuration.TelleraParameters.BillingReferenceTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.BillingReferenceTitlePluralOverride;
-            Configuration.TelleraParameters.PONumberTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.PONumberTitleOverride;
-            Configuration.TelleraParameters.AreaTitleSingularOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AreaTitleSingularOverride;
-            Configuration.TelleraParameters.AreaTitlePluralOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AreaTitlePluralOverride;
-            Configuration.TelleraParameters.PrivateLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.PrivateLabelOverride;
-            Configuration.TelleraParameters.UserIdLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.UserIdLabelOverride;
-            Configuration.TelleraParameters.ExternalReferenceTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.ExternalReferenceTitleOverride;
-            Configuration.TelleraParameters.SisTitleOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.SisTitleOverride;
-            Configuration.TelleraParameters.AttendeeCompanyLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeeCompanyLabelOverride;
-            Configuration.TelleraParameters.AttendeeEmailLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeeEmailLabelOverride;
-            Configuration.TelleraParameters.AttendeeNameLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeeNameLabelOverride;
-            Configuration.TelleraParameters.AttendeeNotesLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeeNotesLabelOverride;
-            Configuration.TelleraParameters.AttendeePhoneLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeePhoneLabelOverride;
-            Configuration.TelleraParameters.AttendeeVisitorLabelOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.AttendeeVisitorLabelOverride;
-            Configuration.TelleraParameters.WebAppLinkTextOverride = Tellera.Web.Sites.VirtualTellera.Resources.ScreenText.WebAppLinkTextOverride;
+            Configuration.EmsParameters.DefaultPhoneLabelOverride = global::Resources.ScreenText.DefaultPhoneLabelOverride;
+            Configuration.EmsParameters.DefaultFaxLabelOverride = global::Resources.ScreenText.DefaultFaxLabelOverride;
+            Configuration.EmsParameters.RoomSizeLabelOverride = global::Resources.ScreenText.RoomSizeLabelOverride;
+            Configuration.EmsParameters.BuildingTitleSingularOverride = global::Resources.ScreenText.BuildingTitleSingularOverride;
+            Configuration.EmsParameters.BuildingTitlePluralOverride = global::Resources.ScreenText.BuildingTitlePluralOverride;
+            Configuration.EmsParameters.RoomTitleSingularOverride = global::Resources.ScreenText.RoomTitleSingularOverride;
+            Configuration.EmsParameters.RoomTitlePluralOverride = global::Resources.ScreenText.RoomTitlePluralOverride;
+            Configuration.EmsParameters.AcademicUnitTitleSingularOverride = global::Resources.ScreenText.AcademicUnitTitleSingularOverride;
+            Configuration.EmsParameters.AcademicUnitTitlePluralOverride = global::Resources.ScreenText.AcademicUnitTitlePluralOverride;
+            Configuration.EmsParameters.SubjectTitleSingularOverride = global::Resources.ScreenText.SubjectTitleSingularOverride;
+            Configuration.EmsParameters.SubjectTitlePluralOverride = global::Resources.ScreenText.SubjectTitlePluralOverride;
+            Configuration.EmsParameters.DomainTitleSingularOverride = global::Resources.ScreenText.DomainTitleSingularOverride;
+            Configuration.EmsParameters.DomainTitlePluralOverride = global::Resources.ScreenText.DomainTitlePluralOverride;
+            Configuration.EmsParameters.EventsTitleSingularOverride = global::Resources.ScreenText.EventsTitleSingularOverride;
+            Configuration.EmsParameters.EventsTitlePluralOverride = global::Resources.ScreenText.EventsTitlePluralOverride;
+            Configuration.EmsParameters.GroupTitleSingularOverride = global::Resources.ScreenText.GroupTitleSingularOverride;
+            Configuration.EmsParameters.GroupTitlePluralOverride = global::Resources.ScreenText.GroupTitlePluralOverride;
+            Configuration.EmsParameters.FirstContactTitleOverride = global::Resources.ScreenText.FirstContactTitleOverride;
+            Configuration.EmsParameters.AlternateContactTitleOverride = global::Resources.ScreenText.AlternateContactTitleOverride;
+            Configuration.EmsParameters.SalesCategoryTitleSingularOverride = global::Resources.ScreenText.SalesCategoryTitleSingularOverride;
+            Configuration.EmsParameters.EventCoordinatorTitleOverride = global::Resources.ScreenText.EventCoordinatorTitleOverride;
+            Configuration.EmsParameters.SalesCategoryTitlePluralOverride = global::Resources.ScreenText.SalesCategoryTitlePluralOverride;
+            Configuration.EmsParameters.BillingReferenceTitleSingularOverride = global::Resources.ScreenText.BillingReferenceTitleSingularOverride;
+            Configuration.EmsParameters.BillingReferenceTitlePluralOverride = global::Resources.ScreenText.BillingReferenceTitlePluralOverride;
+            Configuration.EmsParameters.PONumberTitleOverride = global::Resources.ScreenText.PONumberTitleOverride;
+            Configuration.EmsParameters.AreaTitleSingularOverride = global::Resources.ScreenText.AreaTitleSingularOverride;
+            Configuration.EmsParameters.AreaTitlePluralOverride = global::Resources.ScreenText.AreaTitlePluralOverride;
+            Configuration.EmsParameters.PrivateLabelOverride = global::Resources.ScreenText.PrivateLabelOverride;
+            Configuration.EmsParameters.UserIdLabelOverride = global::Resources.ScreenText.UserIdLabelOverride;
+            Configuration.EmsParameters.ExternalReferenceTitleOverride = global::Resources.ScreenText.ExternalReferenceTitleOverride;
+            Configuration.EmsParameters.SisTitleOverride = global::Resources.ScreenText.SisTitleOverride;
+            Configuration.EmsParameters.AttendeeCompanyLabelOverride = global::Resources.ScreenText.AttendeeCompanyLabelOverride;
+            Configuration.EmsParameters.AttendeeEmailLabelOverride = global::Resources.ScreenText.AttendeeEmailLabelOverride;
+            Configuration.EmsParameters.AttendeeNameLabelOverride = global::Resources.ScreenText.AttendeeNameLabelOverride;
+            Configuration.EmsParameters.AttendeeNotesLabelOverride = global::Resources.ScreenText.AttendeeNotesLabelOverride;
+            Configuration.EmsParameters.AttendeePhoneLabelOverride = global::Resources.ScreenText.AttendeePhoneLabelOverride;
+            Configuration.EmsParameters.AttendeeVisitorLabelOverride = global::Resources.ScreenText.AttendeeVisitorLabelOverride;
+            Configuration.EmsParameters.WebAppLinkTextOverride = global::Resources.ScreenText.WebAppLinkTextOverride;
         }
 
         public static string GenerateConfirmationUrl(string confType, string emailAddr, string userId, string page = "Confirmation.aspx")

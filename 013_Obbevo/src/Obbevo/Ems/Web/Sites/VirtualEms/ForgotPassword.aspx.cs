@@ -8,7 +8,6 @@ using Obbevo.Web.Controls;
 using Obbevo.Web.Core;
 using DevExpress.Web;
 using AutoMapper;
-using Iis6AuthenticationFix;
 using Newtonsoft.Json;
 using System;
 using System.Configuration;

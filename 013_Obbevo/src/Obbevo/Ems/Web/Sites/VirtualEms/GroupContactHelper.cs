@@ -3,14 +3,14 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Obbevo.Core;
-using Obbevo.Tellera.Configuration;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Groups;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Models;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Reservations;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Newtonsoft.Json;
 using Resources;
 
-namespace Obbevo.Tellera.Web.Sites.VirtualTellera
+namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     /// <summary>
     /// Static helpers that shape a group's contacts and billing references for the booking pages,
@@ -19,8 +19,8 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
     public class GroupContactHelper
     {
         #region Private Methods
-        private static string phoneLabel { get { return TelleraParameters.DefaultPhoneLabel; } }
-        private static string faxLabel { get { return TelleraParameters.DefaultFaxLabel; } }
+        private static string phoneLabel { get { return EmsParameters.DefaultPhoneLabel; } }
+        private static string faxLabel { get { return EmsParameters.DefaultFaxLabel; } }
         #endregion
 
         #region Public Methods
@@ -92,9 +92,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 // GetContactsModelForGroup look for this id to strip it from lists.
                 defaultRow["ContactId"] = -1234;
                 defaultRow["Phone"] = "";
-                defaultRow["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
+                defaultRow["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
                 defaultRow["Fax"] = "";
-                defaultRow["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+                defaultRow["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
                 defaultRow["EmailAddress"] = "";
             }
             else
@@ -143,9 +143,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             dr["Contact"] = ScreenText.None;
             dr["ContactId"] = -1;
             dr["Phone"] = "";
-            dr["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
+            dr["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
             dr["Fax"] = "";
-            dr["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+            dr["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
             dr["EmailAddress"] = "";
             // "None" is inserted at position 0 so it appears first and acts as the alternate
             // list's default.
@@ -179,9 +179,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 defaultRow = dvContact.AddNew();
                 defaultRow["ContactId"] = -1234;
                 defaultRow["Phone"] = "";
-                defaultRow["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
+                defaultRow["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
                 defaultRow["Fax"] = "";
-                defaultRow["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+                defaultRow["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
                 defaultRow["EmailAddress"] = "";
             }
             else
@@ -228,8 +228,8 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             sb.Append(WebUtilities.BuildJsonPair("poNum", poNumber, true));
             sb.Append(WebUtilities.BuildJsonPair("contactHtml", Contact, true));
             sb.Append(WebUtilities.BuildJsonPair("altContactHtml", AltContact, true));
-            sb.Append(WebUtilities.BuildJsonPair("defaultPhoneLabel", GetPhoneLabel(TelleraParameters.DefaultPhoneLabel), true));
-            sb.Append(WebUtilities.BuildJsonPair("defaultFaxLabel", GetFaxLabel(TelleraParameters.DefaultFaxLabel), true));
+            sb.Append(WebUtilities.BuildJsonPair("defaultPhoneLabel", GetPhoneLabel(EmsParameters.DefaultPhoneLabel), true));
+            sb.Append(WebUtilities.BuildJsonPair("defaultFaxLabel", GetFaxLabel(EmsParameters.DefaultFaxLabel), true));
 
             BuildContactDetails(defaultRow, sb, isLite);
 
@@ -273,8 +273,8 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 {
                     // Every main-list row shows the configured labels, or the defaults when those
                     // are empty, in place of its stored ones.
-                    dr["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
-                    dr["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+                    dr["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
+                    dr["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
                 }
 
                 if (!somethingInContactRequired)
@@ -283,9 +283,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                     dr["Contact"] = ScreenText.None;
                     dr["ContactId"] = -1;
                     dr["Phone"] = "";
-                    dr["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
+                    dr["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
                     dr["Fax"] = "";
-                    dr["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+                    dr["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
                     dr["EmailAddress"] = "";
                     contactTable.Rows.InsertAt(dr, 0);
                 }
@@ -302,10 +302,10 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             dr2["Contact"] = ScreenText.None;
             dr2["ContactId"] = -1;
             dr2["Phone"] = "";
-            dr2["PhoneLabel"] = GetPhoneLabel(TelleraParameters.DefaultPhoneLabel);
+            dr2["PhoneLabel"] = GetPhoneLabel(EmsParameters.DefaultPhoneLabel);
             dr2["Fax"] = "";
             dr2["IsDefault"] = 1;
-            dr2["FaxLabel"] = GetFaxLabel(TelleraParameters.DefaultFaxLabel);
+            dr2["FaxLabel"] = GetFaxLabel(EmsParameters.DefaultFaxLabel);
             dr2["EmailAddress"] = "";
             dt2.Rows.InsertAt(dr2, 0);
 

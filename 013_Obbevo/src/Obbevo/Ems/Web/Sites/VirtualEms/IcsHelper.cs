@@ -3,11 +3,11 @@ using System.Text;
 using System.Web;
 using System.Web.UI.WebControls;
 using Obbevo.Web.Core;
-using Obbevo.Tellera.Configuration;
-using Obbevo.Tellera.Reservations;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Reservations;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 
-namespace Obbevo.Tellera.Web.Sites.VirtualTellera
+namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     /// <summary>
     /// Streams a reservation's or booking's calendar as an .ics attachment and ends the HTTP
@@ -25,7 +25,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
             if (tableBooking != null && tableBooking.Rows.Count > 0)
             {
-                var booking = new Obbevo.Tellera.Web.Sites.VirtualTellera.Reservations.Booking();
+                var booking = new Obbevo.Ems.Web.Sites.VirtualEms.Reservations.Booking();
                 booking.Load(tableBooking.Rows[0]);
                 GenerateIcs(booking.ReservationId, booking.Id, booking.Date, 0, booking.BuildingId, booking.GroupTypeId, booking.GroupId, booking.EventTypeId, booking.RoomId, booking.StatusId);
             }
@@ -53,7 +53,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                 // returns content; the hand-built calendar is only the fallback for empty output.
                 HttpContext.Current.Response.Clear();
                 HttpContext.Current.Response.AddHeader("Content-Type", "text/calendar");
-                HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment; filename=TelleraReservationId" + reservationId.ToString() + ".ics");
+                HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment; filename=EmsReservationId" + reservationId.ToString() + ".ics");
                 HttpContext.Current.Response.Write(icsString);
                 HttpContext.Current.Response.End();
                 return;
@@ -78,9 +78,9 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.AddHeader("Content-Type", "text/calendar");
-            string fileName = "TelleraBookings";
+            string fileName = "EmsBookings";
             // The file name names the booking when one is given, else the reservation, e.g.
-            // booking 42 gives TelleraBookings-BId42.ics.
+            // booking 42 gives EmsBookings-BId42.ics.
             if (bookingId > 0)
             {
                 fileName += "-BId" + bookingId.ToString(System.Globalization.CultureInfo.InvariantCulture);

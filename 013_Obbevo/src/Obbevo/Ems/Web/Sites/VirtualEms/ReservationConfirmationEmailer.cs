@@ -2,17 +2,17 @@ using System;
 using System.Net.Mail;
 using System.Web;
 using System.Web.UI;
-using Obbevo.Tellera.Configuration;
-using Obbevo.Tellera.Reservations;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Reservations;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Security;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Resources;
 using Obbevo.Core;
 using System.Data;
 using Obbevo.Web.Core;
 using Obbevo.Data;
 
-namespace Obbevo.Tellera.Web.Sites.VirtualTellera
+namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     /// <summary>
     /// Builds and sends a reservation confirmation to the recipients turned on in the reservation's
@@ -39,7 +39,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
                     string[] data = DatabaseFactory.GetActiveServerAndDBNames();
                     qsBuilder["dbs"] = data[0];
                     qsBuilder["dbn"] = data[1];
-                    var UrlToEncode = TelleraParameters.VirtualUrl + "/LinkLander.aspx?" + qsBuilder.EncryptedString;
+                    var UrlToEncode = EmsParameters.VirtualUrl + "/LinkLander.aspx?" + qsBuilder.EncryptedString;
 
                     var sbMessage = DetailsBuilder.BuildConfirmation(ds, ScreenText.ResourceManager, UrlToEncode, false, false, format);
 

@@ -1,10 +1,10 @@
 using System;
-using Obbevo.Tellera.Security;
-using Obbevo.Tellera.Web.Sites.VirtualTellera.Security;
-using Obbevo.Tellera.Configuration;
+using Obbevo.Ems.Security;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Obbevo.Ems.Configuration;
 using Obbevo.Data;
 
-namespace Obbevo.Tellera.Web.Sites.VirtualTellera
+namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     /// <summary>
     /// Serializable identity snapshot of a web user, used when issuing tokens.
@@ -27,7 +27,7 @@ namespace Obbevo.Tellera.Web.Sites.VirtualTellera
             AuditName = webUser.AuditName;
             // The key follows the configured authentication field; any value other than external
             // reference or network id falls back to the e-mail address.
-            switch (TelleraParameters.FieldForAuthentication)
+            switch (EmsParameters.FieldForAuthentication)
             {
                 case AuthenticationFields.ExternalReference:
                     AuthenticationKey = webUser.ExternalReference;

@@ -28,7 +28,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
         public PAMServiceHelper(VirtualIdentity webUser)
         {
             _webUser = webUser;
-            _pam = new Pages.BasePage().PamService; 
+            _pam = new Obbevo.Ems.Web.Sites.VirtualEms.BasePage().PamService; 
         }
 
         public PamAttendee LookupAttendee(string emailAddress)

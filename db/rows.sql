@@ -1,0 +1,126 @@
+-- Rows the portal needs from the start. Re-runnable: existing rows are kept (INSERT IGNORE).
+
+-- Settings: one row per key EmsParameters/CampusParameters read, valued as the code's defaults
+-- (enum defaults as their numbers; ServerTimeZone = the UTC zone below). Not stored, so the
+-- code's own default applies: keys whose default no single row can hold (EmsCampusMasterPage,
+-- EmsCampusTitle, VirtualEmsTitle, MOBILE_QueryStringKey, AcademicBookRoomSortProperty), keys whose
+-- default is an enum member the code lacks (VEMS_User_SecurityStatus, VEMS_DefaultHomePage,
+-- VEMS_DefaultHomePageUnauthenticated) and PAM_MsgAddedToMeetingRequest (default text kept in the code;
+-- vems_PamConfiguration_Save adds the row).
+-- CUSTOM_ShowTimezones must stay absent (the code computes it).
+INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
+('VEMS_Reservations_ShowServiceAvailability', 1), ('VEMS_RequireAuthenticationFromLink', 1), ('Vems_Services_RestrictSOTimeToEvent', 0),
+('VEMS_Services_PopulateEstimatedCount', 0), ('VEMS_Reservations_AllowAttachments', 0), ('Vems_ShowBillingRefLookup', 0),
+('Vems_ShowPONumberLookup', 0), ('ServerTimeZone', 1), ('VEMS_NumberOfHolidayRecordsToReturn', 1000), ('VEMS_MobileNumberOfDaysForRequest', 14),
+('VEMS_MobileStartHourForRequest', 0), ('VEMS_MobileEndHourForRequest', 24), ('MaxEventNameLength', 255), ('Vems_ShowResourcePricing', 0),
+('Vems_ShowRoomPricing', 0), ('Vems_AllowUnauthenticatedRequest', 0), ('Vems_EncodeText', 1), ('Vems_EncodeComments', 1),
+('Vems_AllowAddToPersonalCalendar', 0), ('Vems_ShowSendInviteOnResSum', 0), ('VEMS_ShowSocailNetworkingOptions', 0),
+('VEMS_ClassicRequest_ShowAvailability', 1), ('VEMS_ClassicRequest_ShowRooms', 1), ('vems_UseHelpTextIcon', 1), ('PAM_CalendaringProvider', 0),
+('PAM_MaxAttachmentSize', 50), ('PAM_AllowAttachments', 1), ('VEMS_PAMAllowSingleDateConflict', 1), ('PAM_ServiceAuthType', 0),
+('PAM_AllowCriticalBookingChanges', 1), ('Vems_Book_OverrideDOWForRoom', 0), ('VEMS_EmailServerPort', 25), ('SMTPUseSSL', 0),
+('Vems_AllowEmailMyPassword', 0), ('VEMS_User_AllowEmailOptOut', 1), ('VEMS_User_RequirePhone', 0), ('Vems_MakeAreaItsOwnFilter', 0),
+('ConfirmationSummaryRoomDescriptionFormat', 0), ('VEMS_PortalAuthenticationMethod', 2), ('VEMS_User_LoginFields', 0),
+('VEMS_Default_RoomDisplay', 1), ('VEMS_Book_RoomDisplay', 1), ('VEMS_Book_BuildingDisplay', 1), ('VEMS_DropDown_BuildingDisplay', 1),
+('Vems_Reservations_RoomSort', 0), ('VEMS_Default_BuildingDisplay', 1), ('VEMS_User_WebTemplate', 0), ('VEMS_DefaultCancelReason', 0),
+('VEMS_ShowInfographics', 0), ('Vems_ShowBillingRefOnWebUser', 0), ('VEMS_AutoCreateUsers', 0), ('VemsBuildingDropDownDisplay', 1),
+('VemsBuildingDropDownSortDirection', 0), ('VemsRoomDropDownDisplay', 1), ('VemsRoomDropDownSortDirection', 0), ('VemsPageLabelLookup', 0),
+('VEMS_Browse_DefaultDisplayFormat', 0), ('VEMS_Browse_ShowGroupNameInResults', 1), ('VEMS_Browse_ThirdLevelSort', 0),
+('VEMS_Browse_ShowGroupTypeDropDown', 0), ('VEMS_Browse_ShowRoomTypeDropDown', 0), ('VEMS_Browse_ShowLocation', 1),
+('VEMS_Browse_MaxEventsPerDayDaily', 50), ('VEMS_Browse_MaxEventsPerDayMonthly', 5), ('VEMS_Browse_MaxEventsPerDayWeekly', 10),
+('VEMS_Browse_ShowEndTime', 1), ('VEMS_Browse_DropEventsInPast', 0), ('Vems_Browse_CollapseToReservation', 0),
+('Vems_Reservations_WarnUserIfSelectionMissingDate', 0), ('VEMS_LocationFormat', 6), ('VEMS_BrowseEvents_LocationFormat', 6),
+('VEMS_Tip_LocationFormat', 6), ('VEMS_ReservationSummary_LocationFormat', 6), ('VEMS_BrowseFacilities_LocationFormat', 6),
+('VEMS_RoomRequest_LocationFormat', 6), ('LDAP_Authenticate', 0), ('LDAP_AuthenticateEverydayMobile', 0), ('LDAP_UseForTemplateAssignment', 1),
+('LDAP_WebUserFieldForGroupLookup', 0), ('LDAP_AuthenticationType', 0), ('LDAP_UseAD', 0), ('LDAP_UseAdvancedCommOptions', 0), ('LDAP_UseSSL', 0),
+('LDAP_ProtocolAuthType', 1), ('LDAP_ProtocolVersion', 3), ('LDAP_UdpateUserFromDS', 0), ('VEMS_RoomColumnWidth', 20),
+('VEMS_CapacityColumnWidth', 4), ('VEMS_Book_NumberOfHoursToShow', 12), ('VEMS_ResBook_ShowWhatInBar', 0),
+('VEMS_Reservations_NumberOfRowsForList', 50), ('VEMS_DefaultRatePlanID', 0), ('Vems_Book_ShowSetupTeardown', 0),
+('VEMS_Reservations_SetupValidationRule', 0), ('VEMS_Reservations_DefaultAttendance', 0), ('VEMS_AllowBookingsWithinPerf', 14),
+('VEMS_DatesExcludeWeekends', 0), ('VEMS_Reservations_ShowAttendance', 1), ('VEMS_Reservations_AutoSendSummary', 0),
+('VEMS_CheckMakeCalendarItemByDefault', 1), ('Vems_Reservations_GenerateTentativeIcs', 0), ('VEMS_Reservations_AnchorTimes', 1),
+('VEMS_DefaultDuration', 60), ('VEMS_Reservations_ShowAltContact', 1), ('DefaultResBlkID', -66), ('VEMS_ReservationComment', 0),
+('Vems_Reservations_AutoEmailFormat', 1), ('VEMS_BillingReferenceDisplay', 0), ('VEMS_BillingReferenceValidation', 0),
+('VEMS_PONumberValidation', 0), ('VEMS_ShowPONumber', 0), ('VEMS_Reservations_ShowFloorList', 0), ('VEMS_Reservations_ShowRoomType', 0),
+('VEMS_Reservations_ShowFeatureList', 0), ('VEMS_Reservations_ShowAdditionalFilters', 0), ('vems_Res_AllowQuickSetupCount', 0),
+('VEMS_Services_PopulateServiceTimesFromBooking', 0), ('VEMS_Reservations_AllowReservationEdit', 1), ('VEMS_ReservationSource', 0),
+('VEMS_Reservations_RequireContactPhone', 0), ('VEMS_Reservations_RequireContactEmail', 0), ('Vems_Reservations_AllowTempContact', 0),
+('Vems_Reservations_ShowGroupOnBrowse', 1), ('VEMS_Reservations_HideDailyRecurrence', 0), ('VEMS_Reservations_HideWeeklyRecurrence', 0),
+('VEMS_Reservations_HideMonthlyRecurrence', 0), ('VEMS_Reservations_HideRandom', 0), ('PasswordEncryptionMethod', 1),
+('VEMS_DefaultSearchResultsDisplay', 0), ('MOBILE_Require2fa', 0), ('MOBILE_PersistAuthentication', 0), ('MOBILE_MinutesToRememberLogin', 20),
+('OpenIdProviderHttpMethod', 0), ('SAML_IdentityField', 0), ('VEMS_MinuteIncrement', 15), ('VEMS_ShowMinCapacity', 0),
+('VEMS_UseInternalTokenApproval', 0), ('CampusDefaultRoomDisplay', 1), ('AcademicBookRoomDisplay', 1), ('CampusRoomDropDownDisplay', 1),
+('CampusDefaultBuildingDisplay', 1), ('AcademicBookBuildingDisplay', 1), ('CampusBuildingDropDownDisplay', 1), ('CampusDefaultTermDisplay', 1),
+('CampusTermDropDownDisplay', 1), ('CampusTermDropDownSortDirection', 0), ('CampusDefaultSubjectDisplay', 1), ('CampusSubjectDropDownDisplay', 1),
+('CampusSubjectDropDownSortDirection', 0), ('CampusDefaultAcademicUnitDisplay', 1), ('CampusAcademicUnitDropDownDisplay', 1),
+('CampusAcademicUnitDropDownSortDirection', 0), ('CampusDefaultRoomSortDirection', 0), ('CampusRoomDropDownSortDirection', 0),
+('CampusDefaultBuildingSortDirection', 0), ('AcademicBookBuildingSortDirection', 0), ('CampusBuildingDropDownSortDirection', 0),
+('AcademicBookDisplayText', 0), ('AcademicBookStartHour', 7), ('AcademicBookTipUnpublishedShowDate', 1),
+('AcademicBookTipUnpublishedShowInstructor', 1), ('AcademicBookTipUnpublishedShowRoom', 1), ('AcademicBookTipUnpublishedShowSetup', 1),
+('AcademicBookTipUnpublishedShowTime', 1), ('VirtualCampusBrowserRowCount', 100), ('CampusDefaultSeatFillPercentage', 100),
+('CampusHideCrossListGridWhenEmpty', 0), ('CampusAcademicBookCourseColor', -16711681), ('CampusSelectedRowHighlightColor', -5260255),
+('CampusShowHelpText', 1);
+INSERT IGNORE INTO tblRegistry (KeyValue, Text) VALUES
+('VEMS_Reservations_AttachmentExtensions', ''), ('EmsCampusTheme', 'Default'), ('VirtualURL', ''), ('Vems_FloorMappingWebServiceUrl', ''),
+('PAM_WebServiceURL', ''), ('PAM_ExchangeUser', ''), ('PAM_AttendeePropertyLabels', ''), ('PAM_AttendeePropertiesToDisplay', ''),
+('PAM_ServiceCallingAccount', ''), ('PAM_ServiceCallingAccountPwd', ''), ('SODAttendeeCompanyName', ''), ('SODAttendeeEmailAddress', ''),
+('SODAttendeeName', ''), ('SODAttendeeNotes', ''), ('SODAttendeePhone', ''), ('SODAttendeeVisitor', ''), ('VEMS_EmailServer', ''),
+('VEMS_EmailAccount', ''), ('VEMS_EmailAccountPassword', ''), ('VEMS_EmailSender', ''), ('VEMS_EmailSenderAddress', ''),
+('VirtualWebLinkHyperlinkText', 'View Reservation Summary'), ('DefaultPhone1Label', 'Phone'), ('DefaultPhone2Label', 'Fax'),
+('RoomSizeTitle', 'Size'), ('BuildingTitleSingular', 'Building'), ('BuildingTitlePlural', 'Buildings'), ('RoomTitleSingular', 'Room'),
+('RoomTitlePlural', 'Rooms'), ('AcademicUnitTitleSingular', 'Academic Unit'), ('AcademicUnitTitlePlural', 'Academic Units'),
+('SubjectTitleSingular', 'Subject'), ('SubjectTitlePlural', 'Subjects'), ('DomainTitleSingular', 'Domain'), ('DomainTitlePlural', 'Domains'),
+('VEMS_EventTitleSingular', 'Event'), ('VEMS_EventTitlePlural', 'Events'), ('GroupTitleSingular', 'Group'), ('GroupTitlePlural', 'Groups'),
+('FirstContactTitle', 'Contact'), ('SecondContactTitle', 'Alternate Contact'), ('SalesCategoryTitle', 'Sales Category'),
+('EventCoordinatorTitle', 'Event Coordinator'), ('SalesCategoryTitlePlural', 'Sales Categories'), ('BillingReferenceTitle', 'Billing Reference'),
+('BillingReferenceTitlePlural', 'Billing References'), ('PONumberTitle', 'PO Number'), ('AreaTitleSingular', 'Area'), ('AreaTitlePlural', 'Areas'),
+('VEMS_PrivateTitle', 'Private'), ('VEMS_UserIdLabel', 'User Id'), ('ExternalReferenceTitle', 'External Reference'), ('SISTitle', 'SIS'),
+('VEMS_PortalAuthenticationVariable', 'NetworkId'), ('VEMS_PortalAuthenticationEmailVariable', 'Email'),
+('VEMS_PortalAuthenticationNameVariable', 'Name'), ('VEMS_PortalAuthenticationPhoneVariable', 'Phone'),
+('VEMS_PortalAuthenticationFaxVariable', 'Fax'), ('VEMS_PortalAuthenticationExRefVariable', 'ExternalReference'),
+('VEMS_PortalAuthenticationCookieKey', 'ExternalReference'), ('VEMS_LocationStringFormat', '{0} - {1}'), ('Ldap_AdsPath', 'adspath'),
+('LDAP_FullUserId', 'cn'), ('LDAP_GroupCategoryName', 'groupOfNames'), ('LDAP_GroupMemberName', 'member'), ('LDAP_GroupMemberUserName', 'cn'),
+('LDAP_GroupName', 'cn'), ('LDAP_LDAPDomainAndUser', ''), ('LDAP_NameProperty', 'displayname'), ('LDAP_PhoneProperty', 'telephonenumber'),
+('LDAP_UserId', ''), ('LDAP_DomainToAppendToUsers', ''), ('VEMS_MobileDevices', 'windows ce|blackberry|opera mini|mobile|palm|portable'),
+('VEMS_ThemeStyleSheet', ''), ('VEMS_ThemeStyles', ''), ('VEMS_ReservationBook_StartTime', '06:00:00'),
+('VEMS_Reservations_DefaultSubject', 'Email Confirmation'), ('MOBILE_TwoFactorNamedApp', 'Google Authenticator'),
+('MOBILE_IOSAppStoreUrl', 'https://appstore.com'), ('MOBILE_AndroidAppStoreUrl', 'https://play.google.com/store'), ('Mobile_AuthHeaderVariable', ''),
+('OpenIdProviderUserInfoURL', ''), ('SAML_HttpFormPostAttribute', ''), ('SAML_IdentityAttributeName', ''),
+('CampusDefaultRoomSortProperty', 'Description'), ('CampusDefaultBuildingSortProperty', 'Description'),
+('AcademicBookBuildingSortProperty', 'Description');
+INSERT IGNORE INTO tblRegistry (KeyValue, Memo) VALUES
+('PAM_ExchangePassword', ''), ('PAM_TextAboveDetailsLink', ''), ('PAM_TextAboveEditLink', ''), ('LDAP_DomainList', ''), ('LDAP_LDAPPassword', ''),
+('LDAP_LDAPRootPath', ''), ('LDAP_SecurityGroupQuery', ''), ('LDAP_UserQuery', ''), ('LDAP_UserQueryWithSpace', ''), ('LDAP_CertificatePath', ''),
+('LDAP_ProtocolSearchRoot', ''), ('LDAP_ProtocolUserSearchFilter', ''), ('LDAP_ProtocolGroupSearchFilter', ''),
+('MOBILE_EverydayAppConfigJson', '{}'), ('SAML_IdpCertPublicPath', ''), ('SAML_IdpIssuer', ''), ('SAML_IdpRedirectURL', ''),
+('SAML_SPCallbackURL', ''), ('SAML_SPCertPrivatePath', ''), ('SAML_SPCertPublicPath', ''), ('SAML_SPIssuer', '');
+
+-- Time zones (MinuteBias/DaylightMinutes: minutes from UTC to local time in standard/daylight time)
+INSERT IGNORE INTO zstblTimeZone (TimeZoneID, TimeZone, TimeZoneName, Abbreviation, MinuteBias, DaylightSavings, DaylightMinutes) VALUES
+(1, '(GMT) Coordinated Universal Time', 'UTC', 'UTC', 0, 0, NULL),
+(2, '(GMT-05:00) Eastern Time (US & Canada)', 'America/New_York', 'ET', -300, 1, -240),
+(3, '(GMT-06:00) Central Time (US & Canada)', 'America/Chicago', 'CT', -360, 1, -300),
+(4, '(GMT-07:00) Mountain Time (US & Canada)', 'America/Denver', 'MT', -420, 1, -360),
+(5, '(GMT-08:00) Pacific Time (US & Canada)', 'America/Los_Angeles', 'PT', -480, 1, -420),
+(6, '(GMT) London', 'Europe/London', 'GMT', 0, 1, 60),
+(7, '(GMT+01:00) Central European Time', 'Europe/Berlin', 'CET', 60, 1, 120);
+
+-- Statuses (StatusTypeID: -14 booked space, -13 wait, -12 cancel, -11 information only)
+INSERT IGNORE INTO tblStatus (ID, Description, StatusTypeID) VALUES
+(1, 'Confirmed', -14), (2, 'Tentative', -14), (3, 'Web Request', -13), (4, 'Cancelled', -12), (5, 'Information Only', -11);
+
+-- The guest: web user -1 with security template -1 and web process template -1 (unauthenticated mode)
+INSERT IGNORE INTO sSecurityTemplate (TemplateID, Description) VALUES (-1, 'Guest');
+INSERT IGNORE INTO tblWebTemplate (TemplateID, MenuText, Mode, TimeZoneID) VALUES (-1, 'Guest', 0, 1);
+INSERT IGNORE INTO sWebUser (WebUserID, UserName, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES (-1, 'Guest', -1, 0, -1, 1);
+
+-- Web text culture of translation 0
+INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'English (United States)');
+
+-- The licence record read by LicenseDb (id 2012); it holds no licence.
+INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
+
+-- Version row: ServerVersion.ServerMinorVersion must equal the Obbevo.Ems.License assembly's
+-- major.minor (1.0); version 1 needs no minimum patch.
+INSERT INTO tblVersion (ID, ClientVersion, ClientSQLInterface, VirtualSQLInterface, RoomWizardSQLInterface, KioskSQLInterface, MasterCalendarSQLInterface, PatchNumber, ServerVersion, ServerMinorVersion)
+VALUES (1, '1.0.0.0', 0, 6, 0, 0, 0, 0, 1, 0)
+ON DUPLICATE KEY UPDATE ClientVersion = VALUES(ClientVersion), VirtualSQLInterface = VALUES(VirtualSQLInterface), PatchNumber = VALUES(PatchNumber), ServerVersion = VALUES(ServerVersion), ServerMinorVersion = VALUES(ServerMinorVersion);
