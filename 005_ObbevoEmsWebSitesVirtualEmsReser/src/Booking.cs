@@ -350,16 +350,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
 
         public bool DisplayCheckInCheckOutButton(VirtualIdentity user, EmsLicense emsLicense) {
             // The user and its role check are dereferenced directly, so user must not be null.
-            // Null Roles counts as not being in the Basic role.
+            // Null Roles counts as not being in the allowcheckin role.
             if (IsCheckedIn || 
-                (user.Roles != null && user.IsInRole(VemsRoles.Basic, user.Roles)) == false || 
+                (user.Roles != null && user.IsInRole(VemsRoles.allowcheckin, user.Roles)) == false || 
                 CanCheckIn == false ||
                 RoomRequiresCheckin == false) {
                 return false;
             }
-            // Only bookings in the AwaitingApproval status whose end has not passed get the
+            // Only bookings in the Wait status whose end has not passed get the
             // button.
-            if (StatusType != ReservationStatusType.AwaitingApproval || GmtEnd < System.DateTime.UtcNow) {
+            if (StatusType != StatusType.Wait || GmtEnd < System.DateTime.UtcNow) {
                 return false;
             }
             // The check-in window opens the configured number of minutes before the start. For
@@ -550,12 +550,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         #region Methods
 
         /// <summary>
-        /// Returns null when the user lacks the Basic role. Otherwise it returns a fresh Booking
+        /// Returns null when the user lacks the allowcheckin role. Otherwise it returns a fresh Booking
         /// loaded from the first result row. If no rows come back, it is an empty Booking with
         /// default values rather than null. The current instance is never updated.
         /// </summary>
         public Booking ToggleCheckInStatus(VirtualIdentity user) {
-            if (user.IsInRole(VemsRoles.Basic, user.Roles)) {
+            if (user.IsInRole(VemsRoles.allowcheckin, user.Roles)) {
                 DataTable results = GroupsDatabase.ToggleCheckinForGroup(user.UserId, user.AuditName, user.TodayForUser, GroupId, BuildingId, Id);
                 var booking = new Booking();
                 if(results != null && results.Rows.Count > 0) {

@@ -162,7 +162,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         var hostReservation = reservationSet.FirstOrDefault(a => a.IsHost);
         if (hostReservation != null)
         {
-          if (hostReservation.StatusType != StatusType.Cancelled)
+          if (hostReservation.StatusType != StatusType.Cancel)
           {
             tempId = hostReservation.Id;
           }
@@ -170,7 +170,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
 
         foreach (ReservationSummaryBooking reservation in reservationSet)
         {
-          if (reservation.StatusType != StatusType.Cancelled && tempId == 0)
+          if (reservation.StatusType != StatusType.Cancel && tempId == 0)
           {
             //If the host was Cancelled, the edit id is the first
             //non-cancelled booking in the set, then the edit link will be on this booking
@@ -605,7 +605,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
           case RoomRequestType.Request:
             writer.WriteAttributeString("sId", requestSatusId.ToString(CultureInfo.InvariantCulture));
             break;
-          case RoomRequestType.Booking:
+          case RoomRequestType.Reserve:
             writer.WriteAttributeString("sId", reserveStatusId.ToString(CultureInfo.InvariantCulture));
             break;
         }

@@ -839,32 +839,32 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                         switch (BySetPos)
                         {
                             case 1:
-                                prr.DayOfWeekIndex = DayOfWeekIndexType.first;
+                                prr.DayOfWeekIndex = DayOfWeekIndexType.First;
                                 break;
                             case 2:
-                                prr.DayOfWeekIndex = DayOfWeekIndexType.second;
+                                prr.DayOfWeekIndex = DayOfWeekIndexType.Second;
                                 break;
                             case 3:
-                                prr.DayOfWeekIndex = DayOfWeekIndexType.third;
+                                prr.DayOfWeekIndex = DayOfWeekIndexType.Third;
                                 break;
                             case 4:
-                                prr.DayOfWeekIndex = DayOfWeekIndexType.fourth;
+                                prr.DayOfWeekIndex = DayOfWeekIndexType.Fourth;
                                 break;
                             case -1:
-                                prr.DayOfWeekIndex = DayOfWeekIndexType.last;
+                                prr.DayOfWeekIndex = DayOfWeekIndexType.Last;
                                 break;
                         }
                         
                         switch (this.MonthlyDayOptions.ToLower(CultureInfo.InvariantCulture))
                         {
                             case "day":
-                                prr.DayOfWeek = DayOfWeekType.day;
+                                prr.DayOfWeek = DayOfWeekType.Day;
                                 break;
                             case "weekday":
-                                prr.DayOfWeek = DayOfWeekType.weekday;
+                                prr.DayOfWeek = DayOfWeekType.Weekday;
                                 break;
                             case "weekend day":
-                                prr.DayOfWeek = DayOfWeekType.weekendday;
+                                prr.DayOfWeek = DayOfWeekType.WeekendDay;
                                 break;
                             default:
                                 DayOfWeek specificWeekday = DayOfWeek.Sunday;

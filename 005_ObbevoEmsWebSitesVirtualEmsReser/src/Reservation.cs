@@ -609,14 +609,14 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
 
                     switch (validation)
                     {
-                        case BillingAndPOValidation.NoValidation:
+                        case BillingAndPOValidation.RequiredOnly:
                             if (String.IsNullOrEmpty(this.BillingReference))
                             {
                                 return false;
                             }
                             break;
-                        case BillingAndPOValidation.Validated:
-                            // Validated mode also checks the reference against the group's list in
+                        case BillingAndPOValidation.RequiredAndValid:
+                            // RequiredAndValid mode also checks the reference against the group's list in
                             // the database, so changing GroupId can change the result.
                             if (string.IsNullOrEmpty(this.BillingReference) || !GroupsDatabase.IsBillingRefernceValid(this.BillingReference, this.GroupId))
                             {
@@ -659,7 +659,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                 {
                     switch (validation)
                     {
-                        case BillingAndPOValidation.NoValidation:
+                        case BillingAndPOValidation.RequiredOnly:
                             // "0" is treated as empty, so a PO number of zero never passes when
                             // one is required.
                             if (string.IsNullOrEmpty(this.PONumber) || this.PONumber == "0")
@@ -667,7 +667,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                                 return false;
                             }
                             break;
-                        case BillingAndPOValidation.Validated:
+                        case BillingAndPOValidation.RequiredAndValid:
                             if (string.IsNullOrEmpty(this.PONumber) || this.PONumber == "0" || !GroupsDatabase.IsPONumberValid(this.PONumber, this.GroupId))
                             {
                                 return false;
@@ -689,7 +689,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             {
                 foreach (RoomRequestBooking booking in this.Bookings)
                 {
-                    if (booking.Room.RecordTypeForDisplay == RoomRequestType.Unvailable)
+                    if (booking.Room.RecordTypeForDisplay == RoomRequestType.Unavailable)
                     {
                         return true;
                     }

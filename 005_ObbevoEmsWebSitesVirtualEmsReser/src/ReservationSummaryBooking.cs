@@ -14,13 +14,14 @@ using Obbevo.Ems.Facilities;
 using Obbevo.Security;
 using Obbevo.Web;
 using Obbevo.Web.Core;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
 {
     /// <summary>
     /// Summary row for a booking. Optional columns are read only when the result set carries them.
     /// </summary>
-    public class ReservationSummaryBooking : Obbevo.Ems.Reservations.Booking
+    public class ReservationSummaryBooking : Booking
     {
         private int _processTemplateId = 0;
         private int _bookingCheck = 0;

@@ -237,10 +237,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "PageSize", DbType.Int32, pageSize);
             db.AddInParameter(cmd, "getHistorical", DbType.Boolean, getHistorical);
             db.AddInParameter(cmd, "Product", DbType.Int32, product);
-            // When cancelled items are shown, StatusType.Unspecified is sent. Otherwise the
+            // When cancelled items are shown, StatusType.Undefined is sent. Otherwise the
             // Cancelled status is sent, so the procedure receives the cancelled status only when
             // those rows are to be left out.
-            db.AddInParameter(cmd, "CancelledStatusTypeId", DbType.Int32, showCancelled ? StatusType.Unspecified : StatusType.Cancelled);
+            db.AddInParameter(cmd, "CancelledStatusTypeId", DbType.Int32, showCancelled ? StatusType.Undefined : StatusType.Cancel);
             // A userId of -1 means "use the current thread user". Any other value is passed
             // through unchanged.
             db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId == -1 ? currentWebUser.UserId : userId);
@@ -258,7 +258,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "StartDate", DbType.DateTime, startDate);
             db.AddInParameter(cmd, "EndDate", DbType.DateTime, endDate);
             db.AddInParameter(cmd, "TimeZoneId", DbType.Int32, currentWebUser.TimeZoneId);
-            db.AddInParameter(cmd, "CancelledStatusTypeId", DbType.Int32, showCancelled ? StatusType.Unspecified : StatusType.Cancelled);
+            db.AddInParameter(cmd, "CancelledStatusTypeId", DbType.Int32, showCancelled ? StatusType.Undefined : StatusType.Cancel);
 
             var ds = db.ExecuteDataSet(cmd);
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, ds);

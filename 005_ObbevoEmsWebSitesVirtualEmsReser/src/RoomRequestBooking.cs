@@ -20,7 +20,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
     /// For binary serialization, the base Booking class must also be serializable.
     /// </summary>
     [Serializable]
-    public class RoomRequestBooking : Obbevo.Ems.Reservations.Booking
+    public class RoomRequestBooking : Booking
     {
         public RoomRequestBooking() : base() { }
 

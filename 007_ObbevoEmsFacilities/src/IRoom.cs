@@ -28,6 +28,7 @@ namespace Obbevo.Ems.Facilities
     {
         Request = 2, 
         Reserve = 1,
-        Unavailable = 3
+        Unavailable = 3,
+        Conflict = 4
     }
 }
