@@ -3,10 +3,8 @@
 -- Settings: one row per key EmsParameters/CampusParameters read, valued as the code's defaults
 -- (enum defaults as their numbers; ServerTimeZone = the UTC zone below). Not stored, so the
 -- code's own default applies: keys whose default no single row can hold (EmsCampusMasterPage,
--- EmsCampusTitle, VirtualEmsTitle, MOBILE_QueryStringKey, AcademicBookRoomSortProperty), keys whose
--- default is an enum member the code lacks (VEMS_User_SecurityStatus, VEMS_DefaultHomePage,
--- VEMS_DefaultHomePageUnauthenticated) and PAM_MsgAddedToMeetingRequest (default text kept in the code;
--- vems_PamConfiguration_Save adds the row).
+-- EmsCampusTitle, VirtualEmsTitle, MOBILE_QueryStringKey, AcademicBookRoomSortProperty) and
+-- PAM_MsgAddedToMeetingRequest (default text kept in the code; vems_PamConfiguration_Save adds the row).
 -- CUSTOM_ShowTimezones must stay absent (the code computes it).
 INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
 ('VEMS_Reservations_ShowServiceAvailability', 1), ('VEMS_RequireAuthenticationFromLink', 1), ('Vems_Services_RestrictSOTimeToEvent', 0),
@@ -58,7 +56,8 @@ INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
 ('AcademicBookTipUnpublishedShowInstructor', 1), ('AcademicBookTipUnpublishedShowRoom', 1), ('AcademicBookTipUnpublishedShowSetup', 1),
 ('AcademicBookTipUnpublishedShowTime', 1), ('VirtualCampusBrowserRowCount', 100), ('CampusDefaultSeatFillPercentage', 100),
 ('CampusHideCrossListGridWhenEmpty', 0), ('CampusAcademicBookCourseColor', -16711681), ('CampusSelectedRowHighlightColor', -5260255),
-('CampusShowHelpText', 1);
+('CampusShowHelpText', 1), ('AcademicBookRoomSortDirection', 0), ('VEMS_User_SecurityStatus', 1), ('VEMS_DefaultHomePage', 1),
+('VEMS_DefaultHomePageUnauthenticated', 0);
 INSERT IGNORE INTO tblRegistry (KeyValue, Text) VALUES
 ('VEMS_Reservations_AttachmentExtensions', ''), ('EmsCampusTheme', 'Default'), ('VirtualURL', ''), ('Vems_FloorMappingWebServiceUrl', ''),
 ('PAM_WebServiceURL', ''), ('PAM_ExchangeUser', ''), ('PAM_AttendeePropertyLabels', ''), ('PAM_AttendeePropertiesToDisplay', ''),
@@ -120,7 +119,7 @@ INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'En
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 
 -- Version row: ServerVersion.ServerMinorVersion must equal the Obbevo.Ems.License assembly's
--- major.minor (1.0); version 1 needs no minimum patch.
+-- major.minor (43.1), and version 43 needs patch 201503021 or later (BasePage.checkVersion).
 INSERT INTO tblVersion (ID, ClientVersion, ClientSQLInterface, VirtualSQLInterface, RoomWizardSQLInterface, KioskSQLInterface, MasterCalendarSQLInterface, PatchNumber, ServerVersion, ServerMinorVersion)
-VALUES (1, '1.0.0.0', 0, 6, 0, 0, 0, 0, 1, 0)
+VALUES (1, '1.0.0.0', 0, 6, 0, 0, 0, 201503021, 43, 1)
 ON DUPLICATE KEY UPDATE ClientVersion = VALUES(ClientVersion), VirtualSQLInterface = VALUES(VirtualSQLInterface), PatchNumber = VALUES(PatchNumber), ServerVersion = VALUES(ServerVersion), ServerMinorVersion = VALUES(ServerMinorVersion);

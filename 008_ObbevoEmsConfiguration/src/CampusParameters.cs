@@ -257,7 +257,7 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 // Inherits the campus room sort direction when nothing is stored under this key.
-                return (System.ComponentModel.ListSortDirection)_getter.GetNumber("AcademicBookRoomSortProperty",
+                return (System.ComponentModel.ListSortDirection)_getter.GetNumber("AcademicBookRoomSortDirection",
                     Utilities.GetInt(DefaultRoomSortDirection));
             }
         }

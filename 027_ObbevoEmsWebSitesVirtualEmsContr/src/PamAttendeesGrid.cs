@@ -77,7 +77,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                         // The third argument is 1 or 0 because the script expects a numeric flag
                         // for distribution lists. Both strings are JavaScript-encoded since they
                         // sit inside double quotes in the handler.
-                        addAttendeeButton.OnClientClick = string.Format("return addAttendee(\"{0}\", {1}, \"{2}\");", escapeQuotes(row["Email"].ToString()), Utilities.GetBool(row["IsDistributionList"]) ? 1 : 0, escapeQuotes(row["DisplayName"].ToString()));
+                        addAttendeeButton.OnClientClick = string.Format("return addAttendee(\"{0}\", {1}, \"{2}\");", escapeQuotes(row["Email"].ToString()), Obbevo.Core.Utilities.GetBool(row["IsDistributionList"]) ? 1 : 0, escapeQuotes(row["DisplayName"].ToString()));
                     }
                     break;
 

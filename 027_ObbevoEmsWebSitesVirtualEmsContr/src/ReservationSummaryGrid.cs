@@ -129,7 +129,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                         {
                             checkIn.Visible = false;
                         }
-                        else if (row.StatusType != BookingStatusType.Confirmed)
+                        else if (row.StatusType != StatusType.BookedSpace)
                         {
                             checkIn.Visible = false;
                         }
@@ -340,7 +340,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                         // travel with this link.
                         _qs[BookingQueryStringConstant] = row.Id.ToString();
                         addServicesButton.OnClientClick = "window.location.href = '" +
-                                                          Utilities.BuildVirtualPath("AddServices.aspx?" + _qs.EncryptedString) +
+                                                          Obbevo.Web.Core.Utilities.BuildVirtualPath("AddServices.aspx?" + _qs.EncryptedString) +
                                                           "';return false;";
                     }
                     else
@@ -353,13 +353,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                     {
                         // Users who can view all locations get a building link; the rest get plain
                         // text, as a complementary pair.
-                        buildingLink.Visible = currentUser.IsInRole(VemsRoles.ViewAllLocations);
+                        buildingLink.Visible = currentUser.IsInRole(VemsRoles.locationdetails);
                     }
 
                     var buildingName = e.Row.FindControl("LocationText") as Label;
                     if (buildingName != null)
                     {
-                        buildingName.Visible = !currentUser.IsInRole(VemsRoles.ViewAllLocations);
+                        buildingName.Visible = !currentUser.IsInRole(VemsRoles.locationdetails);
                     }
 
                     // Code to support editing setup and count

@@ -50,13 +50,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                     var buildingLink = e.Row.FindControl("HyperLink1") as HyperLink;
                     if (buildingLink != null)
                     {
-                        buildingLink.Visible = currentUser.IsInRole(VemsRoles.ViewAllLocations);
+                        buildingLink.Visible = currentUser.IsInRole(VemsRoles.locationdetails);
                     }
 
                     var buildingName = e.Row.FindControl("LocationText") as Label;
                     if (buildingName != null)
                     {
-                        buildingName.Visible = !currentUser.IsInRole(VemsRoles.ViewAllLocations);
+                        buildingName.Visible = !currentUser.IsInRole(VemsRoles.locationdetails);
                     }
                     var availDiv = e.Row.FindControl("Availability") as Div;
                     // The tip id is set only for rooms with conflicts, so the availability tooltip
