@@ -1231,8 +1231,8 @@ namespace Obbevo.Ems.Configuration
         {
             get
             {
-                // Authenticated users land on the Welcome page by default, and unauthenticated
-                // users on the Login page.
+                // Authenticated users land on the site home tab by default, and unauthenticated
+                // users on the my home tab, where the sign-in form is.
                 return (Core.HomePageTypes)_getter.GetNumber(defaultHomePageKey, Utilities.GetInt(Core.HomePageTypes.SiteHome));
             }
         }
