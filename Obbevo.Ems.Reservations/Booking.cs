@@ -29,6 +29,7 @@ namespace Obbevo.Ems.Reservations
         public int Id { get; set; }
         public int ReservationId { get; set; }
         public string EventName { get; set; }
+        public string GroupName { get; set; }
         public bool IsHost { get; set; }
         public Room Room { get; set; }
 
@@ -50,6 +51,7 @@ namespace Obbevo.Ems.Reservations
         public string Setup { get; set; }
         public int SetupCount { get; set; }
         public string TimezoneAbbreviation { get; set; }
+        public string RegistrationUrl { get; set; }
 
         /// <summary>
         /// Event times, in the building's time zone.
@@ -113,11 +115,13 @@ namespace Obbevo.Ems.Reservations
             Id = Utilities.GetInt(Value(details, "Id"));
             ReservationId = Utilities.GetInt(Value(details, "ReservationId"));
             EventName = Convert.ToString(Value(details, "EventName"));
+            GroupName = Convert.ToString(Value(details, "GroupName"));
             Status = Convert.ToString(Value(details, "Status"));
             StatusType = (StatusType)Utilities.GetInt(Value(details, "StatusTypeId"));
             Setup = Convert.ToString(Value(details, "SetupType"));
             SetupCount = Utilities.GetInt(Value(details, "SetupCount"));
             TimezoneAbbreviation = Convert.ToString(Value(details, "Timezone"));
+            RegistrationUrl = Convert.ToString(Value(details, "RegistrationUrl"));
             Room = new Room(Utilities.GetInt(Value(details, "RoomId")), Convert.ToString(Value(details, "RoomCode")),
                             Convert.ToString(Value(details, "RoomDescription")), Utilities.GetInt(Value(details, "BuildingId")),
                             Convert.ToString(Value(details, "BuildingCode")), Convert.ToString(Value(details, "BuildingDescription")),

@@ -82,7 +82,11 @@ namespace Obbevo.Ems.Configuration
 	   	
 	    Reserve = 2,
 
-        ServiceOnly = 3
+        ServiceOnly = 3,
+
+        Invitation = 4,
+
+        Submission = 5
     }
     #endregion
 
@@ -259,7 +263,11 @@ namespace Obbevo.Ems.Configuration
 
         LotusProvider = 1,
 
-        Exchange2007Provider = 2
+        Exchange2007Provider = 2,
+
+        ExchangeOffice365 = 3,
+
+        NoProvider = -1
     }
     #endregion
 

@@ -5,7 +5,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Facilities {
     /// <summary>
     /// Room class to be used on the book facilities page, has formatted display options
     /// </summary>
-    public class BookRoom : Obbevo.Ems.Facilities.Room {
+    public class BookRoom : Room {
         public BookRoom() { }
 
         /// <summary>

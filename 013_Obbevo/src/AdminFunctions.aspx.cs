@@ -42,7 +42,7 @@ public partial class AdminFunctions : BasePage
     {
         // Stops here when the page is not open to guests and the session has expired, so none of
         // the setup below runs.
-        if (!BasePage.IsAvailableToGuest(Obbevo.Security.VemsRoles.Administrator) && DidSessionTimeout())
+        if (!BasePage.IsAvailableToGuest(Obbevo.Security.VemsRoles.admin) && DidSessionTimeout())
             return;
 
         Obbevo.Web.Core.SecureQueryString qs = new Obbevo.Web.Core.SecureQueryString();
@@ -51,7 +51,7 @@ public partial class AdminFunctions : BasePage
         // clients.
         MobileRedirectUrl = Obbevo.Web.Core.Utilities.BuildRedirectUrl("ExpectedError.aspx", qs.EncryptedString, true);
 
-        AllowedRoles.Add(Obbevo.Security.VemsRoles.Administrator);
+        AllowedRoles.Add(Obbevo.Security.VemsRoles.admin);
         Master.SuppressHelpText();
 
         IsLicensePostBack.Value = String.Empty;

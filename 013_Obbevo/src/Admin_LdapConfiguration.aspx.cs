@@ -1,6 +1,7 @@
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
+using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Security;
 using Obbevo.Web.Core;
 using Newtonsoft.Json;
@@ -22,14 +23,14 @@ public partial class Admin_LdapConfiguration : BasePage
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
-		if (!BasePage.IsAvailableToGuest(VemsRoles.LdapTool))
+		if (!BasePage.IsAvailableToGuest(VemsRoles.admin))
 		{
 			if (this.DidSessionTimeout())
 				return;
 		}
 
 		SetDefaultHelpLookupKey("VEMSLdapConfigurationHelp");
-		AllowedRoles.Add(VemsRoles.LdapTool);
+		AllowedRoles.Add(VemsRoles.admin);
 
 		// if no autentication license do not display anything
 		if (!License.HasAuthenticationLicense)

@@ -49,7 +49,7 @@ public partial class BillingReferenceLookup : BasePage, System.Web.UI.ICallbackE
             {
                 // get the process template, and set the help information accordingly.
                 MakeReservationProcessTemplate mrt = (MakeReservationProcessTemplate)Session["RulesTemplate"];
-                Master.SetDefaultHelpParentValues("VemsBillingReferenceLookupHelp", ParentTypes.ReservationRules, mrt.Id);
+                Master.SetDefaultHelpParentValues("VemsBillingReferenceLookupHelp", ParentTypes.WebTemplate, mrt.Id);
             }
             else
             {

@@ -21,7 +21,6 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
-using Obbevo.Ems.Web.Sites.VirtualEms.Security.ViewState;
 using Obbevo.Web.Core;
 using Obbevo.Web.Controls;
 using System.Text;
@@ -53,7 +52,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
     /// <summary>
     /// Which screen use is using the book control to display rooms.
     /// </summary>
-    private Pages _onPage = Pages.CalendarQuickPicker;
+    private Pages _onPage = Pages.BrowseForSpace;
 
     /// <summary>
     /// How many rooms to display in the book.
@@ -172,7 +171,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 			// request; a postback keeps them through the page state.
 			Page.ClientScript.RegisterClientScriptInclude("BookScript", Obbevo.Web.Core.Utilities.ScriptInclude("book.js"));
 
-			if(OnPage != Pages.ResourceRequestPicker)
+			if(OnPage != Pages.EditBooking)
 			{
                 // The resource request picker gets its start time elsewhere, so the hidden
                 // start-time field is left out there.
@@ -191,7 +190,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 				// DateHolders is sized to the width of the time blocks only when the book shows
 				// less than a full day.
 				this.DateHolders.Style.Add(HtmlTextWriterStyle.Width, this.totalBookWidth.ToString() + "%");
-				if(this.OnPage == Pages.CalendarQuickPicker)
+				if(this.OnPage == Pages.BrowseForSpace)
 				{
 					// Hour arrows move by the number of hours shown, day arrows always by 24. The
 					// calendar quick picker uses the shared book script; every other page calls
@@ -341,13 +340,13 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 		// Defaults come from the site parameters; an active reservation and the page type can
 		// override them below.
 		this._rowCount = EmsParameters.RowCountForBook;
-		this._sortRoomsBy = EmsParameters.ReservationsRoomSort == RoomRequestSortOptions.Description ? "Description" : "SeqNo";
+		this._sortRoomsBy = EmsParameters.ReservationsRoomSort == RoomRequestSortOptions.RoomDescription ? "Description" : "SeqNo";
 		this._setupTypeValidationRule = EmsParameters.SetupTypeValidationRule;
 		
 		//If there's an active reservation and 
 		//the reservation is in process (we don't want to override the parameter when making a new reservation)
 		//set setup validation rule by tak
-		if(this.activeReservation != null && this.OnPage != Pages.CalendarQuickPicker)
+		if(this.activeReservation != null && this.OnPage != Pages.BrowseForSpace)
 		{
 			// The current rule is passed as the default, so a template without this parameter
 			// keeps the site setting.
@@ -356,24 +355,24 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 
 		switch(OnPage)
 		{
-			case Pages.CalendarQuickPicker:
+			case Pages.BrowseForSpace:
 				this._showCheckBoxes = false;
 				// The quick picker shows every room whatever its setup type, so validation is
 				// turned off there.
 				this._setupTypeValidationRule = SetupTypeValidationRules.None;
 
 				break;
-			case Pages.MakeEvent:
+			case Pages.RoomRequest:
 				this._showCheckBoxes = true;
 
                 this.HoursPipe.Visible = this.filterButton.Visible = this.FilterImage.Visible = false;
 				break;
-			case Pages.ReservationDetail:
+			case Pages.BookingDetails:
 				this._showCheckBoxes = false;
 				this.arrowwrappers.Visible = false;
 
 				break;
-            case Pages.ResourceRequestPicker:
+            case Pages.EditBooking:
                 this._showCheckBoxes = false;
                 this.filterButton.Visible = false;
                 this.FilterImage.Visible = false;
@@ -473,7 +472,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                 // value is its fallback.
                 sortBy = (RoomRequestSortOptions)this.activeReservation.RulesTemplate.GetParameter("Vems_Reservations_RoomSort", Obbevo.Core.Utilities.GetInt(EmsParameters.ReservationsRoomSort));
             }
-            string sFieldName = sortBy == RoomRequestSortOptions.Description ? "Description" : "SeqNo";
+            string sFieldName = sortBy == RoomRequestSortOptions.RoomDescription ? "Description" : "SeqNo";
 
             Collection<PropertySorter> sorters = new Collection<PropertySorter>();
             sorters.Add(new PropertySorter(sFieldName, ListSortDirection.Ascending));
@@ -550,7 +549,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
             // In kiosk mode, we create an link so towers and floor plans don't show.
             // The Location controls on the booking page take care of
             // showing tooltips.
-              if(((Obbevo.Ems.Web.Sites.VirtualEms.BasePage)this.Page).CurrentPrincipal.IsInRole(VemsRoles.SiteKioskManager))
+              if(((Obbevo.Ems.Web.Sites.VirtualEms.BasePage)this.Page).CurrentPrincipal.IsInRole(VemsRoles.locationdetails))
               {
                 // Kiosk managers get a link to the location page, with -1 meaning no room and only
                 // the building. Everyone else gets plain text. Both are HTML-encoded.
@@ -690,7 +689,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 
             // The action column appears when checkboxes are shown or on the resource request
             // picker, even if that picker then has nothing to put in it.
-            if (this._showCheckBoxes || this.OnPage == Pages.ResourceRequestPicker)
+            if (this._showCheckBoxes || this.OnPage == Pages.EditBooking)
             {
                 sb.Append("<div class=\"f iw\">");
 
@@ -702,7 +701,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                         , room.Id);
                 }
 
-                if (this.OnPage == Pages.ResourceRequestPicker && this.activeReservation != null)
+                if (this.OnPage == Pages.EditBooking && this.activeReservation != null)
                 {
 
                     // Assumes the reservation has a booking for every room on this book. The
@@ -753,7 +752,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
             // In kiosk mode, we create an link so towers and floor plans don't show.
             // The Location controls on the booking page take care of
             // showing tooltips.
-            if (((Obbevo.Ems.Web.Sites.VirtualEms.BasePage)this.Page).CurrentPrincipal.IsInRole(VemsRoles.SiteKioskManager))
+            if (((Obbevo.Ems.Web.Sites.VirtualEms.BasePage)this.Page).CurrentPrincipal.IsInRole(VemsRoles.locationdetails))
             {
                 sb.AppendFormat("<a class=\"sm rl f h\" href=\"{1}\" title=\"{0}\">{0}</a>", HttpUtility.HtmlEncode(room.Display), GetNavigateUrlForLocationLink(room.Id, room.BuildingId));
             }

@@ -21,14 +21,11 @@ using Obbevo.Ems.Facilities;
 using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
 using Obbevo.Ems.Personalization;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
-using Obbevo.Ems.Web.Sites.VirtualEms.HyperLinks;
-using Obbevo.Ems.Web.Sites.VirtualEms.EmsWebService;
-using Obbevo.Ems.Web.Sites.VirtualEms.EmsWebService.Controllers;
-using Obbevo.Ems.Web.Sites.VirtualEms.EmsWebService.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using Obbevo.Web.Controls;
 using Resources;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class BookingDetails : Obbevo.Ems.Web.Sites.VirtualEms.BasePage, IPopupWindow
 {
@@ -163,19 +160,19 @@ public partial class BookingDetails : Obbevo.Ems.Web.Sites.VirtualEms.BasePage, 
     {
         if (e.CommandName == "addIcs")
         {
-            int bookingId = Utilities.GetInt(e.CommandArgument);
+            int bookingId = Obbevo.Core.Utilities.GetInt(e.CommandArgument);
             generateIcs(_reservationId, bookingId);
         }
     }
     protected string GetDateWithDay(object d)
     {
         // Returns HTML: the localized date, a line break, then one span per holiday on that date.
-        return Utilities.GetLocalizedDateWithDay(d) + "<br />" + GetHolidaysForDate(d);
+        return Obbevo.Core.Utilities.GetLocalizedDateWithDay(d) + "<br />" + GetHolidaysForDate(d);
     }
 
     protected string GetHolidaysForDate(object d)
     {
-        HolidaysCollection dayHolidays = this._holidays.GetByDate(Utilities.GetDate(d));
+        HolidaysCollection dayHolidays = this._holidays.GetByDate(Obbevo.Core.Utilities.GetDate(d));
         StringBuilder sb = new StringBuilder();
         foreach (Holiday day in dayHolidays)
         {

@@ -46,7 +46,7 @@ public partial class BrowseEvents : BaseBrowseEvents
 
         // Non-guest users whose session timed out stop here, before any session or model state is
         // touched.
-        if (!BasePage.IsAvailableToGuest(VemsRoles.VirtualEmsBrowseEvents) && DidSessionTimeout())
+        if (!BasePage.IsAvailableToGuest(VemsRoles.eventbrowser) && DidSessionTimeout())
         {
             return;
         }
@@ -63,7 +63,7 @@ public partial class BrowseEvents : BaseBrowseEvents
             // Clears any reservation in progress kept in the session when the page is first
             // opened.
             Session["Reservation"] = null;
-            AllowedRoles.Add(VemsRoles.VirtualEmsBrowseEvents);
+            AllowedRoles.Add(VemsRoles.eventbrowser);
             base.SetDefaultHelpLookupKey("VemsBrowseEventsHelp");
 
             // get the floormap webserviceurl config.. and hash.
@@ -78,7 +78,7 @@ public partial class BrowseEvents : BaseBrowseEvents
             browseEventsModel.ShowGroupName = EmsParameters.BrowseEventsShowGroupName;
             browseEventsModel.ShowLocation = EmsParameters.BrowseEventsShowLocation;
             browseEventsModel.ShowEndTime = EmsParameters.BrowseShowEndTime;
-            browseEventsModel.UserCanViewLocations = this.CurrentPrincipal.IsInRole(VemsRoles.VirtualEmsViewLocation);
+            browseEventsModel.UserCanViewLocations = this.CurrentPrincipal.IsInRole(VemsRoles.locationdetails);
             browseEventsModel.RollupBookingsToReservation = EmsParameters.BrowseEventsCollapseToReservation;
             browseEventsModel.BrowseEventsDefaultDisplayFormat = EmsParameters.BrowseEventsDefaultDisplayFormat;
             // The model is serialized to JSON so the page markup can hand it to client script. It

@@ -39,7 +39,7 @@ public partial class ContactLookup : Obbevo.Ems.Web.Sites.VirtualEms.BasePage, O
             if (Session["RulesTemplate" + _processTemplateId] != null)
             {
                 MakeReservationProcessTemplate rules = (MakeReservationProcessTemplate)Session["RulesTemplate" + _processTemplateId];
-                Master.SetDefaultHelpParentValues("VemsFindContacts", Obbevo.Web.Text.ParentTypes.VEMS, rules.Id);
+                Master.SetDefaultHelpParentValues("VemsFindContacts", Obbevo.Web.Text.ParentTypes.WebTemplate, rules.Id);
                 canSetDefaults = rules.CanSetDefaultContact;
             }
             else

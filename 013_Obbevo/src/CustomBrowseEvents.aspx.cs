@@ -10,6 +10,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using System.Data;
 using Newtonsoft.Json;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class CustomBrowseEvents : BaseBrowseEvents
 {
@@ -26,12 +27,12 @@ public partial class CustomBrowseEvents : BaseBrowseEvents
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
-		if (!IsAvailableToGuest(VemsRoles.StandardEmsAccess) && DidSessionTimeout())
+		if (!IsAvailableToGuest(VemsRoles.customevents) && DidSessionTimeout())
 			return;
 
 		try
 		{
-			this.AllowedRoles.Add(VemsRoles.StandardEmsAccess);
+			this.AllowedRoles.Add(VemsRoles.customevents);
 
 			var nameValues = Utilities.DesDecryptedQueryString;
 			if (!Page.IsPostBack)
@@ -67,7 +68,7 @@ public partial class CustomBrowseEvents : BaseBrowseEvents
 
 			if (!Page.IsPostBack && !Page.IsCallback)
 			{
-				this.AllowedRoles.Add(VemsRoles.StandardEmsAccess);
+				this.AllowedRoles.Add(VemsRoles.customevents);
 				this.SetDefaultHelpLookupKey("VemsCustomEventsTop");
 
 				MasterEms myMaster = Page.Master as MasterEms;
@@ -97,7 +98,7 @@ public partial class CustomBrowseEvents : BaseBrowseEvents
 				eventsForToday.ShowGroupName = EmsParameters.BrowseEventsShowGroupName;
 				eventsForToday.ShowLocation = EmsParameters.BrowseEventsShowLocation;
 				eventsForToday.ShowEndTime = EmsParameters.BrowseShowEndTime;
-				eventsForToday.UserCanViewLocations = CurrentPrincipal.IsInRole(VemsRoles.EmsCampusReserve);
+				eventsForToday.UserCanViewLocations = CurrentPrincipal.IsInRole(VemsRoles.locationdetails);
 				eventsForToday.RollupBookingsToReservation = EmsParameters.BrowseEventsCollapseToReservation;
 				eventsForToday.BrowseEventsDefaultDisplayFormat = EmsParameters.BrowseEventsDefaultDisplayFormat;
 
@@ -131,7 +132,7 @@ public partial class CustomBrowseEvents : BaseBrowseEvents
 		}
 		catch (AccessViolationException)
 		{
-			Utilities.RedirectToExpectedError(ExpectedError.MissingOrInvalidExpectedQuerystring);
+			Utilities.RedirectToExpectedError("MissingOrInvalidExpectedQuerystring");
 		}
 	}
 

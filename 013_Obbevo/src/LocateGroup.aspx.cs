@@ -29,7 +29,7 @@ public partial class LocateGroup : BasePage, ICallbackEventHandler
 
 	protected void Page_Load(object sender, EventArgs e)
 	{
-		if (!BasePage.IsAvailableToGuest(VemsRoles.Browser))
+		if (!BasePage.IsAvailableToGuest(VemsRoles.locategroup))
 		{
 			if (this.DidSessionTimeout())
 				return;
@@ -38,7 +38,7 @@ public partial class LocateGroup : BasePage, ICallbackEventHandler
 		if (!Page.IsPostBack)
 		{
 			Title = string.Format(PageTitles.LocateGroup, EmsParameters.GroupTitlePlural);
-			AllowedRoles.Add(VemsRoles.Browser);
+			AllowedRoles.Add(VemsRoles.locategroup);
 
 			SetDefaultHelpLookupKey("vemslocateGroupHelp");
 
@@ -65,7 +65,7 @@ public partial class LocateGroup : BasePage, ICallbackEventHandler
 			model.HasHotelingLicense = license.HasHotelingLicense;
 			model.ShowCheckinCol = model.CanCheckIn;
 			model.ShowViewMapCol = WebUser.Roles != null
-				&& WebUser.IsInRole(VemsRoles.Member, WebUser.Roles)
+				&& WebUser.IsInRole(VemsRoles.viewfloormap, WebUser.Roles)
 				&& license.HasFloorMapLicense;
 
 			LocateModelJson = JsonConvert.SerializeObject(model);

@@ -1,7 +1,6 @@
 using Obbevo.Ems.Facilities;
 using Obbevo.Ems.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms;
-using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Security;
 using Obbevo.Web.Controls;
@@ -12,6 +11,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 
 	public partial class LocationDetails : BasePage, IPopupWindow
@@ -24,7 +24,7 @@ using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
-			if (!BasePage.IsAvailableToGuest(VemsRoles.LocationDetailsView))
+			if (!BasePage.IsAvailableToGuest(VemsRoles.locationdetails))
 			{
 				if (this.DidSessionTimeout())
 					return;
@@ -37,7 +37,7 @@ using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 
 			if (!Page.IsPostBack)
 			{
-				AllowedRoles.Add(VemsRoles.LocationDetailsView);
+				AllowedRoles.Add(VemsRoles.locationdetails);
 				SetDefaultHelpLookupKey("VemsLocationDetailsHelp");
 
 				// make sure we have a location
@@ -74,7 +74,7 @@ using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 						model.HasFloorMap = room.FloorMapId > 0
 							&& License.HasFloorMapLicense
 							&& (WebUser.Roles != null
-								&& WebUser.IsInRole(VemsRoles.Member, WebUser.Roles));
+								&& WebUser.IsInRole(VemsRoles.viewfloormap, WebUser.Roles));
 						model.FloorMapId = room.FloorMapId;
 
 						if (model.RoomUdfs == null)

@@ -15,6 +15,7 @@ using System.Data;
 using System.Globalization;
 using System.Web;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class ObbevoLogin : BasePage
 {
@@ -74,7 +75,7 @@ public partial class ObbevoLogin : BasePage
 			{
 				//Assume they are legitimate and are coming here to login. 
 				//Don't allow them on page either
-				AllowedRoles.Add(VemsRoles.Guest);
+				AllowedRoles.Add(VemsRoles.login);
 			}
 		}
 		else
@@ -134,7 +135,7 @@ public partial class ObbevoLogin : BasePage
 
 						QSBuilder["ReservationId"] = _reservationId.ToString(CultureInfo.InvariantCulture);
 
-						if (booking.GmtEnd > DateTime.UtcNow && booking.StatusType == ApprovalSymbol.Confirmed)
+						if (booking.GmtEnd > DateTime.UtcNow && booking.StatusType == StatusType.BookedSpace)
 						{
 							//Allow Checkin
 							ReservationsDatabase.ReservationSummaryBookingCheckin(0, _bookingId, 1, -1, String.Empty);
@@ -210,7 +211,7 @@ public partial class ObbevoLogin : BasePage
 		this.SecurityObject.Logon(userId, -1, pwd, WebUser, License.AllowedNumberOfWebUsers);
 		switch (WebUser.LoginResult)
 		{
-			case LoginResult.Success:
+			case LoginResult.LoginSuccess:
 				{
 					switch (WebUser.SecurityState)
 					{
@@ -234,7 +235,7 @@ public partial class ObbevoLogin : BasePage
 					}
 				}
 				break;
-			case LoginResult.Ambiguous:
+			case LoginResult.AmbiguousUserFound:
 				{
 					Master.OutMessage = Messages.LoginAmbigous;
 					Master.OutMessageTitle = "Authentication Error";
@@ -253,22 +254,20 @@ public partial class ObbevoLogin : BasePage
 				}
 				break;
 
-			case LoginResult.CreateAccount:
+			case LoginResult.NoWebUserDatabaseRecord:
 				{
 					SetPrincipal(WebUser);
 					Utilities.RedirectUser("AccountManagement.aspx");
 				}
 				break;
-			case LoginResult.LdapServiceFailure:
+			case LoginResult.DirectoryServiceAuthenticationFailure:
 				{
 					Master.OutMessage = Messages.LoginDirectoryServiceFailure;
 					Master.OutMessageTitle = "Authentication Error";
 				}
 				break;
-			case LoginResult.SuccessWithoutValidation:
-			case LoginResult.SucessWithExpiredPassword:
-			case LoginResult.SucessWithWarningAboutPasswordChange:
-			case LoginResult.SucessWithForceChangePassword:
+			case LoginResult.UserNotValidated:
+			case LoginResult.ResetPassword:
 				{
 					string hash = GenerateQsHash("SignUpConfirmation", WebUser.EmailAddress, WebUser.UserId.ToString());
 					Master.OutMessage = string.Format(Messages.LoginUserNotValidated, "<a role=\"button\" href=\"#\" onclick=\"vems.sendEmail('" + hash + "')\">" + Messages.LoginUserNotValidatedLink + "</a>");

@@ -9,6 +9,7 @@ using System.Web;
 using System.Collections.Specialized;
 using Obbevo.Web.Controls;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class MobileLink : BasePage, IExternalRequestHandler
 {
@@ -57,10 +58,10 @@ public partial class MobileLink : BasePage, IExternalRequestHandler
 			}
 			else
 			{
-				nameValues = Utilities.GetRequiredDecryptedMobileQueryString(EmsParameters.MobileQueryStringKey, Utilities.KeyType.TwoFactorSmsCode);
+				nameValues = Utilities.GetRequiredDecryptedMobileQueryString(EmsParameters.MobileQueryStringKey, Utilities.KeyType.Rfc2898);
 				if (nameValues == null)
 				{
-					nameValues = Utilities.GetRequiredDecryptedMobileQueryString(EmsParameters.MobileQueryStringKey, Utilities.KeyType.OutlookAddIn);
+					nameValues = Utilities.GetRequiredDecryptedMobileQueryString(EmsParameters.MobileQueryStringKey, Utilities.KeyType.Legacy);
 				}
 				dbServer = nameValues["dbs"];
 				dbName = nameValues["dbn"];
@@ -110,7 +111,7 @@ public partial class MobileLink : BasePage, IExternalRequestHandler
         }
         catch (System.UnauthorizedAccessException)
         {
-            Utilities.RedirectToExpectedError(ExpectedError.MissingOrInvalidExpectedQuerystring);
+            Utilities.RedirectToExpectedError("MissingOrInvalidExpectedQuerystring");
             return;
         }
         catch (Exception ex)
@@ -140,7 +141,7 @@ public partial class MobileLink : BasePage, IExternalRequestHandler
             }
             else
             {
-                Utilities.RedirectToExpectedError(ExpectedError.UserValidationFailed);
+                Utilities.RedirectToExpectedError("UserValidationFailed");
             }
         }
         else

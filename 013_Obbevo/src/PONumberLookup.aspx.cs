@@ -9,7 +9,6 @@ using System.Resources;
 
 using Obbevo.Core;
 using Obbevo.Data;
-using Obbevo.Data.Core;
 using Obbevo.License;
 using Obbevo.Web.Core;
 using Obbevo.ExceptionHandling;
@@ -22,8 +21,8 @@ using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
-using Obbevo.Ems.Web.Sites.VirtualEms.Control;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class PONumberLookup : BasePage, ICallbackEventHandler, IPopupWindow
 {
@@ -48,7 +47,7 @@ public partial class PONumberLookup : BasePage, ICallbackEventHandler, IPopupWin
             {
                 MakeReservationProcessTemplate template = (MakeReservationProcessTemplate)Session["RulesTemplate"];
 
-                Master.SetDefaultHelpParentValues("VemsPONumberLookupHelp", ParentTypes.SiteContent, template.Id);
+                Master.SetDefaultHelpParentValues("VemsPONumberLookupHelp", ParentTypes.WebTemplate, template.Id);
             }
             else
             {

@@ -175,7 +175,7 @@ public partial class Controls_PamBook : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                 activeReservation.Attendees.Add(new PamAttendee(((BasePage)Page).WebUser.Name, ((BasePage)Page).WebUser.EmailAddress, false));
             }
 
-            if (EmsParameters.PamProvider == PamProviders.Exchange)
+            if (EmsParameters.PamProvider == PamProviders.ExchangePre2007Provider)
             {
                 // Attendees with an empty email are rebuilt as room resources with a fixed
                 // free/busy string and moved to the end of the list. The sort that follows puts
@@ -418,7 +418,7 @@ public partial class Controls_PamBook : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                     case PamAvailabilityType.Busy:
                         css = "busyColor";
                         break;
-                    case PamAvailabilityType.OOF:
+                    case PamAvailabilityType.OutOfOffice:
                         css = "oofColor";
                         break;
                     case PamAvailabilityType.Free:
@@ -427,7 +427,7 @@ public partial class Controls_PamBook : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                     case PamAvailabilityType.Tentative:
                         css = "tentativeColor";
                         break;
-                    case PamAvailabilityType.NoData:
+                    case PamAvailabilityType.Unavailable:
                         css = "unavailableColor";
                         break;
                     // ReSharper disable once RedundantEmptySwitchSection

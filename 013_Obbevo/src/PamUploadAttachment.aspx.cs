@@ -17,7 +17,6 @@ using Obbevo.ExceptionHandling;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
-using Obbevo.Ems.Web.Sites.VirtualEms.Control;
 using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 

@@ -20,8 +20,8 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using System.Collections.Specialized;
 using System.Globalization;
-using Obbevo.Ems.Web.Sites.VirtualEms.LicensedFeatures;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class PortalAuth : BasePage
 {
@@ -172,7 +172,7 @@ public partial class PortalAuth : BasePage
                     }
 
                     string login = loginNode.InnerText;
-                    ProcessLogin(login, AuthenticationMethod.Saml, false);
+                    ProcessLogin(login, AuthenticationMethod.PortalAuthentication, false);
                 }
                 catch (Exception ex)
                 {
@@ -188,7 +188,7 @@ public partial class PortalAuth : BasePage
                     Utilities.RedirectToError(errorLocation);
                 }
 
-                if (this.ValidateFromPortal() && WebUser.LoginResult == LoginResult.Success)
+                if (this.ValidateFromPortal() && WebUser.LoginResult == LoginResult.LoginSuccess)
                 {
                     // check for redirect to original page
                     HttpCookie cookie = Request.Cookies["EmsRoutingCookie"];

@@ -20,12 +20,12 @@ using Obbevo.Ems.Configuration;
 using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
-using Obbevo.Ems.Web.Sites.VirtualEms.Control;
-using Obbevo.Ems.Web.Sites.VirtualEms.LicensedFeatures;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 
 using Newtonsoft.Json;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 public partial class ReconfirmBookings : BasePage, ICallbackEventHandler
 {
@@ -61,7 +61,7 @@ public partial class ReconfirmBookings : BasePage, ICallbackEventHandler
                 int reservationId = Obbevo.Core.Utilities.GetInt(reconfirmData.Tables["ReservationDetails"].Rows[0]["ReservationId"]);
 
                 VEMSReconfirmBookingsHelp.ParentId = templateId;
-                Master.SetDefaultHelpParentValues("VemsReconfirmBookingsHelp", ParentTypes.SiteContent, templateId);
+                Master.SetDefaultHelpParentValues("VemsReconfirmBookingsHelp", ParentTypes.WebTemplate, templateId);
 
                 ReconfirmBookingsModel model = new ReconfirmBookingsModel(reconfirmData, templateId, _statusId, _bookingId, this.WebUser);
 

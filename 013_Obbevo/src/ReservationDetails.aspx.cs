@@ -18,6 +18,7 @@ using Resources;
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
 using ReservationsDatabase = Obbevo.Ems.Web.Sites.VirtualEms.Reservations.ReservationsDatabase;
 using BookingsCollection = Obbevo.Ems.Web.Sites.VirtualEms.Reservations.BookingsCollection<Obbevo.Ems.Web.Sites.VirtualEms.Reservations.BrowseEventsBooking>;
+using Utilities = Obbevo.Core.Utilities;
 
 public partial class ReservationDetails : BasePage, IPopupWindow
 {
@@ -41,7 +42,7 @@ private int _fromCustomEvents = -1;
 
 protected void Page_Load(object sender, EventArgs e)
 {
-    NameValueCollection qs = Utilities.DecryptedQueryString;
+    NameValueCollection qs = Obbevo.Web.Core.Utilities.DecryptedQueryString;
     GetItemFromQueryString(ref _reservationId, "ReservationId", qs);
     // Optional; left at DateTime.MinValue it means no single date was asked for, which selects the
     // tab script branch below.
@@ -112,7 +113,7 @@ protected void Page_Load(object sender, EventArgs e)
         }
         else
         {
-            Utilities.RedirectToExpectedError("NoAccessToItem");
+            Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoAccessToItem");
         }
     }
 }

@@ -14,17 +14,15 @@ using Obbevo.Core;
 using Obbevo.Web.Core;
 using Obbevo.Web.Text;
 using Obbevo.Ems.Web.Sites.VirtualEms;
-using Obbevo.Ems.Web.Sites.VirtualEms.Dbms;
-using Obbevo.Ems.Dbms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Reservations;
-using Obbevo.Ems.Web.Sites.VirtualEms.Email;
 using Obbevo.Ems.Configuration;
 
 using Newtonsoft.Json;
 
 using BasePage = Obbevo.Ems.Web.Sites.VirtualEms.BasePage;
+using Utilities = Obbevo.Core.Utilities;
 
 /// <summary>
 /// NOTE: When updating the reservation summary request page, please check if the reservation summaries of the
@@ -55,7 +53,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
         if (License.HasReserveLicense || License.HasRequestLicense)
         {
 
-            NameValueCollection qs = Utilities.DecryptedQueryString;
+            NameValueCollection qs = Obbevo.Web.Core.Utilities.DecryptedQueryString;
             int reservationId = 0;
             GetItemFromQueryString(ref reservationId, "ReservationId", qs);
             int showAddedMessage = 0;
@@ -117,15 +115,15 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                 // Show the correct links for available actions on the given reservation
                 string editReservationLink = Utilities.GetBool(reservationRow["AllowReservationEdit"])
                     && Utilities.GetInt(reservationRow["WebRequestId"]) <= 0 &&
-                    Utilities.GetInt(reservationRow["StatusTypeId"]) != (int)ReservationStatuses.Pending ? Utilities.BuildVirtualPath("EditReservation.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                    Utilities.GetInt(reservationRow["StatusTypeId"]) != (int)StatusType.Wait ? Obbevo.Web.Core.Utilities.BuildVirtualPath("EditReservation.aspx?" + QSBuilder.EncryptedString) : string.Empty;
                 // Cancelling needs CanCancel, a web template (id > 0) and at least one booking.
-                string cancelBookingsLink = Utilities.GetBool(reservationRow["CanCancel"]) && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Utilities.BuildVirtualPath("CancelBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                string cancelBookingsLink = Utilities.GetBool(reservationRow["CanCancel"]) && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Obbevo.Web.Core.Utilities.BuildVirtualPath("CancelBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
                 // Adding a booking is refused for service-only templates, web requests
                 // (WebRequestId not 0) and reservations without a template or bookings.
-                string addBookingLink = Utilities.GetBool(reservationRow["AllowAddBooking"]) && (Utilities.GetInt(reservationRow["TemplateMode"]) != (int) TemplateTypes.ServiceOnlyRequest) && Utilities.GetInt(reservationRow["WebRequestId"]) == 0 && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Utilities.BuildVirtualPath("RoomRequest.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                string addBookingLink = Utilities.GetBool(reservationRow["AllowAddBooking"]) && (Utilities.GetInt(reservationRow["TemplateMode"]) != (int) ProcessTemplateModes.ServiceOnly) && Utilities.GetInt(reservationRow["WebRequestId"]) == 0 && Utilities.GetInt(reservationRow["WebTemplateId"]) > 0 && summaryModel.BookingData.Count > 0 ? Obbevo.Web.Core.Utilities.BuildVirtualPath("RoomRequest.aspx?" + QSBuilder.EncryptedString) : string.Empty;
                 // Multi-edit is gated only by CanCancel at this point; the calendar-item and
                 // video-conference checks below may still clear it.
-                string multiEditBookingLink = Utilities.GetBool(reservationRow["CanCancel"]) ? Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
+                string multiEditBookingLink = Utilities.GetBool(reservationRow["CanCancel"]) ? Obbevo.Web.Core.Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString) : string.Empty;
                 
                 // A non-empty ItemId or ChangeKey marks a reservation tied to a calendar item. A
                 // DBNull value also yields an empty string here, so it counts as absent.
@@ -155,7 +153,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                 summaryModel.AddBookingLink = addBookingLink;
                 summaryModel.MultiEditBookingLink = multiEditBookingLink;
                 summaryModel.EditReservationLink = editReservationLink;
-                summaryModel.ServiceOnly = Utilities.GetInt(reservationRow["TemplateMode"]) == (int) TemplateTypes.ServiceOnlyRequest;
+                summaryModel.ServiceOnly = Utilities.GetInt(reservationRow["TemplateMode"]) == (int) ProcessTemplateModes.ServiceOnly;
 
                 GetAvailableToBuildingsText = summaryModel.GetAvailableToBuildingsText;
                 // The setup edit is hidden when there is no template (Id 0 or below) or when the
@@ -170,12 +168,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                 SetupTypeValidation = (WebUser.UserId > 0) ? summaryModel.templateRules.Parameters.SetupTypeValidation : 0;
                 
                 Master.SetDefaultHelpParentValues("VEMSReservationSummaryQMark",
-                    ParentTypes.VEMSReportRequest |
-                    ParentTypes.VEMSTemplate |
-                       ParentTypes.VEMSReservationSummary |
-                       ParentTypes.VEMSReportReservation |
-                       ParentTypes.VEMSReport |
-                       ParentTypes.VEMSReportDetails | ParentTypes.VEMSReportBuildingList | ParentTypes.VEMSReportGroupList,
+                    ParentTypes.WebTemplate,
                        summaryModel.templateRules.Id);
 
                 // Apply Json converter
@@ -191,7 +184,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
         }
         else
         {
-            Utilities.RedirectToExpectedError("NoLicense");
+            Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoLicense");
         }
     }
 
@@ -217,7 +210,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                 actions.Add(new ReservationSummaryActionModel
                 {
                     Description = ScreenText.ManageAttendees,
-                    Link = Utilities.BuildVirtualPath("PamManageResAttendees.aspx?" + QSBuilder.EncryptedString)
+                    Link = Obbevo.Web.Core.Utilities.BuildVirtualPath("PamManageResAttendees.aspx?" + QSBuilder.EncryptedString)
                 });
 
                 // The column is checked first because ShowAddServices is not always present in the
@@ -227,7 +220,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                     actions.Add(new ReservationSummaryActionModel
                     {
                         Description = ScreenText.AddServices,
-                        Link = Utilities.BuildVirtualPath("AddServices.aspx?" + QSBuilder.EncryptedString)
+                        Link = Obbevo.Web.Core.Utilities.BuildVirtualPath("AddServices.aspx?" + QSBuilder.EncryptedString)
                     });
                 }
 
@@ -236,7 +229,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                     actions.Add(new ReservationSummaryActionModel
                     {
                         Description = ScreenText.CancelServices,
-                        Link = Utilities.BuildVirtualPath("CancelServices.aspx?" + QSBuilder.EncryptedString)
+                        Link = Obbevo.Web.Core.Utilities.BuildVirtualPath("CancelServices.aspx?" + QSBuilder.EncryptedString)
                     });
                 }
 
@@ -246,7 +239,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                     actions.Add(new ReservationSummaryActionModel
                     {
                         Description = ScreenText.BookingTools,
-                        Link = Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString)
+                        Link = Obbevo.Web.Core.Utilities.BuildVirtualPath("EditBookings.aspx?" + QSBuilder.EncryptedString)
                     });
                 }
 
@@ -342,7 +335,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                 actions.Add(new ReservationSummaryActionModel
                 {
                         Description = ScreenText.ViewReservationSummary,
-                        Link = Utilities.BuildVirtualPath("ViewReservationSummary.aspx?" + QSBuilder.EncryptedString)
+                        Link = Obbevo.Web.Core.Utilities.BuildVirtualPath("ViewReservationSummary.aspx?" + QSBuilder.EncryptedString)
                     });
                 }
 

@@ -29,11 +29,11 @@ public class Admin_RestAdmin : BasePage
 
     protected void Page_Load(object sender, EventArgs e) {
         // Stops only when the page is not open to guests and the session has timed out.
-        if (!IsAvailableToGuest(Obbevo.Security.VemsRoles.Administrator) && DidSessionTimeout())
+        if (!IsAvailableToGuest(Obbevo.Security.VemsRoles.admin) && DidSessionTimeout())
             return;
         
         SetDefaultHelpLookupKey("VEMSLdapConfigurationHelp");
-        AllowedRoles.Add(Obbevo.Security.VemsRoles.Administrator);
+        AllowedRoles.Add(Obbevo.Security.VemsRoles.admin);
         if (!License.HasAuthenticationLicense)
         {
             // The return after the redirect keeps the rest of the page from running.

@@ -109,7 +109,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 							_jsUdqs.Add(CategoryId.ToString() + "|" + udf.Id.ToString() + "|" + listBox.BoxClientId + "|" + udf.Required.ToString());
 						}
 						break;
-					case UserDefinedFieldType.Character:
+					case UserDefinedFieldType.Text:
 					case UserDefinedFieldType.Numeric:
 						UdfTextBox textBox = new UdfTextBox();
 						textBox.CssClass = "row inputMargin";
@@ -158,7 +158,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 							_jsUdqs.Add(CategoryId.ToString() + "|" + udf.Id.ToString() + "|" + textBox.BoxClientId + "|" + udf.Required.ToString());
 						}
 						break;
-					case UserDefinedFieldType.DateTime:
+					case UserDefinedFieldType.Date:
 						UdfDateBox dateBox = new UdfDateBox();
 						dateBox.CssClass = "row inputMargin";
 						dateBox.UdfId = udf.Id;

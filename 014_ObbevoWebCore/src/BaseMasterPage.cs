@@ -38,6 +38,7 @@ namespace Obbevo.Web.Core
 
 		public abstract string OutMessage { get; set; }
 		public abstract string OutMessageTitle { get; set; }
+		public MessageToUser MessageToUser { get { return new MessageToUser(this); } }
 		#endregion
 
 		#region Controls

@@ -105,6 +105,7 @@ namespace Obbevo.Security
         Standard, 
         PortalAuthentication, 
         WindowsAuthentication,
-        DirectoryService
+        DirectoryService,
+        DynamicLDAPAndStandardVems
     }
 }

@@ -20,6 +20,7 @@ using Obbevo.Web.Core;
 using Obbevo.Web.Text;
 
 using Newtonsoft.Json;
+using Utilities = Obbevo.Core.Utilities;
 using Resources;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
@@ -35,7 +36,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             // Pages closed to guests stop here once the session has timed out, so jsonViewModel
             // stays an empty string.
-            if (!IsAvailableToGuest(VemsRoles.GuestLoginAccess) && DidSessionTimeout())
+            if (!IsAvailableToGuest(VemsRoles.createaccount) && DidSessionTimeout())
             {
                 return;
             }
@@ -70,7 +71,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {// Request Account
                 // Guests must be allowed onto this page, or a visitor without an account could
                 // never request one.
-                AllowedRoles.Add(VemsRoles.GuestLoginAccess);
+                AllowedRoles.Add(VemsRoles.createaccount);
                 SetDefaultHelpLookupKey("VemsAccountManagementHelp");
 
                 OnPageHelpGuest.LookupKey = "VemsCreateAccountOnPage";
@@ -81,7 +82,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             AccountManagementModel accountManagementModel = new AccountManagementModel();
             accountManagementModel.EnableCaptcha = IsCaptchaVisible(WebUser.UserId);
             // The delegates tab is offered only to existing users who hold the proxy role.
-            if ((CurrentPrincipal.IsInRole(VemsRoles.ProxyLoginLevel)) && (WebUser.UserId > 0))
+            if ((CurrentPrincipal.IsInRole(VemsRoles.delegation)) && (WebUser.UserId > 0))
             {// Let delegate's edit account if there is a proxy account present, and it is for an existing user.
                 accountManagementModel.ShowDelegatesTab = true;
             }
@@ -89,8 +90,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             // account, and for LDAP logins that still lack VEMS credentials. Other signed-in users
             // do not get it.
             if ((WebUser.UserId <= 0) ||           // Request account
-                ((CurrentPrincipal.IsInRole(VemsRoles.GuestLoginAccess) && (WebUser.UserId > 0)) || // Guest edit
-                ((int)WebUser.LoginResult == (int)LdapSync.ADAccountStatus.NeedsVemsCredentials))) // Login w/LDAP, no VEMS account
+                ((CurrentPrincipal.IsInRole(VemsRoles.createaccount) && (WebUser.UserId > 0)) || // Guest edit
+                ((int)WebUser.LoginResult == (int)LoginResult.NoWebUserDatabaseRecord))) // Login w/LDAP, no VEMS account
             {// Enable account tab.
                 accountManagementModel.ShowAccountDetailsTab = true;
             }
@@ -127,7 +128,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 // An LDAP login without VEMS credentials creates an account even though UserId is
                 // positive.
-                accountManagementModel.IsCreate = WebUser.UserId <= 0 || (int)WebUser.LoginResult == (int)LdapSync.ADAccountStatus.NeedsVemsCredentials;
+                accountManagementModel.IsCreate = WebUser.UserId <= 0 || (int)WebUser.LoginResult == (int)LoginResult.NoWebUserDatabaseRecord;
                 accountManagementModel.CreateVsRequestText = ScreenText.RequestAccount;
                 accountManagementModel.AccountInstructionsText = ScreenText.AccountInstructionsRequest;
 
@@ -155,7 +156,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     // Only templates that allow personalization are offered for editing.
                     IEnumerable<int> editableTempIds = WebUser.Templates.Where(temp => temp.AllowPersonalization).Select(temp => temp.Id);
                     accountManagementModel.personalizationViewModel.Templates = menuHelper.BuildTemplateItems().Where(temp => editableTempIds.Contains(temp.Id)).ToList();
-                    accountManagementModel.personalizationViewModel.AllowFloorMap = License.HasFloorMapLicense && CurrentPrincipal.IsInRole(VemsRoles.FloorMap);
+                    accountManagementModel.personalizationViewModel.AllowFloorMap = License.HasFloorMapLicense && CurrentPrincipal.IsInRole(VemsRoles.viewfloormap);
 
                     var apiRet = JsonConvert.DeserializeObject<List<filterModel>>(
                                     ServerApi.GetFilterItems("Locations", null, -1));
@@ -167,7 +168,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 accountManagementModel.userInfoViewModel.PhoneIsRequired = EmsParameters.AccountRequirePhone;
 
                 // Check if they are logged in with LDAP
-                if (WebUser.Authentication == AuthenticationMethod.LDAPAndStandardVems)
+                if (WebUser.Authentication == AuthenticationMethod.DirectoryService)
                 {
                     // If they are logged in w/ LDAP, and they are not allowed to update their information, then prevent them from having the option.
                     if (EmsParameters.LdapUpdateUserFromDirectoryServices)
@@ -186,7 +187,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     accountManagementModel.userInfoViewModel.ConfirmPasswordIsRequired = false;
                 }
 
-                if (WebUser.Authentication != AuthenticationMethod.StandardVems)
+                if (WebUser.Authentication != AuthenticationMethod.Standard)
                 {
                     // The password can be changed only under standard VEMS authentication.
                     accountManagementModel.EnablePassword = false;

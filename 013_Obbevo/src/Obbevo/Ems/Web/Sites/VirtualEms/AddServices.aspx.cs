@@ -16,6 +16,7 @@ using Obbevo.Web.Text;
 
 using Newtonsoft.Json;
 using DevExpress.Web;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -103,7 +104,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                             EventEnd = row.Field<DateTime>("TimeEventEnd"),
                             Status = row.Field<string>("Status"),
                             Location = row.Field<string>("Location"),
-                            LocationLink = WebUser.IsInRole(VemsRoles.Locations, WebUser.Roles) ? Obbevo.Ems.Web.Sites.VirtualEms.Helpers.UrlHelpers.GetNavigateUrlForLocationLink(row.Field<int>("RoomId"), row.Field<int>("BuildingId")) : "#",
+                            LocationLink = WebUser.IsInRole(Obbevo.Security.VemsRoles.locationdetails, WebUser.Roles) ? Obbevo.Ems.Web.Sites.VirtualEms.Helpers.UrlHelpers.GetNavigateUrlForLocationLink(row.Field<int>("RoomId"), row.Field<int>("BuildingId")) : "#",
                             TimeZone = row.Field<string>("TimeZone"),
                             EventType = row.Field<string>("EventType"),
                             AvailableResources = bookingResourceList
@@ -194,7 +195,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 {
                     // The help lookup covers category, resource, service, event and booking
                     // entries for this process template.
-                    this.Master.SetDefaultHelpParentValues("VEMSCategoryGroupsHelp", ((((ParentTypes.Category | ParentTypes.Resource) | ParentTypes.Service) | ParentTypes.Event) | ParentTypes.Booking), viewModel.ProcessTemplateId);
+                    this.Master.SetDefaultHelpParentValues("VEMSCategoryGroupsHelp", ((((ParentTypes.Category | ParentTypes.Resource) | ParentTypes.ServiceOrder) | ParentTypes.Reservation) | ParentTypes.Booking), viewModel.ProcessTemplateId);
                     QSBuilder["ReservationId"] = viewModel.ReservationId.ToString();
                     // The breadcrumb leads back to this reservation's summary through an encrypted
                     // query string.

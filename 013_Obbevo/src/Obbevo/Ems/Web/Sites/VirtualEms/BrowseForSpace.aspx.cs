@@ -6,7 +6,6 @@ using System.Web.UI;
 using Newtonsoft.Json;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Controls;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
 using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
@@ -40,11 +39,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     {
       // Guests pass straight through when the page is open to them; otherwise a timed-out session
       // ends the load here.
-      if (!IsAvailableToGuest(VemsRoles.All) && DidSessionTimeout()) { return; }
+      if (!IsAvailableToGuest(VemsRoles.spacebrowser) && DidSessionTimeout()) { return; }
 
       if (!Page.IsPostBack)
       {
-        AllowedRoles.Add(VemsRoles.All);
+        AllowedRoles.Add(VemsRoles.spacebrowser);
         SetDefaultHelpLookupKey("VemsBrowseForSpaceHelp");
 
         IEnumerable<TimeZoneModel> tzData = ServerApi.GetTimeZonesData(-1);

@@ -7,12 +7,10 @@ using System.Web.UI;
 using AutoMapper;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Controls;
 using Obbevo.Web.Text;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
-using Obbevo.Ems.Web.Sites.VirtualEms.GUI.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
 using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
@@ -20,21 +18,11 @@ using Obbevo.Ems.Configuration;
 using Obbevo.Ems.WebText;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.License;
-using Obbevo.Ems.Reservations.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client.Model;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core.Model;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Resources;
-using Obbevo.Ems.GUI.Core.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess;
-using Obbevo.ExceptionHandling.Service.DataAccess.Model;
 using Obbevo.ExceptionHandling;
 using Newtonsoft.Json;
-using Obbevo.Ems.Reservations.Permissions;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
-using EmailNotifications.Models;
 using Obbevo.Ems.WebText;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
@@ -111,7 +99,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         // is refused.
         if (!String.IsNullOrEmpty(cbm.EventName))
         {
-          Master.SetDefaultHelpParentValues("VemsCancelBookingsHelp", ParentTypes.Building | ParentTypes.BuildingSecondary | ParentTypes.Room | ParentTypes.RoomSecondary, cbm.ProcessTemplateId);
+          Master.SetDefaultHelpParentValues("VemsCancelBookingsHelp", ParentTypes.Building | ParentTypes.Room, cbm.ProcessTemplateId);
           // The breadcrumb goes back to this reservation's summary through an encrypted query
           // string.
           QSBuilder["ReservationId"] = cbm.ReservationId.ToString();

@@ -7,13 +7,10 @@ using System.Web.UI;
 using AutoMapper;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Controls;
 using Obbevo.Web.Text;
 using Obbevo.Ems.Web.Sites.VirtualEms;
-using Obbevo.Ems.Web.Sites.VirtualEms.Configuration;
 using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
-using Obbevo.Ems.Web.Sites.VirtualEms.GUI.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
 using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
@@ -21,25 +18,15 @@ using Obbevo.Ems.Configuration;
 using Obbevo.Ems.WebText;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.License;
-using Obbevo.Ems.Reservations.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client.Model;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core.Model;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Resources;
-using Obbevo.Ems.GUI.Core.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess;
-using Obbevo.ExceptionHandling.Service.DataAccess.Model;
 using Obbevo.ExceptionHandling;
 using Newtonsoft.Json;
 using Obbevo.Ems.Categories;
-using Obbevo.Ems.Reservations.Permissions;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.WebText;
 using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
 using System.Data;
-using Obbevo.Ems.Web.Sites.VirtualEms.Services;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -103,7 +90,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         // A missing event name is treated as no access to this reservation.
         if (!String.IsNullOrEmpty(csm.EventName))
         {
-          Master.SetDefaultHelpParentValues("VEMSCancelServicesHelp", ParentTypes.Building | ParentTypes.BuildingSecondary | ParentTypes.Room | ParentTypes.RoomSecondary, processTemplateId);
+          Master.SetDefaultHelpParentValues("VEMSCancelServicesHelp", ParentTypes.Building | ParentTypes.Room, processTemplateId);
           QSBuilder["ReservationId"] = csm.ReservationId.ToString();
           csm.BreadcrumbLink = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString);
 

@@ -7,9 +7,7 @@ using System.Web.UI.WebControls;
 using AutoMapper;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Controls;
 using Obbevo.Ems.Web.Sites.VirtualEms;
-using Obbevo.Ems.Web.Sites.VirtualEms.GUI.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Personalization;
 using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
@@ -17,19 +15,10 @@ using Obbevo.Ems.Configuration;
 using Obbevo.Ems.WebText;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.License;
-using Obbevo.Ems.Reservations.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client;
-using Obbevo.ExceptionHandling.Service.DataAccess.Client.Model;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core;
-using Obbevo.ExceptionHandling.Service.DataAccess.Core.Model;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Resources;
-using Obbevo.Ems.GUI.Core.Models;
-using Obbevo.ExceptionHandling.Service.DataAccess;
-using Obbevo.ExceptionHandling.Service.DataAccess.Model;
 using Obbevo.ExceptionHandling;
 using Newtonsoft.Json;
-using Obbevo.Ems.Reservations.Permissions;
 using System.Web.Security;
 using Obbevo.Ems.Categories;
 using Obbevo.Web.Text;
@@ -66,8 +55,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
       // The reservation id is optional and stays -1 when absent; the template id is required.
       GetItemFromQueryString(ref _reservationId, "ReservationId", queryString, false);
 
-      Master.SetDefaultHelpParentValues("VemsCategoryAvailabilityHelp", ParentTypes.Building | ParentTypes.BuildingSecondary |
-        ParentTypes.Room | ParentTypes.RoomSecondary, _processTemplateId);
+      Master.SetDefaultHelpParentValues("VemsCategoryAvailabilityHelp", ParentTypes.Building |
+        ParentTypes.Room, _processTemplateId);
       DataSet data = ServiceOrdersDatabase.CategoryAvailabilityLoadData(_processTemplateId, _reservationId);
       
       // The no-results message shows only when both tables are empty; if either has rows the

@@ -4,7 +4,6 @@ using System.Web.UI;
 using AutoMapper;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Controls;
 using Obbevo.Web.Text;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 

@@ -1,6 +1,5 @@
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Reservations;
-using Obbevo.Ems.Web.Sites.VirtualEms.BindingModels;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Security;
@@ -17,6 +16,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.Script.Serialization;
+using Utilities = Obbevo.Web.Core.Utilities;
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
     partial class ChangePassword : Obbevo.Ems.Web.Sites.VirtualEms.BasePage
@@ -76,7 +76,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 return;
             }
 
-            if (EmsParameters.UserPasswordEncryptionMethod == PasswordEncryptionType.Sha256)
+            if (EmsParameters.UserPasswordEncryptionMethod == 0)
             {
                 password = PasswordHelper.Encrypt(password);
             }

@@ -70,10 +70,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             if (!Page.IsCallback)
             {
-                CoreHelpText.ParentType = Obbevo.Web.Text.ParentTypes.VEMS;
+                CoreHelpText.ParentType = Obbevo.Web.Text.ParentTypes.WebTemplate;
                 CoreHelpText.ParentId = _templateId;
                 Master.SetDefaultHelpParentValues("VemsClassicRequestPopup",
-                      Obbevo.Web.Text.ParentTypes.VEMS, _templateId);
+                      Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
             }
 
             if (!Page.IsPostBack)

@@ -1,12 +1,10 @@
 using Obbevo.Core;
-using Obbevo.Ems.Configuration.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Security;
 using Obbevo.Web.Core;
-using Obbevo.Web.Core.Extensions;
 using Obbevo.Web.Text;
 using Newtonsoft.Json;
 using System;
@@ -132,8 +130,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             //Needed for both Postbacks and not
             var ssmodel = new SignInViewModel
             {
-                ShowCreateAccountButton = IsAvailableToGuest(VemsRoles.CreateAccount),
-                AllowSignIn = IsAvailableToGuest(VemsRoles.SignIn),
+                ShowCreateAccountButton = IsAvailableToGuest(VemsRoles.createaccount),
+                AllowSignIn = IsAvailableToGuest(VemsRoles.login),
                 AccountButtonText = (Configuration.EmsParameters.DefaultWebUserSecurityState == SecurityState.Active) ? escapeQuotes(Resources.ScreenText.CreateAccount) : escapeQuotes(Resources.ScreenText.RequestAccount),
                 RequestRoomText = escapeQuotes(Resources.ScreenText.RequestRoom),
                 AllowUnauthenticatedRequest = Configuration.EmsParameters.AllowUnauthenticatedRequest,
@@ -298,7 +296,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                             }
                             QSBuilder["ReservationId"] = _reservationId.ToString(CultureInfo.InvariantCulture);
                             // Load and check for status
-                            if (booking.GmtEnd > DateTime.UtcNow && booking.StatusType == BookingStatusType.PendingCheckIn)
+                            if (booking.GmtEnd > DateTime.UtcNow && booking.StatusType == Configuration.StatusType.BookedSpace)
                             {
                                 ReservationsDatabase.ReservationSummaryBookingCheckin(0, _bookingId, 1, -1, "");
                                 QSBuilder["ShowCheckInSuccess"] = "1";
@@ -433,7 +431,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             switch (WebUser.LoginResult)
             {
-                case Obbevo.Security.LoginResult.Success:
+                case Obbevo.Security.LoginResult.LoginSuccess:
                     {
                         switch (WebUser.SecurityState)
                         {
@@ -452,7 +450,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
                         break;
                     }
-                case Obbevo.Security.LoginResult.Ambigous:
+                case Obbevo.Security.LoginResult.AmbiguousUserFound:
                     {
                         litValidationMsg.Text = Resources.Messages.LoginAmbigous;
                         break;
@@ -467,23 +465,21 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         litValidationMsg.Text = Resources.Messages.LoginUserNotFound;
                         break;
                     }
-                case Obbevo.Security.LoginResult.PasswordChange:
+                case Obbevo.Security.LoginResult.ResetPassword:
                     {
                         SetPrincipal(WebUser);
                         Utilities.RedirectUser("AccountManagement.aspx");
                         break;
                     }
 
-                case Obbevo.Security.LoginResult.DirectoryServiceFailure:
+                case Obbevo.Security.LoginResult.DirectoryServiceAuthenticationFailure:
                     {
                         litValidationMsg.Text = Resources.Messages.LoginDirectoryServiceFailure;
                         break;
                     }
 
                 case Obbevo.Security.LoginResult.UserNotValidated:
-                case Obbevo.Security.LoginResult.ConflictWithSucceededUser:
-                case Obbevo.Security.LoginResult.UserInactive:
-                case Obbevo.Security.LoginResult.UserPending:
+                case Obbevo.Security.LoginResult.InActiveUser:
                     {
                         var qs = GenerateQsHash("SignUpConfirmation", WebUser.EmailAddress, WebUser.UserId.ToString());
 

@@ -3,7 +3,6 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Web.Core;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
-using Obbevo.Web.Core.Extensions;
 using Obbevo.Web.Text;
 using System;
 using System.Collections.Specialized;
@@ -49,7 +48,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // If no event, user does not has rights 
                 if (!string.IsNullOrEmpty(model.EventName))
                 {
-                    Master.SetDefaultHelpParentValues("VemsEditBookingsHelp", ParentTypes.MeetingType, model.ProcessTemplateId);
+                    Master.SetDefaultHelpParentValues("VemsEditBookingsHelp", ParentTypes.WebTemplate, model.ProcessTemplateId);
 
                     QSBuilder["ReservationId"] = model.ReservationId.ToString();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Web.UI;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
@@ -12,6 +13,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Newtonsoft.Json;
 using Booking = Obbevo.Ems.Web.Sites.VirtualEms.Reservations.Booking;
 using Room = Obbevo.Ems.Facilities.Room;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -32,13 +34,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             
             if (!License.HasReserveLicense)
             {
-                Utilities.RedirectToExpectedError("NoLicense");
+                Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoLicense");
                 return;
             }
 
             // Booking, reservation and template ids all come from the encrypted query string and
             // stay -1 when absent.
-            NameValueCollection queryString = Utilities.DecryptedQueryString;
+            NameValueCollection queryString = Obbevo.Web.Core.Utilities.DecryptedQueryString;
             GetItemFromQueryString(ref _bookingId, "BookingId", queryString, true);
             GetItemFromQueryString(ref _reservationId, "ReservationId", queryString, true);
             GetItemFromQueryString(ref _processTemplateId, "ProcessTemplateId", queryString, true);
@@ -53,7 +55,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
                 if (eventData == null || eventData.Tables.Count == 0)
                 {
-                    Utilities.RedirectToExpectedError("NoAccessToItem");
+                    Obbevo.Web.Core.Utilities.RedirectToExpectedError("NoAccessToItem");
                     return;
                 }
 
@@ -99,7 +101,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     RoomDescription = eventRow["TempRoomDescription"].ToString(),
                     ServiceOrders = soCollection,
                     Title = eventRow["EventName"].ToString(),
-                    SummaryUrl = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString),
+                    SummaryUrl = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString),
                     ReservationId =_reservationId,
                     BookingId = _bookingId,
                     RoomId = ((Obbevo.Ems.Reservations.Booking)_booking).Room.Id,

@@ -14,6 +14,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Web.UI;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -59,7 +60,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 int serviceCount = (int)reservation["SetupCount"];
                 var categories = data.Tables[0].AsEnumerable().Where(cat => cat.Field<byte>("PastCutOff") == 0).Select(ac => ac.Field<int>("CategoryId"));
 
-                Master.SetDefaultHelpParentValues("VEMSCategoryGroupsHelp", ParentTypes.CustomList, Obbevo.Core.Utilities.GetInt(reservation["WebTemplateId"]));
+                Master.SetDefaultHelpParentValues("VEMSCategoryGroupsHelp", ParentTypes.WebTemplate, Obbevo.Core.Utilities.GetInt(reservation["WebTemplateId"]));
 
                 ServiceOrdersCollection currentServices = new ServiceOrdersCollection();
                 currentServices.LoadCollectionFromTable(data);

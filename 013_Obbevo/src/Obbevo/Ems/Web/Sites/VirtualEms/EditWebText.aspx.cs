@@ -31,7 +31,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             // The role has to be added on every request, postbacks included, so the restriction
             // covers the button handlers too.
-            AllowedRoles.Add(VemsRoles.Administrator);
+            AllowedRoles.Add(VemsRoles.admin);
 
             Master.SuppressHelpText();
             Master.OutMessage = "";
@@ -73,7 +73,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             // Loads the translation selected in the dropdown. When no single match is found, the
             // editor is cleared so the previous culture's text isn't saved under the new one.
             DataSet data = EmsTextDatabase.EditWebTextLoadData(_lookupKey, _parentId, (ParentTypes) _parentTypeId,
-                Thread.CurrentThread.CurrentCulture.Name, Utilities.GetInt(CultureSettings.SelectedValue), true);
+                Thread.CurrentThread.CurrentCulture.Name, Obbevo.Core.Utilities.GetInt(CultureSettings.SelectedValue), true);
 
             if (data.Tables["WebTextItem"].Rows.Count == 1)
             {
@@ -89,7 +89,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         protected void SaveButton_Click(object sender, EventArgs e)
         {
             EmsTextDatabase.EditWebTextSave(_lookupKey, _parentId, (ParentTypes) _parentTypeId,
-                Utilities.GetInt(CultureSettings.SelectedValue), Editor1.Html, WebUser.AuditName);
+                Obbevo.Core.Utilities.GetInt(CultureSettings.SelectedValue), Editor1.Html, WebUser.AuditName);
             // The cached text list is cleared so other pages pick up the saved text.
             WebTextCollection.ClearList();
             Master.OutMessage = Resources.ScreenText.UpdateSuccessful;

@@ -19,6 +19,7 @@ using Obbevo.Providers.ServiceOrders;
 using Obbevo.Data;
 using Obbevo.Ems.Configuration;
 using System.Data;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -56,7 +57,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 //make sure this request isn't more than x time old
                 double timeWindow = String.IsNullOrEmpty(ConfigurationManager.AppSettings["ExternalListenerWindow"])
                     ? 15
-                    : Utilities.GetDouble(ConfigurationManager.AppSettings["ExternalListenerWindow"]);
+                    : Obbevo.Core.Utilities.GetDouble(ConfigurationManager.AppSettings["ExternalListenerWindow"]);
                 // TimeStamp is compared against UTC now, so the sender must stamp it in UTC. With
                 // the default window of 15 minutes, a request stamped at 10:00 UTC is rejected
                 // from 10:15:01 UTC on.

@@ -1,6 +1,5 @@
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Reservations;
-using Obbevo.Ems.Web.Sites.VirtualEms.BindingModels;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Security;
 using Obbevo.Web;
@@ -16,6 +15,7 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.Script.Serialization;
+using Utilities = Obbevo.Web.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {

@@ -25,6 +25,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using Resources;
     using Security;
     using Personalization;
+    using Utilities = Obbevo.Core.Utilities;
 
     public partial class GenerateCustomLink : BasePage, ICallbackEventHandler
     {
@@ -47,7 +48,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            AllowedRoles.Add(VemsRoles.EmsGroupAdministrator);
+            AllowedRoles.Add(Obbevo.Security.VemsRoles.admin);
             if (!Page.IsPostBack)
             {
                 Master.SuppressHelpText();
@@ -172,8 +173,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             var dbnames = DatabaseFactory.GetActiveServerAndDBNames();
             // The server and database names travel in the link, so the public page can open the
             // same database without a session.
-            customQS["dbs"] = HttpUtility.UrlEncode(PasswordHelper.TripleDESEncrypt(dbnames[0]));
-            customQS["dbn"] = HttpUtility.UrlEncode(PasswordHelper.TripleDESEncrypt(dbnames[1]));
+            customQS["dbs"] = HttpUtility.UrlEncode(Obbevo.Security.PasswordHelper.TripleDESEncrypt(dbnames[0]));
+            customQS["dbn"] = HttpUtility.UrlEncode(Obbevo.Security.PasswordHelper.TripleDESEncrypt(dbnames[1]));
 
             string url = HttpContext.Current.Request.Url.GetLeftPart(UriPartial.Authority) + HttpContext.Current.Request.ApplicationPath;
 
@@ -184,7 +185,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             var link = String.Format(CultureInfo.InvariantCulture, "{0}{1}?{2}", url, "CustomBrowseEvents.aspx", customQS.EncryptedString);
             var asHtml = String.Format("<a href=\"{0}\" target=\"_blank\">{0}</a>", link);
-            sb.Append(BuildJsonPair("previewLink", link));
+            sb.Append(BuildJsonPair("previewLink", link, true));
             // The anchor markup is HTML-encoded so the client can show it as copyable text rather
             // than render it.
             sb.Append(BuildJsonPair("encodedLink", HttpUtility.HtmlEncode(asHtml), false));
@@ -197,7 +198,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             var sb = new StringBuilder();
             sb.Append("{");
-            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString()));
+            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString(), true));
             DataTable groups = GroupsDatabase.GenerateCustomLinkGetGroups(_callbackParameters["searchFor"].ToString());
             setItems(groups, sb);
             sb.Append("}");
@@ -208,7 +209,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             var sb = new StringBuilder();
             sb.Append("{");
-            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString())); 
+            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString(), true)); 
             DataTable rooms = FacilitiesDatabase.CustomLinkGeneratorGetRooms(Utilities.GetInt(_callbackParameters["buildingId"]),zeroDisplayOnWeb);
             setItems(rooms, sb);
             sb.Append("}");
@@ -236,7 +237,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             var sb = new StringBuilder();
             sb.Append("{");
 
-            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString()));
+            sb.Append(BuildJsonPair("filterType", _callbackParameters["filterType"].ToString(), true));
 
             // All and Group return an empty item list. Group items arrive later through the
             // groupSearch callback, and rooms through loadRooms once a building is picked.

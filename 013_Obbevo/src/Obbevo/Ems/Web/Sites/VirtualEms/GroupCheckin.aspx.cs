@@ -23,6 +23,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using Ems.Reservations;
     using Ems.Web.Sites.VirtualEms.Reservations;
     using Resources;
+    using BaseMasterPage = Obbevo.Web.Core.BaseMasterPage;
+    using Booking = Obbevo.Ems.Web.Sites.VirtualEms.Reservations.Booking;
     using Obbevo.Security;
 
     public partial class GroupCheckin : BasePage, ICallbackEventHandler
@@ -35,7 +37,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         /// </summary>
         protected void Page_Load(object sender, EventArgs e)
         {
-            if (IsAvailableToGuest(VemsRoles.EmsGroupCheckin))
+            if (IsAvailableToGuest(VemsRoles.allowcheckin))
             {
                 //guests may use this page
             }
@@ -75,13 +77,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     cookieRouter.Expires = DateTime.Now.AddMinutes(5);
                     Response.Cookies.Add(cookieRouter);
 
-                    Utilities.RedirectUser(LoginUrl);
+                    Obbevo.Web.Core.Utilities.RedirectUser(LoginUrl);
                     return;
                 }
 
                 // Roles are added only after the anonymous redirect, so guests reach that
                 // redirect.
-                AllowedRoles.Add(VemsRoles.EmsGroupCheckin);
+                AllowedRoles.Add(VemsRoles.allowcheckin);
                 SetDefaultHelpLookupKey("VEMSGroupCheckinHelp");
 
                 //some js params
@@ -203,7 +205,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         sb.Append("{");
                         sb.Append(BuildJsonPair("bookingsHtml", BookingsGrid, true));
                         //checkin status
-                        if (CurrentPrincipal.IsInRole(VemsRoles.EmsGroupCheckin))
+                        if (CurrentPrincipal.IsInRole(VemsRoles.allowcheckin))
                         {
                             sb.Append(BuildJsonPair("checkinHtml", buildCheckinStatus(userInfo, bCollection.Count), false));
                         }
@@ -216,7 +218,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     }
                     else
                     {
-                        if (CurrentPrincipal.IsInRole(VemsRoles.EmsGroupCheckin))
+                        if (CurrentPrincipal.IsInRole(VemsRoles.allowcheckin))
                         {
                            groupStatus.InnerHtml = buildCheckinStatus(userInfo, bCollection.Count);
                         }

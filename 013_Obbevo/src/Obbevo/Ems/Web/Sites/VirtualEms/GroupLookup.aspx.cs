@@ -12,7 +12,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using Ems.Categories;
     using Ems.Configuration;
     using Obbevo.Ems.Reservations;
-    using Obbevo.Ems.Reservations.Internal;
+    using BaseMasterPage = Obbevo.Web.Core.BaseMasterPage;
+    using Utilities = Obbevo.Web.Core.Utilities;
     using Obbevo.Web.Text;
     using Resources;
     using Security;
@@ -55,7 +56,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 {
                     var rulesTemplate = (MakeReservationProcessTemplate)Session["RulesTemplate" + _processTemplateId];
 
-                    Master.SetDefaultHelpParentValues("VemsManageUserGroupsHelp", ParentTypes.RulesTemplate, rulesTemplate.Id);
+                    Master.SetDefaultHelpParentValues("VemsManageUserGroupsHelp", ParentTypes.WebTemplate, rulesTemplate.Id);
                 }
                 else
                 {
@@ -111,11 +112,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         case "addGroup":
                             // Both add and remove return the user's updated group list, which is
                             // re-rendered in place.
-                            DataTable dtu = GroupsDatabase.AddGroupToUser(Utilities.GetInt(_callbackParameters["groupId"]), processTemplateId);
+                            DataTable dtu = GroupsDatabase.AddGroupToUser(Obbevo.Core.Utilities.GetInt(_callbackParameters["groupId"]), processTemplateId);
                             setUserGroups(dtu);
                             break;
                         case "removeGroup":
-                            DataTable dtu2 = GroupsDatabase.RemoveGroupToUser(Utilities.GetInt(_callbackParameters["groupId"]), processTemplateId);
+                            DataTable dtu2 = GroupsDatabase.RemoveGroupToUser(Obbevo.Core.Utilities.GetInt(_callbackParameters["groupId"]), processTemplateId);
                             setUserGroups(dtu2);
                             break;
                         case "getGroupsContaining":

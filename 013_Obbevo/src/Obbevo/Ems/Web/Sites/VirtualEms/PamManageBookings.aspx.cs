@@ -25,6 +25,7 @@ using Obbevo.Web.Controls;
 using DevExpress.Web;
 using System.Web.UI.WebControls;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -57,7 +58,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             get
             {
-                return License.HasFloorMapLicense && CurrentPrincipal.IsInRole(VemsRoles.Floormap);
+                return License.HasFloorMapLicense && CurrentPrincipal.IsInRole(VemsRoles.viewfloormap);
             }
         }               
 
@@ -145,7 +146,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     Session[resSessionKey] = null;
                 }
 
-                Master.SetDefaultHelpParentValues("VEMSMultiBookingHelp", ParentTypes.RoomSetup, _templateId);
+                Master.SetDefaultHelpParentValues("VEMSMultiBookingHelp", ParentTypes.WebTemplate, _templateId);
 
                 //set encrypted querystring
                 QSBuilder["ReservationId"] = _reservationId.ToString();
@@ -473,7 +474,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         
         private void sendToError(string errorCode)
         {
-            Utilities.RedirectToExpectedError(errorCode);
+            Obbevo.Web.Core.Utilities.RedirectToExpectedError(errorCode);
         }
 
         private void BuildBookGridData(DataSet ds, DateTime date, IList<Obbevo.Ems.Reservations.Booking> newBookings)

@@ -19,6 +19,7 @@ using Obbevo.Web.Core;
 using Obbevo.Web.Text;
 using Newtonsoft.Json;
 using Obbevo.Web.Controls;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -88,7 +89,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     Session[resSessionKey] = null;
                 }
 
-                Master.SetDefaultHelpParentValues("VemsManageAttendeesHelp", ParentTypes.RoomSetup, _templateId);
+                Master.SetDefaultHelpParentValues("VemsManageAttendeesHelp", ParentTypes.WebTemplate, _templateId);
 
                 //set encrypted querystring
                 QSBuilder["ReservationId"] = _reservationId.ToString();
@@ -115,7 +116,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     // Only the Exchange Web Service provider receives the start time; other
                     // providers get DateTime.MinValue and find the item by id and change key
                     // alone.
-                    DataSet ds = PamService.GetCalendarItem(EmsParameters.PamUserName, EmsParameters.PamPassword, HttpUtility.HtmlDecode(WebUser.EmailAddress), WebUser.CalendarPathText, res.ItemId, res.ChangeKey, EmsParameters.PamProvider == PamProviders.ExchangeWebService ? res.PamOriginalGmtStart : DateTime.MinValue);
+                    DataSet ds = PamService.GetCalendarItem(EmsParameters.PamUserName, EmsParameters.PamPassword, HttpUtility.HtmlDecode(WebUser.EmailAddress), WebUser.CalendarPathText, res.ItemId, res.ChangeKey, EmsParameters.PamProvider == PamProviders.Exchange2007Provider ? res.PamOriginalGmtStart : DateTime.MinValue);
 
                     if (ds.Tables["Attendees"] != null && ds.Tables["Attendees"].Rows.Count > 0)
                     {

@@ -14,6 +14,7 @@ using Obbevo.Web.Core;
 using Obbevo.Web.Text;
 using Resources;
 using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {
@@ -52,7 +53,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             // Page_Load must read _templateId before rulesTemplate is first used, or the wrong
             // session key is read and cached.
             if (null != rulesTemplate) 
-                Master.SetDefaultHelpParentValues( TopicHelp.VemsReservationRecurrenceHelp, ParentTypes.ReservationProcessTemplateId, rulesTemplate.Id );
+                Master.SetDefaultHelpParentValues( TopicHelp.VemsReservationRecurrenceHelp, ParentTypes.WebTemplate, rulesTemplate.Id );
             Master.RegisterPageCss( "modal" );
 
             string selCalFuture = "1";
@@ -444,8 +445,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // EndDateTime bounds the series.
                 recur.Occurrences = emptyToOne(EndAfterX);
                 recur.EventEndOption = endByOption == "EndByOption"
-                                           ? Recurrence.EndOption.Duration
-                                           : Recurrence.EndOption.Occurences;
+                                           ? Recurrence.EndOption.ByDate
+                                           : Recurrence.EndOption.AfterXOccurrences;
 
                 switch (recurrenceOption.ToLowerInvariant())
                 {
@@ -480,7 +481,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         {
                             // repeat each weekday from beginning to end
                             recur.EventFrequency = Recurrence.Frequency.Daily;
-                            recur.DailyEventDayOption = Recurrence.DailyOption.EveryWeekday;
+                            recur.DailyEventDayOption = Recurrence.DailyOption.WeekDays;
                             recur.Interval = emptyToOne(DailyByDayDate);
                             string recurrenceText = ScreenText.DailyRecurrenceWeekDays;
                             if (recur.DatesFromRecurrence.Count > 0)
@@ -657,7 +658,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
             else
             {
-                recur.EventFrequency = Recurrence.Frequency.None;
+                recur.EventFrequency = Recurrence.Frequency.SingleInstance;
             }
 
             // Every pattern must yield at least one date. The later checks index the first and

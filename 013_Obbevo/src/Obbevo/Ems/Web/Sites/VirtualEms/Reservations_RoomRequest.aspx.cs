@@ -113,7 +113,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             // The floor map values below are set before the postback return, so they are refreshed
             // on every request.
             HasFloorMap = License.HasFloorMapLicense &&
-                          CurrentPrincipal.IsInRole(VemsRoles.FloorMapper);
+                          CurrentPrincipal.IsInRole(VemsRoles.viewfloormap);
 
             FloorMapHash = SecurityHash.GetFloorMapHash();
             FloorMapWebServiceUrl = EmsParameters.FloorMappingWebServiceUrl;
@@ -149,7 +149,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 viewModel = new RoomRequestBaseModel(initialDataSet);
 
                 // if only service orders were possible, override the page mode state
-                if (viewModel.ProcessTemplateData.Mode == (int)Mode.SERVICESONLY)
+                if (viewModel.ProcessTemplateData.Mode == (int)ProcessTemplateModes.ServiceOnly)
                 {
                     PageMode = PageMode.ServiceOnlyRequest;
                 }
@@ -309,7 +309,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             // Breadcrumbs and edit data are built only for the add, edit and PAM modes, not for a
             // new request or a services-only request.
-            if (PageMode != PageMode.Default && PageMode != PageMode.ServiceOnlyRequest)
+            if (PageMode != PageMode.InitialRequest && PageMode != PageMode.ServiceOnlyRequest)
             {
                 if (PageMode == PageMode.EditBooking || PageMode == PageMode.EditPamLocation)
                 {
@@ -435,14 +435,14 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             if (_isPamAdd != -1)
             {
                 PageMode = PageMode.AddPamLocation;
-                Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
                 return;
             }
 
             if (_isPamEdit != -1)
             {
                 PageMode = PageMode.EditPamLocation;
-                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
                 return;
             }
 
@@ -451,7 +451,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 PageMode = PageMode.InitialRequest;
                 setSessionValue("AllowAddFromLocationDetails", true);
-                Master.SetDefaultHelpParentValues("VemsRoomRequestHelpPopup", ParentTypes.VemsResources, _templateId);
+                Master.SetDefaultHelpParentValues("VemsRoomRequestHelpPopup", Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
                 return;
             }
 
@@ -461,13 +461,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 PageMode = PageMode.EditBooking;
                 setSessionValue("AllowAddFromLocationDetails", true);
-                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+                Master.SetDefaultHelpParentValues("VEMSEditBookingHelpPopup", Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
                 return;
             }
 
             PageMode = PageMode.AddBooking;
             setSessionValue("AllowAddFromLocationDetails", true);
-            Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", ParentTypes.VemsResources, _templateId);
+            Master.SetDefaultHelpParentValues("VEMSAddBookingHelpPopup", Obbevo.Web.Text.ParentTypes.WebTemplate, _templateId);
         }
 
         private void SetBreadcrumbData(RoomRequestBaseModel roomRequestData)
@@ -673,7 +673,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         {
             if(PageMode == PageMode.EditBooking)
             {
-                defaults["ResultsAs"] = ((int)DisplayResultsAs.AsGrid).ToString();
+                defaults["ResultsAs"] = ((int)DisplayResultsAs.Grid).ToString();
                 return;
             }
 
@@ -696,18 +696,18 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 case "List":
                 case "AsList":
-                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsList).ToString();
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.List).ToString();
                     break;
                 case "Grid":
                 case "AsGrid":
-                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsGrid).ToString();
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.Grid).ToString();
                     break;
                 case "FloorMap":
                 case "AsFloorMap":
-                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsFloorMap).ToString();
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.FloorMap).ToString();
                     break;
                 default:
-                    defaults["ResultsAs"] = ((int)DisplayResultsAs.AsList).ToString();
+                    defaults["ResultsAs"] = ((int)DisplayResultsAs.List).ToString();
                     break;
             }
         }

@@ -36,7 +36,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             if (!Page.IsPostBack)
             {
-                var ds = ReservationsDatabase.ViewReservationSummaryLoadData(_reservationId, Obbevo.Core.Utilities.GetInt(ConfirmationWebTemplateFormats.HTML), _processTemplateId);
+                var ds = ReservationsDatabase.ViewReservationSummaryLoadData(_reservationId, Obbevo.Core.Utilities.GetInt(ConfirmationWebTemplateFormats.Detail), _processTemplateId);
 
                 // The details table sits at index 8 when nine tables come back and at index 7
                 // otherwise.
@@ -93,7 +93,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // no culture-specific digit grouping.
                 QSBuilder ["ReservationId"] = _reservationId.ToString(CultureInfo.InvariantCulture);
 
-                viewMode.ConfirmationHtml = DetailsBuilder.BuildConfirmation(ds, Resources.ScreenText.ResourceManager, ServerApi.ReservationLink(QSBuilder), false, false, ConfirmationWebTemplateFormats.HTML);
+                viewMode.ConfirmationHtml = DetailsBuilder.BuildConfirmation(ds, Resources.ScreenText.ResourceManager, ServerApi.ReservationLink(QSBuilder), false, false, ConfirmationWebTemplateFormats.Detail);
 
                 // Reset with the current culture's formatting before building the summary link
                 // below.

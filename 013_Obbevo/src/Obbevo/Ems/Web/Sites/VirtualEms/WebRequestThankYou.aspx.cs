@@ -9,7 +9,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         /// <summary>
         /// Help text shown on the thank-you page.
         /// </summary>
-        protected WebText ThankYouHelp;
+        protected Obbevo.Web.Controls.WebText ThankYouHelp;
 
         protected void Page_Load(object sender, EventArgs e)
         {

@@ -80,7 +80,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls {
     /// </summary>
     /// <param name="sendToDefault">Boolean if true, send the user to the default page.</param>
     private void redirectUser(bool sendToDefault) {
-      if (basePage.WebUser.UserId > 0 && basePage.WebUser.SecurityState == UserSecurityState.Normal && basePage.WebUser.Validated) {
+      if (basePage.WebUser.UserId > 0 && basePage.WebUser.SecurityState == UserSecurityState.Active && basePage.WebUser.Validated) {
         if (_reservationId > 0) {
           if (ReservationsDatabase.DoesWebUserOwnReservation(_reservationId)) {
             basePage.QSBuilder["ReservationId"] = _reservationId.ToString(CultureInfo.InvariantCulture);

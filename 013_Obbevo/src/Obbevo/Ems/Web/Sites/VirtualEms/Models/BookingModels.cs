@@ -1,7 +1,3 @@
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers.Services;
-using Obbevo.Ems.Web.Sites.VirtualEms.Services;
-using Obbevo.Ems.Web.Utilities;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Reservations;
 using Obbevo.Web.Core;
@@ -218,7 +214,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
                 }
                 switch (EmsParameters.BookDisplayTextForBar)
                 {
-                    case Configuration.ReservationBookBarText.Event:
+                    case Configuration.ReservationBookBarText.EventName:
                         return EventName;
                     case Configuration.ReservationBookBarText.GroupName:
                         return GroupName;
@@ -312,7 +308,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
         /// </summary>
         public string Location { get
             {
-                var room = EmsParameters.DefaultRoomDisplay == RoomDisplay.RoomCode ? RoomCode : RoomDescription;
+                var room = EmsParameters.DefaultRoomDisplay == RoomDisplay.Code ? RoomCode : RoomDescription;
                 var building = EmsParameters.DefaultBuildingDisplay == BuildingDisplay.Code ? BuildingCode : BuildingDescription;
                 return string.Format("{0} - {1}", building, room);
             }

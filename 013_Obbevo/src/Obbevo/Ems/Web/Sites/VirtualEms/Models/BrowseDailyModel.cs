@@ -11,7 +11,6 @@ using Obbevo.Ems.Categories;
 using Obbevo.Web;
 using Obbevo.Ems.Security;
 using Newtonsoft.Json;
-using Obbevo.Ems.Web.Sites.VirtualEms.Daos;
 using AutoMapper;
 
 

@@ -2,7 +2,6 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Helpers;
 using Resources;
 using System.Collections.Generic;
 using System;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.Facilities;

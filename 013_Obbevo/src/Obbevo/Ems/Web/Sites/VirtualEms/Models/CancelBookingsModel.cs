@@ -1,7 +1,3 @@
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers.Services;
-using Obbevo.Ems.Web.Sites.VirtualEms.Services;
-using Obbevo.Ems.Web.Utilities;
 using Obbevo.Web.Controls;
 using Obbevo.Web.Core;
 using Newtonsoft.Json;

@@ -1,8 +1,4 @@
 using Obbevo.Ems.Web.Sites.VirtualEms.Helpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers.Services;
-using Obbevo.Ems.Web.Sites.VirtualEms.Services;
-using Obbevo.Ems.Web.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Web.Mvc;

@@ -3,8 +3,6 @@ using System.Linq;
 using System.Web;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.Facilities;
-using Obbevo.Ems.Groups;
-using Obbevo.Ems.Materials;
 using AutoMapper;
 using Obbevo.Ems.Web.Sites.VirtualEms.Helpers;
 using System.Data;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using Obbevo.Ems.Facilities;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
-using Obbevo.Ems.Web.Sites.VirtualEms.Daos;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
 {
@@ -29,7 +28,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
         {
             get
             {
-                return Rooms.Any(r => r.RecordType == RoomRequestType.Reservable);
+                return Rooms.Any(r => r.RecordType == RoomRequestType.Reserve);
             }
         }
         /// <summary>
@@ -40,7 +39,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
         {
             get
             {
-                return Rooms.Any(r => r.RecordType == RoomRequestType.Requestable);
+                return Rooms.Any(r => r.RecordType == RoomRequestType.Request);
             }
         }
         public IEnumerable<BuildingHoursEventGridModel> BuildingHours { get; set; }

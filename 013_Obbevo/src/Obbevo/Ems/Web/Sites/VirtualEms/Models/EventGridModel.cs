@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using Obbevo.Ems.Web.Sites.VirtualEms.Helpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers;
-using Obbevo.Ems.Web.Sites.VirtualEms.ModelHelpers.Services;
-using Obbevo.Ems.Web.Sites.VirtualEms.Services;
-using Obbevo.Ems.Web.Utilities;
 using Obbevo.Ems.Configuration;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms.Models

@@ -2,7 +2,7 @@
 
 using System.Collections.Generic;
 using System.Linq;
-using Obbevo.Ems.Web.Sites.VirtualEms.Resources;
+using Resources;
 using Obbevo.Web.Text;
 
 #endregion

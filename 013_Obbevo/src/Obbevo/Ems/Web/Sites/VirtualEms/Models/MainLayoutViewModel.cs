@@ -39,10 +39,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
         }
 
         /// <summary>
-        /// This is the only constructor, so every item has to be built with its text, URL and
-        /// target.
+        /// This is the only constructor, so every item has to be built with its text and URL; the
+        /// target may be left out (null: same window).
         /// </summary>
-        public MenuItem(string text, string navigateUrl, string target)
+        public MenuItem(string text, string navigateUrl, string target = null)
         {
             Text = text;
             NavigateUrl = navigateUrl;

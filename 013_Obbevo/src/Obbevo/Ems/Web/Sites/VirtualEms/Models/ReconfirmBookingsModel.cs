@@ -24,7 +24,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models {
                 EventEnd = row.Field<DateTime>("TimeEventEnd"),
                 Status = row.Field<string>("Status"),
                 Location = row.Field<string>("Location"),
-                LocationLink = webUser.IsInRole(VemsRoles.CancelBookings, webUser.Roles) ? UrlHelpers.GetNavigateUrlForLocationLink(row.Field<int>("RoomId"), row.Field<int>("BuildingId")) : "#",
+                LocationLink = webUser.IsInRole(VemsRoles.locationdetails, webUser.Roles) ? UrlHelpers.GetNavigateUrlForLocationLink(row.Field<int>("RoomId"), row.Field<int>("BuildingId")) : "#",
                 TimezoneAbbreviation = row.Field<string>("TimeZone")
             }).ToList();
 

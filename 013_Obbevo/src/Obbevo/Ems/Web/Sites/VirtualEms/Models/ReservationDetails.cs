@@ -2,7 +2,6 @@ using AutoMapper;
 using Obbevo.Ems.Categories;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Facilities;
-using Obbevo.Ems.Groups;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.UserDefinedFields;
 using Obbevo.Ems.Web.Sites.VirtualEms.Helpers;

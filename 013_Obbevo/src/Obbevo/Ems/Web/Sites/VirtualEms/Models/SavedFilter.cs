@@ -5,7 +5,6 @@ using System.Web;
 using Obbevo.Ems.Categories;
 using Obbevo.Ems.Reservations;
 using Obbevo.Ems.Facilities;
-using Obbevo.Providers.ServiceOrders.SharedTypes;
 using Newtonsoft.Json;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms.Models

@@ -1,0 +1,7 @@
+namespace Obbevo.Ems.Web.Sites.VirtualEms
+{
+    public partial class EditServices
+    {
+        protected global::Obbevo.Web.Controls.HelpButton VEMSCategoryGroupsHelp;
+    }
+}

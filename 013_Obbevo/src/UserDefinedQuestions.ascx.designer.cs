@@ -1,0 +1,4 @@
+public partial class Controls_UserDefinedQuestions
+{
+    protected global::System.Web.UI.WebControls.PlaceHolder QuestionsHolder;
+}
