@@ -20,9 +20,9 @@ namespace Obbevo.Web.HttpHandlers {
 
 		#endregion
 
-		#region Hidden Constructor
+		#region Constructor
 
-		private SecureSessionModule() {
+		public SecureSessionModule() {
 		}
 
 		#endregion

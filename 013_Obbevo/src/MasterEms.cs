@@ -125,7 +125,7 @@ public class MasterEms : BaseMasterPage
             // group separators.
             var pathToRoot = string.Format(System.Globalization.CultureInfo.InvariantCulture,
             "var PathToRoot = '{0}',ems_PauseToLoadMsg = \"{1}\",ems_Loading = \"{2}\",ems_sessionMilli={3},ems_timeOutUrl=\"{4}\";",
-            Utilities.PathToRoot,
+            Obbevo.Web.Core.Utilities.PathToRoot,
             ScreenText.PauseToLoadTip,
             ScreenText.Loading,
             this.Session.Timeout * 60 * 1000,
@@ -164,7 +164,7 @@ public class MasterEms : BaseMasterPage
             showActAs =
                    (BasePage.GetIdentityForStaticContext().Delegates != null
                         ? BasePage.GetIdentityForStaticContext().Delegates.Rows.Count
-                        : 0) > 1 && principal.IsInRole(VemsRoles.WebAdministrator);
+                        : 0) > 1 && principal.IsInRole(VemsRoles.admin);
 
             // Editing help text needs the session flag to be both present and true by GetBool.
             showHelpTextEdit = (Session["EditWebText"] != null && Obbevo.Core.Utilities.GetBool(Session["EditWebText"]));

@@ -106,6 +106,8 @@ namespace Obbevo.Security
         PortalAuthentication, 
         WindowsAuthentication,
         DirectoryService,
-        DynamicLDAPAndStandardVems
+        DynamicLDAPAndStandardVems,
+        ObbevoHelpDeb,
+        DebForEms
     }
 }

@@ -1,10 +1,13 @@
 // Test-only HTTP module, added by TestSite to a copy of the site (never to the product): it reads
 // EmsLicense from the database, which holds no key, adds the features a test needs (appSetting
-// "TestLicensedKeys", default VirtualEMS) to its LicensedKeys, and stores it where the licence check
-// keeps the licence it has read.
+// "TestLicensedKeys", default VirtualEMS) to its LicensedKeys, and stores it, with what the licence
+// check (BasePageUtilities.checkLicense) keeps beside a licence it has read, where that check keeps them.
 using System;
+using System.Data;
 using System.Web;
 using System.Web.Configuration;
+using Obbevo.Core.Configuration;
+using Obbevo.Data;
 using Obbevo.Ems.License;
 using Obbevo.License;
 
@@ -22,6 +25,13 @@ namespace Obbevo.Tests.SiteHost
                 var license = new EmsLicense(int.Parse(WebConfigurationManager.AppSettings["LicenseId"]));
                 foreach (string key in (WebConfigurationManager.AppSettings["TestLicensedKeys"] ?? "VirtualEMS").Split(','))
                     license.LicensedKeys.Add((BaseLicense.LicenseKey)Enum.Parse(typeof(BaseLicense.LicenseKey), key.Trim()));
+                application["hasAuthentication"] = license.HasAuthenticationLicense;
+                application["VirtualVersion"] = license.ApplicationVersion;
+                application["CompanyName"] = license.CompanyName;
+                Database database = DatabaseFactory.CreateDatabase(Defaults.ConnectionName);
+                DataRow version = database.ExecuteDataSet(database.GetStoredProcCommand("vems_SystemCheck_GetServerVersion")).Tables[0].Rows[0];
+                foreach (string column in new[] { "PatchNumber", "ServerVersion", "ServerMinorVersion" })
+                    application[column] = version[column].ToString();
                 application["License"] = license;
                 application["LicenseReadOn"] = DateTime.Now.Day;
             };

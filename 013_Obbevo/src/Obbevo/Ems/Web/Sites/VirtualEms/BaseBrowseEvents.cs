@@ -10,7 +10,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
-using Obbevo.Collections;
 using Obbevo.Core;
 using Obbevo.Ems.Categories;
 using Obbevo.Ems.Configuration;
@@ -21,7 +20,7 @@ using Obbevo.Ems.Web.Sites.VirtualEms.Controls;
 using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
 using Obbevo.Security;
 using Obbevo.Web.Controls;
-using Obbevo.Web.Utilities;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms {
     public class BaseBrowseEvents : BasePage, ICallbackEventHandler, IRegisterHolidays {
@@ -287,12 +286,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
             
             if (EmsParameters.BrowseEventsShowLocation)
             {
-                bool hasLocationDetails = CurrentPrincipal.IsInRole(VemsRoles.EmsUniversalSeeDetails);
+                bool hasLocationDetails = CurrentPrincipal.IsInRole(VemsRoles.locationdetails);
 
                 if (isLink)
-                    return hasLocationDetails && EmsParameters.BrowseEventsLocationFormat != BrowseEventsLocationFormat.None;
+                    return hasLocationDetails && EmsParameters.BrowseEventsLocationFormat != LocationFormats.None;
                 else
-                    return !hasLocationDetails && EmsParameters.BrowseEventsLocationFormat != BrowseEventsLocationFormat.None;
+                    return !hasLocationDetails && EmsParameters.BrowseEventsLocationFormat != LocationFormats.None;
             }
             else
                 return false;
@@ -305,10 +304,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
             // Users with the see-details role get the link form, and all other users get the
             // plain-text form, so exactly one of the two forms is true.
             if (isLink)
-                return CurrentPrincipal.IsInRole(VemsRoles.EmsUniversalSeeDetails);
+                return CurrentPrincipal.IsInRole(VemsRoles.locationdetails);
             else
             {
-                if (CurrentPrincipal.IsInRole(VemsRoles.EmsUniversalSeeDetails))
+                if (CurrentPrincipal.IsInRole(VemsRoles.locationdetails))
                     return false;
                 else
                     return true;
@@ -348,7 +347,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
                 compareBookingsProperty.Add(new PropertySorter("LocationDisplay", ListSortDirection.Ascending));
             }
 
-            _bookings.Sort(new GenericComparer<Booking>(compareBookingsProperty));
+            _bookings.Sort(new GenericComparer<Obbevo.Ems.Reservations.Booking>(compareBookingsProperty));
 
             if (tabNumber < 3)
             {

@@ -658,6 +658,27 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
         #region querystring stuff
 
+        /// <summary>
+        /// Reads an int or DateTime item through the base page's typed overloads.
+        /// </summary>
+        public static void GetItemFromQueryString<T>(ref T item, string key, System.Collections.Specialized.NameValueCollection qs, bool redirectOnFail = true)
+        {
+            object value = item;
+            if (value is DateTime)
+            {
+                DateTime date = (DateTime)value;
+                GetItemFromQueryString(ref date, key, qs, redirectOnFail);
+                value = date;
+            }
+            else
+            {
+                int number = (int)value;
+                GetItemFromQueryString(ref number, key, qs, redirectOnFail);
+                value = number;
+            }
+            item = (T)value;
+        }
+
         public string GetNavigateUrlForEventLink(object bookingId)
         {
             this.AddQuerystringValue("BookingId", Obbevo.Core.Utilities.GetInt(bookingId));
@@ -739,7 +760,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 if (!string.IsNullOrEmpty(email))
                 {
                     SecurityObject.Logon(email, -1, "", WebUser, License.AllowedNumberOfWebUsers);
-                    if (WebUser.LoginResult == LoginResult.Success)
+                    if (WebUser.LoginResult == LoginResult.LoginSuccess)
                     {
                         SetPrincipal(WebUser);
                     }
@@ -827,23 +848,23 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 return;
             }
             VirtualIdentity userIdentity = new VirtualIdentity();
-            if (authenticationMethod == AuthenticationMethod.Portal && Obbevo.Ems.Configuration.EmsParameters.AutoCreateUsers)
+            if (authenticationMethod == AuthenticationMethod.PortalAuthentication && Obbevo.Ems.Configuration.EmsParameters.AutoCreateUsers)
             {
                 switch (Obbevo.Ems.Configuration.EmsParameters.PortalAuthenticationMethod)
                 {
-                    case Obbevo.Core.PortalAuthenticationMethod.ServerVariableVariable:
+                    case Obbevo.Core.PortalAuthenticationMethod.ServerVariable:
                         populateIdentityFromPortal(userIdentity, getValueFromServerOrHeader);
                         break;
-                    case Obbevo.Core.PortalAuthenticationMethod.SessionVariable:
+                    case Obbevo.Core.PortalAuthenticationMethod.Session:
                         populateIdentityFromPortal(userIdentity, getValueSession);
                         break;
-                    case Obbevo.Core.PortalAuthenticationMethod.QueryStringVariable:
+                    case Obbevo.Core.PortalAuthenticationMethod.Querystring:
                         populateIdentityFromPortal(userIdentity, getValueFromQueryString);
                         break;
-                    case Obbevo.Core.PortalAuthenticationMethod.FormVariable:
+                    case Obbevo.Core.PortalAuthenticationMethod.Form:
                         populateIdentityFromPortal(userIdentity, getValueFromForm);
                         break;
-                    case Obbevo.Core.PortalAuthenticationMethod.CookieVariable:
+                    case Obbevo.Core.PortalAuthenticationMethod.Cookie:
                         populateIdentityFromPortal(userIdentity, getValueFromCookie);
                         break;
                 }
@@ -852,18 +873,18 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             SecurityObject.Logon(passToLogon, userIdentity.DataForCookie.OriginalUserId, string.Empty, userIdentity, License.AllowedNumberOfWebUsers);
             switch (userIdentity.LoginResult)
             {
-                case LoginResult.Success:
+                case LoginResult.LoginSuccess:
                     SetPrincipal(userIdentity);
                     break;
-                case LoginResult.AmbiguousError:
+                case LoginResult.AmbiguousUserFound:
                     SetPrincipal(userIdentity);
                     Obbevo.Web.Core.Utilities.RedirectToError("AmbiguousUser", false);
                     break;
-                case LoginResult.InvalidWebTemplate:
+                case LoginResult.InvalidDefaultTemplate:
                     SetPrincipal(userIdentity);
                     Obbevo.Web.Core.Utilities.RedirectToError("InvalidDefaultTemplate", false);
                     break;
-                case LoginResult.ForceToAccountManagementPage:
+                case LoginResult.NoWebUserDatabaseRecord:
                     userIdentity.RedirectToDuringSecurityCheck = "AccountManagement.aspx";
                     SetPrincipal(userIdentity);
                     break;
@@ -1021,7 +1042,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 {
                     Session["AllowAddFromLocationDetails"] = false;
                 }
-                if (Obbevo.Web.Core.Utilities.IsSpecificPage("Default.aspx") && WebUser.RedirectToDuringSecurityCheck == "AccountManagement.aspx" && WebUser.UserId > 0 && WebUser.SecurityState == UserSecurityState.Approved)
+                if (Obbevo.Web.Core.Utilities.IsSpecificPage("Default.aspx") && WebUser.RedirectToDuringSecurityCheck == "AccountManagement.aspx" && WebUser.UserId > 0 && WebUser.SecurityState == UserSecurityState.Active)
                 {
                     Obbevo.Web.Core.Utilities.RedirectUser(WebUser.RedirectToDuringSecurityCheck, null, true, true);
                 }
@@ -1036,7 +1057,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     }
                     switch (WebUser.SecurityState)
                     {
-                        case UserSecurityState.PendingApproval:
+                        case UserSecurityState.Pending:
                             Obbevo.Web.Core.Utilities.RedirectToExpectedError("PendingUser");
                             return;
                         case UserSecurityState.Inactive:
@@ -1097,7 +1118,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "cancelReasons",
                     string.Format("vems.cancelReasons = {0};", (!String.IsNullOrEmpty(cancelReasons) && cancelReasons.Length > 0) ? cancelReasons : "[]"), true);
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "hasBrowseForSpace",
-                    string.Format("vems.hasBrowseForSpace = {0};", CurrentPrincipal.IsInRole(VemsRoles.BrowseForSpace) ? 1 : 0), true);
+                    string.Format("vems.hasBrowseForSpace = {0};", CurrentPrincipal.IsInRole(VemsRoles.spacebrowser) ? 1 : 0), true);
                 Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "disableSocialMedia",
                     string.Format("vems.enableSocialMedia = {0};", Configuration.EmsParameters.ShowSocialNetworkingOptions ? 1 : 0), true);
                 if (!(Page is IMobilePage) && !Obbevo.Web.Core.Utilities.IsSpecificPage("ExpectedError.aspx"))

@@ -154,7 +154,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 		/// </summary>
 		protected virtual void setFilterVisibility(Obbevo.Ems.Web.Sites.VirtualEms.Security.MakeReservationProcessTemplate rulesTemplate, DropDownWithLabel floors, DropDownWithLabel roomTypes, Obbevo.Web.Controls.ObbevoCheckBoxList features, DropDownWithLabel setupType, DropDownWithLabel areas, System.Web.UI.WebControls.Label featureLabel) {
 			areas.Visible = ((Obbevo.License.BaseLicense)(this.License)).LicensedKeys.Contains(
-				Obbevo.License.BaseLicense.LicenseKey.AccessToFacilityFilterInBookMeetingRoomsPage);
+				Obbevo.License.BaseLicense.LicenseKey.Areas);
 			roomTypes.Visible = rulesTemplate.GetParameter("VEMS_Reservations_ShowRoomType", Obbevo.Ems.Configuration.EmsParameters.ReservationsShowRoomTypeFilter);
 			floors.Visible = rulesTemplate.GetParameter("VEMS_Reservations_ShowFloorList", Obbevo.Ems.Configuration.EmsParameters.ReservationsShowFloorFilter);
 			// Feature filtering is never shown for video-conference templates, whatever the
@@ -163,10 +163,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 			Obbevo.Ems.Configuration.SetupTypeValidationRules setupRule = (Obbevo.Ems.Configuration.SetupTypeValidationRules)rulesTemplate.GetParameter("VEMS_Reservations_SetupValidationRule", (int)Obbevo.Ems.Configuration.EmsParameters.ReservationsSetupTypeValidationRule);
 			switch (setupRule){
 				case Obbevo.Ems.Configuration.SetupTypeValidationRules.None:
-				case Obbevo.Ems.Configuration.SetupTypeValidationRules.KeepSetupBlank:
+				case Obbevo.Ems.Configuration.SetupTypeValidationRules.ValidateButDoNotShow:
 					setupType.Visible = false;
 					break;
-				case Obbevo.Ems.Configuration.SetupTypeValidationRules.ForceEnumeratedSetupValue: {
+				case Obbevo.Ems.Configuration.SetupTypeValidationRules.ShowAndValidate: {
 						//setup type is required and the first value must be changed to nothing
 						setupType.IsRequired = true;
 						var firstSetup = setupType.Items.FindByValue("0");

@@ -232,7 +232,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         /// </summary>
         private void LoadUdfCollection(int reservationId)
         {
-            var summaryData = ReservationsDatabase.UdfEditorLoadData(reservationId, (int)Helpers.LayoutType.ReservationSummary);
+            var summaryData = ReservationsDatabase.UdfEditorLoadData(reservationId, (int)UserDefinedFieldParentType.Reservation);
 
             UserDefinedFieldsCollection UDFs = new UserDefinedFieldsCollection();
             UDFs.LoadCollectionFromTables(summaryData.Tables["Questions"], summaryData.Tables["Items"]);

@@ -5,7 +5,7 @@ using System.Net;
 using System.Text;
 using Obbevo.ExceptionHandling;
 using Obbevo.Ems.Configuration;
-using Obbevo.Ems.Web.Sites.VirtualEms.Resources;
+using Resources;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {

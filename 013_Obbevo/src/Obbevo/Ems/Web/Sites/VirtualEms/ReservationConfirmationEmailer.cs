@@ -11,6 +11,7 @@ using Obbevo.Core;
 using System.Data;
 using Obbevo.Web.Core;
 using Obbevo.Data;
+using Utilities = Obbevo.Core.Utilities;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms
 {

@@ -20,7 +20,6 @@ using Obbevo.Data;
 using Obbevo.Ems.Configuration;
 using Obbevo.Ems.Facilities;
 using Obbevo.Ems.Reservations;
-using Obbevo.Providers.ServiceOrders.Managers;
 using Obbevo.Web.Controls;
 using Obbevo.Web.Core;
 using Resources;

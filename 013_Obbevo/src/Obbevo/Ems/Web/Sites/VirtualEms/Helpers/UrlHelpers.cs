@@ -141,7 +141,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
         }
 
         public static string BuildBookingEditUrl(int reservationId, int bookingId, int templateId, bool usePamEdit,
-            ProcessTemplateModes templateMode = ProcessTemplateModes.RoomRequest)
+            ProcessTemplateModes templateMode = ProcessTemplateModes.Reserve)
         {
             var query = new SecureQueryString
                                {
@@ -159,7 +159,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
 
             var page = usePamEdit ? "PamManageBookings.aspx" : "RoomRequest.aspx";
             // The edit-items-only mode overrides both pages, including the PAM one.
-            if (templateMode == ProcessTemplateModes.EditItemsOnly)
+            if (templateMode == ProcessTemplateModes.ServiceOnly)
             {
                 page = "EditServiceOnlyBooking.aspx";
             }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Web;
 using Obbevo.Ems.Web.Sites.VirtualEms.Constants;
 using Obbevo.Web.Core;
-using Obbevo.Ems.Core;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms.Security.Interfaces;
 using Obbevo.Core;
@@ -152,7 +151,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
             watexts.DatabaseObject = new Obbevo.Ems.WebText.EmsTextDatabase();
             watexts.AllowEmpty = true;
             int menuId = Core.Utilities.GetInt(item.MenuId.Substring(3));
-            WebText mi = watexts.GetByLookupKey("MenuItem", menuId, item.TemplateId == 0 ? ParentTypes.Configuration : ParentTypes.Template, 0);
+            Obbevo.Web.Text.WebText mi = watexts.GetByLookupKey("MenuItem", menuId, item.TemplateId == 0 ? ParentTypes.WebMenu : ParentTypes.WebTemplate, 0);
             if (!string.IsNullOrEmpty(mi.Text))
             {
                 return mi.Text;
@@ -278,7 +277,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
                     SecureQueryString helpQs = new SecureQueryString(false, true);
                     string data = "<help-hash-secret>";
                     //M/d/yyyy, date in GMT
-                    string helpHash = Obbevo.Security.PasswordHash.ComputeHash(data + DateTime.Today.ToUniversalTime().ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture));
+                    string helpHash = Obbevo.Security.PasswordHash.ComputeHash(data + DateTime.Today.ToUniversalTime().ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture), null);
                     helpQs.Clear();
                     helpQs["ObbevoComHelp44Vems"] = helpHash;
                     return menu.Link + "?" + helpQs.EncryptedString;

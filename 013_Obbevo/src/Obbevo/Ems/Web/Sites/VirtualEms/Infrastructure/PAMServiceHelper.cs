@@ -12,6 +12,8 @@ using System.Xml;
 
 namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
 {
+    using Service = Obbevo.Ems.Web.Sites.VirtualEms.Service.PlanAMeeting.Service;
+
     public class PAMServiceHelper
     {
         private VirtualIdentity _webUser;

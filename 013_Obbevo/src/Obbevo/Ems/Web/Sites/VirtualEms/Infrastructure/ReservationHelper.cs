@@ -9,7 +9,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
     {
         public static bool CanCheckIn(ReservationSummaryBooking b, EmsLicense License)
         {
-            if (!b.CanCheckIn || !b.RoomRequiresCheckin || b.IsCheckedIn || b.StatusType != Obbevo.Ems.Reservations.BookingStatus.Previous)
+            if (!b.CanCheckIn || !b.RoomRequiresCheckin || b.IsCheckedIn || b.StatusType != Obbevo.Ems.Configuration.StatusType.BookedSpace)
             {
                 return false;
             }
