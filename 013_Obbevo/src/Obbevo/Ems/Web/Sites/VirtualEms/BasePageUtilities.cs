@@ -59,19 +59,28 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             application["ServerVersion"] = serverVersions.Rows[0]["ServerVersion"].ToString();
             application["ServerMinorVersion"] = serverVersions.Rows[0]["ServerMinorVersion"].ToString();
 
-            if (!license.HasVirtualLicense)
+            string refusal = Refusal(license);
+            if (refusal != null)
             {
-                Obbevo.Web.Core.Utilities.RedirectToExpectedError(Errors.NoLicense);
-                return;
-            }
-            if (DateTime.Now > license.ProductExpirationDate)
-            {
-                Obbevo.Web.Core.Utilities.RedirectToExpectedError(Errors.LicenseExpired);
+                Obbevo.Web.Core.Utilities.RedirectToExpectedError(refusal);
                 return;
             }
 
             application["License"] = license;
             application["LicenseReadOn"] = DateTime.Now.Day;
+        }
+
+        /// <summary>
+        /// The error that refuses a licence: NoLicense without the portal licence, LicenseExpired
+        /// past its date; null when it may be used.
+        /// </summary>
+        public static string Refusal(EmsLicense license)
+        {
+            if (!license.HasVirtualLicense)
+                return Errors.NoLicense;
+            if (DateTime.Now > license.ProductExpirationDate)
+                return Errors.LicenseExpired;
+            return null;
         }
     }
 }

@@ -42,6 +42,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
                 }
             };
 
+            PopulateCategories(model, cats);
+            return JsonConvert.SerializeObject(model);
+        }
+
+        /// <summary>
+        /// Adds the categories of one data set to the model, each to its available or unavailable
+        /// list.
+        /// </summary>
+        public static void PopulateCategories(CategoryServicesModel model, DataSet cats)
+        {
             var resourcesTable = cats.Tables["Resources"];
             var packagesRows = cats.Tables["ResourcePackages"];
             var udfTable = cats.Tables.Contains("UdfQuestions") ? cats.Tables["UdfQuestions"] : null;
@@ -285,8 +295,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
                     model.AvailableCategories.Add(c);
                 }
             }
-
-            return JsonConvert.SerializeObject(model);
         }
     }
 }
