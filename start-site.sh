@@ -7,7 +7,6 @@
 # serve a copy of the site this way).
 set -eo pipefail
 cd "$(dirname "$0")"
-root=$PWD
 site=$(realpath "${SITE_DIR:-013_Obbevo/site}")
 port=${SITE_PORT:-8080}
 fcgi=${FCGI_PORT:-9000}
@@ -33,7 +32,7 @@ if [ "$1" != "--no-build" ]; then
     dotnet build Obbevo.sln -nologo -clp:ErrorsOnly
     bash db/setup.sh
     # Front-end libraries (package.json) under the names BundleConfig gives them.
-    [ -d node_modules ] || npm ci --no-audit --no-fund
+    npm ci --prefer-offline --no-audit --no-fund
     n=node_modules s=013_Obbevo/site
     ver() { node -p "require('./$n/$1/package.json').version"; }
     mkdir -p $s/Scripts/jqueryui.1.11.4 $s/Content/jqueryui.1.11.4 $s/fonts
@@ -43,13 +42,14 @@ if [ "$1" != "--no-build" ]; then
     cp -r $n/jquery-ui-dist/jquery-ui.css $n/jquery-ui-dist/images $s/Content/jqueryui.1.11.4/
     cp $n/bootstrap/dist/js/bootstrap.js $s/Scripts/
     cp $n/bootstrap/dist/css/bootstrap.css $s/Content/
-    cp $n/bootstrap/dist/fonts/* $s/fonts/
+    cp $n/bootstrap/dist/fonts/* $n/font-awesome/fonts/* $s/fonts/
+    cp $n/font-awesome/css/font-awesome.min.css $s/Content/
     cp $n/moment/min/moment-with-locales.js $s/Scripts/
     cp $n/knockout/build/output/knockout-latest.js "$s/Scripts/knockout-$(ver knockout).js"
     cp $n/knockout-mapping/dist/knockout.mapping.js $s/Scripts/knockout.mapping-latest.js
 fi
 
-mkdir -p "$run"
+mkdir -p "$run/mail"
 stop
 sed -e "s|@SITE@|$site|g; s|@RUN@|$run|g; s|@PORT@|$port|g; s|@FCGI@|$fcgi|g" 013_Obbevo/nginx.conf >"$run/nginx.conf"
 nohup fastcgi-mono-server4 "/applications=/:$site" "/socket=tcp:127.0.0.1:$fcgi" </dev/null >"$run/fastcgi.log" 2>&1 &

@@ -107,7 +107,7 @@ namespace Obbevo.Tests.SiteHost
             start.EnvironmentVariables["SITE_DIR"] = SiteFolder;
             start.EnvironmentVariables["SITE_PORT"] = _port.ToString();
             start.EnvironmentVariables["FCGI_PORT"] = _fastCgiPort.ToString();
-            start.EnvironmentVariables["RUN_DIR"] = Path.Combine(_folder, "run");
+            start.EnvironmentVariables["RUN_DIR"] = _folder;
             using (Process process = Process.Start(start))
             {
                 var error = process.StandardError.ReadToEndAsync();

@@ -9,7 +9,7 @@ namespace Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Web.Application.StronglyTypedResourceProxyBuilder", "14.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Errors {
+    public class Errors {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -23,7 +23,7 @@ namespace Resources {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Resources.Errors", global::System.Reflection.Assembly.Load("App_GlobalResources"));
@@ -38,7 +38,7 @@ namespace Resources {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -50,7 +50,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to Microsoft Windows was unable to identify a unique user account based on your credentials. Please contact your local administrator for assistance..
         /// </summary>
-        internal static string AmbiguousUser {
+        public static string AmbiguousUser {
             get {
                 return ResourceManager.GetString("AmbiguousUser", resourceCulture);
             }
@@ -59,7 +59,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to An error occurred while sending the confirmation..
         /// </summary>
-        internal static string ConfirmationSendError {
+        public static string ConfirmationSendError {
             get {
                 return ResourceManager.GetString("ConfirmationSendError", resourceCulture);
             }
@@ -69,7 +69,7 @@ namespace Resources {
         ///   Looks up a localized string similar to An error occurred on the server. The calendar item you were trying to edit cannot be found..
         /// </summary>
         [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Naming", "CA1716:IdentifiersShouldNotMatchKeywords", MessageId = "Item")]
-        internal static string CouldNotFindCalendarItem {
+        public static string CouldNotFindCalendarItem {
             get {
                 return ResourceManager.GetString("CouldNotFindCalendarItem", resourceCulture);
             }
@@ -78,7 +78,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to The database cannot be contacted. Please check details in the event log..
         /// </summary>
-        internal static string DatabaseConnectivityFailure {
+        public static string DatabaseConnectivityFailure {
             get {
                 return ResourceManager.GetString("DatabaseConnectivityFailure", resourceCulture);
             }
@@ -87,7 +87,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to We were unable to process your request. The file you are trying to upload exceeds the maximum upload size. Please upload a file smaller than {0} KB..
         /// </summary>
-        internal static string FileExceedsSize {
+        public static string FileExceedsSize {
             get {
                 return ResourceManager.GetString("FileExceedsSize", resourceCulture);
             }
@@ -96,7 +96,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to An unexpected error has occurred on the server..
         /// </summary>
-        internal static string GenericError {
+        public static string GenericError {
             get {
                 return ResourceManager.GetString("GenericError", resourceCulture);
             }
@@ -105,7 +105,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to You are using an unsupported browser. This page is intended for use in browsers that support the latest web standards such as ExtJS 4.2, Dojo 1.9.7, and Telerik 2017. If you are using the emergency light version, please ignore this warning. Otherwise, we recommend upgrading to a modern browser. This program does support some older browsers such as Internet Explorer 8. Please review Compatibility Check in VirtualEMS Institutional to view a series of system and user workstation requirements. Please be advised that this message will be removed in a upcoming release. You clicked on:{0}.
         /// </summary>
-        internal static string IE6 {
+        public static string IE6 {
             get {
                 return ResourceManager.GetString("IE6", resourceCulture);
             }
@@ -116,7 +116,7 @@ namespace Resources {
         ///
         ///Please contact your system administrator..
         /// </summary>
-        internal static string InactiveUser {
+        public static string InactiveUser {
             get {
                 return ResourceManager.GetString("InactiveUser", resourceCulture);
             }
@@ -125,7 +125,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to Could not retrieve default template for validation..
         /// </summary>
-        internal static string InvalidDefaultTemplate {
+        public static string InvalidDefaultTemplate {
             get {
                 return ResourceManager.GetString("InvalidDefaultTemplate", resourceCulture);
             }
@@ -134,7 +134,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to Your license for Virtual EMS has expired. Please contact Software Support..
         /// </summary>
-        internal static string LicenseExpired {
+        public static string LicenseExpired {
             get {
                 return ResourceManager.GetString("LicenseExpired", resourceCulture);
             }
@@ -145,7 +145,7 @@ namespace Resources {
         ///
         ///Hint: Redirect errors are typically generated when users bookmark links to our web page and the web pages has changed since the bookmark was established. It could also mean our system was unable to interpret the parameter as a value valid for the page. Please try again by going to the appropriate page..
         /// </summary>
-        internal static string MissingOrInvalidExpectedQuerystring {
+        public static string MissingOrInvalidExpectedQuerystring {
             get {
                 return ResourceManager.GetString("MissingOrInvalidExpectedQuerystring", resourceCulture);
             }
@@ -156,7 +156,7 @@ namespace Resources {
         ///
         ///Please contact your Virtual EMS administrator..
         /// </summary>
-        internal static string NoAccessToItem {
+        public static string NoAccessToItem {
             get {
                 return ResourceManager.GetString("NoAccessToItem", resourceCulture);
             }
@@ -167,7 +167,7 @@ namespace Resources {
         ///
         ///Please contact your system administrator..
         /// </summary>
-        internal static string NoLicense {
+        public static string NoLicense {
             get {
                 return ResourceManager.GetString("NoLicense", resourceCulture);
             }
@@ -176,7 +176,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to We are sorry. Your client is not permitted to display this page..
         /// </summary>
-        internal static string NoMobileAccess {
+        public static string NoMobileAccess {
             get {
                 return ResourceManager.GetString("NoMobileAccess", resourceCulture);
             }
@@ -187,7 +187,7 @@ namespace Resources {
         ///
         ///If you need this access please contact your EMS Administrator..
         /// </summary>
-        internal static string NoPageAccess {
+        public static string NoPageAccess {
             get {
                 return ResourceManager.GetString("NoPageAccess", resourceCulture);
             }
@@ -198,7 +198,7 @@ namespace Resources {
         ///
         ///Hint: Redirect errors are typically generated when users bookmark links to our web page and the web pages has changed since the bookmark was established. It could also mean our system was unable to interpret the parameter as a value valid for the page. Please try again by going to the appropriate page..
         /// </summary>
-        internal static string NoPamIds {
+        public static string NoPamIds {
             get {
                 return ResourceManager.GetString("NoPamIds", resourceCulture);
             }
@@ -207,7 +207,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to This configurable report is not visible on the web.  Or it doesn&apos;t exist at all. Please contact Virtual EMS support..
         /// </summary>
-        internal static string NoReportSetupId {
+        public static string NoReportSetupId {
             get {
                 return ResourceManager.GetString("NoReportSetupId", resourceCulture);
             }
@@ -216,7 +216,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to There was a problem sending a service order to Plan-a-Meeting.  We may have lost the connection or Plan-a-meeting does not have it in the database or the venue has changes significantly in Plan-a-Meeting. Please contact Virtual EMS support.
         /// </summary>
-        internal static string PamBookProblem {
+        public static string PamBookProblem {
             get {
                 return ResourceManager.GetString("PamBookProblem", resourceCulture);
             }
@@ -231,7 +231,7 @@ namespace Resources {
         ///
         ///Please contact your system administrator..
         /// </summary>
-        internal static string PendingUser {
+        public static string PendingUser {
             get {
                 return ResourceManager.GetString("PendingUser", resourceCulture);
             }
@@ -240,7 +240,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to The portal is not recognized..
         /// </summary>
-        internal static string PortalValidationFailed {
+        public static string PortalValidationFailed {
             get {
                 return ResourceManager.GetString("PortalValidationFailed", resourceCulture);
             }
@@ -249,7 +249,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to the product code is not configured..
         /// </summary>
-        internal static string ProductCodeViolation {
+        public static string ProductCodeViolation {
             get {
                 return ResourceManager.GetString("ProductCodeViolation", resourceCulture);
             }
@@ -258,7 +258,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to the needed time is not configured..
         /// </summary>
-        internal static string RequestTimeViolation {
+        public static string RequestTimeViolation {
             get {
                 return ResourceManager.GetString("RequestTimeViolation", resourceCulture);
             }
@@ -267,7 +267,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to We are sorry. We could not determine your identity..
         /// </summary>
-        internal static string SamlValidationFailure {
+        public static string SamlValidationFailure {
             get {
                 return ResourceManager.GetString("SamlValidationFailure", resourceCulture);
             }
@@ -276,7 +276,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to We are sorry. We could not locate a user id that matches the identity provided. Your user account may not exist in Virtual EMS. Please contact your Virtual EMS administrator for further assistance..
         /// </summary>
-        internal static string SamlValidUnknownUser {
+        public static string SamlValidUnknownUser {
             get {
                 return ResourceManager.GetString("SamlValidUnknownUser", resourceCulture);
             }
@@ -285,7 +285,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to The versions of the application and server are not compatible..
         /// </summary>
-        internal static string ServerVersionMismatch {
+        public static string ServerVersionMismatch {
             get {
                 return ResourceManager.GetString("ServerVersionMismatch", resourceCulture);
             }
@@ -294,7 +294,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to The user reserving the resource(s) is not recognized or the information sent is in conflict with the information on the server..
         /// </summary>
-        internal static string UserValidationFailed {
+        public static string UserValidationFailed {
             get {
                 return ResourceManager.GetString("UserValidationFailed", resourceCulture);
             }
@@ -303,7 +303,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to This request is over the maximum alloted for the process template..
         /// </summary>
-        internal static string ViolatedTemplateCount {
+        public static string ViolatedTemplateCount {
             get {
                 return ResourceManager.GetString("ViolatedTemplateCount", resourceCulture);
             }
@@ -312,7 +312,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to This individual would be over their limit: process template #.
         /// </summary>
-        internal static string ViolatedUserCount {
+        public static string ViolatedUserCount {
             get {
                 return ResourceManager.GetString("ViolatedUserCount", resourceCulture);
             }
@@ -321,7 +321,7 @@ namespace Resources {
         /// <summary>
         ///   Looks up a localized string similar to Your Virtual EMS database version does not support this schedule process template version. Please contact Software Support for a database installation patch to support these new features..
         /// </summary>
-        internal static string VirtualRequiresPatch {
+        public static string VirtualRequiresPatch {
             get {
                 return ResourceManager.GetString("VirtualRequiresPatch", resourceCulture);
             }

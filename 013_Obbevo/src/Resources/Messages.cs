@@ -9,7 +9,7 @@ namespace Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Web.Application.StronglyTypedResourceProxyBuilder", "14.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Messages {
+    public class Messages {
         
         /// <summary>
         /// Created on first use of ResourceManager and then reused for every lookup, so each key is
@@ -36,7 +36,7 @@ namespace Resources {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             // Creation is not locked. Two threads may each build a manager on first use, and the
             // later assignment wins. Both managers read the same resources, so either one returns
             // the same strings.
@@ -65,7 +65,7 @@ namespace Resources {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             // Null unless a caller has set it.
             get {
                 return resourceCulture;
@@ -88,2179 +88,2179 @@ namespace Resources {
         /// ConactNameRequired, CategoyMinimumAmoutViolation, LoginAmbigous,
         /// RoomRequestMinCapacityVioliation and UnavailableBuildingHoursViolvation.
         /// </summary>
-        internal static string AbandonBookingEdit {
+        public static string AbandonBookingEdit {
             get {
                 return ResourceManager.GetString("AbandonBookingEdit", resourceCulture);
             }
         }
         
-        internal static string AccountFormFailedValidation {
+        public static string AccountFormFailedValidation {
             get {
                 return ResourceManager.GetString("AccountFormFailedValidation", resourceCulture);
             }
         }
         
-        internal static string AccountManagementAccountInactive {
+        public static string AccountManagementAccountInactive {
             get {
                 return ResourceManager.GetString("AccountManagementAccountInactive", resourceCulture);
             }
         }
         
-        internal static string AccountManagementAccountPending {
+        public static string AccountManagementAccountPending {
             get {
                 return ResourceManager.GetString("AccountManagementAccountPending", resourceCulture);
             }
         }
         
-        internal static string AccountManagementActionSuccessful {
+        public static string AccountManagementActionSuccessful {
             get {
                 return ResourceManager.GetString("AccountManagementActionSuccessful", resourceCulture);
             }
         }
         
-        internal static string AccountManagementUpdateFailedDuplicateEmail {
+        public static string AccountManagementUpdateFailedDuplicateEmail {
             get {
                 return ResourceManager.GetString("AccountManagementUpdateFailedDuplicateEmail", resourceCulture);
             }
         }
         
-        internal static string AccountManagementUpdateFailedInvalidPassword {
+        public static string AccountManagementUpdateFailedInvalidPassword {
             get {
                 return ResourceManager.GetString("AccountManagementUpdateFailedInvalidPassword", resourceCulture);
             }
         }
         
-        internal static string AccountManagementUpdateFailedSteppedOn {
+        public static string AccountManagementUpdateFailedSteppedOn {
             get {
                 return ResourceManager.GetString("AccountManagementUpdateFailedSteppedOn", resourceCulture);
             }
         }
         
-        internal static string AccountManagementUserAlreadyExists {
+        public static string AccountManagementUserAlreadyExists {
             get {
                 return ResourceManager.GetString("AccountManagementUserAlreadyExists", resourceCulture);
             }
         }
         
-        internal static string AccountRequestReceivedHeader {
+        public static string AccountRequestReceivedHeader {
             get {
                 return ResourceManager.GetString("AccountRequestReceivedHeader", resourceCulture);
             }
         }
         
-        internal static string AConfirmationHasBeenSentTo {
+        public static string AConfirmationHasBeenSentTo {
             get {
                 return ResourceManager.GetString("AConfirmationHasBeenSentTo", resourceCulture);
             }
         }
         
-        internal static string ActionFailed {
+        public static string ActionFailed {
             get {
                 return ResourceManager.GetString("ActionFailed", resourceCulture);
             }
         }
         
-        internal static string ActionSuccessful {
+        public static string ActionSuccessful {
             get {
                 return ResourceManager.GetString("ActionSuccessful", resourceCulture);
             }
         }
         
-        internal static string AddBookingSuccess {
+        public static string AddBookingSuccess {
             get {
                 return ResourceManager.GetString("AddBookingSuccess", resourceCulture);
             }
         }
         
-        internal static string AddServicesAvailableQuantityViolation {
+        public static string AddServicesAvailableQuantityViolation {
             get {
                 return ResourceManager.GetString("AddServicesAvailableQuantityViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesCheckButNoQuantity {
+        public static string AddServicesCheckButNoQuantity {
             get {
                 return ResourceManager.GetString("AddServicesCheckButNoQuantity", resourceCulture);
             }
         }
         
-        internal static string AddServicesConfirmCancel {
+        public static string AddServicesConfirmCancel {
             get {
                 return ResourceManager.GetString("AddServicesConfirmCancel", resourceCulture);
             }
         }
         
-        internal static string AddServicesFailed {
+        public static string AddServicesFailed {
             get {
                 return ResourceManager.GetString("AddServicesFailed", resourceCulture);
             }
         }
         
-        internal static string AddServicesMaxQuantityViolation {
+        public static string AddServicesMaxQuantityViolation {
             get {
                 return ResourceManager.GetString("AddServicesMaxQuantityViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesMinAmountViolation {
+        public static string AddServicesMinAmountViolation {
             get {
                 return ResourceManager.GetString("AddServicesMinAmountViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesMinQuantityViolation {
+        public static string AddServicesMinQuantityViolation {
             get {
                 return ResourceManager.GetString("AddServicesMinQuantityViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesNotesMaxLength {
+        public static string AddServicesNotesMaxLength {
             get {
                 return ResourceManager.GetString("AddServicesNotesMaxLength", resourceCulture);
             }
         }
         
-        internal static string AddServicesResourceRequireEndTime {
+        public static string AddServicesResourceRequireEndTime {
             get {
                 return ResourceManager.GetString("AddServicesResourceRequireEndTime", resourceCulture);
             }
         }
         
-        internal static string AddServicesResourceRequiresEstimatedCount {
+        public static string AddServicesResourceRequiresEstimatedCount {
             get {
                 return ResourceManager.GetString("AddServicesResourceRequiresEstimatedCount", resourceCulture);
             }
         }
         
-        internal static string AddServicesResourceRequiresService {
+        public static string AddServicesResourceRequiresService {
             get {
                 return ResourceManager.GetString("AddServicesResourceRequiresService", resourceCulture);
             }
         }
         
-        internal static string AddServicesResourceRequireStartTime {
+        public static string AddServicesResourceRequireStartTime {
             get {
                 return ResourceManager.GetString("AddServicesResourceRequireStartTime", resourceCulture);
             }
         }
         
-        internal static string AddServicesSOTimeViolation {
+        public static string AddServicesSOTimeViolation {
             get {
                 return ResourceManager.GetString("AddServicesSOTimeViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesSOTimeViolationWithTime {
+        public static string AddServicesSOTimeViolationWithTime {
             get {
                 return ResourceManager.GetString("AddServicesSOTimeViolationWithTime", resourceCulture);
             }
         }
         
-        internal static string AddServicesSubItemMaxViolation {
+        public static string AddServicesSubItemMaxViolation {
             get {
                 return ResourceManager.GetString("AddServicesSubItemMaxViolation", resourceCulture);
             }
         }
         
-        internal static string AddServicesSuccess {
+        public static string AddServicesSuccess {
             get {
                 return ResourceManager.GetString("AddServicesSuccess", resourceCulture);
             }
         }
         
-        internal static string AddServicesSuccessMessage {
+        public static string AddServicesSuccessMessage {
             get {
                 return ResourceManager.GetString("AddServicesSuccessMessage", resourceCulture);
             }
         }
         
-        internal static string AdjustYour {
+        public static string AdjustYour {
             get {
                 return ResourceManager.GetString("AdjustYour", resourceCulture);
             }
         }
         
-        internal static string AgreeToTerms {
+        public static string AgreeToTerms {
             get {
                 return ResourceManager.GetString("AgreeToTerms", resourceCulture);
             }
         }
         
-        internal static string AllRequiredFormFieldsMustBeFilledOutUnderTheReservationDetailsTab {
+        public static string AllRequiredFormFieldsMustBeFilledOutUnderTheReservationDetailsTab {
             get {
                 return ResourceManager.GetString("AllRequiredFormFieldsMustBeFilledOutUnderTheReservationDetailsTab", resourceCulture);
             }
         }
         
-        internal static string AlmostDoneHeader {
+        public static string AlmostDoneHeader {
             get {
                 return ResourceManager.GetString("AlmostDoneHeader", resourceCulture);
             }
         }
         
-        internal static string ApplyingSelection {
+        public static string ApplyingSelection {
             get {
                 return ResourceManager.GetString("ApplyingSelection", resourceCulture);
             }
         }
         
-        internal static string ApplyToAdditionalBookingsMessage {
+        public static string ApplyToAdditionalBookingsMessage {
             get {
                 return ResourceManager.GetString("ApplyToAdditionalBookingsMessage", resourceCulture);
             }
         }
         
-        internal static string AtLeastOneRoomIsRequired {
+        public static string AtLeastOneRoomIsRequired {
             get {
                 return ResourceManager.GetString("AtLeastOneRoomIsRequired", resourceCulture);
             }
         }
         
-        internal static string AttachmentAdded {
+        public static string AttachmentAdded {
             get {
                 return ResourceManager.GetString("AttachmentAdded", resourceCulture);
             }
         }
         
-        internal static string AttachmentRemoved {
+        public static string AttachmentRemoved {
             get {
                 return ResourceManager.GetString("AttachmentRemoved", resourceCulture);
             }
         }
         
-        internal static string AttachmentsSaved {
+        public static string AttachmentsSaved {
             get {
                 return ResourceManager.GetString("AttachmentsSaved", resourceCulture);
             }
         }
         
-        internal static string AttachmentUploadError {
+        public static string AttachmentUploadError {
             get {
                 return ResourceManager.GetString("AttachmentUploadError", resourceCulture);
             }
         }
         
-        internal static string AttendanceAndSetupModalMessage {
+        public static string AttendanceAndSetupModalMessage {
             get {
                 return ResourceManager.GetString("AttendanceAndSetupModalMessage", resourceCulture);
             }
         }
         
-        internal static string AttendanceGreaterThanZero {
+        public static string AttendanceGreaterThanZero {
             get {
                 return ResourceManager.GetString("AttendanceGreaterThanZero", resourceCulture);
             }
         }
         
-        internal static string AttendeeSearchNoString {
+        public static string AttendeeSearchNoString {
             get {
                 return ResourceManager.GetString("AttendeeSearchNoString", resourceCulture);
             }
         }
         
-        internal static string AttendeeUpdatedSuccess {
+        public static string AttendeeUpdatedSuccess {
             get {
                 return ResourceManager.GetString("AttendeeUpdatedSuccess", resourceCulture);
             }
         }
         
-        internal static string AvailableQuantityExceeded {
+        public static string AvailableQuantityExceeded {
             get {
                 return ResourceManager.GetString("AvailableQuantityExceeded", resourceCulture);
             }
         }
         
-        internal static string BadBrowseCompatibilityModeMessage {
+        public static string BadBrowseCompatibilityModeMessage {
             get {
                 return ResourceManager.GetString("BadBrowseCompatibilityModeMessage", resourceCulture);
             }
         }
         
-        internal static string BadBrowserMessage {
+        public static string BadBrowserMessage {
             get {
                 return ResourceManager.GetString("BadBrowserMessage", resourceCulture);
             }
         }
         
-        internal static string BillingInvalidMessage {
+        public static string BillingInvalidMessage {
             get {
                 return ResourceManager.GetString("BillingInvalidMessage", resourceCulture);
             }
         }
         
-        internal static string BookingDetailsNoBookings {
+        public static string BookingDetailsNoBookings {
             get {
                 return ResourceManager.GetString("BookingDetailsNoBookings", resourceCulture);
             }
         }
         
-        internal static string BookingDetailsUpdateFromMobile {
+        public static string BookingDetailsUpdateFromMobile {
             get {
                 return ResourceManager.GetString("BookingDetailsUpdateFromMobile", resourceCulture);
             }
         }
         
-        internal static string BookingInConflict {
+        public static string BookingInConflict {
             get {
                 return ResourceManager.GetString("BookingInConflict", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsDaily {
+        public static string BrowseEventsNoResultsDaily {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsDaily", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsMonthly {
+        public static string BrowseEventsNoResultsMonthly {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsMonthly", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsMonthlyLink {
+        public static string BrowseEventsNoResultsMonthlyLink {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsMonthlyLink", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsNextLink {
+        public static string BrowseEventsNoResultsNextLink {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsNextLink", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsWeekly {
+        public static string BrowseEventsNoResultsWeekly {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsWeekly", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsNoResultsWeeklyLink {
+        public static string BrowseEventsNoResultsWeeklyLink {
             get {
                 return ResourceManager.GetString("BrowseEventsNoResultsWeeklyLink", resourceCulture);
             }
         }
         
-        internal static string BuildingClosureViolationMessage {
+        public static string BuildingClosureViolationMessage {
             get {
                 return ResourceManager.GetString("BuildingClosureViolationMessage", resourceCulture);
             }
         }
         
-        internal static string CacheCleared {
+        public static string CacheCleared {
             get {
                 return ResourceManager.GetString("CacheCleared", resourceCulture);
             }
         }
         
-        internal static string CancelAllConfirm {
+        public static string CancelAllConfirm {
             get {
                 return ResourceManager.GetString("CancelAllConfirm", resourceCulture);
             }
         }
         
-        internal static string CancelAllSuccess {
+        public static string CancelAllSuccess {
             get {
                 return ResourceManager.GetString("CancelAllSuccess", resourceCulture);
             }
         }
         
-        internal static string CancelBookingsConfirmMessage {
+        public static string CancelBookingsConfirmMessage {
             get {
                 return ResourceManager.GetString("CancelBookingsConfirmMessage", resourceCulture);
             }
         }
         
-        internal static string CancelBookingsSuccessMessage {
+        public static string CancelBookingsSuccessMessage {
             get {
                 return ResourceManager.GetString("CancelBookingsSuccessMessage", resourceCulture);
             }
         }
         
-        internal static string CancelConfirm {
+        public static string CancelConfirm {
             get {
                 return ResourceManager.GetString("CancelConfirm", resourceCulture);
             }
         }
         
-        internal static string CancelNotesButNoReason {
+        public static string CancelNotesButNoReason {
             get {
                 return ResourceManager.GetString("CancelNotesButNoReason", resourceCulture);
             }
         }
         
-        internal static string CancelNotesIsRequired {
+        public static string CancelNotesIsRequired {
             get {
                 return ResourceManager.GetString("CancelNotesIsRequired", resourceCulture);
             }
         }
         
-        internal static string CancelPamOccurrenceFailed {
+        public static string CancelPamOccurrenceFailed {
             get {
                 return ResourceManager.GetString("CancelPamOccurrenceFailed", resourceCulture);
             }
         }
         
-        internal static string CancelReasonTooLong {
+        public static string CancelReasonTooLong {
             get {
                 return ResourceManager.GetString("CancelReasonTooLong", resourceCulture);
             }
         }
         
-        internal static string CancelReservationConfirmMessage {
+        public static string CancelReservationConfirmMessage {
             get {
                 return ResourceManager.GetString("CancelReservationConfirmMessage", resourceCulture);
             }
         }
         
-        internal static string CancelServicesSuccess {
+        public static string CancelServicesSuccess {
             get {
                 return ResourceManager.GetString("CancelServicesSuccess", resourceCulture);
             }
         }
         
-        internal static string CancelSuccessfulMessage {
+        public static string CancelSuccessfulMessage {
             get {
                 return ResourceManager.GetString("CancelSuccessfulMessage", resourceCulture);
             }
         }
         
-        internal static string CannotLeapOverNextBooking {
+        public static string CannotLeapOverNextBooking {
             get {
                 return ResourceManager.GetString("CannotLeapOverNextBooking", resourceCulture);
             }
         }
         
-        internal static string CantCancelVideoConferenceHost {
+        public static string CantCancelVideoConferenceHost {
             get {
                 return ResourceManager.GetString("CantCancelVideoConferenceHost", resourceCulture);
             }
         }
         
-        internal static string CategoyMinimumAmoutViolation {
+        public static string CategoyMinimumAmoutViolation {
             get {
                 return ResourceManager.GetString("CategoyMinimumAmoutViolation", resourceCulture);
             }
         }
         
-        internal static string CheckinSuccessful {
+        public static string CheckinSuccessful {
             get {
                 return ResourceManager.GetString("CheckinSuccessful", resourceCulture);
             }
         }
         
-        internal static string CheckinUnsuccessful {
+        public static string CheckinUnsuccessful {
             get {
                 return ResourceManager.GetString("CheckinUnsuccessful", resourceCulture);
             }
         }
         
-        internal static string ClassicRequestConfirmationMessage {
+        public static string ClassicRequestConfirmationMessage {
             get {
                 return ResourceManager.GetString("ClassicRequestConfirmationMessage", resourceCulture);
             }
         }
         
-        internal static string ClosingHoursViolationMessage {
+        public static string ClosingHoursViolationMessage {
             get {
                 return ResourceManager.GetString("ClosingHoursViolationMessage", resourceCulture);
             }
         }
         
-        internal static string ConactNameRequired {
+        public static string ConactNameRequired {
             get {
                 return ResourceManager.GetString("ConactNameRequired", resourceCulture);
             }
         }
         
-        internal static string ConfirmationHasBeenSent {
+        public static string ConfirmationHasBeenSent {
             get {
                 return ResourceManager.GetString("ConfirmationHasBeenSent", resourceCulture);
             }
         }
         
-        internal static string ConfirmationLinkExpiredHeader {
+        public static string ConfirmationLinkExpiredHeader {
             get {
                 return ResourceManager.GetString("ConfirmationLinkExpiredHeader", resourceCulture);
             }
         }
         
-        internal static string ConfirmationOnlyAvailableAsHTML {
+        public static string ConfirmationOnlyAvailableAsHTML {
             get {
                 return ResourceManager.GetString("ConfirmationOnlyAvailableAsHTML", resourceCulture);
             }
         }
         
-        internal static string ConfirmCancel {
+        public static string ConfirmCancel {
             get {
                 return ResourceManager.GetString("ConfirmCancel", resourceCulture);
             }
         }
         
-        internal static string ConfirmCheckin {
+        public static string ConfirmCheckin {
             get {
                 return ResourceManager.GetString("ConfirmCheckin", resourceCulture);
             }
         }
         
-        internal static string ConfirmProceed {
+        public static string ConfirmProceed {
             get {
                 return ResourceManager.GetString("ConfirmProceed", resourceCulture);
             }
         }
         
-        internal static string ConflictInCart {
+        public static string ConflictInCart {
             get {
                 return ResourceManager.GetString("ConflictInCart", resourceCulture);
             }
         }
         
-        internal static string ConflictRoomSetup {
+        public static string ConflictRoomSetup {
             get {
                 return ResourceManager.GetString("ConflictRoomSetup", resourceCulture);
             }
         }
         
-        internal static string CongratsSignInBelow {
+        public static string CongratsSignInBelow {
             get {
                 return ResourceManager.GetString("CongratsSignInBelow", resourceCulture);
             }
         }
         
-        internal static string CouldNotGenerateIcs {
+        public static string CouldNotGenerateIcs {
             get {
                 return ResourceManager.GetString("CouldNotGenerateIcs", resourceCulture);
             }
         }
         
-        internal static string CreateANewReservation {
+        public static string CreateANewReservation {
             get {
                 return ResourceManager.GetString("CreateANewReservation", resourceCulture);
             }
         }
         
-        internal static string CustomJsDisabled {
+        public static string CustomJsDisabled {
             get {
                 return ResourceManager.GetString("CustomJsDisabled", resourceCulture);
             }
         }
         
-        internal static string CustomJsEnabled {
+        public static string CustomJsEnabled {
             get {
                 return ResourceManager.GetString("CustomJsEnabled", resourceCulture);
             }
         }
         
-        internal static string DateAndTimeAreRequired {
+        public static string DateAndTimeAreRequired {
             get {
                 return ResourceManager.GetString("DateAndTimeAreRequired", resourceCulture);
             }
         }
         
-        internal static string DateTimeOverlayLockText {
+        public static string DateTimeOverlayLockText {
             get {
                 return ResourceManager.GetString("DateTimeOverlayLockText", resourceCulture);
             }
         }
         
-        internal static string DelegateListEmpty {
+        public static string DelegateListEmpty {
             get {
                 return ResourceManager.GetString("DelegateListEmpty", resourceCulture);
             }
         }
         
-        internal static string DelegateSearchNoMatch {
+        public static string DelegateSearchNoMatch {
             get {
                 return ResourceManager.GetString("DelegateSearchNoMatch", resourceCulture);
             }
         }
         
-        internal static string DeleteConfirm {
+        public static string DeleteConfirm {
             get {
                 return ResourceManager.GetString("DeleteConfirm", resourceCulture);
             }
         }
         
-        internal static string DetailedErrorModeDisabled {
+        public static string DetailedErrorModeDisabled {
             get {
                 return ResourceManager.GetString("DetailedErrorModeDisabled", resourceCulture);
             }
         }
         
-        internal static string DetailedErrorModeEnabled {
+        public static string DetailedErrorModeEnabled {
             get {
                 return ResourceManager.GetString("DetailedErrorModeEnabled", resourceCulture);
             }
         }
         
-        internal static string DoYouWantToSkipRemainingOccurrences {
+        public static string DoYouWantToSkipRemainingOccurrences {
             get {
                 return ResourceManager.GetString("DoYouWantToSkipRemainingOccurrences", resourceCulture);
             }
         }
         
-        internal static string DuplicateFilterName {
+        public static string DuplicateFilterName {
             get {
                 return ResourceManager.GetString("DuplicateFilterName", resourceCulture);
             }
         }
         
-        internal static string EditBookingBuildingHoursViolation {
+        public static string EditBookingBuildingHoursViolation {
             get {
                 return ResourceManager.GetString("EditBookingBuildingHoursViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingCategoryWindowViolation {
+        public static string EditBookingCategoryWindowViolation {
             get {
                 return ResourceManager.GetString("EditBookingCategoryWindowViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingLastDateViolation {
+        public static string EditBookingLastDateViolation {
             get {
                 return ResourceManager.GetString("EditBookingLastDateViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingMaxCapacityViolation {
+        public static string EditBookingMaxCapacityViolation {
             get {
                 return ResourceManager.GetString("EditBookingMaxCapacityViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingMinCapacityViolation {
+        public static string EditBookingMinCapacityViolation {
             get {
                 return ResourceManager.GetString("EditBookingMinCapacityViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingNoChange {
+        public static string EditBookingNoChange {
             get {
                 return ResourceManager.GetString("EditBookingNoChange", resourceCulture);
             }
         }
         
-        internal static string EditBookingsBookingConflict {
+        public static string EditBookingsBookingConflict {
             get {
                 return ResourceManager.GetString("EditBookingsBookingConflict", resourceCulture);
             }
         }
         
-        internal static string EditBookingsBookingWouldExceed24Hours {
+        public static string EditBookingsBookingWouldExceed24Hours {
             get {
                 return ResourceManager.GetString("EditBookingsBookingWouldExceed24Hours", resourceCulture);
             }
         }
         
-        internal static string EditBookingsBuildingIsClosed {
+        public static string EditBookingsBuildingIsClosed {
             get {
                 return ResourceManager.GetString("EditBookingsBuildingIsClosed", resourceCulture);
             }
         }
         
-        internal static string EditBookingsCategoryCutoffViolation {
+        public static string EditBookingsCategoryCutoffViolation {
             get {
                 return ResourceManager.GetString("EditBookingsCategoryCutoffViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsCategoryWeekendViolation {
+        public static string EditBookingsCategoryWeekendViolation {
             get {
                 return ResourceManager.GetString("EditBookingsCategoryWeekendViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsChangeSuccessful {
+        public static string EditBookingsChangeSuccessful {
             get {
                 return ResourceManager.GetString("EditBookingsChangeSuccessful", resourceCulture);
             }
         }
         
-        internal static string EditBookingsCutoffMinuteViolation {
+        public static string EditBookingsCutoffMinuteViolation {
             get {
                 return ResourceManager.GetString("EditBookingsCutoffMinuteViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsCutoffViolation {
+        public static string EditBookingsCutoffViolation {
             get {
                 return ResourceManager.GetString("EditBookingsCutoffViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsDateNoDays {
+        public static string EditBookingsDateNoDays {
             get {
                 return ResourceManager.GetString("EditBookingsDateNoDays", resourceCulture);
             }
         }
         
-        internal static string EditBookingsDateSpecific {
+        public static string EditBookingsDateSpecific {
             get {
                 return ResourceManager.GetString("EditBookingsDateSpecific", resourceCulture);
             }
         }
         
-        internal static string EditBookingSetupNotOnRoom {
+        public static string EditBookingSetupNotOnRoom {
             get {
                 return ResourceManager.GetString("EditBookingSetupNotOnRoom", resourceCulture);
             }
         }
         
-        internal static string EditBookingsEventTimeWouldBeInvalid {
+        public static string EditBookingsEventTimeWouldBeInvalid {
             get {
                 return ResourceManager.GetString("EditBookingsEventTimeWouldBeInvalid", resourceCulture);
             }
         }
         
-        internal static string EditBookingsLastDateViolation {
+        public static string EditBookingsLastDateViolation {
             get {
                 return ResourceManager.GetString("EditBookingsLastDateViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsMaxNumberPerDateViolation {
+        public static string EditBookingsMaxNumberPerDateViolation {
             get {
                 return ResourceManager.GetString("EditBookingsMaxNumberPerDateViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsMaxNumberPerRangeViolation {
+        public static string EditBookingsMaxNumberPerRangeViolation {
             get {
                 return ResourceManager.GetString("EditBookingsMaxNumberPerRangeViolation", resourceCulture);
             }
         }
         
-        internal static string EditBookingsNoBookings {
+        public static string EditBookingsNoBookings {
             get {
                 return ResourceManager.GetString("EditBookingsNoBookings", resourceCulture);
             }
         }
         
-        internal static string EditBookingsTimeNoHorM {
+        public static string EditBookingsTimeNoHorM {
             get {
                 return ResourceManager.GetString("EditBookingsTimeNoHorM", resourceCulture);
             }
         }
         
-        internal static string EditBookingsTimeSpecificEnd {
+        public static string EditBookingsTimeSpecificEnd {
             get {
                 return ResourceManager.GetString("EditBookingsTimeSpecificEnd", resourceCulture);
             }
         }
         
-        internal static string EditBookingsTimeSpecificStart {
+        public static string EditBookingsTimeSpecificStart {
             get {
                 return ResourceManager.GetString("EditBookingsTimeSpecificStart", resourceCulture);
             }
         }
         
-        internal static string EditBookingSuccess {
+        public static string EditBookingSuccess {
             get {
                 return ResourceManager.GetString("EditBookingSuccess", resourceCulture);
             }
         }
         
-        internal static string EditBookingSuccessButQuantityReset {
+        public static string EditBookingSuccessButQuantityReset {
             get {
                 return ResourceManager.GetString("EditBookingSuccessButQuantityReset", resourceCulture);
             }
         }
         
-        internal static string EditBookingsUpdateFailed {
+        public static string EditBookingsUpdateFailed {
             get {
                 return ResourceManager.GetString("EditBookingsUpdateFailed", resourceCulture);
             }
         }
         
-        internal static string EditBookingsUpdateSuccessful {
+        public static string EditBookingsUpdateSuccessful {
             get {
                 return ResourceManager.GetString("EditBookingsUpdateSuccessful", resourceCulture);
             }
         }
         
-        internal static string EditBookingUpdateUnsuccessful {
+        public static string EditBookingUpdateUnsuccessful {
             get {
                 return ResourceManager.GetString("EditBookingUpdateUnsuccessful", resourceCulture);
             }
         }
         
-        internal static string EditBookingWindowViolation {
+        public static string EditBookingWindowViolation {
             get {
                 return ResourceManager.GetString("EditBookingWindowViolation", resourceCulture);
             }
         }
         
-        internal static string EditReservationContactNameRequired {
+        public static string EditReservationContactNameRequired {
             get {
                 return ResourceManager.GetString("EditReservationContactNameRequired", resourceCulture);
             }
         }
         
-        internal static string EditServicesNoChange {
+        public static string EditServicesNoChange {
             get {
                 return ResourceManager.GetString("EditServicesNoChange", resourceCulture);
             }
         }
         
-        internal static string EditSodSubItemMinViolation {
+        public static string EditSodSubItemMinViolation {
             get {
                 return ResourceManager.GetString("EditSodSubItemMinViolation", resourceCulture);
             }
         }
         
-        internal static string EmailAsUserName {
+        public static string EmailAsUserName {
             get {
                 return ResourceManager.GetString("EmailAsUserName", resourceCulture);
             }
         }
         
-        internal static string EmailBody {
+        public static string EmailBody {
             get {
                 return ResourceManager.GetString("EmailBody", resourceCulture);
             }
         }
         
-        internal static string EmailRequired {
+        public static string EmailRequired {
             get {
                 return ResourceManager.GetString("EmailRequired", resourceCulture);
             }
         }
         
-        internal static string EmailSent {
+        public static string EmailSent {
             get {
                 return ResourceManager.GetString("EmailSent", resourceCulture);
             }
         }
         
-        internal static string EndNowConfirm {
+        public static string EndNowConfirm {
             get {
                 return ResourceManager.GetString("EndNowConfirm", resourceCulture);
             }
         }
         
-        internal static string EndNowConfirmationMessage {
+        public static string EndNowConfirmationMessage {
             get {
                 return ResourceManager.GetString("EndNowConfirmationMessage", resourceCulture);
             }
         }
         
-        internal static string EnterValid {
+        public static string EnterValid {
             get {
                 return ResourceManager.GetString("EnterValid", resourceCulture);
             }
         }
         
-        internal static string EnterValidAfterOccurrences {
+        public static string EnterValidAfterOccurrences {
             get {
                 return ResourceManager.GetString("EnterValidAfterOccurrences", resourceCulture);
             }
         }
         
-        internal static string EnterValidCode {
+        public static string EnterValidCode {
             get {
                 return ResourceManager.GetString("EnterValidCode", resourceCulture);
             }
         }
         
-        internal static string EnterValidEveryDays {
+        public static string EnterValidEveryDays {
             get {
                 return ResourceManager.GetString("EnterValidEveryDays", resourceCulture);
             }
         }
         
-        internal static string EnterValidEveryMonths {
+        public static string EnterValidEveryMonths {
             get {
                 return ResourceManager.GetString("EnterValidEveryMonths", resourceCulture);
             }
         }
         
-        internal static string EnterValidEveryWeeks {
+        public static string EnterValidEveryWeeks {
             get {
                 return ResourceManager.GetString("EnterValidEveryWeeks", resourceCulture);
             }
         }
         
-        internal static string ErrorCancellingAllBookings {
+        public static string ErrorCancellingAllBookings {
             get {
                 return ResourceManager.GetString("ErrorCancellingAllBookings", resourceCulture);
             }
         }
         
-        internal static string ErrorCreatingCalendarItem {
+        public static string ErrorCreatingCalendarItem {
             get {
                 return ResourceManager.GetString("ErrorCreatingCalendarItem", resourceCulture);
             }
         }
         
-        internal static string ErrorLoadingCallbackXml {
+        public static string ErrorLoadingCallbackXml {
             get {
                 return ResourceManager.GetString("ErrorLoadingCallbackXml", resourceCulture);
             }
         }
         
-        internal static string ErrorSendingEmail {
+        public static string ErrorSendingEmail {
             get {
                 return ResourceManager.GetString("ErrorSendingEmail", resourceCulture);
             }
         }
         
-        internal static string EventNameMaxLengthViolation {
+        public static string EventNameMaxLengthViolation {
             get {
                 return ResourceManager.GetString("EventNameMaxLengthViolation", resourceCulture);
             }
         }
         
-        internal static string FailedChangeCounter {
+        public static string FailedChangeCounter {
             get {
                 return ResourceManager.GetString("FailedChangeCounter", resourceCulture);
             }
         }
         
-        internal static string FailedToRetrieveBookings {
+        public static string FailedToRetrieveBookings {
             get {
                 return ResourceManager.GetString("FailedToRetrieveBookings", resourceCulture);
             }
         }
         
-        internal static string FavoriteRoomListEmpty {
+        public static string FavoriteRoomListEmpty {
             get {
                 return ResourceManager.GetString("FavoriteRoomListEmpty", resourceCulture);
             }
         }
         
-        internal static string FavoriteRoomSearchNoMatch {
+        public static string FavoriteRoomSearchNoMatch {
             get {
                 return ResourceManager.GetString("FavoriteRoomSearchNoMatch", resourceCulture);
             }
         }
         
-        internal static string FavoriteRoomsMessage {
+        public static string FavoriteRoomsMessage {
             get {
                 return ResourceManager.GetString("FavoriteRoomsMessage", resourceCulture);
             }
         }
         
-        internal static string FileTypeNotAllowed {
+        public static string FileTypeNotAllowed {
             get {
                 return ResourceManager.GetString("FileTypeNotAllowed", resourceCulture);
             }
         }
         
-        internal static string FilterListEmpty {
+        public static string FilterListEmpty {
             get {
                 return ResourceManager.GetString("FilterListEmpty", resourceCulture);
             }
         }
         
-        internal static string FiltersHaveBeenSavedAs {
+        public static string FiltersHaveBeenSavedAs {
             get {
                 return ResourceManager.GetString("FiltersHaveBeenSavedAs", resourceCulture);
             }
         }
         
-        internal static string FirstBookingDateViolation {
+        public static string FirstBookingDateViolation {
             get {
                 return ResourceManager.GetString("FirstBookingDateViolation", resourceCulture);
             }
         }
         
-        internal static string FirstDateViolation {
+        public static string FirstDateViolation {
             get {
                 return ResourceManager.GetString("FirstDateViolation", resourceCulture);
             }
         }
         
-        internal static string ForgotPasswordTitleMessage {
+        public static string ForgotPasswordTitleMessage {
             get {
                 return ResourceManager.GetString("ForgotPasswordTitleMessage", resourceCulture);
             }
         }
         
-        internal static string GenerateCustomLinkItemRequired {
+        public static string GenerateCustomLinkItemRequired {
             get {
                 return ResourceManager.GetString("GenerateCustomLinkItemRequired", resourceCulture);
             }
         }
         
-        internal static string GenericCallbackErrorMsg {
+        public static string GenericCallbackErrorMsg {
             get {
                 return ResourceManager.GetString("GenericCallbackErrorMsg", resourceCulture);
             }
         }
         
-        internal static string GotoString {
+        public static string GotoString {
             get {
                 return ResourceManager.GetString("GotoString", resourceCulture);
             }
         }
         
-        internal static string HelpTextEditModeDisabled {
+        public static string HelpTextEditModeDisabled {
             get {
                 return ResourceManager.GetString("HelpTextEditModeDisabled", resourceCulture);
             }
         }
         
-        internal static string HelpTextEditModeEnabled {
+        public static string HelpTextEditModeEnabled {
             get {
                 return ResourceManager.GetString("HelpTextEditModeEnabled", resourceCulture);
             }
         }
         
-        internal static string HostAttendanceAndSetupModalMessage {
+        public static string HostAttendanceAndSetupModalMessage {
             get {
                 return ResourceManager.GetString("HostAttendanceAndSetupModalMessage", resourceCulture);
             }
         }
         
-        internal static string HostModalMessage {
+        public static string HostModalMessage {
             get {
                 return ResourceManager.GetString("HostModalMessage", resourceCulture);
             }
         }
         
-        internal static string InitDotNetCSSXDetection {
+        public static string InitDotNetCSSXDetection {
             get {
                 return ResourceManager.GetString("InitDotNetCSSXDetection", resourceCulture);
             }
         }
         
-        internal static string InvalidDate {
+        public static string InvalidDate {
             get {
                 return ResourceManager.GetString("InvalidDate", resourceCulture);
             }
         }
         
-        internal static string InvalidEmailFormat {
+        public static string InvalidEmailFormat {
             get {
                 return ResourceManager.GetString("InvalidEmailFormat", resourceCulture);
             }
         }
         
-        internal static string InvalidTime {
+        public static string InvalidTime {
             get {
                 return ResourceManager.GetString("InvalidTime", resourceCulture);
             }
         }
         
-        internal static string IsRequiredForFormat {
+        public static string IsRequiredForFormat {
             get {
                 return ResourceManager.GetString("IsRequiredForFormat", resourceCulture);
             }
         }
         
-        internal static string IsRequiredFormat {
+        public static string IsRequiredFormat {
             get {
                 return ResourceManager.GetString("IsRequiredFormat", resourceCulture);
             }
         }
         
-        internal static string LastBookingDateViolation {
+        public static string LastBookingDateViolation {
             get {
                 return ResourceManager.GetString("LastBookingDateViolation", resourceCulture);
             }
         }
         
-        internal static string LastDateViolation {
+        public static string LastDateViolation {
             get {
                 return ResourceManager.GetString("LastDateViolation", resourceCulture);
             }
         }
         
-        internal static string LoginAccountInactive {
+        public static string LoginAccountInactive {
             get {
                 return ResourceManager.GetString("LoginAccountInactive", resourceCulture);
             }
         }
         
-        internal static string LoginAccountPending {
+        public static string LoginAccountPending {
             get {
                 return ResourceManager.GetString("LoginAccountPending", resourceCulture);
             }
         }
         
-        internal static string LogInAgain {
+        public static string LogInAgain {
             get {
                 return ResourceManager.GetString("LogInAgain", resourceCulture);
             }
         }
         
-        internal static string LoginAmbigous {
+        public static string LoginAmbigous {
             get {
                 return ResourceManager.GetString("LoginAmbigous", resourceCulture);
             }
         }
         
-        internal static string LoginDirectoryServiceFailure {
+        public static string LoginDirectoryServiceFailure {
             get {
                 return ResourceManager.GetString("LoginDirectoryServiceFailure", resourceCulture);
             }
         }
         
-        internal static string LoginInvalidDefaultSecurityTemplate {
+        public static string LoginInvalidDefaultSecurityTemplate {
             get {
                 return ResourceManager.GetString("LoginInvalidDefaultSecurityTemplate", resourceCulture);
             }
         }
         
-        internal static string LoginInvalidPassword {
+        public static string LoginInvalidPassword {
             get {
                 return ResourceManager.GetString("LoginInvalidPassword", resourceCulture);
             }
         }
         
-        internal static string LoginUserNotFound {
+        public static string LoginUserNotFound {
             get {
                 return ResourceManager.GetString("LoginUserNotFound", resourceCulture);
             }
         }
         
-        internal static string LoginUserNotValidated {
+        public static string LoginUserNotValidated {
             get {
                 return ResourceManager.GetString("LoginUserNotValidated", resourceCulture);
             }
         }
         
-        internal static string LoginUserNotValidatedLink {
+        public static string LoginUserNotValidatedLink {
             get {
                 return ResourceManager.GetString("LoginUserNotValidatedLink", resourceCulture);
             }
         }
         
-        internal static string MaxBookingsPerDateViolation {
+        public static string MaxBookingsPerDateViolation {
             get {
                 return ResourceManager.GetString("MaxBookingsPerDateViolation", resourceCulture);
             }
         }
         
-        internal static string MaxBookingsPerRangeViolation {
+        public static string MaxBookingsPerRangeViolation {
             get {
                 return ResourceManager.GetString("MaxBookingsPerRangeViolation", resourceCulture);
             }
         }
         
-        internal static string MaxNumberOfBookingsViolation {
+        public static string MaxNumberOfBookingsViolation {
             get {
                 return ResourceManager.GetString("MaxNumberOfBookingsViolation", resourceCulture);
             }
         }
         
-        internal static string MaxNumberOfBookingViolation {
+        public static string MaxNumberOfBookingViolation {
             get {
                 return ResourceManager.GetString("MaxNumberOfBookingViolation", resourceCulture);
             }
         }
         
-        internal static string MessageSent {
+        public static string MessageSent {
             get {
                 return ResourceManager.GetString("MessageSent", resourceCulture);
             }
         }
         
-        internal static string MinimumQuantityExceeded {
+        public static string MinimumQuantityExceeded {
             get {
                 return ResourceManager.GetString("MinimumQuantityExceeded", resourceCulture);
             }
         }
         
-        internal static string MobileBookingEditLocationUnavail {
+        public static string MobileBookingEditLocationUnavail {
             get {
                 return ResourceManager.GetString("MobileBookingEditLocationUnavail", resourceCulture);
             }
         }
         
-        internal static string MobileNoAttendance {
+        public static string MobileNoAttendance {
             get {
                 return ResourceManager.GetString("MobileNoAttendance", resourceCulture);
             }
         }
         
-        internal static string MobileNoBuildingSelected {
+        public static string MobileNoBuildingSelected {
             get {
                 return ResourceManager.GetString("MobileNoBuildingSelected", resourceCulture);
             }
         }
         
-        internal static string MustBeGreaterThan {
+        public static string MustBeGreaterThan {
             get {
                 return ResourceManager.GetString("MustBeGreaterThan", resourceCulture);
             }
         }
         
-        internal static string NoBookingsForDate {
+        public static string NoBookingsForDate {
             get {
                 return ResourceManager.GetString("NoBookingsForDate", resourceCulture);
             }
         }
         
-        internal static string NoBookingsToday {
+        public static string NoBookingsToday {
             get {
                 return ResourceManager.GetString("NoBookingsToday", resourceCulture);
             }
         }
         
-        internal static string NoCategoriesAvailableForThisLocation {
+        public static string NoCategoriesAvailableForThisLocation {
             get {
                 return ResourceManager.GetString("NoCategoriesAvailableForThisLocation", resourceCulture);
             }
         }
         
-        internal static string NoDatesInRecurrence {
+        public static string NoDatesInRecurrence {
             get {
                 return ResourceManager.GetString("NoDatesInRecurrence", resourceCulture);
             }
         }
         
-        internal static string NoFloormapsForYourFilter {
+        public static string NoFloormapsForYourFilter {
             get {
                 return ResourceManager.GetString("NoFloormapsForYourFilter", resourceCulture);
             }
         }
         
-        internal static string NoItemSelected {
+        public static string NoItemSelected {
             get {
                 return ResourceManager.GetString("NoItemSelected", resourceCulture);
             }
         }
         
-        internal static string NoLocations {
+        public static string NoLocations {
             get {
                 return ResourceManager.GetString("NoLocations", resourceCulture);
             }
         }
         
-        internal static string NoPasswordFound {
+        public static string NoPasswordFound {
             get {
                 return ResourceManager.GetString("NoPasswordFound", resourceCulture);
             }
         }
         
-        internal static string NoServiceOrdersSelected {
+        public static string NoServiceOrdersSelected {
             get {
                 return ResourceManager.GetString("NoServiceOrdersSelected", resourceCulture);
             }
         }
         
-        internal static string NoSetupTypesConfigured {
+        public static string NoSetupTypesConfigured {
             get {
                 return ResourceManager.GetString("NoSetupTypesConfigured", resourceCulture);
             }
         }
         
-        internal static string NoSpaceAvailable {
+        public static string NoSpaceAvailable {
             get {
                 return ResourceManager.GetString("NoSpaceAvailable", resourceCulture);
             }
         }
         
-        internal static string NothingSelected {
+        public static string NothingSelected {
             get {
                 return ResourceManager.GetString("NothingSelected", resourceCulture);
             }
         }
         
-        internal static string NothingWasFoundForSearchString {
+        public static string NothingWasFoundForSearchString {
             get {
                 return ResourceManager.GetString("NothingWasFoundForSearchString", resourceCulture);
             }
         }
         
-        internal static string NotifyAttendeesModalMessage {
+        public static string NotifyAttendeesModalMessage {
             get {
                 return ResourceManager.GetString("NotifyAttendeesModalMessage", resourceCulture);
             }
         }
         
-        internal static string NoTimesSpecifiedForRecurrence {
+        public static string NoTimesSpecifiedForRecurrence {
             get {
                 return ResourceManager.GetString("NoTimesSpecifiedForRecurrence", resourceCulture);
             }
         }
         
-        internal static string NoToAddresses {
+        public static string NoToAddresses {
             get {
                 return ResourceManager.GetString("NoToAddresses", resourceCulture);
             }
         }
         
-        internal static string NoViewSelected {
+        public static string NoViewSelected {
             get {
                 return ResourceManager.GetString("NoViewSelected", resourceCulture);
             }
         }
         
-        internal static string NumberOfResultsTooLarge {
+        public static string NumberOfResultsTooLarge {
             get {
                 return ResourceManager.GetString("NumberOfResultsTooLarge", resourceCulture);
             }
         }
         
-        internal static string OnTheXTab {
+        public static string OnTheXTab {
             get {
                 return ResourceManager.GetString("OnTheXTab", resourceCulture);
             }
         }
         
-        internal static string OpeningHoursViolationMessage {
+        public static string OpeningHoursViolationMessage {
             get {
                 return ResourceManager.GetString("OpeningHoursViolationMessage", resourceCulture);
             }
         }
         
-        internal static string PamErrorAccessingService {
+        public static string PamErrorAccessingService {
             get {
                 return ResourceManager.GetString("PamErrorAccessingService", resourceCulture);
             }
         }
         
-        internal static string PamManageBookingsCalendaringCancelError {
+        public static string PamManageBookingsCalendaringCancelError {
             get {
                 return ResourceManager.GetString("PamManageBookingsCalendaringCancelError", resourceCulture);
             }
         }
         
-        internal static string PamManageBookingsCalendaringUpdateError {
+        public static string PamManageBookingsCalendaringUpdateError {
             get {
                 return ResourceManager.GetString("PamManageBookingsCalendaringUpdateError", resourceCulture);
             }
         }
         
-        internal static string PamManageBookingsErrorSaving {
+        public static string PamManageBookingsErrorSaving {
             get {
                 return ResourceManager.GetString("PamManageBookingsErrorSaving", resourceCulture);
             }
         }
         
-        internal static string PamManageConflictWarning {
+        public static string PamManageConflictWarning {
             get {
                 return ResourceManager.GetString("PamManageConflictWarning", resourceCulture);
             }
         }
         
-        internal static string PamManageResAttendeesError {
+        public static string PamManageResAttendeesError {
             get {
                 return ResourceManager.GetString("PamManageResAttendeesError", resourceCulture);
             }
         }
         
-        internal static string PamManageResAttendeesSuccess {
+        public static string PamManageResAttendeesSuccess {
             get {
                 return ResourceManager.GetString("PamManageResAttendeesSuccess", resourceCulture);
             }
         }
         
-        internal static string PasswordLinkExpiredHeader {
+        public static string PasswordLinkExpiredHeader {
             get {
                 return ResourceManager.GetString("PasswordLinkExpiredHeader", resourceCulture);
             }
         }
         
-        internal static string PasswordRequestReceivedHeader {
+        public static string PasswordRequestReceivedHeader {
             get {
                 return ResourceManager.GetString("PasswordRequestReceivedHeader", resourceCulture);
             }
         }
         
-        internal static string PasswordsDoNotMatch {
+        public static string PasswordsDoNotMatch {
             get {
                 return ResourceManager.GetString("PasswordsDoNotMatch", resourceCulture);
             }
         }
         
-        internal static string PleaseSelectA {
+        public static string PleaseSelectA {
             get {
                 return ResourceManager.GetString("PleaseSelectA", resourceCulture);
             }
         }
         
-        internal static string PleaseTypeAStrongPassword {
+        public static string PleaseTypeAStrongPassword {
             get {
                 return ResourceManager.GetString("PleaseTypeAStrongPassword", resourceCulture);
             }
         }
         
-        internal static string PleaseTypeAValidEmailAddress {
+        public static string PleaseTypeAValidEmailAddress {
             get {
                 return ResourceManager.GetString("PleaseTypeAValidEmailAddress", resourceCulture);
             }
         }
         
-        internal static string PleaseVerifyYourPasswordByTypeingItAgain {
+        public static string PleaseVerifyYourPasswordByTypeingItAgain {
             get {
                 return ResourceManager.GetString("PleaseVerifyYourPasswordByTypeingItAgain", resourceCulture);
             }
         }
         
-        internal static string PreferencesSaved {
+        public static string PreferencesSaved {
             get {
                 return ResourceManager.GetString("PreferencesSaved", resourceCulture);
             }
         }
         
-        internal static string ProblemSending {
+        public static string ProblemSending {
             get {
                 return ResourceManager.GetString("ProblemSending", resourceCulture);
             }
         }
         
-        internal static string ProblemSendingInvitation {
+        public static string ProblemSendingInvitation {
             get {
                 return ResourceManager.GetString("ProblemSendingInvitation", resourceCulture);
             }
         }
         
-        internal static string ProblemSendingMessage {
+        public static string ProblemSendingMessage {
             get {
                 return ResourceManager.GetString("ProblemSendingMessage", resourceCulture);
             }
         }
         
-        internal static string ProblemSendingResSummary {
+        public static string ProblemSendingResSummary {
             get {
                 return ResourceManager.GetString("ProblemSendingResSummary", resourceCulture);
             }
         }
         
-        internal static string QuantityMustBeNumber {
+        public static string QuantityMustBeNumber {
             get {
                 return ResourceManager.GetString("QuantityMustBeNumber", resourceCulture);
             }
         }
         
-        internal static string QuantityServesWarning {
+        public static string QuantityServesWarning {
             get {
                 return ResourceManager.GetString("QuantityServesWarning", resourceCulture);
             }
         }
         
-        internal static string QuantityWarning {
+        public static string QuantityWarning {
             get {
                 return ResourceManager.GetString("QuantityWarning", resourceCulture);
             }
         }
         
-        internal static string QuickAddWithoutFavorites {
+        public static string QuickAddWithoutFavorites {
             get {
                 return ResourceManager.GetString("QuickAddWithoutFavorites", resourceCulture);
             }
         }
         
-        internal static string ReceivedPasswordRequest {
+        public static string ReceivedPasswordRequest {
             get {
                 return ResourceManager.GetString("ReceivedPasswordRequest", resourceCulture);
             }
         }
         
-        internal static string ReconfirmBookingsInstructionsMessage {
+        public static string ReconfirmBookingsInstructionsMessage {
             get {
                 return ResourceManager.GetString("ReconfirmBookingsInstructionsMessage", resourceCulture);
             }
         }
         
-        internal static string ReconfirmBookingsSuccessMessage {
+        public static string ReconfirmBookingsSuccessMessage {
             get {
                 return ResourceManager.GetString("ReconfirmBookingsSuccessMessage", resourceCulture);
             }
         }
         
-        internal static string RecurrenceLocationsUnavailableMessage {
+        public static string RecurrenceLocationsUnavailableMessage {
             get {
                 return ResourceManager.GetString("RecurrenceLocationsUnavailableMessage", resourceCulture);
             }
         }
         
-        internal static string RelatedRoomConflictWithXRoom {
+        public static string RelatedRoomConflictWithXRoom {
             get {
                 return ResourceManager.GetString("RelatedRoomConflictWithXRoom", resourceCulture);
             }
         }
         
-        internal static string RememberOnlyBookingTitleAndLocationAreSearchable {
+        public static string RememberOnlyBookingTitleAndLocationAreSearchable {
             get {
                 return ResourceManager.GetString("RememberOnlyBookingTitleAndLocationAreSearchable", resourceCulture);
             }
         }
         
-        internal static string RequestedInformation {
+        public static string RequestedInformation {
             get {
                 return ResourceManager.GetString("RequestedInformation", resourceCulture);
             }
         }
         
-        internal static string RequestedRoomAvailable {
+        public static string RequestedRoomAvailable {
             get {
                 return ResourceManager.GetString("RequestedRoomAvailable", resourceCulture);
             }
         }
         
-        internal static string RequestNewConfirmation {
+        public static string RequestNewConfirmation {
             get {
                 return ResourceManager.GetString("RequestNewConfirmation", resourceCulture);
             }
         }
         
-        internal static string RequestWillNowBeProcessed {
+        public static string RequestWillNowBeProcessed {
             get {
                 return ResourceManager.GetString("RequestWillNowBeProcessed", resourceCulture);
             }
         }
         
-        internal static string ResendConfirmationEmail {
+        public static string ResendConfirmationEmail {
             get {
                 return ResourceManager.GetString("ResendConfirmationEmail", resourceCulture);
             }
         }
         
-        internal static string ReservationCreatedOnRoomRequest {
+        public static string ReservationCreatedOnRoomRequest {
             get {
                 return ResourceManager.GetString("ReservationCreatedOnRoomRequest", resourceCulture);
             }
         }
         
-        internal static string ReservationCreatedWithConflictMessage {
+        public static string ReservationCreatedWithConflictMessage {
             get {
                 return ResourceManager.GetString("ReservationCreatedWithConflictMessage", resourceCulture);
             }
         }
         
-        internal static string ReservationEndTimeCannotBeBeforeStartTime {
+        public static string ReservationEndTimeCannotBeBeforeStartTime {
             get {
                 return ResourceManager.GetString("ReservationEndTimeCannotBeBeforeStartTime", resourceCulture);
             }
         }
         
-        internal static string ReservationStartTimeCannotBeBeforeCurrentTime {
+        public static string ReservationStartTimeCannotBeBeforeCurrentTime {
             get {
                 return ResourceManager.GetString("ReservationStartTimeCannotBeBeforeCurrentTime", resourceCulture);
             }
         }
         
-        internal static string ReservationUpdatedSuccess {
+        public static string ReservationUpdatedSuccess {
             get {
                 return ResourceManager.GetString("ReservationUpdatedSuccess", resourceCulture);
             }
         }
         
-        internal static string ReservationUpdateFailed {
+        public static string ReservationUpdateFailed {
             get {
                 return ResourceManager.GetString("ReservationUpdateFailed", resourceCulture);
             }
         }
         
-        internal static string ReservationValidationFailed {
+        public static string ReservationValidationFailed {
             get {
                 return ResourceManager.GetString("ReservationValidationFailed", resourceCulture);
             }
         }
         
-        internal static string ResourceExcludedFromRoom {
+        public static string ResourceExcludedFromRoom {
             get {
                 return ResourceManager.GetString("ResourceExcludedFromRoom", resourceCulture);
             }
         }
         
-        internal static string ResourceRequiresBillingRef {
+        public static string ResourceRequiresBillingRef {
             get {
                 return ResourceManager.GetString("ResourceRequiresBillingRef", resourceCulture);
             }
         }
         
-        internal static string ResourceRequiresPONumber {
+        public static string ResourceRequiresPONumber {
             get {
                 return ResourceManager.GetString("ResourceRequiresPONumber", resourceCulture);
             }
         }
         
-        internal static string ResourcesExcludedFromRooms {
+        public static string ResourcesExcludedFromRooms {
             get {
                 return ResourceManager.GetString("ResourcesExcludedFromRooms", resourceCulture);
             }
         }
         
-        internal static string ResourceUnavailable {
+        public static string ResourceUnavailable {
             get {
                 return ResourceManager.GetString("ResourceUnavailable", resourceCulture);
             }
         }
         
-        internal static string ResSummaryLocationInConflictAlert {
+        public static string ResSummaryLocationInConflictAlert {
             get {
                 return ResourceManager.GetString("ResSummaryLocationInConflictAlert", resourceCulture);
             }
         }
         
-        internal static string ReturnToPasswordAssistance {
+        public static string ReturnToPasswordAssistance {
             get {
                 return ResourceManager.GetString("ReturnToPasswordAssistance", resourceCulture);
             }
         }
         
-        internal static string RoomHasAMinimumCapacityOfXPersonAndAMaximumOfY {
+        public static string RoomHasAMinimumCapacityOfXPersonAndAMaximumOfY {
             get {
                 return ResourceManager.GetString("RoomHasAMinimumCapacityOfXPersonAndAMaximumOfY", resourceCulture);
             }
         }
         
-        internal static string RoomRequestCannontRemoveHost {
+        public static string RoomRequestCannontRemoveHost {
             get {
                 return ResourceManager.GetString("RoomRequestCannontRemoveHost", resourceCulture);
             }
         }
         
-        internal static string RoomRequestedUnavailable {
+        public static string RoomRequestedUnavailable {
             get {
                 return ResourceManager.GetString("RoomRequestedUnavailable", resourceCulture);
             }
         }
         
-        internal static string RoomRequestFilterOverlayMessage {
+        public static string RoomRequestFilterOverlayMessage {
             get {
                 return ResourceManager.GetString("RoomRequestFilterOverlayMessage", resourceCulture);
             }
         }
         
-        internal static string RoomRequestMaxCapacityViolation {
+        public static string RoomRequestMaxCapacityViolation {
             get {
                 return ResourceManager.GetString("RoomRequestMaxCapacityViolation", resourceCulture);
             }
         }
         
-        internal static string RoomRequestMinCapacityVioliation {
+        public static string RoomRequestMinCapacityVioliation {
             get {
                 return ResourceManager.GetString("RoomRequestMinCapacityVioliation", resourceCulture);
             }
         }
         
-        internal static string RoomRequestNoLocations {
+        public static string RoomRequestNoLocations {
             get {
                 return ResourceManager.GetString("RoomRequestNoLocations", resourceCulture);
             }
         }
         
-        internal static string RoomRequestNoTempRoomDescription {
+        public static string RoomRequestNoTempRoomDescription {
             get {
                 return ResourceManager.GetString("RoomRequestNoTempRoomDescription", resourceCulture);
             }
         }
         
-        internal static string RoomRequestTotalMinuteViolation {
+        public static string RoomRequestTotalMinuteViolation {
             get {
                 return ResourceManager.GetString("RoomRequestTotalMinuteViolation", resourceCulture);
             }
         }
         
-        internal static string RoomRequestTwoLocationsSameBuilding {
+        public static string RoomRequestTwoLocationsSameBuilding {
             get {
                 return ResourceManager.GetString("RoomRequestTwoLocationsSameBuilding", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableBuildingHoursEnd {
+        public static string RoomUnavailableBuildingHoursEnd {
             get {
                 return ResourceManager.GetString("RoomUnavailableBuildingHoursEnd", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableBuildingHoursStart {
+        public static string RoomUnavailableBuildingHoursStart {
             get {
                 return ResourceManager.GetString("RoomUnavailableBuildingHoursStart", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableClosure {
+        public static string RoomUnavailableClosure {
             get {
                 return ResourceManager.GetString("RoomUnavailableClosure", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableConflict {
+        public static string RoomUnavailableConflict {
             get {
                 return ResourceManager.GetString("RoomUnavailableConflict", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableCutoffHoursRestriction {
+        public static string RoomUnavailableCutoffHoursRestriction {
             get {
                 return ResourceManager.GetString("RoomUnavailableCutoffHoursRestriction", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableCutoffTimeRestriction {
+        public static string RoomUnavailableCutoffTimeRestriction {
             get {
                 return ResourceManager.GetString("RoomUnavailableCutoffTimeRestriction", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableExceeds24Hours {
+        public static string RoomUnavailableExceeds24Hours {
             get {
                 return ResourceManager.GetString("RoomUnavailableExceeds24Hours", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableInPast {
+        public static string RoomUnavailableInPast {
             get {
                 return ResourceManager.GetString("RoomUnavailableInPast", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableNoTimezone {
+        public static string RoomUnavailableNoTimezone {
             get {
                 return ResourceManager.GetString("RoomUnavailableNoTimezone", resourceCulture);
             }
         }
         
-        internal static string RoomUnavailableRules {
+        public static string RoomUnavailableRules {
             get {
                 return ResourceManager.GetString("RoomUnavailableRules", resourceCulture);
             }
         }
         
-        internal static string Saved {
+        public static string Saved {
             get {
                 return ResourceManager.GetString("Saved", resourceCulture);
             }
         }
         
-        internal static string SavedButInventoryReset {
+        public static string SavedButInventoryReset {
             get {
                 return ResourceManager.GetString("SavedButInventoryReset", resourceCulture);
             }
         }
         
-        internal static string SavedButResourceNotValidOnRoom {
+        public static string SavedButResourceNotValidOnRoom {
             get {
                 return ResourceManager.GetString("SavedButResourceNotValidOnRoom", resourceCulture);
             }
         }
         
-        internal static string ScrollLeftMessage {
+        public static string ScrollLeftMessage {
             get {
                 return ResourceManager.GetString("ScrollLeftMessage", resourceCulture);
             }
         }
         
-        internal static string ScrollRightMessage {
+        public static string ScrollRightMessage {
             get {
                 return ResourceManager.GetString("ScrollRightMessage", resourceCulture);
             }
         }
         
-        internal static string SearchForBookingsByTitleOrLocation {
+        public static string SearchForBookingsByTitleOrLocation {
             get {
                 return ResourceManager.GetString("SearchForBookingsByTitleOrLocation", resourceCulture);
             }
         }
         
-        internal static string SelectDateMessage {
+        public static string SelectDateMessage {
             get {
                 return ResourceManager.GetString("SelectDateMessage", resourceCulture);
             }
         }
         
-        internal static string SelectionInstructions {
+        public static string SelectionInstructions {
             get {
                 return ResourceManager.GetString("SelectionInstructions", resourceCulture);
             }
         }
         
-        internal static string SelectMonthMessage {
+        public static string SelectMonthMessage {
             get {
                 return ResourceManager.GetString("SelectMonthMessage", resourceCulture);
             }
         }
         
-        internal static string SelectOneDate {
+        public static string SelectOneDate {
             get {
                 return ResourceManager.GetString("SelectOneDate", resourceCulture);
             }
         }
         
-        internal static string SelectOneDay {
+        public static string SelectOneDay {
             get {
                 return ResourceManager.GetString("SelectOneDay", resourceCulture);
             }
         }
         
-        internal static string SelectYearMessage {
+        public static string SelectYearMessage {
             get {
                 return ResourceManager.GetString("SelectYearMessage", resourceCulture);
             }
         }
         
-        internal static string ServiceOrderLockoutMessage {
+        public static string ServiceOrderLockoutMessage {
             get {
                 return ResourceManager.GetString("ServiceOrderLockoutMessage", resourceCulture);
             }
         }
         
-        internal static string ServiceReset {
+        public static string ServiceReset {
             get {
                 return ResourceManager.GetString("ServiceReset", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailableCutoffDaysMissed {
+        public static string ServicesUnavailableCutoffDaysMissed {
             get {
                 return ResourceManager.GetString("ServicesUnavailableCutoffDaysMissed", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailableCutoffHoursMissed {
+        public static string ServicesUnavailableCutoffHoursMissed {
             get {
                 return ResourceManager.GetString("ServicesUnavailableCutoffHoursMissed", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailableDuringCheckout {
+        public static string ServicesUnavailableDuringCheckout {
             get {
                 return ResourceManager.GetString("ServicesUnavailableDuringCheckout", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailableMessage {
+        public static string ServicesUnavailableMessage {
             get {
                 return ResourceManager.GetString("ServicesUnavailableMessage", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailableMissedCutoffTime {
+        public static string ServicesUnavailableMissedCutoffTime {
             get {
                 return ResourceManager.GetString("ServicesUnavailableMissedCutoffTime", resourceCulture);
             }
         }
         
-        internal static string SessionExpired {
+        public static string SessionExpired {
             get {
                 return ResourceManager.GetString("SessionExpired", resourceCulture);
             }
         }
         
-        internal static string SessionTimedOut {
+        public static string SessionTimedOut {
             get {
                 return ResourceManager.GetString("SessionTimedOut", resourceCulture);
             }
         }
         
-        internal static string SetupCountMustBeSpecified {
+        public static string SetupCountMustBeSpecified {
             get {
                 return ResourceManager.GetString("SetupCountMustBeSpecified", resourceCulture);
             }
         }
         
-        internal static string SetUpNewAccount {
+        public static string SetUpNewAccount {
             get {
                 return ResourceManager.GetString("SetUpNewAccount", resourceCulture);
             }
         }
         
-        internal static string SetupTypeNotAvailableForThisLocation {
+        public static string SetupTypeNotAvailableForThisLocation {
             get {
                 return ResourceManager.GetString("SetupTypeNotAvailableForThisLocation", resourceCulture);
             }
         }
         
-        internal static string SignUpComplete {
+        public static string SignUpComplete {
             get {
                 return ResourceManager.GetString("SignUpComplete", resourceCulture);
             }
         }
         
-        internal static string SomeMonthsFewerDays {
+        public static string SomeMonthsFewerDays {
             get {
                 return ResourceManager.GetString("SomeMonthsFewerDays", resourceCulture);
             }
         }
         
-        internal static string SorryConfirmationLinkExpired {
+        public static string SorryConfirmationLinkExpired {
             get {
                 return ResourceManager.GetString("SorryConfirmationLinkExpired", resourceCulture);
             }
         }
         
-        internal static string SorryPasswordLinkExpired {
+        public static string SorryPasswordLinkExpired {
             get {
                 return ResourceManager.GetString("SorryPasswordLinkExpired", resourceCulture);
             }
         }
         
-        internal static string SpecialInstructionsMaxLength {
+        public static string SpecialInstructionsMaxLength {
             get {
                 return ResourceManager.GetString("SpecialInstructionsMaxLength", resourceCulture);
             }
         }
         
-        internal static string StartTimeAfterEnd {
+        public static string StartTimeAfterEnd {
             get {
                 return ResourceManager.GetString("StartTimeAfterEnd", resourceCulture);
             }
         }
         
-        internal static string StartWithASimpleSearch {
+        public static string StartWithASimpleSearch {
             get {
                 return ResourceManager.GetString("StartWithASimpleSearch", resourceCulture);
             }
         }
         
-        internal static string SubItemMinViolation {
+        public static string SubItemMinViolation {
             get {
                 return ResourceManager.GetString("SubItemMinViolation", resourceCulture);
             }
         }
         
-        internal static string Success {
+        public static string Success {
             get {
                 return ResourceManager.GetString("Success", resourceCulture);
             }
         }
         
-        internal static string SuccessSignInBelow {
+        public static string SuccessSignInBelow {
             get {
                 return ResourceManager.GetString("SuccessSignInBelow", resourceCulture);
             }
         }
         
-        internal static string TemplateCloseStartOver {
+        public static string TemplateCloseStartOver {
             get {
                 return ResourceManager.GetString("TemplateCloseStartOver", resourceCulture);
             }
         }
         
-        internal static string TemplateDefaultsSaved {
+        public static string TemplateDefaultsSaved {
             get {
                 return ResourceManager.GetString("TemplateDefaultsSaved", resourceCulture);
             }
         }
         
-        internal static string TemplateMaxBookings {
+        public static string TemplateMaxBookings {
             get {
                 return ResourceManager.GetString("TemplateMaxBookings", resourceCulture);
             }
         }
         
-        internal static string TemplateMaxDate {
+        public static string TemplateMaxDate {
             get {
                 return ResourceManager.GetString("TemplateMaxDate", resourceCulture);
             }
         }
         
-        internal static string TemplateMinDate {
+        public static string TemplateMinDate {
             get {
                 return ResourceManager.GetString("TemplateMinDate", resourceCulture);
             }
         }
         
-        internal static string ThePasswordsDoNotMatch {
+        public static string ThePasswordsDoNotMatch {
             get {
                 return ResourceManager.GetString("ThePasswordsDoNotMatch", resourceCulture);
             }
         }
         
-        internal static string ThereWasAProblemSavingYourFilters {
+        public static string ThereWasAProblemSavingYourFilters {
             get {
                 return ResourceManager.GetString("ThereWasAProblemSavingYourFilters", resourceCulture);
             }
         }
         
-        internal static string ThereWasAProblemSavingYourTemplateDefaults {
+        public static string ThereWasAProblemSavingYourTemplateDefaults {
             get {
                 return ResourceManager.GetString("ThereWasAProblemSavingYourTemplateDefaults", resourceCulture);
             }
         }
         
-        internal static string TodayString {
+        public static string TodayString {
             get {
                 return ResourceManager.GetString("TodayString", resourceCulture);
             }
         }
         
-        internal static string ToGetStartedRoomRequest {
+        public static string ToGetStartedRoomRequest {
             get {
                 return ResourceManager.GetString("ToGetStartedRoomRequest", resourceCulture);
             }
         }
         
-        internal static string TokenizerSuccessMsg {
+        public static string TokenizerSuccessMsg {
             get {
                 return ResourceManager.GetString("TokenizerSuccessMsg", resourceCulture);
             }
         }
         
-        internal static string ToNextBooking {
+        public static string ToNextBooking {
             get {
                 return ResourceManager.GetString("ToNextBooking", resourceCulture);
             }
         }
         
-        internal static string TwoFactorNoKey {
+        public static string TwoFactorNoKey {
             get {
                 return ResourceManager.GetString("TwoFactorNoKey", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep1 {
+        public static string TwoFactorStep1 {
             get {
                 return ResourceManager.GetString("TwoFactorStep1", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep2a {
+        public static string TwoFactorStep2a {
             get {
                 return ResourceManager.GetString("TwoFactorStep2a", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep2b {
+        public static string TwoFactorStep2b {
             get {
                 return ResourceManager.GetString("TwoFactorStep2b", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep3 {
+        public static string TwoFactorStep3 {
             get {
                 return ResourceManager.GetString("TwoFactorStep3", resourceCulture);
             }
         }
         
-        internal static string UnableToEditMobileExchange {
+        public static string UnableToEditMobileExchange {
             get {
                 return ResourceManager.GetString("UnableToEditMobileExchange", resourceCulture);
             }
         }
         
-        internal static string UnableToEditMobileHasServices {
+        public static string UnableToEditMobileHasServices {
             get {
                 return ResourceManager.GetString("UnableToEditMobileHasServices", resourceCulture);
             }
         }
         
-        internal static string UnableToEditMobileVideoConference {
+        public static string UnableToEditMobileVideoConference {
             get {
                 return ResourceManager.GetString("UnableToEditMobileVideoConference", resourceCulture);
             }
         }
         
-        internal static string UnavailableBookingConflict {
+        public static string UnavailableBookingConflict {
             get {
                 return ResourceManager.GetString("UnavailableBookingConflict", resourceCulture);
             }
         }
         
-        internal static string UnavailableBookingInPast {
+        public static string UnavailableBookingInPast {
             get {
                 return ResourceManager.GetString("UnavailableBookingInPast", resourceCulture);
             }
         }
         
-        internal static string UnavailableBuildingHoursViolvation {
+        public static string UnavailableBuildingHoursViolvation {
             get {
                 return ResourceManager.GetString("UnavailableBuildingHoursViolvation", resourceCulture);
             }
         }
         
-        internal static string UnavailableExceedsTwentyFourHours {
+        public static string UnavailableExceedsTwentyFourHours {
             get {
                 return ResourceManager.GetString("UnavailableExceedsTwentyFourHours", resourceCulture);
             }
         }
         
-        internal static string UnavailableMinCutoffHours {
+        public static string UnavailableMinCutoffHours {
             get {
                 return ResourceManager.GetString("UnavailableMinCutoffHours", resourceCulture);
             }
         }
         
-        internal static string UnavailableMinCutoffTime {
+        public static string UnavailableMinCutoffTime {
             get {
                 return ResourceManager.GetString("UnavailableMinCutoffTime", resourceCulture);
             }
         }
         
-        internal static string UnavailableNoTimezone {
+        public static string UnavailableNoTimezone {
             get {
                 return ResourceManager.GetString("UnavailableNoTimezone", resourceCulture);
             }
         }
         
-        internal static string UnexpectedError {
+        public static string UnexpectedError {
             get {
                 return ResourceManager.GetString("UnexpectedError", resourceCulture);
             }
         }
         
-        internal static string UnhandledCallback {
+        public static string UnhandledCallback {
             get {
                 return ResourceManager.GetString("UnhandledCallback", resourceCulture);
             }
         }
         
-        internal static string VerifyPassword {
+        public static string VerifyPassword {
             get {
                 return ResourceManager.GetString("VerifyPassword", resourceCulture);
             }
         }
         
-        internal static string WantToSeeMore {
+        public static string WantToSeeMore {
             get {
                 return ResourceManager.GetString("WantToSeeMore", resourceCulture);
             }
         }
         
-        internal static string WebRequestDetailsCancelConfirm {
+        public static string WebRequestDetailsCancelConfirm {
             get {
                 return ResourceManager.GetString("WebRequestDetailsCancelConfirm", resourceCulture);
             }
         }
         
-        internal static string WhatWouldYouLikeToDoNow {
+        public static string WhatWouldYouLikeToDoNow {
             get {
                 return ResourceManager.GetString("WhatWouldYouLikeToDoNow", resourceCulture);
             }
         }
         
-        internal static string WhatWouldYouLikeToNameThisSetOfFilters {
+        public static string WhatWouldYouLikeToNameThisSetOfFilters {
             get {
                 return ResourceManager.GetString("WhatWouldYouLikeToNameThisSetOfFilters", resourceCulture);
             }
         }
         
-        internal static string YouHaveNoTemplatesConfigured {
+        public static string YouHaveNoTemplatesConfigured {
             get {
                 return ResourceManager.GetString("YouHaveNoTemplatesConfigured", resourceCulture);
             }
         }
         
-        internal static string YouMustSelectALocation {
+        public static string YouMustSelectALocation {
             get {
                 return ResourceManager.GetString("YouMustSelectALocation", resourceCulture);
             }
         }
         
-        internal static string YourPasswordReset {
+        public static string YourPasswordReset {
             get {
                 return ResourceManager.GetString("YourPasswordReset", resourceCulture);
             }
         }
         
-        internal static string YourSelectedRoomsWillAppearHere {
+        public static string YourSelectedRoomsWillAppearHere {
             get {
                 return ResourceManager.GetString("YourSelectedRoomsWillAppearHere", resourceCulture);
             }
         }
         
-        internal static string YourSessionIsAboutToExpire {
+        public static string YourSessionIsAboutToExpire {
             get {
                 return ResourceManager.GetString("YourSessionIsAboutToExpire", resourceCulture);
             }
         }
         
-        internal static string YourSessionTimedOut {
+        public static string YourSessionTimedOut {
             get {
                 return ResourceManager.GetString("YourSessionTimedOut", resourceCulture);
             }
         }
         
-        internal static string ZeroQuantityMessage {
+        public static string ZeroQuantityMessage {
             get {
                 return ResourceManager.GetString("ZeroQuantityMessage", resourceCulture);
             }

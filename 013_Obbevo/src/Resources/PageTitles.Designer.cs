@@ -13,7 +13,7 @@ namespace Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Web.Application.StronglyTypedResourceProxyBuilder", "14.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class PageTitles {
+    public class PageTitles {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -27,7 +27,7 @@ namespace Resources {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if ((resourceMan == null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Resources.PageTitles", global::System.Reflection.Assembly.Load("App_GlobalResources"));
@@ -42,7 +42,7 @@ namespace Resources {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -51,259 +51,259 @@ namespace Resources {
             }
         }
         
-        internal static string About {
+        public static string About {
             get {
                 return ResourceManager.GetString("About", resourceCulture);
             }
         }
         
-        internal static string AccountManagement {
+        public static string AccountManagement {
             get {
                 return ResourceManager.GetString("AccountManagement", resourceCulture);
             }
         }
 
-        internal static string AddServices {
+        public static string AddServices {
             get {
                 return ResourceManager.GetString("AddServices", resourceCulture);
             }
         }
 
-        internal static string AdminFunctions {
+        public static string AdminFunctions {
             get {
                 return ResourceManager.GetString("AdminFunctions", resourceCulture);
             }
         }
 
-        internal static string BookingDetails {
+        public static string BookingDetails {
             get {
                 return ResourceManager.GetString("BookingDetails", resourceCulture);
             }
         }
         
-        internal static string BrowseEvents {
+        public static string BrowseEvents {
             get {
                 return ResourceManager.GetString("BrowseEvents", resourceCulture);
             }
         }
         
-        internal static string BrowseFacilities {
+        public static string BrowseFacilities {
             get {
                 return ResourceManager.GetString("BrowseFacilities", resourceCulture);
             }
         }
         
-        internal static string BrowseForSpace {
+        public static string BrowseForSpace {
             get {
                 return ResourceManager.GetString("BrowseForSpace", resourceCulture);
             }
         }
         
-        internal static string BrowseReservations {
+        public static string BrowseReservations {
             get {
                 return ResourceManager.GetString("BrowseReservations", resourceCulture);
             }
         }
         
-        internal static string CancelBookings {
+        public static string CancelBookings {
             get {
                 return ResourceManager.GetString("CancelBookings", resourceCulture);
             }
         }
         
-        internal static string CancelServices {
+        public static string CancelServices {
             get {
                 return ResourceManager.GetString("CancelServices", resourceCulture);
             }
         }
         
-        internal static string CategoryAvailability {
+        public static string CategoryAvailability {
             get {
                 return ResourceManager.GetString("CategoryAvailability", resourceCulture);
             }
         }
         
-        internal static string ClassicRequestForm {
+        public static string ClassicRequestForm {
             get {
                 return ResourceManager.GetString("ClassicRequestForm", resourceCulture);
             }
         }
         
-        internal static string Confirmation {
+        public static string Confirmation {
             get {
                 return ResourceManager.GetString("Confirmation", resourceCulture);
             }
         }
 
-        internal static string CreateAccount {
+        public static string CreateAccount {
             get {
                 return ResourceManager.GetString("CreateAccount", resourceCulture);
             }
         }
 
-        internal static string CustomEvents {
+        public static string CustomEvents {
             get {
                 return ResourceManager.GetString("CustomEvents", resourceCulture);
             }
         }
         
-        internal static string DefaultTitle {
+        public static string DefaultTitle {
             get {
                 return ResourceManager.GetString("DefaultTitle", resourceCulture);
             }
         }
         
-        internal static string EditReservation {
+        public static string EditReservation {
             get {
                 return ResourceManager.GetString("EditReservation", resourceCulture);
             }
         }
         
-        internal static string EditServiceOnlyBooking {
+        public static string EditServiceOnlyBooking {
             get {
                 return ResourceManager.GetString("EditServiceOnlyBooking", resourceCulture);
             }
         }
 
-        internal static string EditWebText {
+        public static string EditWebText {
             get {
                 return ResourceManager.GetString("EditWebText", resourceCulture);
             }
         }
 
-        internal static string ExpectedError {
+        public static string ExpectedError {
             get {
                 return ResourceManager.GetString("ExpectedError", resourceCulture);
             }
         }
 
-        internal static string GenerateCustomLink {
+        public static string GenerateCustomLink {
             get {
                 return ResourceManager.GetString("GenerateCustomLink", resourceCulture);
             }
         }
 
-        internal static string Home {
+        public static string Home {
             get {
                 return ResourceManager.GetString("Home", resourceCulture);
             }
         }
         
-        internal static string LdapConfiguration {
+        public static string LdapConfiguration {
             get {
                 return ResourceManager.GetString("LdapConfiguration", resourceCulture);
             }
         }
         
-        internal static string Loading {
+        public static string Loading {
             get {
                 return ResourceManager.GetString("Loading", resourceCulture);
             }
         }
         
-        internal static string LocateGroup {
+        public static string LocateGroup {
             get {
                 return ResourceManager.GetString("LocateGroup", resourceCulture);
             }
         }
 
-        internal static string LocationDetails {
+        public static string LocationDetails {
             get {
                 return ResourceManager.GetString("LocationDetails", resourceCulture);
             }
         }
 
-        internal static string Login {
+        public static string Login {
             get {
                 return ResourceManager.GetString("Login", resourceCulture);
             }
         }
         
-        internal static string Logout {
+        public static string Logout {
             get {
                 return ResourceManager.GetString("Logout", resourceCulture);
             }
         }
         
-        internal static string PamManageBookings {
+        public static string PamManageBookings {
             get {
                 return ResourceManager.GetString("PamManageBookings", resourceCulture);
             }
         }
         
-        internal static string PamManageResAttendees {
+        public static string PamManageResAttendees {
             get {
                 return ResourceManager.GetString("PamManageResAttendees", resourceCulture);
             }
         }
         
-        internal static string PamUploadAttachment {
+        public static string PamUploadAttachment {
             get {
                 return ResourceManager.GetString("PamUploadAttachment", resourceCulture);
             }
         }
         
-        internal static string PasswordAssistance {
+        public static string PasswordAssistance {
             get {
                 return ResourceManager.GetString("PasswordAssistance", resourceCulture);
             }
         }
         
-        internal static string Recurrence {
+        public static string Recurrence {
             get {
                 return ResourceManager.GetString("Recurrence", resourceCulture);
             }
         }
 
-        internal static string RequestAccount {
+        public static string RequestAccount {
             get {
                 return ResourceManager.GetString("RequestAccount", resourceCulture);
             }
         }
 
-        internal static string ReservationDetails {
+        public static string ReservationDetails {
             get {
                 return ResourceManager.GetString("ReservationDetails", resourceCulture);
             }
         }
         
-        internal static string ReservationSummary {
+        public static string ReservationSummary {
             get {
                 return ResourceManager.GetString("ReservationSummary", resourceCulture);
             }
         }
 
-        internal static string ResourceDetails {
+        public static string ResourceDetails {
             get {
                 return ResourceManager.GetString("ResourceDetails", resourceCulture);
             }
         }
 
-        internal static string RestAdmin {
+        public static string RestAdmin {
             get {
                 return ResourceManager.GetString("RestAdmin", resourceCulture);
             }
         }
         
-        internal static string RoomRequest {
+        public static string RoomRequest {
             get {
                 return ResourceManager.GetString("RoomRequest", resourceCulture);
             }
         }
         
-        internal static string TwoFactorAuthentication {
+        public static string TwoFactorAuthentication {
             get {
                 return ResourceManager.GetString("TwoFactorAuthentication", resourceCulture);
             }
         }
         
-        internal static string ViewReservationSummary {
+        public static string ViewReservationSummary {
             get {
                 return ResourceManager.GetString("ViewReservationSummary", resourceCulture);
             }
         }
         
-        internal static string WebRequestThankYou {
+        public static string WebRequestThankYou {
             get {
                 return ResourceManager.GetString("WebRequestThankYou", resourceCulture);
             }

@@ -13,7 +13,7 @@ namespace Resources {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Web.Application.StronglyTypedResourceProxyBuilder", "14.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class ScreenText {
+    public class ScreenText {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -27,7 +27,7 @@ namespace Resources {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
                     global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("Resources.ScreenText", global::System.Reflection.Assembly.Load("App_GlobalResources"));
@@ -42,7 +42,7 @@ namespace Resources {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
@@ -51,6469 +51,6469 @@ namespace Resources {
             }
         }
         
-        internal static string About {
+        public static string About {
             get {
                 return ResourceManager.GetString("About", resourceCulture);
             }
         }
         
-        internal static string AboutTheXTemplate {
+        public static string AboutTheXTemplate {
             get {
                 return ResourceManager.GetString("AboutTheXTemplate", resourceCulture);
             }
         }
         
-        internal static string AboutThisTemplate {
+        public static string AboutThisTemplate {
             get {
                 return ResourceManager.GetString("AboutThisTemplate", resourceCulture);
             }
         }
         
-        internal static string AboutYou {
+        public static string AboutYou {
             get {
                 return ResourceManager.GetString("AboutYou", resourceCulture);
             }
         }
         
-        internal static string AcademicUnitTitlePluralOverride {
+        public static string AcademicUnitTitlePluralOverride {
             get {
                 return ResourceManager.GetString("AcademicUnitTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string AcademicUnitTitleSingularOverride {
+        public static string AcademicUnitTitleSingularOverride {
             get {
                 return ResourceManager.GetString("AcademicUnitTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string Accepted {
+        public static string Accepted {
             get {
                 return ResourceManager.GetString("Accepted", resourceCulture);
             }
         }
         
-        internal static string AcceptTerms {
+        public static string AcceptTerms {
             get {
                 return ResourceManager.GetString("AcceptTerms", resourceCulture);
             }
         }
         
-        internal static string AccountConfirmationCreate {
+        public static string AccountConfirmationCreate {
             get {
                 return ResourceManager.GetString("AccountConfirmationCreate", resourceCulture);
             }
         }
         
-        internal static string AccountConfirmationRequest {
+        public static string AccountConfirmationRequest {
             get {
                 return ResourceManager.GetString("AccountConfirmationRequest", resourceCulture);
             }
         }
         
-        internal static string AccountDetails {
+        public static string AccountDetails {
             get {
                 return ResourceManager.GetString("AccountDetails", resourceCulture);
             }
         }
         
-        internal static string AccountHeader {
+        public static string AccountHeader {
             get {
                 return ResourceManager.GetString("AccountHeader", resourceCulture);
             }
         }
         
-        internal static string AccountInstructionsCreate {
+        public static string AccountInstructionsCreate {
             get {
                 return ResourceManager.GetString("AccountInstructionsCreate", resourceCulture);
             }
         }
         
-        internal static string AccountInstructionsRequest {
+        public static string AccountInstructionsRequest {
             get {
                 return ResourceManager.GetString("AccountInstructionsRequest", resourceCulture);
             }
         }
         
-        internal static string AccountManagementNotes {
+        public static string AccountManagementNotes {
             get {
                 return ResourceManager.GetString("AccountManagementNotes", resourceCulture);
             }
         }
         
-        internal static string ActAsActingMessage {
+        public static string ActAsActingMessage {
             get {
                 return ResourceManager.GetString("ActAsActingMessage", resourceCulture);
             }
         }
         
-        internal static string ActAsCancelButton {
+        public static string ActAsCancelButton {
             get {
                 return ResourceManager.GetString("ActAsCancelButton", resourceCulture);
             }
         }
         
-        internal static string ActAsMessage {
+        public static string ActAsMessage {
             get {
                 return ResourceManager.GetString("ActAsMessage", resourceCulture);
             }
         }
         
-        internal static string ActAsOkButton {
+        public static string ActAsOkButton {
             get {
                 return ResourceManager.GetString("ActAsOkButton", resourceCulture);
             }
         }
         
-        internal static string ActAsTitle {
+        public static string ActAsTitle {
             get {
                 return ResourceManager.GetString("ActAsTitle", resourceCulture);
             }
         }
         
-        internal static string Actions {
+        public static string Actions {
             get {
                 return ResourceManager.GetString("Actions", resourceCulture);
             }
         }
         
-        internal static string Active {
+        public static string Active {
             get {
                 return ResourceManager.GetString("Active", resourceCulture);
             }
         }
         
-        internal static string ActualCount {
+        public static string ActualCount {
             get {
                 return ResourceManager.GetString("ActualCount", resourceCulture);
             }
         }
         
-        internal static string Add {
+        public static string Add {
             get {
                 return ResourceManager.GetString("Add", resourceCulture);
             }
         }
         
-        internal static string AddAnother {
+        public static string AddAnother {
             get {
                 return ResourceManager.GetString("AddAnother", resourceCulture);
             }
         }
         
-        internal static string AddBooking {
+        public static string AddBooking {
             get {
                 return ResourceManager.GetString("AddBooking", resourceCulture);
             }
         }
         
-        internal static string AddBookingSuccessful {
+        public static string AddBookingSuccessful {
             get {
                 return ResourceManager.GetString("AddBookingSuccessful", resourceCulture);
             }
         }
         
-        internal static string AddBookingTabs {
+        public static string AddBookingTabs {
             get {
                 return ResourceManager.GetString("AddBookingTabs", resourceCulture);
             }
         }
         
-        internal static string AddCategoryAttendee {
+        public static string AddCategoryAttendee {
             get {
                 return ResourceManager.GetString("AddCategoryAttendee", resourceCulture);
             }
         }
         
-        internal static string AddFilter {
+        public static string AddFilter {
             get {
                 return ResourceManager.GetString("AddFilter", resourceCulture);
             }
         }
         
-        internal static string AdditionalBookingCaption {
+        public static string AdditionalBookingCaption {
             get {
                 return ResourceManager.GetString("AdditionalBookingCaption", resourceCulture);
             }
         }
         
-        internal static string AdditionalDetails {
+        public static string AdditionalDetails {
             get {
                 return ResourceManager.GetString("AdditionalDetails", resourceCulture);
             }
         }
         
-        internal static string AdditionalEventsPluralFormat {
+        public static string AdditionalEventsPluralFormat {
             get {
                 return ResourceManager.GetString("AdditionalEventsPluralFormat", resourceCulture);
             }
         }
         
-        internal static string AdditionalEventsSingularFormat {
+        public static string AdditionalEventsSingularFormat {
             get {
                 return ResourceManager.GetString("AdditionalEventsSingularFormat", resourceCulture);
             }
         }
         
-        internal static string AdditionalInfo {
+        public static string AdditionalInfo {
             get {
                 return ResourceManager.GetString("AdditionalInfo", resourceCulture);
             }
         }
         
-        internal static string AdditionalInformation {
+        public static string AdditionalInformation {
             get {
                 return ResourceManager.GetString("AdditionalInformation", resourceCulture);
             }
         }
         
-        internal static string AdditionalServiceOrdersCaption {
+        public static string AdditionalServiceOrdersCaption {
             get {
                 return ResourceManager.GetString("AdditionalServiceOrdersCaption", resourceCulture);
             }
         }
         
-        internal static string AddLocation {
+        public static string AddLocation {
             get {
                 return ResourceManager.GetString("AddLocation", resourceCulture);
             }
         }
         
-        internal static string AddNew {
+        public static string AddNew {
             get {
                 return ResourceManager.GetString("AddNew", resourceCulture);
             }
         }
         
-        internal static string AddRemove {
+        public static string AddRemove {
             get {
                 return ResourceManager.GetString("AddRemove", resourceCulture);
             }
         }
         
-        internal static string AddRoom {
+        public static string AddRoom {
             get {
                 return ResourceManager.GetString("AddRoom", resourceCulture);
             }
         }
         
-        internal static string AddServices {
+        public static string AddServices {
             get {
                 return ResourceManager.GetString("AddServices", resourceCulture);
             }
         }
         
-        internal static string AddServicesAltTag {
+        public static string AddServicesAltTag {
             get {
                 return ResourceManager.GetString("AddServicesAltTag", resourceCulture);
             }
         }
         
-        internal static string AddServicesNoBookings {
+        public static string AddServicesNoBookings {
             get {
                 return ResourceManager.GetString("AddServicesNoBookings", resourceCulture);
             }
         }
         
-        internal static string AddThisReservationToMyCalendar {
+        public static string AddThisReservationToMyCalendar {
             get {
                 return ResourceManager.GetString("AddThisReservationToMyCalendar", resourceCulture);
             }
         }
         
-        internal static string AddToAdditionalBookings {
+        public static string AddToAdditionalBookings {
             get {
                 return ResourceManager.GetString("AddToAdditionalBookings", resourceCulture);
             }
         }
         
-        internal static string AddToCartFailed {
+        public static string AddToCartFailed {
             get {
                 return ResourceManager.GetString("AddToCartFailed", resourceCulture);
             }
         }
         
-        internal static string AddToMyCalendar {
+        public static string AddToMyCalendar {
             get {
                 return ResourceManager.GetString("AddToMyCalendar", resourceCulture);
             }
         }
         
-        internal static string AdminFunctions {
+        public static string AdminFunctions {
             get {
                 return ResourceManager.GetString("AdminFunctions", resourceCulture);
             }
         }
         
-        internal static string AgreeToTandC {
+        public static string AgreeToTandC {
             get {
                 return ResourceManager.GetString("AgreeToTandC", resourceCulture);
             }
         }
         
-        internal static string All {
+        public static string All {
             get {
                 return ResourceManager.GetString("All", resourceCulture);
             }
         }
         
-        internal static string AllAreas {
+        public static string AllAreas {
             get {
                 return ResourceManager.GetString("AllAreas", resourceCulture);
             }
         }
         
-        internal static string AllBuildings {
+        public static string AllBuildings {
             get {
                 return ResourceManager.GetString("AllBuildings", resourceCulture);
             }
         }
         
-        internal static string AllDates {
+        public static string AllDates {
             get {
                 return ResourceManager.GetString("AllDates", resourceCulture);
             }
         }
         
-        internal static string AllDay {
+        public static string AllDay {
             get {
                 return ResourceManager.GetString("AllDay", resourceCulture);
             }
         }
         
-        internal static string AllFacilities {
+        public static string AllFacilities {
             get {
                 return ResourceManager.GetString("AllFacilities", resourceCulture);
             }
         }
         
-        internal static string AllFieldsRequired {
+        public static string AllFieldsRequired {
             get {
                 return ResourceManager.GetString("AllFieldsRequired", resourceCulture);
             }
         }
         
-        internal static string AllFloors {
+        public static string AllFloors {
             get {
                 return ResourceManager.GetString("AllFloors", resourceCulture);
             }
         }
         
-        internal static string AllowCheckInXMinutesBeforeStartOfBooking {
+        public static string AllowCheckInXMinutesBeforeStartOfBooking {
             get {
                 return ResourceManager.GetString("AllowCheckInXMinutesBeforeStartOfBooking", resourceCulture);
             }
         }
         
-        internal static string AllowedWebUsers {
+        public static string AllowedWebUsers {
             get {
                 return ResourceManager.GetString("AllowedWebUsers", resourceCulture);
             }
         }
         
-        internal static string AllRoomTypes {
+        public static string AllRoomTypes {
             get {
                 return ResourceManager.GetString("AllRoomTypes", resourceCulture);
             }
         }
         
-        internal static string AltContact {
+        public static string AltContact {
             get {
                 return ResourceManager.GetString("AltContact", resourceCulture);
             }
         }
         
-        internal static string AltEmailAddress {
+        public static string AltEmailAddress {
             get {
                 return ResourceManager.GetString("AltEmailAddress", resourceCulture);
             }
         }
         
-        internal static string AlternateContactTitleOverride {
+        public static string AlternateContactTitleOverride {
             get {
                 return ResourceManager.GetString("AlternateContactTitleOverride", resourceCulture);
             }
         }
         
-        internal static string AltForAdditionalInformationSectionHelpButton {
+        public static string AltForAdditionalInformationSectionHelpButton {
             get {
                 return ResourceManager.GetString("AltForAdditionalInformationSectionHelpButton", resourceCulture);
             }
         }
         
-        internal static string AltForEventDetailsHelpButton {
+        public static string AltForEventDetailsHelpButton {
             get {
                 return ResourceManager.GetString("AltForEventDetailsHelpButton", resourceCulture);
             }
         }
         
-        internal static string AltForGroupLookupButton {
+        public static string AltForGroupLookupButton {
             get {
                 return ResourceManager.GetString("AltForGroupLookupButton", resourceCulture);
             }
         }
         
-        internal static string AltForGroupSectionHelpButton {
+        public static string AltForGroupSectionHelpButton {
             get {
                 return ResourceManager.GetString("AltForGroupSectionHelpButton", resourceCulture);
             }
         }
         
-        internal static string AltForPamSectionHelpButton {
+        public static string AltForPamSectionHelpButton {
             get {
                 return ResourceManager.GetString("AltForPamSectionHelpButton", resourceCulture);
             }
         }
         
-        internal static string AltForPaymentSectionHelpButton {
+        public static string AltForPaymentSectionHelpButton {
             get {
                 return ResourceManager.GetString("AltForPaymentSectionHelpButton", resourceCulture);
             }
         }
         
-        internal static string AltPhone {
+        public static string AltPhone {
             get {
                 return ResourceManager.GetString("AltPhone", resourceCulture);
             }
         }
         
-        internal static string Amount {
+        public static string Amount {
             get {
                 return ResourceManager.GetString("Amount", resourceCulture);
             }
         }
         
-        internal static string And {
+        public static string And {
             get {
                 return ResourceManager.GetString("And", resourceCulture);
             }
         }
         
-        internal static string AndXOthers {
+        public static string AndXOthers {
             get {
                 return ResourceManager.GetString("AndXOthers", resourceCulture);
             }
         }
         
-        internal static string AppendedToMessage {
+        public static string AppendedToMessage {
             get {
                 return ResourceManager.GetString("AppendedToMessage", resourceCulture);
             }
         }
         
-        internal static string ApplicationVersion {
+        public static string ApplicationVersion {
             get {
                 return ResourceManager.GetString("ApplicationVersion", resourceCulture);
             }
         }
         
-        internal static string Apply {
+        public static string Apply {
             get {
                 return ResourceManager.GetString("Apply", resourceCulture);
             }
         }
         
-        internal static string ApplyFilter {
+        public static string ApplyFilter {
             get {
                 return ResourceManager.GetString("ApplyFilter", resourceCulture);
             }
         }
         
-        internal static string ApplyRecurrence {
+        public static string ApplyRecurrence {
             get {
                 return ResourceManager.GetString("ApplyRecurrence", resourceCulture);
             }
         }
         
-        internal static string ApplyToAdditionalBookings {
+        public static string ApplyToAdditionalBookings {
             get {
                 return ResourceManager.GetString("ApplyToAdditionalBookings", resourceCulture);
             }
         }
         
-        internal static string Areas {
+        public static string Areas {
             get {
                 return ResourceManager.GetString("Areas", resourceCulture);
             }
         }
         
-        internal static string AreaTitlePluralOverride {
+        public static string AreaTitlePluralOverride {
             get {
                 return ResourceManager.GetString("AreaTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string AreaTitleSingularOverride {
+        public static string AreaTitleSingularOverride {
             get {
                 return ResourceManager.GetString("AreaTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string AssistantName {
+        public static string AssistantName {
             get {
                 return ResourceManager.GetString("AssistantName", resourceCulture);
             }
         }
         
-        internal static string AttachFile {
+        public static string AttachFile {
             get {
                 return ResourceManager.GetString("AttachFile", resourceCulture);
             }
         }
         
-        internal static string AttachFiles {
+        public static string AttachFiles {
             get {
                 return ResourceManager.GetString("AttachFiles", resourceCulture);
             }
         }
         
-        internal static string Attachments {
+        public static string Attachments {
             get {
                 return ResourceManager.GetString("Attachments", resourceCulture);
             }
         }
         
-        internal static string AttachmentViolatesMaxLength {
+        public static string AttachmentViolatesMaxLength {
             get {
                 return ResourceManager.GetString("AttachmentViolatesMaxLength", resourceCulture);
             }
         }
         
-        internal static string Attendance {
+        public static string Attendance {
             get {
                 return ResourceManager.GetString("Attendance", resourceCulture);
             }
         }
         
-        internal static string AttendanceAndSetupType {
+        public static string AttendanceAndSetupType {
             get {
                 return ResourceManager.GetString("AttendanceAndSetupType", resourceCulture);
             }
         }
         
-        internal static string AttendeeCompanyLabelOverride {
+        public static string AttendeeCompanyLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeeCompanyLabelOverride", resourceCulture);
             }
         }
         
-        internal static string AttendeeEmailLabelOverride {
+        public static string AttendeeEmailLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeeEmailLabelOverride", resourceCulture);
             }
         }
         
-        internal static string AttendeeNameLabelOverride {
+        public static string AttendeeNameLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeeNameLabelOverride", resourceCulture);
             }
         }
         
-        internal static string AttendeeNotesLabelOverride {
+        public static string AttendeeNotesLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeeNotesLabelOverride", resourceCulture);
             }
         }
         
-        internal static string AttendeePhoneLabelOverride {
+        public static string AttendeePhoneLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeePhoneLabelOverride", resourceCulture);
             }
         }
         
-        internal static string Attendees {
+        public static string Attendees {
             get {
                 return ResourceManager.GetString("Attendees", resourceCulture);
             }
         }
         
-        internal static string AttendeesNoResults {
+        public static string AttendeesNoResults {
             get {
                 return ResourceManager.GetString("AttendeesNoResults", resourceCulture);
             }
         }
         
-        internal static string AttendeeVisitorLabelOverride {
+        public static string AttendeeVisitorLabelOverride {
             get {
                 return ResourceManager.GetString("AttendeeVisitorLabelOverride", resourceCulture);
             }
         }
         
-        internal static string Attribute {
+        public static string Attribute {
             get {
                 return ResourceManager.GetString("Attribute", resourceCulture);
             }
         }
         
-        internal static string AuthenticationType {
+        public static string AuthenticationType {
             get {
                 return ResourceManager.GetString("AuthenticationType", resourceCulture);
             }
         }
         
-        internal static string AuthenticationTypeHelp {
+        public static string AuthenticationTypeHelp {
             get {
                 return ResourceManager.GetString("AuthenticationTypeHelp", resourceCulture);
             }
         }
         
-        internal static string Availability {
+        public static string Availability {
             get {
                 return ResourceManager.GetString("Availability", resourceCulture);
             }
         }
         
-        internal static string AvailabilityFilters {
+        public static string AvailabilityFilters {
             get {
                 return ResourceManager.GetString("AvailabilityFilters", resourceCulture);
             }
         }
         
-        internal static string AvailabilityLegend {
+        public static string AvailabilityLegend {
             get {
                 return ResourceManager.GetString("AvailabilityLegend", resourceCulture);
             }
         }
         
-        internal static string Available {
+        public static string Available {
             get {
                 return ResourceManager.GetString("Available", resourceCulture);
             }
         }
         
-        internal static string AvailableInventory {
+        public static string AvailableInventory {
             get {
                 return ResourceManager.GetString("AvailableInventory", resourceCulture);
             }
         }
         
-        internal static string AvailableServices {
+        public static string AvailableServices {
             get {
                 return ResourceManager.GetString("AvailableServices", resourceCulture);
             }
         }
         
-        internal static string AvailableToBuildings {
+        public static string AvailableToBuildings {
             get {
                 return ResourceManager.GetString("AvailableToBuildings", resourceCulture);
             }
         }
         
-        internal static string Average {
+        public static string Average {
             get {
                 return ResourceManager.GetString("Average", resourceCulture);
             }
         }
         
-        internal static string Back {
+        public static string Back {
             get {
                 return ResourceManager.GetString("Back", resourceCulture);
             }
         }
         
-        internal static string BackToManageBookings {
+        public static string BackToManageBookings {
             get {
                 return ResourceManager.GetString("BackToManageBookings", resourceCulture);
             }
         }
         
-        internal static string BackToPage {
+        public static string BackToPage {
             get {
                 return ResourceManager.GetString("BackToPage", resourceCulture);
             }
         }
         
-        internal static string BackToSummary {
+        public static string BackToSummary {
             get {
                 return ResourceManager.GetString("BackToSummary", resourceCulture);
             }
         }
         
-        internal static string BackToViewMyRequest {
+        public static string BackToViewMyRequest {
             get {
                 return ResourceManager.GetString("BackToViewMyRequest", resourceCulture);
             }
         }
         
-        internal static string BillingInfo {
+        public static string BillingInfo {
             get {
                 return ResourceManager.GetString("BillingInfo", resourceCulture);
             }
         }
         
-        internal static string BillingReference {
+        public static string BillingReference {
             get {
                 return ResourceManager.GetString("BillingReference", resourceCulture);
             }
         }
         
-        internal static string BillingReferences {
+        public static string BillingReferences {
             get {
                 return ResourceManager.GetString("BillingReferences", resourceCulture);
             }
         }
         
-        internal static string BillingReferenceStartsWith {
+        public static string BillingReferenceStartsWith {
             get {
                 return ResourceManager.GetString("BillingReferenceStartsWith", resourceCulture);
             }
         }
         
-        internal static string BillingReferenceTitlePluralOverride {
+        public static string BillingReferenceTitlePluralOverride {
             get {
                 return ResourceManager.GetString("BillingReferenceTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string BillingReferenceTitleSingularOverride {
+        public static string BillingReferenceTitleSingularOverride {
             get {
                 return ResourceManager.GetString("BillingReferenceTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string Booking {
+        public static string Booking {
             get {
                 return ResourceManager.GetString("Booking", resourceCulture);
             }
         }
         
-        internal static string BookingAdded {
+        public static string BookingAdded {
             get {
                 return ResourceManager.GetString("BookingAdded", resourceCulture);
             }
         }
         
-        internal static string BookingDetails {
+        public static string BookingDetails {
             get {
                 return ResourceManager.GetString("BookingDetails", resourceCulture);
             }
         }
         
-        internal static string BookingId {
+        public static string BookingId {
             get {
                 return ResourceManager.GetString("BookingId", resourceCulture);
             }
         }
         
-        internal static string BookingInformation {
+        public static string BookingInformation {
             get {
                 return ResourceManager.GetString("BookingInformation", resourceCulture);
             }
         }
         
-        internal static string BookingRequirements {
+        public static string BookingRequirements {
             get {
                 return ResourceManager.GetString("BookingRequirements", resourceCulture);
             }
         }
         
-        internal static string BookingRules {
+        public static string BookingRules {
             get {
                 return ResourceManager.GetString("BookingRules", resourceCulture);
             }
         }
         
-        internal static string Bookings {
+        public static string Bookings {
             get {
                 return ResourceManager.GetString("Bookings", resourceCulture);
             }
         }
         
-        internal static string BookingsCaption {
+        public static string BookingsCaption {
             get {
                 return ResourceManager.GetString("BookingsCaption", resourceCulture);
             }
         }
         
-        internal static string BookingsEmptyText {
+        public static string BookingsEmptyText {
             get {
                 return ResourceManager.GetString("BookingsEmptyText", resourceCulture);
             }
         }
         
-        internal static string BookingsSummary {
+        public static string BookingsSummary {
             get {
                 return ResourceManager.GetString("BookingsSummary", resourceCulture);
             }
         }
         
-        internal static string BookingTime {
+        public static string BookingTime {
             get {
                 return ResourceManager.GetString("BookingTime", resourceCulture);
             }
         }
         
-        internal static string BookingTools {
+        public static string BookingTools {
             get {
                 return ResourceManager.GetString("BookingTools", resourceCulture);
             }
         }
         
-        internal static string BookingUpdated {
+        public static string BookingUpdated {
             get {
                 return ResourceManager.GetString("BookingUpdated", resourceCulture);
             }
         }
         
-        internal static string BookingViolatesCategoryDateRestriction {
+        public static string BookingViolatesCategoryDateRestriction {
             get {
                 return ResourceManager.GetString("BookingViolatesCategoryDateRestriction", resourceCulture);
             }
         }
         
-        internal static string BookNow {
+        public static string BookNow {
             get {
                 return ResourceManager.GetString("BookNow", resourceCulture);
             }
         }
         
-        internal static string BookNowWithThisTemplate {
+        public static string BookNowWithThisTemplate {
             get {
                 return ResourceManager.GetString("BookNowWithThisTemplate", resourceCulture);
             }
         }
         
-        internal static string Browse {
+        public static string Browse {
             get {
                 return ResourceManager.GetString("Browse", resourceCulture);
             }
         }
         
-        internal static string BrowseEventsListViewGridSummary {
+        public static string BrowseEventsListViewGridSummary {
             get {
                 return ResourceManager.GetString("BrowseEventsListViewGridSummary", resourceCulture);
             }
         }
         
-        internal static string BrowseFacilities {
+        public static string BrowseFacilities {
             get {
                 return ResourceManager.GetString("BrowseFacilities", resourceCulture);
             }
         }
         
-        internal static string BrowseReservationsGridCaption {
+        public static string BrowseReservationsGridCaption {
             get {
                 return ResourceManager.GetString("BrowseReservationsGridCaption", resourceCulture);
             }
         }
         
-        internal static string BrowseReservationsNoData {
+        public static string BrowseReservationsNoData {
             get {
                 return ResourceManager.GetString("BrowseReservationsNoData", resourceCulture);
             }
         }
         
-        internal static string BrowseReservationsTabsList {
+        public static string BrowseReservationsTabsList {
             get {
                 return ResourceManager.GetString("BrowseReservationsTabsList", resourceCulture);
             }
         }
         
-        internal static string BrowserSupport {
+        public static string BrowserSupport {
             get {
                 return ResourceManager.GetString("BrowserSupport", resourceCulture);
             }
         }
         
-        internal static string BrPoLookupSummary {
+        public static string BrPoLookupSummary {
             get {
                 return ResourceManager.GetString("BrPoLookupSummary", resourceCulture);
             }
         }
         
-        internal static string btnCancelBookings {
+        public static string btnCancelBookings {
             get {
                 return ResourceManager.GetString("btnCancelBookings", resourceCulture);
             }
         }
         
-        internal static string btnLogin {
+        public static string btnLogin {
             get {
                 return ResourceManager.GetString("btnLogin", resourceCulture);
             }
         }
         
-        internal static string Building {
+        public static string Building {
             get {
                 return ResourceManager.GetString("Building", resourceCulture);
             }
         }
         
-        internal static string BuildingCode {
+        public static string BuildingCode {
             get {
                 return ResourceManager.GetString("BuildingCode", resourceCulture);
             }
         }
         
-        internal static string BuildingDetails {
+        public static string BuildingDetails {
             get {
                 return ResourceManager.GetString("BuildingDetails", resourceCulture);
             }
         }
         
-        internal static string BuildingOpenTimes {
+        public static string BuildingOpenTimes {
             get {
                 return ResourceManager.GetString("BuildingOpenTimes", resourceCulture);
             }
         }
         
-        internal static string Buildings {
+        public static string Buildings {
             get {
                 return ResourceManager.GetString("Buildings", resourceCulture);
             }
         }
         
-        internal static string BuildingTitlePluralOverride {
+        public static string BuildingTitlePluralOverride {
             get {
                 return ResourceManager.GetString("BuildingTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string BuildingTitleSingularOverride {
+        public static string BuildingTitleSingularOverride {
             get {
                 return ResourceManager.GetString("BuildingTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string Busy {
+        public static string Busy {
             get {
                 return ResourceManager.GetString("Busy", resourceCulture);
             }
         }
         
-        internal static string ByDate {
+        public static string ByDate {
             get {
                 return ResourceManager.GetString("ByDate", resourceCulture);
             }
         }
         
-        internal static string ByGroup {
+        public static string ByGroup {
             get {
                 return ResourceManager.GetString("ByGroup", resourceCulture);
             }
         }
         
-        internal static string ByLocation {
+        public static string ByLocation {
             get {
                 return ResourceManager.GetString("ByLocation", resourceCulture);
             }
         }
         
-        internal static string ByRoom {
+        public static string ByRoom {
             get {
                 return ResourceManager.GetString("ByRoom", resourceCulture);
             }
         }
         
-        internal static string BySetupType {
+        public static string BySetupType {
             get {
                 return ResourceManager.GetString("BySetupType", resourceCulture);
             }
         }
         
-        internal static string Calendar {
+        public static string Calendar {
             get {
                 return ResourceManager.GetString("Calendar", resourceCulture);
             }
         }
         
-        internal static string CalendaringDetails {
+        public static string CalendaringDetails {
             get {
                 return ResourceManager.GetString("CalendaringDetails", resourceCulture);
             }
         }
         
-        internal static string CalendaringInformation {
+        public static string CalendaringInformation {
             get {
                 return ResourceManager.GetString("CalendaringInformation", resourceCulture);
             }
         }
         
-        internal static string Cancel {
+        public static string Cancel {
             get {
                 return ResourceManager.GetString("Cancel", resourceCulture);
             }
         }
         
-        internal static string CancelAllBookings {
+        public static string CancelAllBookings {
             get {
                 return ResourceManager.GetString("CancelAllBookings", resourceCulture);
             }
         }
         
-        internal static string CancelAllConfirm {
+        public static string CancelAllConfirm {
             get {
                 return ResourceManager.GetString("CancelAllConfirm", resourceCulture);
             }
         }
         
-        internal static string CancelAllLocations {
+        public static string CancelAllLocations {
             get {
                 return ResourceManager.GetString("CancelAllLocations", resourceCulture);
             }
         }
         
-        internal static string CancelBooking {
+        public static string CancelBooking {
             get {
                 return ResourceManager.GetString("CancelBooking", resourceCulture);
             }
         }
         
-        internal static string CancelBookingInProgress {
+        public static string CancelBookingInProgress {
             get {
                 return ResourceManager.GetString("CancelBookingInProgress", resourceCulture);
             }
         }
         
-        internal static string CancelBookingQuestion {
+        public static string CancelBookingQuestion {
             get {
                 return ResourceManager.GetString("CancelBookingQuestion", resourceCulture);
             }
         }
         
-        internal static string CancelBookings {
+        public static string CancelBookings {
             get {
                 return ResourceManager.GetString("CancelBookings", resourceCulture);
             }
         }
         
-        internal static string CancelBookingsCaption {
+        public static string CancelBookingsCaption {
             get {
                 return ResourceManager.GetString("CancelBookingsCaption", resourceCulture);
             }
         }
         
-        internal static string CancelBookingsNoBookings {
+        public static string CancelBookingsNoBookings {
             get {
                 return ResourceManager.GetString("CancelBookingsNoBookings", resourceCulture);
             }
         }
         
-        internal static string CancelBookingsQuestion {
+        public static string CancelBookingsQuestion {
             get {
                 return ResourceManager.GetString("CancelBookingsQuestion", resourceCulture);
             }
         }
         
-        internal static string CancellationCutoffDays {
+        public static string CancellationCutoffDays {
             get {
                 return ResourceManager.GetString("CancellationCutoffDays", resourceCulture);
             }
         }
         
-        internal static string CancellationCutoffHours {
+        public static string CancellationCutoffHours {
             get {
                 return ResourceManager.GetString("CancellationCutoffHours", resourceCulture);
             }
         }
         
-        internal static string CancellationCutoffTime {
+        public static string CancellationCutoffTime {
             get {
                 return ResourceManager.GetString("CancellationCutoffTime", resourceCulture);
             }
         }
         
-        internal static string Cancelled {
+        public static string Cancelled {
             get {
                 return ResourceManager.GetString("Cancelled", resourceCulture);
             }
         }
         
-        internal static string CancelNotes {
+        public static string CancelNotes {
             get {
                 return ResourceManager.GetString("CancelNotes", resourceCulture);
             }
         }
         
-        internal static string CancelOccurrence {
+        public static string CancelOccurrence {
             get {
                 return ResourceManager.GetString("CancelOccurrence", resourceCulture);
             }
         }
         
-        internal static string CancelReason {
+        public static string CancelReason {
             get {
                 return ResourceManager.GetString("CancelReason", resourceCulture);
             }
         }
         
-        internal static string CancelReservation {
+        public static string CancelReservation {
             get {
                 return ResourceManager.GetString("CancelReservation", resourceCulture);
             }
         }
         
-        internal static string CancelReservationQuestion {
+        public static string CancelReservationQuestion {
             get {
                 return ResourceManager.GetString("CancelReservationQuestion", resourceCulture);
             }
         }
         
-        internal static string CancelSelectedBookings {
+        public static string CancelSelectedBookings {
             get {
                 return ResourceManager.GetString("CancelSelectedBookings", resourceCulture);
             }
         }
         
-        internal static string CancelServices {
+        public static string CancelServices {
             get {
                 return ResourceManager.GetString("CancelServices", resourceCulture);
             }
         }
         
-        internal static string CancelServicesCategoryLabel {
+        public static string CancelServicesCategoryLabel {
             get {
                 return ResourceManager.GetString("CancelServicesCategoryLabel", resourceCulture);
             }
         }
         
-        internal static string CancelServicesEmptyData {
+        public static string CancelServicesEmptyData {
             get {
                 return ResourceManager.GetString("CancelServicesEmptyData", resourceCulture);
             }
         }
         
-        internal static string CancelSoAltTag {
+        public static string CancelSoAltTag {
             get {
                 return ResourceManager.GetString("CancelSoAltTag", resourceCulture);
             }
         }
         
-        internal static string CancelWebRequest {
+        public static string CancelWebRequest {
             get {
                 return ResourceManager.GetString("CancelWebRequest", resourceCulture);
             }
         }
         
-        internal static string CancleSodAltTag {
+        public static string CancleSodAltTag {
             get {
                 return ResourceManager.GetString("CancleSodAltTag", resourceCulture);
             }
         }
         
-        internal static string Cap {
+        public static string Cap {
             get {
                 return ResourceManager.GetString("Cap", resourceCulture);
             }
         }
         
-        internal static string Capacity {
+        public static string Capacity {
             get {
                 return ResourceManager.GetString("Capacity", resourceCulture);
             }
         }
         
-        internal static string CardAlias {
+        public static string CardAlias {
             get {
                 return ResourceManager.GetString("CardAlias", resourceCulture);
             }
         }
         
-        internal static string CardType {
+        public static string CardType {
             get {
                 return ResourceManager.GetString("CardType", resourceCulture);
             }
         }
         
-        internal static string Cart {
+        public static string Cart {
             get {
                 return ResourceManager.GetString("Cart", resourceCulture);
             }
         }
         
-        internal static string Categories {
+        public static string Categories {
             get {
                 return ResourceManager.GetString("Categories", resourceCulture);
             }
         }
         
-        internal static string CategoryAvailability {
+        public static string CategoryAvailability {
             get {
                 return ResourceManager.GetString("CategoryAvailability", resourceCulture);
             }
         }
         
-        internal static string CategoryGroupLabel {
+        public static string CategoryGroupLabel {
             get {
                 return ResourceManager.GetString("CategoryGroupLabel", resourceCulture);
             }
         }
         
-        internal static string CategoryLabel {
+        public static string CategoryLabel {
             get {
                 return ResourceManager.GetString("CategoryLabel", resourceCulture);
             }
         }
         
-        internal static string CategoryNotAllowedOnWeekend {
+        public static string CategoryNotAllowedOnWeekend {
             get {
                 return ResourceManager.GetString("CategoryNotAllowedOnWeekend", resourceCulture);
             }
         }
         
-        internal static string CC {
+        public static string CC {
             get {
                 return ResourceManager.GetString("CC", resourceCulture);
             }
         }
         
-        internal static string CertificatePath {
+        public static string CertificatePath {
             get {
                 return ResourceManager.GetString("CertificatePath", resourceCulture);
             }
         }
         
-        internal static string CertificatePathHelp {
+        public static string CertificatePathHelp {
             get {
                 return ResourceManager.GetString("CertificatePathHelp", resourceCulture);
             }
         }
         
-        internal static string ChangeHost {
+        public static string ChangeHost {
             get {
                 return ResourceManager.GetString("ChangeHost", resourceCulture);
             }
         }
         
-        internal static string ChangeLocation {
+        public static string ChangeLocation {
             get {
                 return ResourceManager.GetString("ChangeLocation", resourceCulture);
             }
         }
         
-        internal static string CheckAvailability {
+        public static string CheckAvailability {
             get {
                 return ResourceManager.GetString("CheckAvailability", resourceCulture);
             }
         }
         
-        internal static string CheckedIn {
+        public static string CheckedIn {
             get {
                 return ResourceManager.GetString("CheckedIn", resourceCulture);
             }
         }
         
-        internal static string CheckedInStatus {
+        public static string CheckedInStatus {
             get {
                 return ResourceManager.GetString("CheckedInStatus", resourceCulture);
             }
         }
         
-        internal static string CheckedOut {
+        public static string CheckedOut {
             get {
                 return ResourceManager.GetString("CheckedOut", resourceCulture);
             }
         }
         
-        internal static string Checkin {
+        public static string Checkin {
             get {
                 return ResourceManager.GetString("Checkin", resourceCulture);
             }
         }
         
-        internal static string CheckinCheckout {
+        public static string CheckinCheckout {
             get {
                 return ResourceManager.GetString("CheckinCheckout", resourceCulture);
             }
         }
         
-        internal static string CheckOut {
+        public static string CheckOut {
             get {
                 return ResourceManager.GetString("CheckOut", resourceCulture);
             }
         }
         
-        internal static string City {
+        public static string City {
             get {
                 return ResourceManager.GetString("City", resourceCulture);
             }
         }
         
-        internal static string ClassicRequestTabLabels {
+        public static string ClassicRequestTabLabels {
             get {
                 return ResourceManager.GetString("ClassicRequestTabLabels", resourceCulture);
             }
         }
         
-        internal static string ClassicRequestTabLabelsWithAvailability {
+        public static string ClassicRequestTabLabelsWithAvailability {
             get {
                 return ResourceManager.GetString("ClassicRequestTabLabelsWithAvailability", resourceCulture);
             }
         }
         
-        internal static string ClearCache {
+        public static string ClearCache {
             get {
                 return ResourceManager.GetString("ClearCache", resourceCulture);
             }
         }
         
-        internal static string ClearCacheHelp {
+        public static string ClearCacheHelp {
             get {
                 return ResourceManager.GetString("ClearCacheHelp", resourceCulture);
             }
         }
         
-        internal static string ClearResults {
+        public static string ClearResults {
             get {
                 return ResourceManager.GetString("ClearResults", resourceCulture);
             }
         }
         
-        internal static string ClickToCollapseAdditionalFilters {
+        public static string ClickToCollapseAdditionalFilters {
             get {
                 return ResourceManager.GetString("ClickToCollapseAdditionalFilters", resourceCulture);
             }
         }
         
-        internal static string ClickToExpandAdditionalFilters {
+        public static string ClickToExpandAdditionalFilters {
             get {
                 return ResourceManager.GetString("ClickToExpandAdditionalFilters", resourceCulture);
             }
         }
         
-        internal static string ClickToRemove {
+        public static string ClickToRemove {
             get {
                 return ResourceManager.GetString("ClickToRemove", resourceCulture);
             }
         }
         
-        internal static string ClickToSort {
+        public static string ClickToSort {
             get {
                 return ResourceManager.GetString("ClickToSort", resourceCulture);
             }
         }
         
-        internal static string ClientSqlInterfaceVersion {
+        public static string ClientSqlInterfaceVersion {
             get {
                 return ResourceManager.GetString("ClientSqlInterfaceVersion", resourceCulture);
             }
         }
         
-        internal static string ClientVersion {
+        public static string ClientVersion {
             get {
                 return ResourceManager.GetString("ClientVersion", resourceCulture);
             }
         }
         
-        internal static string Close {
+        public static string Close {
             get {
                 return ResourceManager.GetString("Close", resourceCulture);
             }
         }
         
-        internal static string Closed {
+        public static string Closed {
             get {
                 return ResourceManager.GetString("Closed", resourceCulture);
             }
         }
         
-        internal static string CloseTheCalendar {
+        public static string CloseTheCalendar {
             get {
                 return ResourceManager.GetString("CloseTheCalendar", resourceCulture);
             }
         }
         
-        internal static string Closure {
+        public static string Closure {
             get {
                 return ResourceManager.GetString("Closure", resourceCulture);
             }
         }
         
-        internal static string CollapseBookingsToReservationLevel {
+        public static string CollapseBookingsToReservationLevel {
             get {
                 return ResourceManager.GetString("CollapseBookingsToReservationLevel", resourceCulture);
             }
         }
         
-        internal static string CommunicationOptions {
+        public static string CommunicationOptions {
             get {
                 return ResourceManager.GetString("CommunicationOptions", resourceCulture);
             }
         }
         
-        internal static string CompactView {
+        public static string CompactView {
             get {
                 return ResourceManager.GetString("CompactView", resourceCulture);
             }
         }
         
-        internal static string CompanyName {
+        public static string CompanyName {
             get {
                 return ResourceManager.GetString("CompanyName", resourceCulture);
             }
         }
         
-        internal static string Confirmation {
+        public static string Confirmation {
             get {
                 return ResourceManager.GetString("Confirmation", resourceCulture);
             }
         }
         
-        internal static string ConfirmationSalesPerson {
+        public static string ConfirmationSalesPerson {
             get {
                 return ResourceManager.GetString("ConfirmationSalesPerson", resourceCulture);
             }
         }
         
-        internal static string ConfirmPassword {
+        public static string ConfirmPassword {
             get {
                 return ResourceManager.GetString("ConfirmPassword", resourceCulture);
             }
         }
         
-        internal static string Conflict {
+        public static string Conflict {
             get {
                 return ResourceManager.GetString("Conflict", resourceCulture);
             }
         }
         
-        internal static string Conflicting {
+        public static string Conflicting {
             get {
                 return ResourceManager.GetString("Conflicting", resourceCulture);
             }
         }
         
-        internal static string ConnectionString {
+        public static string ConnectionString {
             get {
                 return ResourceManager.GetString("ConnectionString", resourceCulture);
             }
         }
         
-        internal static string ConnectionSuccessful {
+        public static string ConnectionSuccessful {
             get {
                 return ResourceManager.GetString("ConnectionSuccessful", resourceCulture);
             }
         }
         
-        internal static string Contact {
+        public static string Contact {
             get {
                 return ResourceManager.GetString("Contact", resourceCulture);
             }
         }
         
-        internal static string ContactEmail {
+        public static string ContactEmail {
             get {
                 return ResourceManager.GetString("ContactEmail", resourceCulture);
             }
         }
         
-        internal static string ContactFax {
+        public static string ContactFax {
             get {
                 return ResourceManager.GetString("ContactFax", resourceCulture);
             }
         }
         
-        internal static string ContactName {
+        public static string ContactName {
             get {
                 return ResourceManager.GetString("ContactName", resourceCulture);
             }
         }
         
-        internal static string ContactPhone {
+        public static string ContactPhone {
             get {
                 return ResourceManager.GetString("ContactPhone", resourceCulture);
             }
         }
         
-        internal static string Continue {
+        public static string Continue {
             get {
                 return ResourceManager.GetString("Continue", resourceCulture);
             }
         }
         
-        internal static string CopyEmbed {
+        public static string CopyEmbed {
             get {
                 return ResourceManager.GetString("CopyEmbed", resourceCulture);
             }
         }
         
-        internal static string CopyURL {
+        public static string CopyURL {
             get {
                 return ResourceManager.GetString("CopyURL", resourceCulture);
             }
         }
         
-        internal static string CoreProperties {
+        public static string CoreProperties {
             get {
                 return ResourceManager.GetString("CoreProperties", resourceCulture);
             }
         }
         
-        internal static string CoreTabList {
+        public static string CoreTabList {
             get {
                 return ResourceManager.GetString("CoreTabList", resourceCulture);
             }
         }
         
-        internal static string CountOfDetails {
+        public static string CountOfDetails {
             get {
                 return ResourceManager.GetString("CountOfDetails", resourceCulture);
             }
         }
         
-        internal static string CreateAccount {
+        public static string CreateAccount {
             get {
                 return ResourceManager.GetString("CreateAccount", resourceCulture);
             }
         }
         
-        internal static string CreateARequest {
+        public static string CreateARequest {
             get {
                 return ResourceManager.GetString("CreateARequest", resourceCulture);
             }
         }
         
-        internal static string CreateBookingIn {
+        public static string CreateBookingIn {
             get {
                 return ResourceManager.GetString("CreateBookingIn", resourceCulture);
             }
         }
         
-        internal static string CreateBookingInThisTimeZone {
+        public static string CreateBookingInThisTimeZone {
             get {
                 return ResourceManager.GetString("CreateBookingInThisTimeZone", resourceCulture);
             }
         }
         
-        internal static string CreateCustomLink {
+        public static string CreateCustomLink {
             get {
                 return ResourceManager.GetString("CreateCustomLink", resourceCulture);
             }
         }
         
-        internal static string CreateRequest {
+        public static string CreateRequest {
             get {
                 return ResourceManager.GetString("CreateRequest", resourceCulture);
             }
         }
         
-        internal static string CreateReservation {
+        public static string CreateReservation {
             get {
                 return ResourceManager.GetString("CreateReservation", resourceCulture);
             }
         }
         
-        internal static string CreditCardNumber {
+        public static string CreditCardNumber {
             get {
                 return ResourceManager.GetString("CreditCardNumber", resourceCulture);
             }
         }
         
-        internal static string Current {
+        public static string Current {
             get {
                 return ResourceManager.GetString("Current", resourceCulture);
             }
         }
         
-        internal static string CurrentActiveUsers {
+        public static string CurrentActiveUsers {
             get {
                 return ResourceManager.GetString("CurrentActiveUsers", resourceCulture);
             }
         }
         
-        internal static string CurrentContacts {
+        public static string CurrentContacts {
             get {
                 return ResourceManager.GetString("CurrentContacts", resourceCulture);
             }
         }
         
-        internal static string CurrentIdentity {
+        public static string CurrentIdentity {
             get {
                 return ResourceManager.GetString("CurrentIdentity", resourceCulture);
             }
         }
         
-        internal static string CurrentPassword {
+        public static string CurrentPassword {
             get {
                 return ResourceManager.GetString("CurrentPassword", resourceCulture);
             }
         }
         
-        internal static string CustomLinkLogo {
+        public static string CustomLinkLogo {
             get {
                 return ResourceManager.GetString("CustomLinkLogo", resourceCulture);
             }
         }
         
-        internal static string CustomLinkLogoHelp {
+        public static string CustomLinkLogoHelp {
             get {
                 return ResourceManager.GetString("CustomLinkLogoHelp", resourceCulture);
             }
         }
         
-        internal static string CutoffHours {
+        public static string CutoffHours {
             get {
                 return ResourceManager.GetString("CutoffHours", resourceCulture);
             }
         }
         
-        internal static string CutoffTime {
+        public static string CutoffTime {
             get {
                 return ResourceManager.GetString("CutoffTime", resourceCulture);
             }
         }
         
-        internal static string Daily {
+        public static string Daily {
             get {
                 return ResourceManager.GetString("Daily", resourceCulture);
             }
         }
         
-        internal static string DailyByDay {
+        public static string DailyByDay {
             get {
                 return ResourceManager.GetString("DailyByDay", resourceCulture);
             }
         }
         
-        internal static string DailyByDayDateTip {
+        public static string DailyByDayDateTip {
             get {
                 return ResourceManager.GetString("DailyByDayDateTip", resourceCulture);
             }
         }
         
-        internal static string DailyByDayTip {
+        public static string DailyByDayTip {
             get {
                 return ResourceManager.GetString("DailyByDayTip", resourceCulture);
             }
         }
         
-        internal static string DailyByWeekday {
+        public static string DailyByWeekday {
             get {
                 return ResourceManager.GetString("DailyByWeekday", resourceCulture);
             }
         }
         
-        internal static string DailyList {
+        public static string DailyList {
             get {
                 return ResourceManager.GetString("DailyList", resourceCulture);
             }
         }
         
-        internal static string DailyRecurrence {
+        public static string DailyRecurrence {
             get {
                 return ResourceManager.GetString("DailyRecurrence", resourceCulture);
             }
         }
         
-        internal static string DailyRecurrenceEveryDay {
+        public static string DailyRecurrenceEveryDay {
             get {
                 return ResourceManager.GetString("DailyRecurrenceEveryDay", resourceCulture);
             }
         }
         
-        internal static string DailyRecurrenceEveryXDays {
+        public static string DailyRecurrenceEveryXDays {
             get {
                 return ResourceManager.GetString("DailyRecurrenceEveryXDays", resourceCulture);
             }
         }
         
-        internal static string DailyRecurrenceWeekDays {
+        public static string DailyRecurrenceWeekDays {
             get {
                 return ResourceManager.GetString("DailyRecurrenceWeekDays", resourceCulture);
             }
         }
         
-        internal static string Date {
+        public static string Date {
             get {
                 return ResourceManager.GetString("Date", resourceCulture);
             }
         }
         
-        internal static string DateAndTime {
+        public static string DateAndTime {
             get {
                 return ResourceManager.GetString("DateAndTime", resourceCulture);
             }
         }
         
-        internal static string DateColon {
+        public static string DateColon {
             get {
                 return ResourceManager.GetString("DateColon", resourceCulture);
             }
         }
         
-        internal static string Dates {
+        public static string Dates {
             get {
                 return ResourceManager.GetString("Dates", resourceCulture);
             }
         }
         
-        internal static string DateSaved {
+        public static string DateSaved {
             get {
                 return ResourceManager.GetString("DateSaved", resourceCulture);
             }
         }
         
-        internal static string DateSelections {
+        public static string DateSelections {
             get {
                 return ResourceManager.GetString("DateSelections", resourceCulture);
             }
         }
         
-        internal static string DatesRequested {
+        public static string DatesRequested {
             get {
                 return ResourceManager.GetString("DatesRequested", resourceCulture);
             }
         }
         
-        internal static string Day {
+        public static string Day {
             get {
                 return ResourceManager.GetString("Day", resourceCulture);
             }
         }
         
-        internal static string DayPlural {
+        public static string DayPlural {
             get {
                 return ResourceManager.GetString("DayPlural", resourceCulture);
             }
         }
         
-        internal static string Days {
+        public static string Days {
             get {
                 return ResourceManager.GetString("Days", resourceCulture);
             }
         }
         
-        internal static string DaysCapital {
+        public static string DaysCapital {
             get {
                 return ResourceManager.GetString("DaysCapital", resourceCulture);
             }
         }
         
-        internal static string DaySingular {
+        public static string DaySingular {
             get {
                 return ResourceManager.GetString("DaySingular", resourceCulture);
             }
         }
         
-        internal static string Declined {
+        public static string Declined {
             get {
                 return ResourceManager.GetString("Declined", resourceCulture);
             }
         }
         
-        internal static string DefaultFaxLabelOverride {
+        public static string DefaultFaxLabelOverride {
             get {
                 return ResourceManager.GetString("DefaultFaxLabelOverride", resourceCulture);
             }
         }
         
-        internal static string DefaultPhoneLabelOverride {
+        public static string DefaultPhoneLabelOverride {
             get {
                 return ResourceManager.GetString("DefaultPhoneLabelOverride", resourceCulture);
             }
         }
         
-        internal static string Delegate {
+        public static string Delegate {
             get {
                 return ResourceManager.GetString("Delegate", resourceCulture);
             }
         }
         
-        internal static string DelegateLegend {
+        public static string DelegateLegend {
             get {
                 return ResourceManager.GetString("DelegateLegend", resourceCulture);
             }
         }
         
-        internal static string Delegates {
+        public static string Delegates {
             get {
                 return ResourceManager.GetString("Delegates", resourceCulture);
             }
         }
         
-        internal static string DelegateYourAuthorityTo {
+        public static string DelegateYourAuthorityTo {
             get {
                 return ResourceManager.GetString("DelegateYourAuthorityTo", resourceCulture);
             }
         }
         
-        internal static string Delete {
+        public static string Delete {
             get {
                 return ResourceManager.GetString("Delete", resourceCulture);
             }
         }
         
-        internal static string DeleteFilter {
+        public static string DeleteFilter {
             get {
                 return ResourceManager.GetString("DeleteFilter", resourceCulture);
             }
         }
         
-        internal static string Department {
+        public static string Department {
             get {
                 return ResourceManager.GetString("Department", resourceCulture);
             }
         }
         
-        internal static string Description {
+        public static string Description {
             get {
                 return ResourceManager.GetString("Description", resourceCulture);
             }
         }
         
-        internal static string Detail {
+        public static string Detail {
             get {
                 return ResourceManager.GetString("Detail", resourceCulture);
             }
         }
         
-        internal static string Details {
+        public static string Details {
             get {
                 return ResourceManager.GetString("Details", resourceCulture);
             }
         }
         
-        internal static string DetailView {
+        public static string DetailView {
             get {
                 return ResourceManager.GetString("DetailView", resourceCulture);
             }
         }
         
-        internal static string DisableCustomJavascriptHelp {
+        public static string DisableCustomJavascriptHelp {
             get {
                 return ResourceManager.GetString("DisableCustomJavascriptHelp", resourceCulture);
             }
         }
         
-        internal static string DisableCustomJs {
+        public static string DisableCustomJs {
             get {
                 return ResourceManager.GetString("DisableCustomJs", resourceCulture);
             }
         }
         
-        internal static string DisableDetailedError {
+        public static string DisableDetailedError {
             get {
                 return ResourceManager.GetString("DisableDetailedError", resourceCulture);
             }
         }
         
-        internal static string DisableHelpTextEditMode {
+        public static string DisableHelpTextEditMode {
             get {
                 return ResourceManager.GetString("DisableHelpTextEditMode", resourceCulture);
             }
         }
         
-        internal static string DiscardChanges {
+        public static string DiscardChanges {
             get {
                 return ResourceManager.GetString("DiscardChanges", resourceCulture);
             }
         }
         
-        internal static string DisplayFormat {
+        public static string DisplayFormat {
             get {
                 return ResourceManager.GetString("DisplayFormat", resourceCulture);
             }
         }
         
-        internal static string DisplayName {
+        public static string DisplayName {
             get {
                 return ResourceManager.GetString("DisplayName", resourceCulture);
             }
         }
         
-        internal static string DisplayResultsAs {
+        public static string DisplayResultsAs {
             get {
                 return ResourceManager.GetString("DisplayResultsAs", resourceCulture);
             }
         }
         
-        internal static string DomainList {
+        public static string DomainList {
             get {
                 return ResourceManager.GetString("DomainList", resourceCulture);
             }
         }
         
-        internal static string DomainName {
+        public static string DomainName {
             get {
                 return ResourceManager.GetString("DomainName", resourceCulture);
             }
         }
         
-        internal static string DomainTitlePluralOverride {
+        public static string DomainTitlePluralOverride {
             get {
                 return ResourceManager.GetString("DomainTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string DomainTitleSingularOverride {
+        public static string DomainTitleSingularOverride {
             get {
                 return ResourceManager.GetString("DomainTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string DomainToAppend {
+        public static string DomainToAppend {
             get {
                 return ResourceManager.GetString("DomainToAppend", resourceCulture);
             }
         }
         
-        internal static string DomainToAppendHelp {
+        public static string DomainToAppendHelp {
             get {
                 return ResourceManager.GetString("DomainToAppendHelp", resourceCulture);
             }
         }
         
-        internal static string Done {
+        public static string Done {
             get {
                 return ResourceManager.GetString("Done", resourceCulture);
             }
         }
         
-        internal static string DoNotAdd {
+        public static string DoNotAdd {
             get {
                 return ResourceManager.GetString("DoNotAdd", resourceCulture);
             }
         }
         
-        internal static string DownloadAllDatesAsICS {
+        public static string DownloadAllDatesAsICS {
             get {
                 return ResourceManager.GetString("DownloadAllDatesAsICS", resourceCulture);
             }
         }
         
-        internal static string DownloadIcs {
+        public static string DownloadIcs {
             get {
                 return ResourceManager.GetString("DownloadIcs", resourceCulture);
             }
         }
         
-        internal static string DragDropFile {
+        public static string DragDropFile {
             get {
                 return ResourceManager.GetString("DragDropFile", resourceCulture);
             }
         }
         
-        internal static string DragDropFiles {
+        public static string DragDropFiles {
             get {
                 return ResourceManager.GetString("DragDropFiles", resourceCulture);
             }
         }
         
-        internal static string DropDownAll {
+        public static string DropDownAll {
             get {
                 return ResourceManager.GetString("DropDownAll", resourceCulture);
             }
         }
         
-        internal static string Edit {
+        public static string Edit {
             get {
                 return ResourceManager.GetString("Edit", resourceCulture);
             }
         }
         
-        internal static string EditAdditionalInformation {
+        public static string EditAdditionalInformation {
             get {
                 return ResourceManager.GetString("EditAdditionalInformation", resourceCulture);
             }
         }
         
-        internal static string EditAltTag {
+        public static string EditAltTag {
             get {
                 return ResourceManager.GetString("EditAltTag", resourceCulture);
             }
         }
         
-        internal static string EditBooking {
+        public static string EditBooking {
             get {
                 return ResourceManager.GetString("EditBooking", resourceCulture);
             }
         }
         
-        internal static string EditBookingsNoBookings {
+        public static string EditBookingsNoBookings {
             get {
                 return ResourceManager.GetString("EditBookingsNoBookings", resourceCulture);
             }
         }
         
-        internal static string EditLocation {
+        public static string EditLocation {
             get {
                 return ResourceManager.GetString("EditLocation", resourceCulture);
             }
         }
         
-        internal static string EditReservation {
+        public static string EditReservation {
             get {
                 return ResourceManager.GetString("EditReservation", resourceCulture);
             }
         }
         
-        internal static string EditReservationDetails {
+        public static string EditReservationDetails {
             get {
                 return ResourceManager.GetString("EditReservationDetails", resourceCulture);
             }
         }
         
-        internal static string EditThisReservation {
+        public static string EditThisReservation {
             get {
                 return ResourceManager.GetString("EditThisReservation", resourceCulture);
             }
         }
         
-        internal static string EditUdfs {
+        public static string EditUdfs {
             get {
                 return ResourceManager.GetString("EditUdfs", resourceCulture);
             }
         }
         
-        internal static string EditView {
+        public static string EditView {
             get {
                 return ResourceManager.GetString("EditView", resourceCulture);
             }
         }
         
-        internal static string EditWebText {
+        public static string EditWebText {
             get {
                 return ResourceManager.GetString("EditWebText", resourceCulture);
             }
         }
         
-        internal static string Email {
+        public static string Email {
             get {
                 return ResourceManager.GetString("Email", resourceCulture);
             }
         }
         
-        internal static string EmailAddress {
+        public static string EmailAddress {
             get {
                 return ResourceManager.GetString("EmailAddress", resourceCulture);
             }
         }
         
-        internal static string EmailInUse {
+        public static string EmailInUse {
             get {
                 return ResourceManager.GetString("EmailInUse", resourceCulture);
             }
         }
         
-        internal static string EmailReservationSummary {
+        public static string EmailReservationSummary {
             get {
                 return ResourceManager.GetString("EmailReservationSummary", resourceCulture);
             }
         }
         
-        internal static string Employee {
+        public static string Employee {
             get {
                 return ResourceManager.GetString("Employee", resourceCulture);
             }
         }
         
-        internal static string EMSNativeAuthentication {
+        public static string EMSNativeAuthentication {
             get {
                 return ResourceManager.GetString("EMSNativeAuthentication", resourceCulture);
             }
         }
         
-        internal static string EnableCustomJs {
+        public static string EnableCustomJs {
             get {
                 return ResourceManager.GetString("EnableCustomJs", resourceCulture);
             }
         }
         
-        internal static string EnableDetailedError {
+        public static string EnableDetailedError {
             get {
                 return ResourceManager.GetString("EnableDetailedError", resourceCulture);
             }
         }
         
-        internal static string EnableDetailedErrorHelp {
+        public static string EnableDetailedErrorHelp {
             get {
                 return ResourceManager.GetString("EnableDetailedErrorHelp", resourceCulture);
             }
         }
         
-        internal static string EnableHelpText {
+        public static string EnableHelpText {
             get {
                 return ResourceManager.GetString("EnableHelpText", resourceCulture);
             }
         }
         
-        internal static string EnableHelpTextEditModeHelp {
+        public static string EnableHelpTextEditModeHelp {
             get {
                 return ResourceManager.GetString("EnableHelpTextEditModeHelp", resourceCulture);
             }
         }
         
-        internal static string End {
+        public static string End {
             get {
                 return ResourceManager.GetString("End", resourceCulture);
             }
         }
         
-        internal static string EndAfter {
+        public static string EndAfter {
             get {
                 return ResourceManager.GetString("EndAfter", resourceCulture);
             }
         }
         
-        internal static string EndBookingEarlier {
+        public static string EndBookingEarlier {
             get {
                 return ResourceManager.GetString("EndBookingEarlier", resourceCulture);
             }
         }
         
-        internal static string EndBookingInProgress {
+        public static string EndBookingInProgress {
             get {
                 return ResourceManager.GetString("EndBookingInProgress", resourceCulture);
             }
         }
         
-        internal static string EndBookingLater {
+        public static string EndBookingLater {
             get {
                 return ResourceManager.GetString("EndBookingLater", resourceCulture);
             }
         }
         
-        internal static string EndBookingNow {
+        public static string EndBookingNow {
             get {
                 return ResourceManager.GetString("EndBookingNow", resourceCulture);
             }
         }
         
-        internal static string EndBy {
+        public static string EndBy {
             get {
                 return ResourceManager.GetString("EndBy", resourceCulture);
             }
         }
         
-        internal static string EndColon {
+        public static string EndColon {
             get {
                 return ResourceManager.GetString("EndColon", resourceCulture);
             }
         }
         
-        internal static string EndDate {
+        public static string EndDate {
             get {
                 return ResourceManager.GetString("EndDate", resourceCulture);
             }
         }
         
-        internal static string EndNow {
+        public static string EndNow {
             get {
                 return ResourceManager.GetString("EndNow", resourceCulture);
             }
         }
         
-        internal static string EndsNextDayIndicator {
+        public static string EndsNextDayIndicator {
             get {
                 return ResourceManager.GetString("EndsNextDayIndicator", resourceCulture);
             }
         }
         
-        internal static string EndTime {
+        public static string EndTime {
             get {
                 return ResourceManager.GetString("EndTime", resourceCulture);
             }
         }
         
-        internal static string EnterNamePlaceholder {
+        public static string EnterNamePlaceholder {
             get {
                 return ResourceManager.GetString("EnterNamePlaceholder", resourceCulture);
             }
         }
         
-        internal static string EnterTextToSearch {
+        public static string EnterTextToSearch {
             get {
                 return ResourceManager.GetString("EnterTextToSearch", resourceCulture);
             }
         }
         
-        internal static string Error {
+        public static string Error {
             get {
                 return ResourceManager.GetString("Error", resourceCulture);
             }
         }
         
-        internal static string ErrorHeaderText {
+        public static string ErrorHeaderText {
             get {
                 return ResourceManager.GetString("ErrorHeaderText", resourceCulture);
             }
         }
         
-        internal static string ErrorLogs {
+        public static string ErrorLogs {
             get {
                 return ResourceManager.GetString("ErrorLogs", resourceCulture);
             }
         }
         
-        internal static string ErrorMessage {
+        public static string ErrorMessage {
             get {
                 return ResourceManager.GetString("ErrorMessage", resourceCulture);
             }
         }
         
-        internal static string EstimatedAttendance {
+        public static string EstimatedAttendance {
             get {
                 return ResourceManager.GetString("EstimatedAttendance", resourceCulture);
             }
         }
         
-        internal static string EstimatedCount {
+        public static string EstimatedCount {
             get {
                 return ResourceManager.GetString("EstimatedCount", resourceCulture);
             }
         }
         
-        internal static string EstimatedCountFor {
+        public static string EstimatedCountFor {
             get {
                 return ResourceManager.GetString("EstimatedCountFor", resourceCulture);
             }
         }
         
-        internal static string Event {
+        public static string Event {
             get {
                 return ResourceManager.GetString("Event", resourceCulture);
             }
         }
         
-        internal static string EventCoordinator {
+        public static string EventCoordinator {
             get {
                 return ResourceManager.GetString("EventCoordinator", resourceCulture);
             }
         }
         
-        internal static string EventCoordinatorTitleOverride {
+        public static string EventCoordinatorTitleOverride {
             get {
                 return ResourceManager.GetString("EventCoordinatorTitleOverride", resourceCulture);
             }
         }
         
-        internal static string EventDetails {
+        public static string EventDetails {
             get {
                 return ResourceManager.GetString("EventDetails", resourceCulture);
             }
         }
         
-        internal static string EventName {
+        public static string EventName {
             get {
                 return ResourceManager.GetString("EventName", resourceCulture);
             }
         }
         
-        internal static string EventNameColon {
+        public static string EventNameColon {
             get {
                 return ResourceManager.GetString("EventNameColon", resourceCulture);
             }
         }
         
-        internal static string EventsTitlePluralOverride {
+        public static string EventsTitlePluralOverride {
             get {
                 return ResourceManager.GetString("EventsTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string EventsTitleSingularOverride {
+        public static string EventsTitleSingularOverride {
             get {
                 return ResourceManager.GetString("EventsTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string EventTime {
+        public static string EventTime {
             get {
                 return ResourceManager.GetString("EventTime", resourceCulture);
             }
         }
         
-        internal static string EventType {
+        public static string EventType {
             get {
                 return ResourceManager.GetString("EventType", resourceCulture);
             }
         }
         
-        internal static string EventTypeColon {
+        public static string EventTypeColon {
             get {
                 return ResourceManager.GetString("EventTypeColon", resourceCulture);
             }
         }
         
-        internal static string ExisitingServices {
+        public static string ExisitingServices {
             get {
                 return ResourceManager.GetString("ExisitingServices", resourceCulture);
             }
         }
         
-        internal static string ExistingAttendees {
+        public static string ExistingAttendees {
             get {
                 return ResourceManager.GetString("ExistingAttendees", resourceCulture);
             }
         }
         
-        internal static string ExistingServices {
+        public static string ExistingServices {
             get {
                 return ResourceManager.GetString("ExistingServices", resourceCulture);
             }
         }
         
-        internal static string ExpirationDate {
+        public static string ExpirationDate {
             get {
                 return ResourceManager.GetString("ExpirationDate", resourceCulture);
             }
         }
         
-        internal static string ExternalReferenceTitleOverride {
+        public static string ExternalReferenceTitleOverride {
             get {
                 return ResourceManager.GetString("ExternalReferenceTitleOverride", resourceCulture);
             }
         }
         
-        internal static string Facilities {
+        public static string Facilities {
             get {
                 return ResourceManager.GetString("Facilities", resourceCulture);
             }
         }
         
-        internal static string FavoriteRoom {
+        public static string FavoriteRoom {
             get {
                 return ResourceManager.GetString("FavoriteRoom", resourceCulture);
             }
         }
         
-        internal static string FavoriteRoomsOnly {
+        public static string FavoriteRoomsOnly {
             get {
                 return ResourceManager.GetString("FavoriteRoomsOnly", resourceCulture);
             }
         }
         
-        internal static string Fax {
+        public static string Fax {
             get {
                 return ResourceManager.GetString("Fax", resourceCulture);
             }
         }
         
-        internal static string FaxLabelFromParam {
+        public static string FaxLabelFromParam {
             get {
                 return ResourceManager.GetString("FaxLabelFromParam", resourceCulture);
             }
         }
         
-        internal static string Feature {
+        public static string Feature {
             get {
                 return ResourceManager.GetString("Feature", resourceCulture);
             }
         }
         
-        internal static string Features {
+        public static string Features {
             get {
                 return ResourceManager.GetString("Features", resourceCulture);
             }
         }
         
-        internal static string FeaturesCaption {
+        public static string FeaturesCaption {
             get {
                 return ResourceManager.GetString("FeaturesCaption", resourceCulture);
             }
         }
         
-        internal static string FeaturesColon {
+        public static string FeaturesColon {
             get {
                 return ResourceManager.GetString("FeaturesColon", resourceCulture);
             }
         }
         
-        internal static string FeaturesEmptyText {
+        public static string FeaturesEmptyText {
             get {
                 return ResourceManager.GetString("FeaturesEmptyText", resourceCulture);
             }
         }
         
-        internal static string FeaturesSummary {
+        public static string FeaturesSummary {
             get {
                 return ResourceManager.GetString("FeaturesSummary", resourceCulture);
             }
         }
         
-        internal static string FifteenMinutes {
+        public static string FifteenMinutes {
             get {
                 return ResourceManager.GetString("FifteenMinutes", resourceCulture);
             }
         }
         
-        internal static string FileCount {
+        public static string FileCount {
             get {
                 return ResourceManager.GetString("FileCount", resourceCulture);
             }
         }
         
-        internal static string FileName {
+        public static string FileName {
             get {
                 return ResourceManager.GetString("FileName", resourceCulture);
             }
         }
         
-        internal static string Filter {
+        public static string Filter {
             get {
                 return ResourceManager.GetString("Filter", resourceCulture);
             }
         }
         
-        internal static string FilterByArea {
+        public static string FilterByArea {
             get {
                 return ResourceManager.GetString("FilterByArea", resourceCulture);
             }
         }
         
-        internal static string FilterByX {
+        public static string FilterByX {
             get {
                 return ResourceManager.GetString("FilterByX", resourceCulture);
             }
         }
         
-        internal static string FilterName {
+        public static string FilterName {
             get {
                 return ResourceManager.GetString("FilterName", resourceCulture);
             }
         }
         
-        internal static string FilterOptions {
+        public static string FilterOptions {
             get {
                 return ResourceManager.GetString("FilterOptions", resourceCulture);
             }
         }
         
-        internal static string Filters {
+        public static string Filters {
             get {
                 return ResourceManager.GetString("Filters", resourceCulture);
             }
         }
         
-        internal static string FilterType {
+        public static string FilterType {
             get {
                 return ResourceManager.GetString("FilterType", resourceCulture);
             }
         }
         
-        internal static string FindABuilding {
+        public static string FindABuilding {
             get {
                 return ResourceManager.GetString("FindABuilding", resourceCulture);
             }
         }
         
-        internal static string FindARoom {
+        public static string FindARoom {
             get {
                 return ResourceManager.GetString("FindARoom", resourceCulture);
             }
         }
         
-        internal static string FindAttendee {
+        public static string FindAttendee {
             get {
                 return ResourceManager.GetString("FindAttendee", resourceCulture);
             }
         }
         
-        internal static string FindByX {
+        public static string FindByX {
             get {
                 return ResourceManager.GetString("FindByX", resourceCulture);
             }
         }
         
-        internal static string FindSpace {
+        public static string FindSpace {
             get {
                 return ResourceManager.GetString("FindSpace", resourceCulture);
             }
         }
         
-        internal static string FindX {
+        public static string FindX {
             get {
                 return ResourceManager.GetString("FindX", resourceCulture);
             }
         }
         
-        internal static string Finished {
+        public static string Finished {
             get {
                 return ResourceManager.GetString("Finished", resourceCulture);
             }
         }
         
-        internal static string First {
+        public static string First {
             get {
                 return ResourceManager.GetString("First", resourceCulture);
             }
         }
         
-        internal static string FirstBooking {
+        public static string FirstBooking {
             get {
                 return ResourceManager.GetString("FirstBooking", resourceCulture);
             }
         }
         
-        internal static string FirstContactTitleOverride {
+        public static string FirstContactTitleOverride {
             get {
                 return ResourceManager.GetString("FirstContactTitleOverride", resourceCulture);
             }
         }
         
-        internal static string FirstLastBooking {
+        public static string FirstLastBooking {
             get {
                 return ResourceManager.GetString("FirstLastBooking", resourceCulture);
             }
         }
         
-        internal static string FiveMinutes {
+        public static string FiveMinutes {
             get {
                 return ResourceManager.GetString("FiveMinutes", resourceCulture);
             }
         }
         
-        internal static string Floor {
+        public static string Floor {
             get {
                 return ResourceManager.GetString("Floor", resourceCulture);
             }
         }
         
-        internal static string FloorMap {
+        public static string FloorMap {
             get {
                 return ResourceManager.GetString("FloorMap", resourceCulture);
             }
         }
         
-        internal static string Floors {
+        public static string Floors {
             get {
                 return ResourceManager.GetString("Floors", resourceCulture);
             }
         }
         
-        internal static string FooterText {
+        public static string FooterText {
             get {
                 return ResourceManager.GetString("FooterText", resourceCulture);
             }
         }
         
-        internal static string FooterToolTip {
+        public static string FooterToolTip {
             get {
                 return ResourceManager.GetString("FooterToolTip", resourceCulture);
             }
         }
         
-        internal static string ForgotYourPassword {
+        public static string ForgotYourPassword {
             get {
                 return ResourceManager.GetString("ForgotYourPassword", resourceCulture);
             }
         }
         
-        internal static string Format {
+        public static string Format {
             get {
                 return ResourceManager.GetString("Format", resourceCulture);
             }
         }
         
-        internal static string Fourth {
+        public static string Fourth {
             get {
                 return ResourceManager.GetString("Fourth", resourceCulture);
             }
         }
         
-        internal static string Free {
+        public static string Free {
             get {
                 return ResourceManager.GetString("Free", resourceCulture);
             }
         }
         
-        internal static string FullLdapUserId {
+        public static string FullLdapUserId {
             get {
                 return ResourceManager.GetString("FullLdapUserId", resourceCulture);
             }
         }
         
-        internal static string FullLdapUserIdHelp {
+        public static string FullLdapUserIdHelp {
             get {
                 return ResourceManager.GetString("FullLdapUserIdHelp", resourceCulture);
             }
         }
         
-        internal static string FullWeek {
+        public static string FullWeek {
             get {
                 return ResourceManager.GetString("FullWeek", resourceCulture);
             }
         }
         
-        internal static string GenerateCustomLink {
+        public static string GenerateCustomLink {
             get {
                 return ResourceManager.GetString("GenerateCustomLink", resourceCulture);
             }
         }
         
-        internal static string GenerateLink {
+        public static string GenerateLink {
             get {
                 return ResourceManager.GetString("GenerateLink", resourceCulture);
             }
         }
         
-        internal static string GetServices {
+        public static string GetServices {
             get {
                 return ResourceManager.GetString("GetServices", resourceCulture);
             }
         }
         
-        internal static string GoBack {
+        public static string GoBack {
             get {
                 return ResourceManager.GetString("GoBack", resourceCulture);
             }
         }
         
-        internal static string GrandTotalAmount {
+        public static string GrandTotalAmount {
             get {
                 return ResourceManager.GetString("GrandTotalAmount", resourceCulture);
             }
         }
         
-        internal static string Grid {
+        public static string Grid {
             get {
                 return ResourceManager.GetString("Grid", resourceCulture);
             }
         }
         
-        internal static string GridSummary {
+        public static string GridSummary {
             get {
                 return ResourceManager.GetString("GridSummary", resourceCulture);
             }
         }
         
-        internal static string Group {
+        public static string Group {
             get {
                 return ResourceManager.GetString("Group", resourceCulture);
             }
         }
         
-        internal static string GroupBy {
+        public static string GroupBy {
             get {
                 return ResourceManager.GetString("GroupBy", resourceCulture);
             }
         }
         
-        internal static string GroupColon {
+        public static string GroupColon {
             get {
                 return ResourceManager.GetString("GroupColon", resourceCulture);
             }
         }
         
-        internal static string GroupDetails {
+        public static string GroupDetails {
             get {
                 return ResourceManager.GetString("GroupDetails", resourceCulture);
             }
         }
         
-        internal static string GroupHasntCheckedIn {
+        public static string GroupHasntCheckedIn {
             get {
                 return ResourceManager.GetString("GroupHasntCheckedIn", resourceCulture);
             }
         }
         
-        internal static string GroupIsCheckedOut {
+        public static string GroupIsCheckedOut {
             get {
                 return ResourceManager.GetString("GroupIsCheckedOut", resourceCulture);
             }
         }
         
-        internal static string GroupIsCurrently {
+        public static string GroupIsCurrently {
             get {
                 return ResourceManager.GetString("GroupIsCurrently", resourceCulture);
             }
         }
         
-        internal static string GroupName {
+        public static string GroupName {
             get {
                 return ResourceManager.GetString("GroupName", resourceCulture);
             }
         }
         
-        internal static string GroupNameContains {
+        public static string GroupNameContains {
             get {
                 return ResourceManager.GetString("GroupNameContains", resourceCulture);
             }
         }
         
-        internal static string GroupsBillingReferences {
+        public static string GroupsBillingReferences {
             get {
                 return ResourceManager.GetString("GroupsBillingReferences", resourceCulture);
             }
         }
         
-        internal static string GroupsGridSummary {
+        public static string GroupsGridSummary {
             get {
                 return ResourceManager.GetString("GroupsGridSummary", resourceCulture);
             }
         }
         
-        internal static string GroupsMatchingYourSearch {
+        public static string GroupsMatchingYourSearch {
             get {
                 return ResourceManager.GetString("GroupsMatchingYourSearch", resourceCulture);
             }
         }
         
-        internal static string GroupsPoNumbers {
+        public static string GroupsPoNumbers {
             get {
                 return ResourceManager.GetString("GroupsPoNumbers", resourceCulture);
             }
         }
         
-        internal static string GroupsYouCanBookFor {
+        public static string GroupsYouCanBookFor {
             get {
                 return ResourceManager.GetString("GroupsYouCanBookFor", resourceCulture);
             }
         }
         
-        internal static string GroupTitlePluralOverride {
+        public static string GroupTitlePluralOverride {
             get {
                 return ResourceManager.GetString("GroupTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string GroupTitleSingularOverride {
+        public static string GroupTitleSingularOverride {
             get {
                 return ResourceManager.GetString("GroupTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string GroupType {
+        public static string GroupType {
             get {
                 return ResourceManager.GetString("GroupType", resourceCulture);
             }
         }
         
-        internal static string HasServices {
+        public static string HasServices {
             get {
                 return ResourceManager.GetString("HasServices", resourceCulture);
             }
         }
         
-        internal static string HeaderVariable {
+        public static string HeaderVariable {
             get {
                 return ResourceManager.GetString("HeaderVariable", resourceCulture);
             }
         }
         
-        internal static string HelpIcoAltText {
+        public static string HelpIcoAltText {
             get {
                 return ResourceManager.GetString("HelpIcoAltText", resourceCulture);
             }
         }
         
-        internal static string HideFilters {
+        public static string HideFilters {
             get {
                 return ResourceManager.GetString("HideFilters", resourceCulture);
             }
         }
         
-        internal static string HideServices {
+        public static string HideServices {
             get {
                 return ResourceManager.GetString("HideServices", resourceCulture);
             }
         }
         
-        internal static string Historical {
+        public static string Historical {
             get {
                 return ResourceManager.GetString("Historical", resourceCulture);
             }
         }
         
-        internal static string Holidays {
+        public static string Holidays {
             get {
                 return ResourceManager.GetString("Holidays", resourceCulture);
             }
         }
         
-        internal static string Home {
+        public static string Home {
             get {
                 return ResourceManager.GetString("Home", resourceCulture);
             }
         }
         
-        internal static string Host {
+        public static string Host {
             get {
                 return ResourceManager.GetString("Host", resourceCulture);
             }
         }
         
-        internal static string HostAttendanceAndSetupType {
+        public static string HostAttendanceAndSetupType {
             get {
                 return ResourceManager.GetString("HostAttendanceAndSetupType", resourceCulture);
             }
         }
         
-        internal static string Hours {
+        public static string Hours {
             get {
                 return ResourceManager.GetString("Hours", resourceCulture);
             }
         }
         
-        internal static string Id {
+        public static string Id {
             get {
                 return ResourceManager.GetString("Id", resourceCulture);
             }
         }
         
-        internal static string IdUppercase {
+        public static string IdUppercase {
             get {
                 return ResourceManager.GetString("IdUppercase", resourceCulture);
             }
         }
         
-        internal static string IgnoreChanges {
+        public static string IgnoreChanges {
             get {
                 return ResourceManager.GetString("IgnoreChanges", resourceCulture);
             }
         }
         
-        internal static string IgnoreDisplayOnWeb {
+        public static string IgnoreDisplayOnWeb {
             get {
                 return ResourceManager.GetString("IgnoreDisplayOnWeb", resourceCulture);
             }
         }
         
-        internal static string IgnoreEveryDayUserApplicationDisplaySettings {
+        public static string IgnoreEveryDayUserApplicationDisplaySettings {
             get {
                 return ResourceManager.GetString("IgnoreEveryDayUserApplicationDisplaySettings", resourceCulture);
             }
         }
         
-        internal static string IHaveReadAndAgreeToThe {
+        public static string IHaveReadAndAgreeToThe {
             get {
                 return ResourceManager.GetString("IHaveReadAndAgreeToThe", resourceCulture);
             }
         }
         
-        internal static string IKnowWhatRoomIWant {
+        public static string IKnowWhatRoomIWant {
             get {
                 return ResourceManager.GetString("IKnowWhatRoomIWant", resourceCulture);
             }
         }
         
-        internal static string Images {
+        public static string Images {
             get {
                 return ResourceManager.GetString("Images", resourceCulture);
             }
         }
         
-        internal static string In {
+        public static string In {
             get {
                 return ResourceManager.GetString("In", resourceCulture);
             }
         }
         
-        internal static string Inactivate {
+        public static string Inactivate {
             get {
                 return ResourceManager.GetString("Inactivate", resourceCulture);
             }
         }
         
-        internal static string IncludeCancelledBookings {
+        public static string IncludeCancelledBookings {
             get {
                 return ResourceManager.GetString("IncludeCancelledBookings", resourceCulture);
             }
         }
         
-        internal static string IncludeCancelledReservations {
+        public static string IncludeCancelledReservations {
             get {
                 return ResourceManager.GetString("IncludeCancelledReservations", resourceCulture);
             }
         }
         
-        internal static string Information {
+        public static string Information {
             get {
                 return ResourceManager.GetString("Information", resourceCulture);
             }
         }
         
-        internal static string Instructor {
+        public static string Instructor {
             get {
                 return ResourceManager.GetString("Instructor", resourceCulture);
             }
         }
         
-        internal static string IntegratedAuthentication {
+        public static string IntegratedAuthentication {
             get {
                 return ResourceManager.GetString("IntegratedAuthentication", resourceCulture);
             }
         }
         
-        internal static string IntegrationToExchange {
+        public static string IntegrationToExchange {
             get {
                 return ResourceManager.GetString("IntegrationToExchange", resourceCulture);
             }
         }
         
-        internal static string InvalidBillingReference {
+        public static string InvalidBillingReference {
             get {
                 return ResourceManager.GetString("InvalidBillingReference", resourceCulture);
             }
         }
         
-        internal static string InvalidPONumber {
+        public static string InvalidPONumber {
             get {
                 return ResourceManager.GetString("InvalidPONumber", resourceCulture);
             }
         }
         
-        internal static string IsCheckedIn {
+        public static string IsCheckedIn {
             get {
                 return ResourceManager.GetString("IsCheckedIn", resourceCulture);
             }
         }
         
-        internal static string IsDefault {
+        public static string IsDefault {
             get {
                 return ResourceManager.GetString("IsDefault", resourceCulture);
             }
         }
         
-        internal static string IsUnavailableForTheOccurencesShownBelow {
+        public static string IsUnavailableForTheOccurencesShownBelow {
             get {
                 return ResourceManager.GetString("IsUnavailableForTheOccurencesShownBelow", resourceCulture);
             }
         }
         
-        internal static string Item {
+        public static string Item {
             get {
                 return ResourceManager.GetString("Item", resourceCulture);
             }
         }
         
-        internal static string ItemLookup {
+        public static string ItemLookup {
             get {
                 return ResourceManager.GetString("ItemLookup", resourceCulture);
             }
         }
         
-        internal static string IveForgottenMyPassword {
+        public static string IveForgottenMyPassword {
             get {
                 return ResourceManager.GetString("IveForgottenMyPassword", resourceCulture);
             }
         }
         
-        internal static string JobTitle {
+        public static string JobTitle {
             get {
                 return ResourceManager.GetString("JobTitle", resourceCulture);
             }
         }
         
-        internal static string KeepEditing {
+        public static string KeepEditing {
             get {
                 return ResourceManager.GetString("KeepEditing", resourceCulture);
             }
         }
         
-        internal static string KeepWorking {
+        public static string KeepWorking {
             get {
                 return ResourceManager.GetString("KeepWorking", resourceCulture);
             }
         }
         
-        internal static string KioskSqlInterfaceVersion {
+        public static string KioskSqlInterfaceVersion {
             get {
                 return ResourceManager.GetString("KioskSqlInterfaceVersion", resourceCulture);
             }
         }
         
-        internal static string Language {
+        public static string Language {
             get {
                 return ResourceManager.GetString("Language", resourceCulture);
             }
         }
         
-        internal static string Last {
+        public static string Last {
             get {
                 return ResourceManager.GetString("Last", resourceCulture);
             }
         }
         
-        internal static string LastBooking {
+        public static string LastBooking {
             get {
                 return ResourceManager.GetString("LastBooking", resourceCulture);
             }
         }
         
-        internal static string LDAP {
+        public static string LDAP {
             get {
                 return ResourceManager.GetString("LDAP", resourceCulture);
             }
         }
         
-        internal static string LdapAccountUserId {
+        public static string LdapAccountUserId {
             get {
                 return ResourceManager.GetString("LdapAccountUserId", resourceCulture);
             }
         }
         
-        internal static string LdapAccountUserIdHelp {
+        public static string LdapAccountUserIdHelp {
             get {
                 return ResourceManager.GetString("LdapAccountUserIdHelp", resourceCulture);
             }
         }
         
-        internal static string LDAPConfiguration {
+        public static string LDAPConfiguration {
             get {
                 return ResourceManager.GetString("LDAPConfiguration", resourceCulture);
             }
         }
         
-        internal static string LDAPConfigurationHelp {
+        public static string LDAPConfigurationHelp {
             get {
                 return ResourceManager.GetString("LDAPConfigurationHelp", resourceCulture);
             }
         }
         
-        internal static string LdapDomainList {
+        public static string LdapDomainList {
             get {
                 return ResourceManager.GetString("LdapDomainList", resourceCulture);
             }
         }
         
-        internal static string LdapDomainListHelp {
+        public static string LdapDomainListHelp {
             get {
                 return ResourceManager.GetString("LdapDomainListHelp", resourceCulture);
             }
         }
         
-        internal static string LdapGroupCategory {
+        public static string LdapGroupCategory {
             get {
                 return ResourceManager.GetString("LdapGroupCategory", resourceCulture);
             }
         }
         
-        internal static string LdapGroupCategoryHelp {
+        public static string LdapGroupCategoryHelp {
             get {
                 return ResourceManager.GetString("LdapGroupCategoryHelp", resourceCulture);
             }
         }
         
-        internal static string LdapGroupMemberName {
+        public static string LdapGroupMemberName {
             get {
                 return ResourceManager.GetString("LdapGroupMemberName", resourceCulture);
             }
         }
         
-        internal static string LdapGroupMemberNameHelp {
+        public static string LdapGroupMemberNameHelp {
             get {
                 return ResourceManager.GetString("LdapGroupMemberNameHelp", resourceCulture);
             }
         }
         
-        internal static string LdapGroupMemberUserName {
+        public static string LdapGroupMemberUserName {
             get {
                 return ResourceManager.GetString("LdapGroupMemberUserName", resourceCulture);
             }
         }
         
-        internal static string LdapGroupMemberUserNameHelp {
+        public static string LdapGroupMemberUserNameHelp {
             get {
                 return ResourceManager.GetString("LdapGroupMemberUserNameHelp", resourceCulture);
             }
         }
         
-        internal static string LdapGroupName {
+        public static string LdapGroupName {
             get {
                 return ResourceManager.GetString("LdapGroupName", resourceCulture);
             }
         }
         
-        internal static string LdapGroupNameHelp {
+        public static string LdapGroupNameHelp {
             get {
                 return ResourceManager.GetString("LdapGroupNameHelp", resourceCulture);
             }
         }
         
-        internal static string LdapNameHelp {
+        public static string LdapNameHelp {
             get {
                 return ResourceManager.GetString("LdapNameHelp", resourceCulture);
             }
         }
         
-        internal static string LdapPasswordHelp {
+        public static string LdapPasswordHelp {
             get {
                 return ResourceManager.GetString("LdapPasswordHelp", resourceCulture);
             }
         }
         
-        internal static string LdapPhoneHelp {
+        public static string LdapPhoneHelp {
             get {
                 return ResourceManager.GetString("LdapPhoneHelp", resourceCulture);
             }
         }
         
-        internal static string LDAPQueries {
+        public static string LDAPQueries {
             get {
                 return ResourceManager.GetString("LDAPQueries", resourceCulture);
             }
         }
         
-        internal static string LdapQueryForSecurityGroups {
+        public static string LdapQueryForSecurityGroups {
             get {
                 return ResourceManager.GetString("LdapQueryForSecurityGroups", resourceCulture);
             }
         }
         
-        internal static string LdapQueryForSecurityGroupsHelp {
+        public static string LdapQueryForSecurityGroupsHelp {
             get {
                 return ResourceManager.GetString("LdapQueryForSecurityGroupsHelp", resourceCulture);
             }
         }
         
-        internal static string LdapQueryToFindUsers {
+        public static string LdapQueryToFindUsers {
             get {
                 return ResourceManager.GetString("LdapQueryToFindUsers", resourceCulture);
             }
         }
         
-        internal static string LdapQueryToFindUsersHelp {
+        public static string LdapQueryToFindUsersHelp {
             get {
                 return ResourceManager.GetString("LdapQueryToFindUsersHelp", resourceCulture);
             }
         }
         
-        internal static string LdapQueryToFindUsersWithSpace {
+        public static string LdapQueryToFindUsersWithSpace {
             get {
                 return ResourceManager.GetString("LdapQueryToFindUsersWithSpace", resourceCulture);
             }
         }
         
-        internal static string LdapQueryToFindUsersWithSpaceHelp {
+        public static string LdapQueryToFindUsersWithSpaceHelp {
             get {
                 return ResourceManager.GetString("LdapQueryToFindUsersWithSpaceHelp", resourceCulture);
             }
         }
         
-        internal static string LdapUser {
+        public static string LdapUser {
             get {
                 return ResourceManager.GetString("LdapUser", resourceCulture);
             }
         }
         
-        internal static string LdapUserHelp {
+        public static string LdapUserHelp {
             get {
                 return ResourceManager.GetString("LdapUserHelp", resourceCulture);
             }
         }
         
-        internal static string LdapUserId {
+        public static string LdapUserId {
             get {
                 return ResourceManager.GetString("LdapUserId", resourceCulture);
             }
         }
         
-        internal static string LdapUserPassword {
+        public static string LdapUserPassword {
             get {
                 return ResourceManager.GetString("LdapUserPassword", resourceCulture);
             }
         }
         
-        internal static string LdapWebUserFieldToUseForAuthentication {
+        public static string LdapWebUserFieldToUseForAuthentication {
             get {
                 return ResourceManager.GetString("LdapWebUserFieldToUseForAuthentication", resourceCulture);
             }
         }
         
-        internal static string LdapWebUserFieldToUseForAuthenticationHelp {
+        public static string LdapWebUserFieldToUseForAuthenticationHelp {
             get {
                 return ResourceManager.GetString("LdapWebUserFieldToUseForAuthenticationHelp", resourceCulture);
             }
         }
         
-        internal static string LetMeSearchForARoom {
+        public static string LetMeSearchForARoom {
             get {
                 return ResourceManager.GetString("LetMeSearchForARoom", resourceCulture);
             }
         }
         
-        internal static string LicensedFor {
+        public static string LicensedFor {
             get {
                 return ResourceManager.GetString("LicensedFor", resourceCulture);
             }
         }
         
-        internal static string LicenseInformation {
+        public static string LicenseInformation {
             get {
                 return ResourceManager.GetString("LicenseInformation", resourceCulture);
             }
         }
         
-        internal static string LikeToReset {
+        public static string LikeToReset {
             get {
                 return ResourceManager.GetString("LikeToReset", resourceCulture);
             }
         }
         
-        internal static string Link {
+        public static string Link {
             get {
                 return ResourceManager.GetString("Link", resourceCulture);
             }
         }
         
-        internal static string LinkedTemplates {
+        public static string LinkedTemplates {
             get {
                 return ResourceManager.GetString("LinkedTemplates", resourceCulture);
             }
         }
         
-        internal static string List {
+        public static string List {
             get {
                 return ResourceManager.GetString("List", resourceCulture);
             }
         }
         
-        internal static string ListView {
+        public static string ListView {
             get {
                 return ResourceManager.GetString("ListView", resourceCulture);
             }
         }
         
-        internal static string LoadFilter {
+        public static string LoadFilter {
             get {
                 return ResourceManager.GetString("LoadFilter", resourceCulture);
             }
         }
         
-        internal static string Loading {
+        public static string Loading {
             get {
                 return ResourceManager.GetString("Loading", resourceCulture);
             }
         }
         
-        internal static string Locate {
+        public static string Locate {
             get {
                 return ResourceManager.GetString("Locate", resourceCulture);
             }
         }
         
-        internal static string LocateGroup {
+        public static string LocateGroup {
             get {
                 return ResourceManager.GetString("LocateGroup", resourceCulture);
             }
         }
         
-        internal static string LocatePeopleHelpText {
+        public static string LocatePeopleHelpText {
             get {
                 return ResourceManager.GetString("LocatePeopleHelpText", resourceCulture);
             }
         }
         
-        internal static string Location {
+        public static string Location {
             get {
                 return ResourceManager.GetString("Location", resourceCulture);
             }
         }
         
-        internal static string LocationDetails {
+        public static string LocationDetails {
             get {
                 return ResourceManager.GetString("LocationDetails", resourceCulture);
             }
         }
         
-        internal static string LocationDetailsViewAllDetailsText {
+        public static string LocationDetailsViewAllDetailsText {
             get {
                 return ResourceManager.GetString("LocationDetailsViewAllDetailsText", resourceCulture);
             }
         }
         
-        internal static string LocationPickNotAvailable {
+        public static string LocationPickNotAvailable {
             get {
                 return ResourceManager.GetString("LocationPickNotAvailable", resourceCulture);
             }
         }
         
-        internal static string Locations {
+        public static string Locations {
             get {
                 return ResourceManager.GetString("Locations", resourceCulture);
             }
         }
         
-        internal static string LocationsInYourFavorite {
+        public static string LocationsInYourFavorite {
             get {
                 return ResourceManager.GetString("LocationsInYourFavorite", resourceCulture);
             }
         }
         
-        internal static string Login {
+        public static string Login {
             get {
                 return ResourceManager.GetString("Login", resourceCulture);
             }
         }
         
-        internal static string Logo {
+        public static string Logo {
             get {
                 return ResourceManager.GetString("Logo", resourceCulture);
             }
         }
         
-        internal static string LogoAlternateText {
+        public static string LogoAlternateText {
             get {
                 return ResourceManager.GetString("LogoAlternateText", resourceCulture);
             }
         }
         
-        internal static string LogoLinkTitle {
+        public static string LogoLinkTitle {
             get {
                 return ResourceManager.GetString("LogoLinkTitle", resourceCulture);
             }
         }
         
-        internal static string Logout {
+        public static string Logout {
             get {
                 return ResourceManager.GetString("Logout", resourceCulture);
             }
         }
         
-        internal static string Lookup {
+        public static string Lookup {
             get {
                 return ResourceManager.GetString("Lookup", resourceCulture);
             }
         }
         
-        internal static string LookupTitle {
+        public static string LookupTitle {
             get {
                 return ResourceManager.GetString("LookupTitle", resourceCulture);
             }
         }
         
-        internal static string MakeCalendarItem {
+        public static string MakeCalendarItem {
             get {
                 return ResourceManager.GetString("MakeCalendarItem", resourceCulture);
             }
         }
         
-        internal static string MakeDefault {
+        public static string MakeDefault {
             get {
                 return ResourceManager.GetString("MakeDefault", resourceCulture);
             }
         }
         
-        internal static string ManageAttendees {
+        public static string ManageAttendees {
             get {
                 return ResourceManager.GetString("ManageAttendees", resourceCulture);
             }
         }
         
-        internal static string ManageMyReservations {
+        public static string ManageMyReservations {
             get {
                 return ResourceManager.GetString("ManageMyReservations", resourceCulture);
             }
         }
         
-        internal static string Manager {
+        public static string Manager {
             get {
                 return ResourceManager.GetString("Manager", resourceCulture);
             }
         }
         
-        internal static string ManageServices {
+        public static string ManageServices {
             get {
                 return ResourceManager.GetString("ManageServices", resourceCulture);
             }
         }
         
-        internal static string MasterCalendarSqlInterfaceVersion {
+        public static string MasterCalendarSqlInterfaceVersion {
             get {
                 return ResourceManager.GetString("MasterCalendarSqlInterfaceVersion", resourceCulture);
             }
         }
         
-        internal static string Match {
+        public static string Match {
             get {
                 return ResourceManager.GetString("Match", resourceCulture);
             }
         }
         
-        internal static string Max {
+        public static string Max {
             get {
                 return ResourceManager.GetString("Max", resourceCulture);
             }
         }
         
-        internal static string MaxBookingViolation {
+        public static string MaxBookingViolation {
             get {
                 return ResourceManager.GetString("MaxBookingViolation", resourceCulture);
             }
         }
         
-        internal static string MaxCapacity {
+        public static string MaxCapacity {
             get {
                 return ResourceManager.GetString("MaxCapacity", resourceCulture);
             }
         }
         
-        internal static string MaximumCapacity {
+        public static string MaximumCapacity {
             get {
                 return ResourceManager.GetString("MaximumCapacity", resourceCulture);
             }
         }
         
-        internal static string MaximumNumberOfBookingsAllowedPerReservation {
+        public static string MaximumNumberOfBookingsAllowedPerReservation {
             get {
                 return ResourceManager.GetString("MaximumNumberOfBookingsAllowedPerReservation", resourceCulture);
             }
         }
         
-        internal static string MaximumNumberOfBookingsPerDateRange {
+        public static string MaximumNumberOfBookingsPerDateRange {
             get {
                 return ResourceManager.GetString("MaximumNumberOfBookingsPerDateRange", resourceCulture);
             }
         }
         
-        internal static string MaximumNumberOfBookingsPerDay {
+        public static string MaximumNumberOfBookingsPerDay {
             get {
                 return ResourceManager.GetString("MaximumNumberOfBookingsPerDay", resourceCulture);
             }
         }
         
-        internal static string MaximumNumberOfBookingsPriorToSpecifiedDate {
+        public static string MaximumNumberOfBookingsPriorToSpecifiedDate {
             get {
                 return ResourceManager.GetString("MaximumNumberOfBookingsPriorToSpecifiedDate", resourceCulture);
             }
         }
         
-        internal static string MaximumNumberOfMinutesAllowed {
+        public static string MaximumNumberOfMinutesAllowed {
             get {
                 return ResourceManager.GetString("MaximumNumberOfMinutesAllowed", resourceCulture);
             }
         }
         
-        internal static string MaxInventoryOfItem {
+        public static string MaxInventoryOfItem {
             get {
                 return ResourceManager.GetString("MaxInventoryOfItem", resourceCulture);
             }
         }
         
-        internal static string MenuText {
+        public static string MenuText {
             get {
                 return ResourceManager.GetString("MenuText", resourceCulture);
             }
         }
         
-        internal static string Message {
+        public static string Message {
             get {
                 return ResourceManager.GetString("Message", resourceCulture);
             }
         }
         
-        internal static string Min {
+        public static string Min {
             get {
                 return ResourceManager.GetString("Min", resourceCulture);
             }
         }
         
-        internal static string MinCapacity {
+        public static string MinCapacity {
             get {
                 return ResourceManager.GetString("MinCapacity", resourceCulture);
             }
         }
         
-        internal static string MinimumCapacity {
+        public static string MinimumCapacity {
             get {
                 return ResourceManager.GetString("MinimumCapacity", resourceCulture);
             }
         }
         
-        internal static string MinimumQty {
+        public static string MinimumQty {
             get {
                 return ResourceManager.GetString("MinimumQty", resourceCulture);
             }
         }
         
-        internal static string MinMaxFormat {
+        public static string MinMaxFormat {
             get {
                 return ResourceManager.GetString("MinMaxFormat", resourceCulture);
             }
         }
         
-        internal static string Minutes {
+        public static string Minutes {
             get {
                 return ResourceManager.GetString("Minutes", resourceCulture);
             }
         }
         
-        internal static string MissingBillingReference {
+        public static string MissingBillingReference {
             get {
                 return ResourceManager.GetString("MissingBillingReference", resourceCulture);
             }
         }
         
-        internal static string MissingEventName {
+        public static string MissingEventName {
             get {
                 return ResourceManager.GetString("MissingEventName", resourceCulture);
             }
         }
         
-        internal static string MissingPONumber {
+        public static string MissingPONumber {
             get {
                 return ResourceManager.GetString("MissingPONumber", resourceCulture);
             }
         }
         
-        internal static string MobileAuthentication {
+        public static string MobileAuthentication {
             get {
                 return ResourceManager.GetString("MobileAuthentication", resourceCulture);
             }
         }
         
-        internal static string MobileBrowseDateListFormat {
+        public static string MobileBrowseDateListFormat {
             get {
                 return ResourceManager.GetString("MobileBrowseDateListFormat", resourceCulture);
             }
         }
         
-        internal static string MobileBrowseTTDateListFormat {
+        public static string MobileBrowseTTDateListFormat {
             get {
                 return ResourceManager.GetString("MobileBrowseTTDateListFormat", resourceCulture);
             }
         }
         
-        internal static string MobileFriendly {
+        public static string MobileFriendly {
             get {
                 return ResourceManager.GetString("MobileFriendly", resourceCulture);
             }
         }
         
-        internal static string MobilePhone {
+        public static string MobilePhone {
             get {
                 return ResourceManager.GetString("MobilePhone", resourceCulture);
             }
         }
         
-        internal static string Month {
+        public static string Month {
             get {
                 return ResourceManager.GetString("Month", resourceCulture);
             }
         }
         
-        internal static string Monthly {
+        public static string Monthly {
             get {
                 return ResourceManager.GetString("Monthly", resourceCulture);
             }
         }
         
-        internal static string MonthlyByDay {
+        public static string MonthlyByDay {
             get {
                 return ResourceManager.GetString("MonthlyByDay", resourceCulture);
             }
         }
         
-        internal static string MonthlyCalendar {
+        public static string MonthlyCalendar {
             get {
                 return ResourceManager.GetString("MonthlyCalendar", resourceCulture);
             }
         }
         
-        internal static string MonthlyDayInterval {
+        public static string MonthlyDayInterval {
             get {
                 return ResourceManager.GetString("MonthlyDayInterval", resourceCulture);
             }
         }
         
-        internal static string MonthlyDayNonInterval {
+        public static string MonthlyDayNonInterval {
             get {
                 return ResourceManager.GetString("MonthlyDayNonInterval", resourceCulture);
             }
         }
         
-        internal static string MonthlyList {
+        public static string MonthlyList {
             get {
                 return ResourceManager.GetString("MonthlyList", resourceCulture);
             }
         }
         
-        internal static string MonthlyNonDayInterval {
+        public static string MonthlyNonDayInterval {
             get {
                 return ResourceManager.GetString("MonthlyNonDayInterval", resourceCulture);
             }
         }
         
-        internal static string MonthlyNonDayNonInterval {
+        public static string MonthlyNonDayNonInterval {
             get {
                 return ResourceManager.GetString("MonthlyNonDayNonInterval", resourceCulture);
             }
         }
         
-        internal static string MonthlyRecurrence {
+        public static string MonthlyRecurrence {
             get {
                 return ResourceManager.GetString("MonthlyRecurrence", resourceCulture);
             }
         }
         
-        internal static string MonthlyTypeOfDay {
+        public static string MonthlyTypeOfDay {
             get {
                 return ResourceManager.GetString("MonthlyTypeOfDay", resourceCulture);
             }
         }
         
-        internal static string MonthPlural {
+        public static string MonthPlural {
             get {
                 return ResourceManager.GetString("MonthPlural", resourceCulture);
             }
         }
         
-        internal static string Months {
+        public static string Months {
             get {
                 return ResourceManager.GetString("Months", resourceCulture);
             }
         }
         
-        internal static string MonthSingular {
+        public static string MonthSingular {
             get {
                 return ResourceManager.GetString("MonthSingular", resourceCulture);
             }
         }
         
-        internal static string More {
+        public static string More {
             get {
                 return ResourceManager.GetString("More", resourceCulture);
             }
         }
         
-        internal static string MultiBooking {
+        public static string MultiBooking {
             get {
                 return ResourceManager.GetString("MultiBooking", resourceCulture);
             }
         }
         
-        internal static string MultipleBookingsExist {
+        public static string MultipleBookingsExist {
             get {
                 return ResourceManager.GetString("MultipleBookingsExist", resourceCulture);
             }
         }
         
-        internal static string MultipleHolidays {
+        public static string MultipleHolidays {
             get {
                 return ResourceManager.GetString("MultipleHolidays", resourceCulture);
             }
         }
         
-        internal static string MultipleSelected {
+        public static string MultipleSelected {
             get {
                 return ResourceManager.GetString("MultipleSelected", resourceCulture);
             }
         }
         
-        internal static string MyBookings {
+        public static string MyBookings {
             get {
                 return ResourceManager.GetString("MyBookings", resourceCulture);
             }
         }
         
-        internal static string MyCart {
+        public static string MyCart {
             get {
                 return ResourceManager.GetString("MyCart", resourceCulture);
             }
         }
         
-        internal static string MyEvents {
+        public static string MyEvents {
             get {
                 return ResourceManager.GetString("MyEvents", resourceCulture);
             }
         }
         
-        internal static string MyExistingBooking {
+        public static string MyExistingBooking {
             get {
                 return ResourceManager.GetString("MyExistingBooking", resourceCulture);
             }
         }
         
-        internal static string MyFavoriteRooms {
+        public static string MyFavoriteRooms {
             get {
                 return ResourceManager.GetString("MyFavoriteRooms", resourceCulture);
             }
         }
         
-        internal static string MyFavorites {
+        public static string MyFavorites {
             get {
                 return ResourceManager.GetString("MyFavorites", resourceCulture);
             }
         }
         
-        internal static string MyHome {
+        public static string MyHome {
             get {
                 return ResourceManager.GetString("MyHome", resourceCulture);
             }
         }
         
-        internal static string MyInfographics {
+        public static string MyInfographics {
             get {
                 return ResourceManager.GetString("MyInfographics", resourceCulture);
             }
         }
         
-        internal static string MyNewBooking {
+        public static string MyNewBooking {
             get {
                 return ResourceManager.GetString("MyNewBooking", resourceCulture);
             }
         }
         
-        internal static string MyReservations {
+        public static string MyReservations {
             get {
                 return ResourceManager.GetString("MyReservations", resourceCulture);
             }
         }
         
-        internal static string MyReservationTemplates {
+        public static string MyReservationTemplates {
             get {
                 return ResourceManager.GetString("MyReservationTemplates", resourceCulture);
             }
         }
         
-        internal static string Name {
+        public static string Name {
             get {
                 return ResourceManager.GetString("Name", resourceCulture);
             }
         }
         
-        internal static string NameOnCard {
+        public static string NameOnCard {
             get {
                 return ResourceManager.GetString("NameOnCard", resourceCulture);
             }
         }
         
-        internal static string NameProperty {
+        public static string NameProperty {
             get {
                 return ResourceManager.GetString("NameProperty", resourceCulture);
             }
         }
         
-        internal static string NearEnd {
+        public static string NearEnd {
             get {
                 return ResourceManager.GetString("NearEnd", resourceCulture);
             }
         }
         
-        internal static string New {
+        public static string New {
             get {
                 return ResourceManager.GetString("New", resourceCulture);
             }
         }
         
-        internal static string NewBooking {
+        public static string NewBooking {
             get {
                 return ResourceManager.GetString("NewBooking", resourceCulture);
             }
         }
         
-        internal static string NewBookingCutoffHours {
+        public static string NewBookingCutoffHours {
             get {
                 return ResourceManager.GetString("NewBookingCutoffHours", resourceCulture);
             }
         }
         
-        internal static string NewBookingCutoffNumberOfDays {
+        public static string NewBookingCutoffNumberOfDays {
             get {
                 return ResourceManager.GetString("NewBookingCutoffNumberOfDays", resourceCulture);
             }
         }
         
-        internal static string NewBookingCutoffTime {
+        public static string NewBookingCutoffTime {
             get {
                 return ResourceManager.GetString("NewBookingCutoffTime", resourceCulture);
             }
         }
         
-        internal static string NewBookingFor {
+        public static string NewBookingFor {
             get {
                 return ResourceManager.GetString("NewBookingFor", resourceCulture);
             }
         }
         
-        internal static string NewItem {
+        public static string NewItem {
             get {
                 return ResourceManager.GetString("NewItem", resourceCulture);
             }
         }
         
-        internal static string NewPassword {
+        public static string NewPassword {
             get {
                 return ResourceManager.GetString("NewPassword", resourceCulture);
             }
         }
         
-        internal static string Next {
+        public static string Next {
             get {
                 return ResourceManager.GetString("Next", resourceCulture);
             }
         }
         
-        internal static string NextDay {
+        public static string NextDay {
             get {
                 return ResourceManager.GetString("NextDay", resourceCulture);
             }
         }
         
-        internal static string NextStep {
+        public static string NextStep {
             get {
                 return ResourceManager.GetString("NextStep", resourceCulture);
             }
         }
         
-        internal static string NextWeek {
+        public static string NextWeek {
             get {
                 return ResourceManager.GetString("NextWeek", resourceCulture);
             }
         }
         
-        internal static string No {
+        public static string No {
             get {
                 return ResourceManager.GetString("No", resourceCulture);
             }
         }
         
-        internal static string NoAttachments {
+        public static string NoAttachments {
             get {
                 return ResourceManager.GetString("NoAttachments", resourceCulture);
             }
         }
         
-        internal static string NoAttendees {
+        public static string NoAttendees {
             get {
                 return ResourceManager.GetString("NoAttendees", resourceCulture);
             }
         }
         
-        internal static string NoAvailableResourcesForCategory {
+        public static string NoAvailableResourcesForCategory {
             get {
                 return ResourceManager.GetString("NoAvailableResourcesForCategory", resourceCulture);
             }
         }
         
-        internal static string NoAvailableServicesForCategory {
+        public static string NoAvailableServicesForCategory {
             get {
                 return ResourceManager.GetString("NoAvailableServicesForCategory", resourceCulture);
             }
         }
         
-        internal static string NoCancel {
+        public static string NoCancel {
             get {
                 return ResourceManager.GetString("NoCancel", resourceCulture);
             }
         }
         
-        internal static string NoCancelPlural {
+        public static string NoCancelPlural {
             get {
                 return ResourceManager.GetString("NoCancelPlural", resourceCulture);
             }
         }
         
-        internal static string NoCancelReservation {
+        public static string NoCancelReservation {
             get {
                 return ResourceManager.GetString("NoCancelReservation", resourceCulture);
             }
         }
         
-        internal static string NoChange {
+        public static string NoChange {
             get {
                 return ResourceManager.GetString("NoChange", resourceCulture);
             }
         }
         
-        internal static string NoChangeDate {
+        public static string NoChangeDate {
             get {
                 return ResourceManager.GetString("NoChangeDate", resourceCulture);
             }
         }
         
-        internal static string NoChangeQuantity {
+        public static string NoChangeQuantity {
             get {
                 return ResourceManager.GetString("NoChangeQuantity", resourceCulture);
             }
         }
         
-        internal static string NoChangeTime {
+        public static string NoChangeTime {
             get {
                 return ResourceManager.GetString("NoChangeTime", resourceCulture);
             }
         }
         
-        internal static string NoColonStatus {
+        public static string NoColonStatus {
             get {
                 return ResourceManager.GetString("NoColonStatus", resourceCulture);
             }
         }
         
-        internal static string NoContacts {
+        public static string NoContacts {
             get {
                 return ResourceManager.GetString("NoContacts", resourceCulture);
             }
         }
         
-        internal static string NoCurrentDelegates {
+        public static string NoCurrentDelegates {
             get {
                 return ResourceManager.GetString("NoCurrentDelegates", resourceCulture);
             }
         }
         
-        internal static string NoDontEnd {
+        public static string NoDontEnd {
             get {
                 return ResourceManager.GetString("NoDontEnd", resourceCulture);
             }
         }
         
-        internal static string NoExisitingServices {
+        public static string NoExisitingServices {
             get {
                 return ResourceManager.GetString("NoExisitingServices", resourceCulture);
             }
         }
         
-        internal static string NoGoHome {
+        public static string NoGoHome {
             get {
                 return ResourceManager.GetString("NoGoHome", resourceCulture);
             }
         }
         
-        internal static string NoMatchingAttendees {
+        public static string NoMatchingAttendees {
             get {
                 return ResourceManager.GetString("NoMatchingAttendees", resourceCulture);
             }
         }
         
-        internal static string NoMatchingEvents {
+        public static string NoMatchingEvents {
             get {
                 return ResourceManager.GetString("NoMatchingEvents", resourceCulture);
             }
         }
         
-        internal static string NoMatchingGroups {
+        public static string NoMatchingGroups {
             get {
                 return ResourceManager.GetString("NoMatchingGroups", resourceCulture);
             }
         }
         
-        internal static string NoMatchingItems {
+        public static string NoMatchingItems {
             get {
                 return ResourceManager.GetString("NoMatchingItems", resourceCulture);
             }
         }
         
-        internal static string NoMatchingRooms {
+        public static string NoMatchingRooms {
             get {
                 return ResourceManager.GetString("NoMatchingRooms", resourceCulture);
             }
         }
         
-        internal static string NonADConfig {
+        public static string NonADConfig {
             get {
                 return ResourceManager.GetString("NonADConfig", resourceCulture);
             }
         }
         
-        internal static string None {
+        public static string None {
             get {
                 return ResourceManager.GetString("None", resourceCulture);
             }
         }
         
-        internal static string NoNotYet {
+        public static string NoNotYet {
             get {
                 return ResourceManager.GetString("NoNotYet", resourceCulture);
             }
         }
         
-        internal static string NoPreference {
+        public static string NoPreference {
             get {
                 return ResourceManager.GetString("NoPreference", resourceCulture);
             }
         }
         
-        internal static string NoRelatedBookings {
+        public static string NoRelatedBookings {
             get {
                 return ResourceManager.GetString("NoRelatedBookings", resourceCulture);
             }
         }
         
-        internal static string NoReservationsToShow {
+        public static string NoReservationsToShow {
             get {
                 return ResourceManager.GetString("NoReservationsToShow", resourceCulture);
             }
         }
         
-        internal static string NoResponseReceived {
+        public static string NoResponseReceived {
             get {
                 return ResourceManager.GetString("NoResponseReceived", resourceCulture);
             }
         }
         
-        internal static string NoResults {
+        public static string NoResults {
             get {
                 return ResourceManager.GetString("NoResults", resourceCulture);
             }
         }
         
-        internal static string NoRoomsCurrentlySelected {
+        public static string NoRoomsCurrentlySelected {
             get {
                 return ResourceManager.GetString("NoRoomsCurrentlySelected", resourceCulture);
             }
         }
         
-        internal static string NoRoomsInTemplate {
+        public static string NoRoomsInTemplate {
             get {
                 return ResourceManager.GetString("NoRoomsInTemplate", resourceCulture);
             }
         }
         
-        internal static string NoScript {
+        public static string NoScript {
             get {
                 return ResourceManager.GetString("NoScript", resourceCulture);
             }
         }
         
-        internal static string NoSelectedLocations {
+        public static string NoSelectedLocations {
             get {
                 return ResourceManager.GetString("NoSelectedLocations", resourceCulture);
             }
         }
         
-        internal static string NoSetupTypes {
+        public static string NoSetupTypes {
             get {
                 return ResourceManager.GetString("NoSetupTypes", resourceCulture);
             }
         }
         
-        internal static string NoStatusInformation {
+        public static string NoStatusInformation {
             get {
                 return ResourceManager.GetString("NoStatusInformation", resourceCulture);
             }
         }
         
-        internal static string NotCheckedInStatus {
+        public static string NotCheckedInStatus {
             get {
                 return ResourceManager.GetString("NotCheckedInStatus", resourceCulture);
             }
         }
         
-        internal static string NoTemplates {
+        public static string NoTemplates {
             get {
                 return ResourceManager.GetString("NoTemplates", resourceCulture);
             }
         }
         
-        internal static string Notes {
+        public static string Notes {
             get {
                 return ResourceManager.GetString("Notes", resourceCulture);
             }
         }
         
-        internal static string NotifyAll {
+        public static string NotifyAll {
             get {
                 return ResourceManager.GetString("NotifyAll", resourceCulture);
             }
         }
         
-        internal static string NotifyAttendees {
+        public static string NotifyAttendees {
             get {
                 return ResourceManager.GetString("NotifyAttendees", resourceCulture);
             }
         }
         
-        internal static string NotifyChanged {
+        public static string NotifyChanged {
             get {
                 return ResourceManager.GetString("NotifyChanged", resourceCulture);
             }
         }
         
-        internal static string NumberHours {
+        public static string NumberHours {
             get {
                 return ResourceManager.GetString("NumberHours", resourceCulture);
             }
         }
         
-        internal static string NumberOfAttendees {
+        public static string NumberOfAttendees {
             get {
                 return ResourceManager.GetString("NumberOfAttendees", resourceCulture);
             }
         }
         
-        internal static string NumberOfBookingsToday {
+        public static string NumberOfBookingsToday {
             get {
                 return ResourceManager.GetString("NumberOfBookingsToday", resourceCulture);
             }
         }
         
-        internal static string NumberOfPeople {
+        public static string NumberOfPeople {
             get {
                 return ResourceManager.GetString("NumberOfPeople", resourceCulture);
             }
         }
         
-        internal static string OccurrencePlural {
+        public static string OccurrencePlural {
             get {
                 return ResourceManager.GetString("OccurrencePlural", resourceCulture);
             }
         }
         
-        internal static string Occurrences {
+        public static string Occurrences {
             get {
                 return ResourceManager.GetString("Occurrences", resourceCulture);
             }
         }
         
-        internal static string OccurrenceSingular {
+        public static string OccurrenceSingular {
             get {
                 return ResourceManager.GetString("OccurrenceSingular", resourceCulture);
             }
         }
         
-        internal static string OccurrencesRemaining {
+        public static string OccurrencesRemaining {
             get {
                 return ResourceManager.GetString("OccurrencesRemaining", resourceCulture);
             }
         }
         
-        internal static string ofEvery {
+        public static string ofEvery {
             get {
                 return ResourceManager.GetString("ofEvery", resourceCulture);
             }
         }
         
-        internal static string OfficeLocation {
+        public static string OfficeLocation {
             get {
                 return ResourceManager.GetString("OfficeLocation", resourceCulture);
             }
         }
         
-        internal static string Ok {
+        public static string Ok {
             get {
                 return ResourceManager.GetString("Ok", resourceCulture);
             }
         }
         
-        internal static string On {
+        public static string On {
             get {
                 return ResourceManager.GetString("On", resourceCulture);
             }
         }
         
-        internal static string OnDay {
+        public static string OnDay {
             get {
                 return ResourceManager.GetString("OnDay", resourceCulture);
             }
         }
         
-        internal static string OneDay {
+        public static string OneDay {
             get {
                 return ResourceManager.GetString("OneDay", resourceCulture);
             }
         }
         
-        internal static string OneHour {
+        public static string OneHour {
             get {
                 return ResourceManager.GetString("OneHour", resourceCulture);
             }
         }
         
-        internal static string OnlineHelp {
+        public static string OnlineHelp {
             get {
                 return ResourceManager.GetString("OnlineHelp", resourceCulture);
             }
         }
         
-        internal static string OnlyAllowNewBookingsOnOrAfterThisDate {
+        public static string OnlyAllowNewBookingsOnOrAfterThisDate {
             get {
                 return ResourceManager.GetString("OnlyAllowNewBookingsOnOrAfterThisDate", resourceCulture);
             }
         }
         
-        internal static string OnlyAllowNewBookingsPriorToThisDate {
+        public static string OnlyAllowNewBookingsPriorToThisDate {
             get {
                 return ResourceManager.GetString("OnlyAllowNewBookingsPriorToThisDate", resourceCulture);
             }
         }
         
-        internal static string OnlyAllowNewBookingsWithinRangeOfThisManyDays {
+        public static string OnlyAllowNewBookingsWithinRangeOfThisManyDays {
             get {
                 return ResourceManager.GetString("OnlyAllowNewBookingsWithinRangeOfThisManyDays", resourceCulture);
             }
         }
         
-        internal static string OnThe {
+        public static string OnThe {
             get {
                 return ResourceManager.GetString("OnThe", resourceCulture);
             }
         }
         
-        internal static string OpenIDUserInfoEndpoint {
+        public static string OpenIDUserInfoEndpoint {
             get {
                 return ResourceManager.GetString("OpenIDUserInfoEndpoint", resourceCulture);
             }
         }
         
-        internal static string OpenIDUserInfoRequestMethod {
+        public static string OpenIDUserInfoRequestMethod {
             get {
                 return ResourceManager.GetString("OpenIDUserInfoRequestMethod", resourceCulture);
             }
         }
         
-        internal static string Options {
+        public static string Options {
             get {
                 return ResourceManager.GetString("Options", resourceCulture);
             }
         }
         
-        internal static string OptOutOfEmail {
+        public static string OptOutOfEmail {
             get {
                 return ResourceManager.GetString("OptOutOfEmail", resourceCulture);
             }
         }
         
-        internal static string OrderDescription {
+        public static string OrderDescription {
             get {
                 return ResourceManager.GetString("OrderDescription", resourceCulture);
             }
         }
         
-        internal static string OrderEditCutoffTime {
+        public static string OrderEditCutoffTime {
             get {
                 return ResourceManager.GetString("OrderEditCutoffTime", resourceCulture);
             }
         }
         
-        internal static string OtherInformation {
+        public static string OtherInformation {
             get {
                 return ResourceManager.GetString("OtherInformation", resourceCulture);
             }
         }
         
-        internal static string OutOfOffice {
+        public static string OutOfOffice {
             get {
                 return ResourceManager.GetString("OutOfOffice", resourceCulture);
             }
         }
         
-        internal static string OverrideLocationAndTimeZoneOnSearch {
+        public static string OverrideLocationAndTimeZoneOnSearch {
             get {
                 return ResourceManager.GetString("OverrideLocationAndTimeZoneOnSearch", resourceCulture);
             }
         }
         
-        internal static string PackageIncludes {
+        public static string PackageIncludes {
             get {
                 return ResourceManager.GetString("PackageIncludes", resourceCulture);
             }
         }
         
-        internal static string PageXofY {
+        public static string PageXofY {
             get {
                 return ResourceManager.GetString("PageXofY", resourceCulture);
             }
         }
         
-        internal static string PamLocationDelimiter {
+        public static string PamLocationDelimiter {
             get {
                 return ResourceManager.GetString("PamLocationDelimiter", resourceCulture);
             }
         }
         
-        internal static string ParentMenu {
+        public static string ParentMenu {
             get {
                 return ResourceManager.GetString("ParentMenu", resourceCulture);
             }
         }
         
-        internal static string Password {
+        public static string Password {
             get {
                 return ResourceManager.GetString("Password", resourceCulture);
             }
         }
         
-        internal static string PasswordAssistance {
+        public static string PasswordAssistance {
             get {
                 return ResourceManager.GetString("PasswordAssistance", resourceCulture);
             }
         }
         
-        internal static string PasswordStrength {
+        public static string PasswordStrength {
             get {
                 return ResourceManager.GetString("PasswordStrength", resourceCulture);
             }
         }
         
-        internal static string Past {
+        public static string Past {
             get {
                 return ResourceManager.GetString("Past", resourceCulture);
             }
         }
         
-        internal static string PathForLdapHelp {
+        public static string PathForLdapHelp {
             get {
                 return ResourceManager.GetString("PathForLdapHelp", resourceCulture);
             }
         }
         
-        internal static string PathForLdapQuery {
+        public static string PathForLdapQuery {
             get {
                 return ResourceManager.GetString("PathForLdapQuery", resourceCulture);
             }
         }
         
-        internal static string PauseToLoadTip {
+        public static string PauseToLoadTip {
             get {
                 return ResourceManager.GetString("PauseToLoadTip", resourceCulture);
             }
         }
         
-        internal static string PersistentAuthentication {
+        public static string PersistentAuthentication {
             get {
                 return ResourceManager.GetString("PersistentAuthentication", resourceCulture);
             }
         }
         
-        internal static string Personalization {
+        public static string Personalization {
             get {
                 return ResourceManager.GetString("Personalization", resourceCulture);
             }
         }
         
-        internal static string PersonalizationOptions {
+        public static string PersonalizationOptions {
             get {
                 return ResourceManager.GetString("PersonalizationOptions", resourceCulture);
             }
         }
         
-        internal static string Personalize {
+        public static string Personalize {
             get {
                 return ResourceManager.GetString("Personalize", resourceCulture);
             }
         }
         
-        internal static string PersonalizeFilterHeader {
+        public static string PersonalizeFilterHeader {
             get {
                 return ResourceManager.GetString("PersonalizeFilterHeader", resourceCulture);
             }
         }
         
-        internal static string Phone {
+        public static string Phone {
             get {
                 return ResourceManager.GetString("Phone", resourceCulture);
             }
         }
         
-        internal static string Phone1 {
+        public static string Phone1 {
             get {
                 return ResourceManager.GetString("Phone1", resourceCulture);
             }
         }
         
-        internal static string Phone2 {
+        public static string Phone2 {
             get {
                 return ResourceManager.GetString("Phone2", resourceCulture);
             }
         }
         
-        internal static string PhoneField1 {
+        public static string PhoneField1 {
             get {
                 return ResourceManager.GetString("PhoneField1", resourceCulture);
             }
         }
         
-        internal static string PhoneLabelFromParam {
+        public static string PhoneLabelFromParam {
             get {
                 return ResourceManager.GetString("PhoneLabelFromParam", resourceCulture);
             }
         }
         
-        internal static string PhoneProperty {
+        public static string PhoneProperty {
             get {
                 return ResourceManager.GetString("PhoneProperty", resourceCulture);
             }
         }
         
-        internal static string PONumber {
+        public static string PONumber {
             get {
                 return ResourceManager.GetString("PONumber", resourceCulture);
             }
         }
         
-        internal static string PONumberTitleOverride {
+        public static string PONumberTitleOverride {
             get {
                 return ResourceManager.GetString("PONumberTitleOverride", resourceCulture);
             }
         }
         
-        internal static string POStartsWith {
+        public static string POStartsWith {
             get {
                 return ResourceManager.GetString("POStartsWith", resourceCulture);
             }
         }
         
-        internal static string Prev {
+        public static string Prev {
             get {
                 return ResourceManager.GetString("Prev", resourceCulture);
             }
         }
         
-        internal static string Preview {
+        public static string Preview {
             get {
                 return ResourceManager.GetString("Preview", resourceCulture);
             }
         }
         
-        internal static string Previous {
+        public static string Previous {
             get {
                 return ResourceManager.GetString("Previous", resourceCulture);
             }
         }
         
-        internal static string PreviousDay {
+        public static string PreviousDay {
             get {
                 return ResourceManager.GetString("PreviousDay", resourceCulture);
             }
         }
         
-        internal static string Price {
+        public static string Price {
             get {
                 return ResourceManager.GetString("Price", resourceCulture);
             }
         }
         
-        internal static string Print {
+        public static string Print {
             get {
                 return ResourceManager.GetString("Print", resourceCulture);
             }
         }
         
-        internal static string Private {
+        public static string Private {
             get {
                 return ResourceManager.GetString("Private", resourceCulture);
             }
         }
         
-        internal static string PrivateLabel {
+        public static string PrivateLabel {
             get {
                 return ResourceManager.GetString("PrivateLabel", resourceCulture);
             }
         }
         
-        internal static string PrivateLabelOverride {
+        public static string PrivateLabelOverride {
             get {
                 return ResourceManager.GetString("PrivateLabelOverride", resourceCulture);
             }
         }
         
-        internal static string ProccessToPersonalize {
+        public static string ProccessToPersonalize {
             get {
                 return ResourceManager.GetString("ProccessToPersonalize", resourceCulture);
             }
         }
         
-        internal static string Process {
+        public static string Process {
             get {
                 return ResourceManager.GetString("Process", resourceCulture);
             }
         }
         
-        internal static string Processing {
+        public static string Processing {
             get {
                 return ResourceManager.GetString("Processing", resourceCulture);
             }
         }
         
-        internal static string ProcessTemplateRules {
+        public static string ProcessTemplateRules {
             get {
                 return ResourceManager.GetString("ProcessTemplateRules", resourceCulture);
             }
         }
         
-        internal static string ProtocolAuthTypeHelp {
+        public static string ProtocolAuthTypeHelp {
             get {
                 return ResourceManager.GetString("ProtocolAuthTypeHelp", resourceCulture);
             }
         }
         
-        internal static string ProtocolVersion {
+        public static string ProtocolVersion {
             get {
                 return ResourceManager.GetString("ProtocolVersion", resourceCulture);
             }
         }
         
-        internal static string ProtocolVersionHelp {
+        public static string ProtocolVersionHelp {
             get {
                 return ResourceManager.GetString("ProtocolVersionHelp", resourceCulture);
             }
         }
         
-        internal static string Quantity {
+        public static string Quantity {
             get {
                 return ResourceManager.GetString("Quantity", resourceCulture);
             }
         }
         
-        internal static string QuantityAbbr {
+        public static string QuantityAbbr {
             get {
                 return ResourceManager.GetString("QuantityAbbr", resourceCulture);
             }
         }
         
-        internal static string QuickSearch {
+        public static string QuickSearch {
             get {
                 return ResourceManager.GetString("QuickSearch", resourceCulture);
             }
         }
         
-        internal static string Random {
+        public static string Random {
             get {
                 return ResourceManager.GetString("Random", resourceCulture);
             }
         }
         
-        internal static string RandomRecur {
+        public static string RandomRecur {
             get {
                 return ResourceManager.GetString("RandomRecur", resourceCulture);
             }
         }
         
-        internal static string RandomRecurrence {
+        public static string RandomRecurrence {
             get {
                 return ResourceManager.GetString("RandomRecurrence", resourceCulture);
             }
         }
         
-        internal static string RangeOfRecurrence {
+        public static string RangeOfRecurrence {
             get {
                 return ResourceManager.GetString("RangeOfRecurrence", resourceCulture);
             }
         }
         
-        internal static string Read {
+        public static string Read {
             get {
                 return ResourceManager.GetString("Read", resourceCulture);
             }
         }
         
-        internal static string ReadLicense {
+        public static string ReadLicense {
             get {
                 return ResourceManager.GetString("ReadLicense", resourceCulture);
             }
         }
         
-        internal static string ReadyToContinue {
+        public static string ReadyToContinue {
             get {
                 return ResourceManager.GetString("ReadyToContinue", resourceCulture);
             }
         }
         
-        internal static string ReconfirmBookings {
+        public static string ReconfirmBookings {
             get {
                 return ResourceManager.GetString("ReconfirmBookings", resourceCulture);
             }
         }
         
-        internal static string ReconfirmBookingsNoData {
+        public static string ReconfirmBookingsNoData {
             get {
                 return ResourceManager.GetString("ReconfirmBookingsNoData", resourceCulture);
             }
         }
         
-        internal static string RecurEvery {
+        public static string RecurEvery {
             get {
                 return ResourceManager.GetString("RecurEvery", resourceCulture);
             }
         }
         
-        internal static string Recurrence {
+        public static string Recurrence {
             get {
                 return ResourceManager.GetString("Recurrence", resourceCulture);
             }
         }
         
-        internal static string RecurrencePattern {
+        public static string RecurrencePattern {
             get {
                 return ResourceManager.GetString("RecurrencePattern", resourceCulture);
             }
         }
         
-        internal static string Refresh {
+        public static string Refresh {
             get {
                 return ResourceManager.GetString("Refresh", resourceCulture);
             }
         }
         
-        internal static string RegisterNewCard {
+        public static string RegisterNewCard {
             get {
                 return ResourceManager.GetString("RegisterNewCard", resourceCulture);
             }
         }
         
-        internal static string RegistrationUrl {
+        public static string RegistrationUrl {
             get {
                 return ResourceManager.GetString("RegistrationUrl", resourceCulture);
             }
         }
         
-        internal static string RelatedBookingsCaption {
+        public static string RelatedBookingsCaption {
             get {
                 return ResourceManager.GetString("RelatedBookingsCaption", resourceCulture);
             }
         }
         
-        internal static string RelatedEvents {
+        public static string RelatedEvents {
             get {
                 return ResourceManager.GetString("RelatedEvents", resourceCulture);
             }
         }
         
-        internal static string Remaining {
+        public static string Remaining {
             get {
                 return ResourceManager.GetString("Remaining", resourceCulture);
             }
         }
         
-        internal static string RemainingBookingsThisWeek {
+        public static string RemainingBookingsThisWeek {
             get {
                 return ResourceManager.GetString("RemainingBookingsThisWeek", resourceCulture);
             }
         }
         
-        internal static string Reminder {
+        public static string Reminder {
             get {
                 return ResourceManager.GetString("Reminder", resourceCulture);
             }
         }
         
-        internal static string RemoveAttachment {
+        public static string RemoveAttachment {
             get {
                 return ResourceManager.GetString("RemoveAttachment", resourceCulture);
             }
         }
         
-        internal static string RemoveAttendee {
+        public static string RemoveAttendee {
             get {
                 return ResourceManager.GetString("RemoveAttendee", resourceCulture);
             }
         }
         
-        internal static string RemoveLocation {
+        public static string RemoveLocation {
             get {
                 return ResourceManager.GetString("RemoveLocation", resourceCulture);
             }
         }
         
-        internal static string RemoveLocationConfirmation {
+        public static string RemoveLocationConfirmation {
             get {
                 return ResourceManager.GetString("RemoveLocationConfirmation", resourceCulture);
             }
         }
         
-        internal static string RemoveRecurrence {
+        public static string RemoveRecurrence {
             get {
                 return ResourceManager.GetString("RemoveRecurrence", resourceCulture);
             }
         }
         
-        internal static string Repeats {
+        public static string Repeats {
             get {
                 return ResourceManager.GetString("Repeats", resourceCulture);
             }
         }
         
-        internal static string Request {
+        public static string Request {
             get {
                 return ResourceManager.GetString("Request", resourceCulture);
             }
         }
         
-        internal static string RequestAccount {
+        public static string RequestAccount {
             get {
                 return ResourceManager.GetString("RequestAccount", resourceCulture);
             }
         }
         
-        internal static string RequestCreated {
+        public static string RequestCreated {
             get {
                 return ResourceManager.GetString("RequestCreated", resourceCulture);
             }
         }
         
-        internal static string RequestDate {
+        public static string RequestDate {
             get {
                 return ResourceManager.GetString("RequestDate", resourceCulture);
             }
         }
         
-        internal static string RequestDetails {
+        public static string RequestDetails {
             get {
                 return ResourceManager.GetString("RequestDetails", resourceCulture);
             }
         }
         
-        internal static string Requested {
+        public static string Requested {
             get {
                 return ResourceManager.GetString("Requested", resourceCulture);
             }
         }
         
-        internal static string RequestedDeliveryTime {
+        public static string RequestedDeliveryTime {
             get {
                 return ResourceManager.GetString("RequestedDeliveryTime", resourceCulture);
             }
         }
         
-        internal static string RequestRoom {
+        public static string RequestRoom {
             get {
                 return ResourceManager.GetString("RequestRoom", resourceCulture);
             }
         }
         
-        internal static string RequestType {
+        public static string RequestType {
             get {
                 return ResourceManager.GetString("RequestType", resourceCulture);
             }
         }
         
-        internal static string RequireDomain {
+        public static string RequireDomain {
             get {
                 return ResourceManager.GetString("RequireDomain", resourceCulture);
             }
         }
         
-        internal static string RequiresCheckIn {
+        public static string RequiresCheckIn {
             get {
                 return ResourceManager.GetString("RequiresCheckIn", resourceCulture);
             }
         }
         
-        internal static string RequireTwoFactor {
+        public static string RequireTwoFactor {
             get {
                 return ResourceManager.GetString("RequireTwoFactor", resourceCulture);
             }
         }
         
-        internal static string ResBillingLegend {
+        public static string ResBillingLegend {
             get {
                 return ResourceManager.GetString("ResBillingLegend", resourceCulture);
             }
         }
         
-        internal static string RescheduleBookingEarlier {
+        public static string RescheduleBookingEarlier {
             get {
                 return ResourceManager.GetString("RescheduleBookingEarlier", resourceCulture);
             }
         }
         
-        internal static string RescheduleBookingLater {
+        public static string RescheduleBookingLater {
             get {
                 return ResourceManager.GetString("RescheduleBookingLater", resourceCulture);
             }
         }
         
-        internal static string RescheduleBookingToSpecificDate {
+        public static string RescheduleBookingToSpecificDate {
             get {
                 return ResourceManager.GetString("RescheduleBookingToSpecificDate", resourceCulture);
             }
         }
         
-        internal static string RescheduleBookingToSpecificTime {
+        public static string RescheduleBookingToSpecificTime {
             get {
                 return ResourceManager.GetString("RescheduleBookingToSpecificTime", resourceCulture);
             }
         }
         
-        internal static string ResDetailsDownloadIcs {
+        public static string ResDetailsDownloadIcs {
             get {
                 return ResourceManager.GetString("ResDetailsDownloadIcs", resourceCulture);
             }
         }
         
-        internal static string ResDetailsTabsList {
+        public static string ResDetailsTabsList {
             get {
                 return ResourceManager.GetString("ResDetailsTabsList", resourceCulture);
             }
         }
         
-        internal static string ResDetailsTabsListNoUdq {
+        public static string ResDetailsTabsListNoUdq {
             get {
                 return ResourceManager.GetString("ResDetailsTabsListNoUdq", resourceCulture);
             }
         }
         
-        internal static string Reservation {
+        public static string Reservation {
             get {
                 return ResourceManager.GetString("Reservation", resourceCulture);
             }
         }
         
-        internal static string ReservationAttachments {
+        public static string ReservationAttachments {
             get {
                 return ResourceManager.GetString("ReservationAttachments", resourceCulture);
             }
         }
         
-        internal static string ReservationCreated {
+        public static string ReservationCreated {
             get {
                 return ResourceManager.GetString("ReservationCreated", resourceCulture);
             }
         }
         
-        internal static string ReservationDetails {
+        public static string ReservationDetails {
             get {
                 return ResourceManager.GetString("ReservationDetails", resourceCulture);
             }
         }
         
-        internal static string ReservationId {
+        public static string ReservationId {
             get {
                 return ResourceManager.GetString("ReservationId", resourceCulture);
             }
         }
         
-        internal static string ReservationIdColon {
+        public static string ReservationIdColon {
             get {
                 return ResourceManager.GetString("ReservationIdColon", resourceCulture);
             }
         }
         
-        internal static string ReservationNoColon {
+        public static string ReservationNoColon {
             get {
                 return ResourceManager.GetString("ReservationNoColon", resourceCulture);
             }
         }
         
-        internal static string Reservations {
+        public static string Reservations {
             get {
                 return ResourceManager.GetString("Reservations", resourceCulture);
             }
         }
         
-        internal static string ReservationSummary {
+        public static string ReservationSummary {
             get {
                 return ResourceManager.GetString("ReservationSummary", resourceCulture);
             }
         }
         
-        internal static string ReservationSummaryGridCaption {
+        public static string ReservationSummaryGridCaption {
             get {
                 return ResourceManager.GetString("ReservationSummaryGridCaption", resourceCulture);
             }
         }
         
-        internal static string ReservationSummaryNoData {
+        public static string ReservationSummaryNoData {
             get {
                 return ResourceManager.GetString("ReservationSummaryNoData", resourceCulture);
             }
         }
         
-        internal static string ReservationSummaryTabList {
+        public static string ReservationSummaryTabList {
             get {
                 return ResourceManager.GetString("ReservationSummaryTabList", resourceCulture);
             }
         }
         
-        internal static string ReservationTasks {
+        public static string ReservationTasks {
             get {
                 return ResourceManager.GetString("ReservationTasks", resourceCulture);
             }
         }
         
-        internal static string ReservationTimedOut {
+        public static string ReservationTimedOut {
             get {
                 return ResourceManager.GetString("ReservationTimedOut", resourceCulture);
             }
         }
         
-        internal static string Reserve {
+        public static string Reserve {
             get {
                 return ResourceManager.GetString("Reserve", resourceCulture);
             }
         }
         
-        internal static string Reserved {
+        public static string Reserved {
             get {
                 return ResourceManager.GetString("Reserved", resourceCulture);
             }
         }
         
-        internal static string ReservedTime {
+        public static string ReservedTime {
             get {
                 return ResourceManager.GetString("ReservedTime", resourceCulture);
             }
         }
         
-        internal static string Reset {
+        public static string Reset {
             get {
                 return ResourceManager.GetString("Reset", resourceCulture);
             }
         }
         
-        internal static string ResetMyPasswordX {
+        public static string ResetMyPasswordX {
             get {
                 return ResourceManager.GetString("ResetMyPasswordX", resourceCulture);
             }
         }
         
-        internal static string ResetPassword {
+        public static string ResetPassword {
             get {
                 return ResourceManager.GetString("ResetPassword", resourceCulture);
             }
         }
         
-        internal static string ResourceNotes {
+        public static string ResourceNotes {
             get {
                 return ResourceManager.GetString("ResourceNotes", resourceCulture);
             }
         }
         
-        internal static string ResourceUnavailable {
+        public static string ResourceUnavailable {
             get {
                 return ResourceManager.GetString("ResourceUnavailable", resourceCulture);
             }
         }
         
-        internal static string RestAdmin {
+        public static string RestAdmin {
             get {
                 return ResourceManager.GetString("RestAdmin", resourceCulture);
             }
         }
         
-        internal static string REST_Admin {
+        public static string REST_Admin {
             get {
                 return ResourceManager.GetString("REST Admin", resourceCulture);
             }
         }
         
-        internal static string Result {
+        public static string Result {
             get {
                 return ResourceManager.GetString("Result", resourceCulture);
             }
         }
         
-        internal static string Results {
+        public static string Results {
             get {
                 return ResourceManager.GetString("Results", resourceCulture);
             }
         }
         
-        internal static string ResultTableHeading {
+        public static string ResultTableHeading {
             get {
                 return ResourceManager.GetString("ResultTableHeading", resourceCulture);
             }
         }
         
-        internal static string ReturnToTheHomePage {
+        public static string ReturnToTheHomePage {
             get {
                 return ResourceManager.GetString("ReturnToTheHomePage", resourceCulture);
             }
         }
         
-        internal static string RollUpToReservation {
+        public static string RollUpToReservation {
             get {
                 return ResourceManager.GetString("RollUpToReservation", resourceCulture);
             }
         }
         
-        internal static string Room {
+        public static string Room {
             get {
                 return ResourceManager.GetString("Room", resourceCulture);
             }
         }
         
-        internal static string RoomCart {
+        public static string RoomCart {
             get {
                 return ResourceManager.GetString("RoomCart", resourceCulture);
             }
         }
         
-        internal static string RoomCode {
+        public static string RoomCode {
             get {
                 return ResourceManager.GetString("RoomCode", resourceCulture);
             }
         }
         
-        internal static string RoomColon {
+        public static string RoomColon {
             get {
                 return ResourceManager.GetString("RoomColon", resourceCulture);
             }
         }
         
-        internal static string RoomDetails {
+        public static string RoomDetails {
             get {
                 return ResourceManager.GetString("RoomDetails", resourceCulture);
             }
         }
         
-        internal static string RoomName {
+        public static string RoomName {
             get {
                 return ResourceManager.GetString("RoomName", resourceCulture);
             }
         }
         
-        internal static string RoomRequestNoMatchingEvents {
+        public static string RoomRequestNoMatchingEvents {
             get {
                 return ResourceManager.GetString("RoomRequestNoMatchingEvents", resourceCulture);
             }
         }
         
-        internal static string RoomsAndAttendees {
+        public static string RoomsAndAttendees {
             get {
                 return ResourceManager.GetString("RoomsAndAttendees", resourceCulture);
             }
         }
         
-        internal static string RoomSearch {
+        public static string RoomSearch {
             get {
                 return ResourceManager.GetString("RoomSearch", resourceCulture);
             }
         }
         
-        internal static string RoomSearchResults {
+        public static string RoomSearchResults {
             get {
                 return ResourceManager.GetString("RoomSearchResults", resourceCulture);
             }
         }
         
-        internal static string RoomSetupsGridSummary {
+        public static string RoomSetupsGridSummary {
             get {
                 return ResourceManager.GetString("RoomSetupsGridSummary", resourceCulture);
             }
         }
         
-        internal static string RoomSetupTypes {
+        public static string RoomSetupTypes {
             get {
                 return ResourceManager.GetString("RoomSetupTypes", resourceCulture);
             }
         }
         
-        internal static string RoomSizeLabelOverride {
+        public static string RoomSizeLabelOverride {
             get {
                 return ResourceManager.GetString("RoomSizeLabelOverride", resourceCulture);
             }
         }
         
-        internal static string RoomsMatchingYourFilter {
+        public static string RoomsMatchingYourFilter {
             get {
                 return ResourceManager.GetString("RoomsMatchingYourFilter", resourceCulture);
             }
         }
         
-        internal static string RoomsMatchingYourSearchCriteriaWillAppearHere {
+        public static string RoomsMatchingYourSearchCriteriaWillAppearHere {
             get {
                 return ResourceManager.GetString("RoomsMatchingYourSearchCriteriaWillAppearHere", resourceCulture);
             }
         }
         
-        internal static string RoomsYouCanRequest {
+        public static string RoomsYouCanRequest {
             get {
                 return ResourceManager.GetString("RoomsYouCanRequest", resourceCulture);
             }
         }
         
-        internal static string RoomsYouCanReserve {
+        public static string RoomsYouCanReserve {
             get {
                 return ResourceManager.GetString("RoomsYouCanReserve", resourceCulture);
             }
         }
         
-        internal static string RoomTipGridSummary {
+        public static string RoomTipGridSummary {
             get {
                 return ResourceManager.GetString("RoomTipGridSummary", resourceCulture);
             }
         }
         
-        internal static string RoomTitlePluralOverride {
+        public static string RoomTitlePluralOverride {
             get {
                 return ResourceManager.GetString("RoomTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string RoomTitleSingularOverride {
+        public static string RoomTitleSingularOverride {
             get {
                 return ResourceManager.GetString("RoomTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string RoomType {
+        public static string RoomType {
             get {
                 return ResourceManager.GetString("RoomType", resourceCulture);
             }
         }
         
-        internal static string RoomTypes {
+        public static string RoomTypes {
             get {
                 return ResourceManager.GetString("RoomTypes", resourceCulture);
             }
         }
         
-        internal static string RoomWizardSqlInterfaceVersion {
+        public static string RoomWizardSqlInterfaceVersion {
             get {
                 return ResourceManager.GetString("RoomWizardSqlInterfaceVersion", resourceCulture);
             }
         }
         
-        internal static string SalesCategory {
+        public static string SalesCategory {
             get {
                 return ResourceManager.GetString("SalesCategory", resourceCulture);
             }
         }
         
-        internal static string SalesCategoryTitlePluralOverride {
+        public static string SalesCategoryTitlePluralOverride {
             get {
                 return ResourceManager.GetString("SalesCategoryTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string SalesCategoryTitleSingularOverride {
+        public static string SalesCategoryTitleSingularOverride {
             get {
                 return ResourceManager.GetString("SalesCategoryTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string SalesPerson {
+        public static string SalesPerson {
             get {
                 return ResourceManager.GetString("SalesPerson", resourceCulture);
             }
         }
         
-        internal static string SAMLHttpFormPostAttribute {
+        public static string SAMLHttpFormPostAttribute {
             get {
                 return ResourceManager.GetString("SAMLHttpFormPostAttribute", resourceCulture);
             }
         }
         
-        internal static string SAMLIdentityAttributeName {
+        public static string SAMLIdentityAttributeName {
             get {
                 return ResourceManager.GetString("SAMLIdentityAttributeName", resourceCulture);
             }
         }
         
-        internal static string SAMLIdentityField {
+        public static string SAMLIdentityField {
             get {
                 return ResourceManager.GetString("SAMLIdentityField", resourceCulture);
             }
         }
         
-        internal static string SAMLIdpCertPublicPath {
+        public static string SAMLIdpCertPublicPath {
             get {
                 return ResourceManager.GetString("SAMLIdpCertPublicPath", resourceCulture);
             }
         }
         
-        internal static string SAMLIdpIssuer {
+        public static string SAMLIdpIssuer {
             get {
                 return ResourceManager.GetString("SAMLIdpIssuer", resourceCulture);
             }
         }
         
-        internal static string SAMLIdpRedirectURL {
+        public static string SAMLIdpRedirectURL {
             get {
                 return ResourceManager.GetString("SAMLIdpRedirectURL", resourceCulture);
             }
         }
         
-        internal static string SAMLSPCallbackURL {
+        public static string SAMLSPCallbackURL {
             get {
                 return ResourceManager.GetString("SAMLSPCallbackURL", resourceCulture);
             }
         }
         
-        internal static string SAMLSPCertPrivatePath {
+        public static string SAMLSPCertPrivatePath {
             get {
                 return ResourceManager.GetString("SAMLSPCertPrivatePath", resourceCulture);
             }
         }
         
-        internal static string SAMLSPCertPublicPath {
+        public static string SAMLSPCertPublicPath {
             get {
                 return ResourceManager.GetString("SAMLSPCertPublicPath", resourceCulture);
             }
         }
         
-        internal static string SAMLSPIssuer {
+        public static string SAMLSPIssuer {
             get {
                 return ResourceManager.GetString("SAMLSPIssuer", resourceCulture);
             }
         }
         
-        internal static string Save {
+        public static string Save {
             get {
                 return ResourceManager.GetString("Save", resourceCulture);
             }
         }
         
-        internal static string SaveAttendees {
+        public static string SaveAttendees {
             get {
                 return ResourceManager.GetString("SaveAttendees", resourceCulture);
             }
         }
         
-        internal static string SaveBookingQuestion {
+        public static string SaveBookingQuestion {
             get {
                 return ResourceManager.GetString("SaveBookingQuestion", resourceCulture);
             }
         }
         
-        internal static string SaveChanges {
+        public static string SaveChanges {
             get {
                 return ResourceManager.GetString("SaveChanges", resourceCulture);
             }
         }
         
-        internal static string Saved {
+        public static string Saved {
             get {
                 return ResourceManager.GetString("Saved", resourceCulture);
             }
         }
         
-        internal static string SavedFilters {
+        public static string SavedFilters {
             get {
                 return ResourceManager.GetString("SavedFilters", resourceCulture);
             }
         }
         
-        internal static string SaveFailed {
+        public static string SaveFailed {
             get {
                 return ResourceManager.GetString("SaveFailed", resourceCulture);
             }
         }
         
-        internal static string SaveFilter {
+        public static string SaveFilter {
             get {
                 return ResourceManager.GetString("SaveFilter", resourceCulture);
             }
         }
         
-        internal static string SaveFilters {
+        public static string SaveFilters {
             get {
                 return ResourceManager.GetString("SaveFilters", resourceCulture);
             }
         }
         
-        internal static string SavePreferences {
+        public static string SavePreferences {
             get {
                 return ResourceManager.GetString("SavePreferences", resourceCulture);
             }
         }
         
-        internal static string SaveReservationDetails {
+        public static string SaveReservationDetails {
             get {
                 return ResourceManager.GetString("SaveReservationDetails", resourceCulture);
             }
         }
         
-        internal static string Schedule {
+        public static string Schedule {
             get {
                 return ResourceManager.GetString("Schedule", resourceCulture);
             }
         }
         
-        internal static string Search {
+        public static string Search {
             get {
                 return ResourceManager.GetString("Search", resourceCulture);
             }
         }
         
-        internal static string SearchBookings {
+        public static string SearchBookings {
             get {
                 return ResourceManager.GetString("SearchBookings", resourceCulture);
             }
         }
         
-        internal static string SearchBox {
+        public static string SearchBox {
             get {
                 return ResourceManager.GetString("SearchBox", resourceCulture);
             }
         }
         
-        internal static string SearchFor {
+        public static string SearchFor {
             get {
                 return ResourceManager.GetString("SearchFor", resourceCulture);
             }
         }
         
-        internal static string SearchForAnX {
+        public static string SearchForAnX {
             get {
                 return ResourceManager.GetString("SearchForAnX", resourceCulture);
             }
         }
         
-        internal static string SearchRemainingDates {
+        public static string SearchRemainingDates {
             get {
                 return ResourceManager.GetString("SearchRemainingDates", resourceCulture);
             }
         }
         
-        internal static string SearchReservations {
+        public static string SearchReservations {
             get {
                 return ResourceManager.GetString("SearchReservations", resourceCulture);
             }
         }
         
-        internal static string SearchResults {
+        public static string SearchResults {
             get {
                 return ResourceManager.GetString("SearchResults", resourceCulture);
             }
         }
         
-        internal static string SearchRoot {
+        public static string SearchRoot {
             get {
                 return ResourceManager.GetString("SearchRoot", resourceCulture);
             }
         }
         
-        internal static string SearchRootHelp {
+        public static string SearchRootHelp {
             get {
                 return ResourceManager.GetString("SearchRootHelp", resourceCulture);
             }
         }
         
-        internal static string Second {
+        public static string Second {
             get {
                 return ResourceManager.GetString("Second", resourceCulture);
             }
         }
         
-        internal static string Security {
+        public static string Security {
             get {
                 return ResourceManager.GetString("Security", resourceCulture);
             }
         }
         
-        internal static string Select {
+        public static string Select {
             get {
                 return ResourceManager.GetString("Select", resourceCulture);
             }
         }
         
-        internal static string SelectAllX {
+        public static string SelectAllX {
             get {
                 return ResourceManager.GetString("SelectAllX", resourceCulture);
             }
         }
         
-        internal static string SelectANewTemplate {
+        public static string SelectANewTemplate {
             get {
                 return ResourceManager.GetString("SelectANewTemplate", resourceCulture);
             }
         }
         
-        internal static string SelectARoom {
+        public static string SelectARoom {
             get {
                 return ResourceManager.GetString("SelectARoom", resourceCulture);
             }
         }
         
-        internal static string SelectedDate {
+        public static string SelectedDate {
             get {
                 return ResourceManager.GetString("SelectedDate", resourceCulture);
             }
         }
         
-        internal static string SelectedLocations {
+        public static string SelectedLocations {
             get {
                 return ResourceManager.GetString("SelectedLocations", resourceCulture);
             }
         }
         
-        internal static string SelectedRooms {
+        public static string SelectedRooms {
             get {
                 return ResourceManager.GetString("SelectedRooms", resourceCulture);
             }
         }
         
-        internal static string SelectEventType {
+        public static string SelectEventType {
             get {
                 return ResourceManager.GetString("SelectEventType", resourceCulture);
             }
         }
         
-        internal static string SelectFacility {
+        public static string SelectFacility {
             get {
                 return ResourceManager.GetString("SelectFacility", resourceCulture);
             }
         }
         
-        internal static string SelectItem {
+        public static string SelectItem {
             get {
                 return ResourceManager.GetString("SelectItem", resourceCulture);
             }
         }
         
-        internal static string SelectMonth {
+        public static string SelectMonth {
             get {
                 return ResourceManager.GetString("SelectMonth", resourceCulture);
             }
         }
         
-        internal static string SelectOptionAbove {
+        public static string SelectOptionAbove {
             get {
                 return ResourceManager.GetString("SelectOptionAbove", resourceCulture);
             }
         }
         
-        internal static string SelectServices {
+        public static string SelectServices {
             get {
                 return ResourceManager.GetString("SelectServices", resourceCulture);
             }
         }
         
-        internal static string SelectYourFile {
+        public static string SelectYourFile {
             get {
                 return ResourceManager.GetString("SelectYourFile", resourceCulture);
             }
         }
         
-        internal static string SelectYourFiles {
+        public static string SelectYourFiles {
             get {
                 return ResourceManager.GetString("SelectYourFiles", resourceCulture);
             }
         }
         
-        internal static string Send {
+        public static string Send {
             get {
                 return ResourceManager.GetString("Send", resourceCulture);
             }
         }
         
-        internal static string SendIcsTo {
+        public static string SendIcsTo {
             get {
                 return ResourceManager.GetString("SendIcsTo", resourceCulture);
             }
         }
         
-        internal static string SendInvitation {
+        public static string SendInvitation {
             get {
                 return ResourceManager.GetString("SendInvitation", resourceCulture);
             }
         }
         
-        internal static string SendToAddedOrDeleted {
+        public static string SendToAddedOrDeleted {
             get {
                 return ResourceManager.GetString("SendToAddedOrDeleted", resourceCulture);
             }
         }
         
-        internal static string SendToAll {
+        public static string SendToAll {
             get {
                 return ResourceManager.GetString("SendToAll", resourceCulture);
             }
         }
         
-        internal static string ServerVersion {
+        public static string ServerVersion {
             get {
                 return ResourceManager.GetString("ServerVersion", resourceCulture);
             }
         }
         
-        internal static string Serves {
+        public static string Serves {
             get {
                 return ResourceManager.GetString("Serves", resourceCulture);
             }
         }
         
-        internal static string ServesX {
+        public static string ServesX {
             get {
                 return ResourceManager.GetString("ServesX", resourceCulture);
             }
         }
         
-        internal static string ServesXWithMinQuantity {
+        public static string ServesXWithMinQuantity {
             get {
                 return ResourceManager.GetString("ServesXWithMinQuantity", resourceCulture);
             }
         }
         
-        internal static string ServiceAvailability {
+        public static string ServiceAvailability {
             get {
                 return ResourceManager.GetString("ServiceAvailability", resourceCulture);
             }
         }
         
-        internal static string ServiceEnd {
+        public static string ServiceEnd {
             get {
                 return ResourceManager.GetString("ServiceEnd", resourceCulture);
             }
         }
         
-        internal static string ServiceOrdersCaption {
+        public static string ServiceOrdersCaption {
             get {
                 return ResourceManager.GetString("ServiceOrdersCaption", resourceCulture);
             }
         }
         
-        internal static string Services {
+        public static string Services {
             get {
                 return ResourceManager.GetString("Services", resourceCulture);
             }
         }
         
-        internal static string ServicesAdjustYourSelection {
+        public static string ServicesAdjustYourSelection {
             get {
                 return ResourceManager.GetString("ServicesAdjustYourSelection", resourceCulture);
             }
         }
         
-        internal static string ServicesForYourReservation {
+        public static string ServicesForYourReservation {
             get {
                 return ResourceManager.GetString("ServicesForYourReservation", resourceCulture);
             }
         }
         
-        internal static string ServiceSingular {
+        public static string ServiceSingular {
             get {
                 return ResourceManager.GetString("ServiceSingular", resourceCulture);
             }
         }
         
-        internal static string ServicesNextStep {
+        public static string ServicesNextStep {
             get {
                 return ResourceManager.GetString("ServicesNextStep", resourceCulture);
             }
         }
         
-        internal static string ServicesSubtotal {
+        public static string ServicesSubtotal {
             get {
                 return ResourceManager.GetString("ServicesSubtotal", resourceCulture);
             }
         }
         
-        internal static string ServicesSummary {
+        public static string ServicesSummary {
             get {
                 return ResourceManager.GetString("ServicesSummary", resourceCulture);
             }
         }
         
-        internal static string ServiceStart {
+        public static string ServiceStart {
             get {
                 return ResourceManager.GetString("ServiceStart", resourceCulture);
             }
         }
         
-        internal static string ServicesUnavailable {
+        public static string ServicesUnavailable {
             get {
                 return ResourceManager.GetString("ServicesUnavailable", resourceCulture);
             }
         }
         
-        internal static string ServiceTime {
+        public static string ServiceTime {
             get {
                 return ResourceManager.GetString("ServiceTime", resourceCulture);
             }
         }
         
-        internal static string ServiceType {
+        public static string ServiceType {
             get {
                 return ResourceManager.GetString("ServiceType", resourceCulture);
             }
         }
         
-        internal static string Setup {
+        public static string Setup {
             get {
                 return ResourceManager.GetString("Setup", resourceCulture);
             }
         }
         
-        internal static string SetupCount {
+        public static string SetupCount {
             get {
                 return ResourceManager.GetString("SetupCount", resourceCulture);
             }
         }
         
-        internal static string SetupHours {
+        public static string SetupHours {
             get {
                 return ResourceManager.GetString("SetupHours", resourceCulture);
             }
         }
         
-        internal static string SetupInfo {
+        public static string SetupInfo {
             get {
                 return ResourceManager.GetString("SetupInfo", resourceCulture);
             }
         }
         
-        internal static string SetupInformation {
+        public static string SetupInformation {
             get {
                 return ResourceManager.GetString("SetupInformation", resourceCulture);
             }
         }
         
-        internal static string SetupTearDown {
+        public static string SetupTearDown {
             get {
                 return ResourceManager.GetString("SetupTearDown", resourceCulture);
             }
         }
         
-        internal static string SetupType {
+        public static string SetupType {
             get {
                 return ResourceManager.GetString("SetupType", resourceCulture);
             }
         }
         
-        internal static string SetupTypes {
+        public static string SetupTypes {
             get {
                 return ResourceManager.GetString("SetupTypes", resourceCulture);
             }
         }
         
-        internal static string SetupTypesCaption {
+        public static string SetupTypesCaption {
             get {
                 return ResourceManager.GetString("SetupTypesCaption", resourceCulture);
             }
         }
         
-        internal static string SetupTypesEmptyText {
+        public static string SetupTypesEmptyText {
             get {
                 return ResourceManager.GetString("SetupTypesEmptyText", resourceCulture);
             }
         }
         
-        internal static string SetupTypesNoPreference {
+        public static string SetupTypesNoPreference {
             get {
                 return ResourceManager.GetString("SetupTypesNoPreference", resourceCulture);
             }
         }
         
-        internal static string SetupTypesSummary {
+        public static string SetupTypesSummary {
             get {
                 return ResourceManager.GetString("SetupTypesSummary", resourceCulture);
             }
         }
         
-        internal static string Share {
+        public static string Share {
             get {
                 return ResourceManager.GetString("Share", resourceCulture);
             }
         }
         
-        internal static string ShowAllX {
+        public static string ShowAllX {
             get {
                 return ResourceManager.GetString("ShowAllX", resourceCulture);
             }
         }
         
-        internal static string ShowCancelled {
+        public static string ShowCancelled {
             get {
                 return ResourceManager.GetString("ShowCancelled", resourceCulture);
             }
         }
         
-        internal static string ShowEmail {
+        public static string ShowEmail {
             get {
                 return ResourceManager.GetString("ShowEmail", resourceCulture);
             }
         }
         
-        internal static string ShowHideFilters {
+        public static string ShowHideFilters {
             get {
                 return ResourceManager.GetString("ShowHideFilters", resourceCulture);
             }
         }
         
-        internal static string ShowResultsAs {
+        public static string ShowResultsAs {
             get {
                 return ResourceManager.GetString("ShowResultsAs", resourceCulture);
             }
         }
         
-        internal static string ShowTimeAs {
+        public static string ShowTimeAs {
             get {
                 return ResourceManager.GetString("ShowTimeAs", resourceCulture);
             }
         }
         
-        internal static string SignOut {
+        public static string SignOut {
             get {
                 return ResourceManager.GetString("SignOut", resourceCulture);
             }
         }
         
-        internal static string SignUp {
+        public static string SignUp {
             get {
                 return ResourceManager.GetString("SignUp", resourceCulture);
             }
         }
         
-        internal static string SimpleSendToAll {
+        public static string SimpleSendToAll {
             get {
                 return ResourceManager.GetString("SimpleSendToAll", resourceCulture);
             }
         }
         
-        internal static string SingleBooking {
+        public static string SingleBooking {
             get {
                 return ResourceManager.GetString("SingleBooking", resourceCulture);
             }
         }
         
-        internal static string SisTitleOverride {
+        public static string SisTitleOverride {
             get {
                 return ResourceManager.GetString("SisTitleOverride", resourceCulture);
             }
         }
         
-        internal static string SiteHome {
+        public static string SiteHome {
             get {
                 return ResourceManager.GetString("SiteHome", resourceCulture);
             }
         }
         
-        internal static string Size {
+        public static string Size {
             get {
                 return ResourceManager.GetString("Size", resourceCulture);
             }
         }
         
-        internal static string SizeLabel {
+        public static string SizeLabel {
             get {
                 return ResourceManager.GetString("SizeLabel", resourceCulture);
             }
         }
         
-        internal static string Skip {
+        public static string Skip {
             get {
                 return ResourceManager.GetString("Skip", resourceCulture);
             }
         }
         
-        internal static string SkipLinkText {
+        public static string SkipLinkText {
             get {
                 return ResourceManager.GetString("SkipLinkText", resourceCulture);
             }
         }
         
-        internal static string SkipOccurrences {
+        public static string SkipOccurrences {
             get {
                 return ResourceManager.GetString("SkipOccurrences", resourceCulture);
             }
         }
         
-        internal static string SkipRemainingOccurrencesQuestion {
+        public static string SkipRemainingOccurrencesQuestion {
             get {
                 return ResourceManager.GetString("SkipRemainingOccurrencesQuestion", resourceCulture);
             }
         }
         
-        internal static string SkipServices {
+        public static string SkipServices {
             get {
                 return ResourceManager.GetString("SkipServices", resourceCulture);
             }
         }
         
-        internal static string SkipTheseXOccurrences {
+        public static string SkipTheseXOccurrences {
             get {
                 return ResourceManager.GetString("SkipTheseXOccurrences", resourceCulture);
             }
         }
         
-        internal static string SocialNetworking {
+        public static string SocialNetworking {
             get {
                 return ResourceManager.GetString("SocialNetworking", resourceCulture);
             }
         }
         
-        internal static string SomeoneElsesBooking {
+        public static string SomeoneElsesBooking {
             get {
                 return ResourceManager.GetString("SomeoneElsesBooking", resourceCulture);
             }
         }
         
-        internal static string SortAscAltText {
+        public static string SortAscAltText {
             get {
                 return ResourceManager.GetString("SortAscAltText", resourceCulture);
             }
         }
         
-        internal static string SortDescAltText {
+        public static string SortDescAltText {
             get {
                 return ResourceManager.GetString("SortDescAltText", resourceCulture);
             }
         }
         
-        internal static string SpecialDate {
+        public static string SpecialDate {
             get {
                 return ResourceManager.GetString("SpecialDate", resourceCulture);
             }
         }
         
-        internal static string SpecialInstructions {
+        public static string SpecialInstructions {
             get {
                 return ResourceManager.GetString("SpecialInstructions", resourceCulture);
             }
         }
         
-        internal static string SqlPatchNumber {
+        public static string SqlPatchNumber {
             get {
                 return ResourceManager.GetString("SqlPatchNumber", resourceCulture);
             }
         }
         
-        internal static string SSOCustom {
+        public static string SSOCustom {
             get {
                 return ResourceManager.GetString("SSOCustom", resourceCulture);
             }
         }
         
-        internal static string Start {
+        public static string Start {
             get {
                 return ResourceManager.GetString("Start", resourceCulture);
             }
         }
         
-        internal static string StartBookingEarlier {
+        public static string StartBookingEarlier {
             get {
                 return ResourceManager.GetString("StartBookingEarlier", resourceCulture);
             }
         }
         
-        internal static string StartBookingLater {
+        public static string StartBookingLater {
             get {
                 return ResourceManager.GetString("StartBookingLater", resourceCulture);
             }
         }
         
-        internal static string StartColon {
+        public static string StartColon {
             get {
                 return ResourceManager.GetString("StartColon", resourceCulture);
             }
         }
         
-        internal static string StartDate {
+        public static string StartDate {
             get {
                 return ResourceManager.GetString("StartDate", resourceCulture);
             }
         }
         
-        internal static string StartOver {
+        public static string StartOver {
             get {
                 return ResourceManager.GetString("StartOver", resourceCulture);
             }
         }
         
-        internal static string StartTime {
+        public static string StartTime {
             get {
                 return ResourceManager.GetString("StartTime", resourceCulture);
             }
         }
         
-        internal static string Status {
+        public static string Status {
             get {
                 return ResourceManager.GetString("Status", resourceCulture);
             }
         }
         
-        internal static string StatusColon {
+        public static string StatusColon {
             get {
                 return ResourceManager.GetString("StatusColon", resourceCulture);
             }
         }
         
-        internal static string StayHere {
+        public static string StayHere {
             get {
                 return ResourceManager.GetString("StayHere", resourceCulture);
             }
         }
         
-        internal static string StepX {
+        public static string StepX {
             get {
                 return ResourceManager.GetString("StepX", resourceCulture);
             }
         }
         
-        internal static string StillWorking {
+        public static string StillWorking {
             get {
                 return ResourceManager.GetString("StillWorking", resourceCulture);
             }
         }
         
-        internal static string Strong {
+        public static string Strong {
             get {
                 return ResourceManager.GetString("Strong", resourceCulture);
             }
         }
         
-        internal static string Subject {
+        public static string Subject {
             get {
                 return ResourceManager.GetString("Subject", resourceCulture);
             }
         }
         
-        internal static string SubjectTitlePluralOverride {
+        public static string SubjectTitlePluralOverride {
             get {
                 return ResourceManager.GetString("SubjectTitlePluralOverride", resourceCulture);
             }
         }
         
-        internal static string SubjectTitleSingularOverride {
+        public static string SubjectTitleSingularOverride {
             get {
                 return ResourceManager.GetString("SubjectTitleSingularOverride", resourceCulture);
             }
         }
         
-        internal static string Submit {
+        public static string Submit {
             get {
                 return ResourceManager.GetString("Submit", resourceCulture);
             }
         }
         
-        internal static string Summary {
+        public static string Summary {
             get {
                 return ResourceManager.GetString("Summary", resourceCulture);
             }
         }
         
-        internal static string SummaryOfBookings {
+        public static string SummaryOfBookings {
             get {
                 return ResourceManager.GetString("SummaryOfBookings", resourceCulture);
             }
         }
         
-        internal static string SummaryView {
+        public static string SummaryView {
             get {
                 return ResourceManager.GetString("SummaryView", resourceCulture);
             }
         }
         
-        internal static string SystemRequirementsPage {
+        public static string SystemRequirementsPage {
             get {
                 return ResourceManager.GetString("SystemRequirementsPage", resourceCulture);
             }
         }
         
-        internal static string TeardownHours {
+        public static string TeardownHours {
             get {
                 return ResourceManager.GetString("TeardownHours", resourceCulture);
             }
         }
         
-        internal static string Template {
+        public static string Template {
             get {
                 return ResourceManager.GetString("Template", resourceCulture);
             }
         }
         
-        internal static string TemplateId {
+        public static string TemplateId {
             get {
                 return ResourceManager.GetString("TemplateId", resourceCulture);
             }
         }
         
-        internal static string TemplateName {
+        public static string TemplateName {
             get {
                 return ResourceManager.GetString("TemplateName", resourceCulture);
             }
         }
         
-        internal static string Templates {
+        public static string Templates {
             get {
                 return ResourceManager.GetString("Templates", resourceCulture);
             }
         }
         
-        internal static string TenMinutes {
+        public static string TenMinutes {
             get {
                 return ResourceManager.GetString("TenMinutes", resourceCulture);
             }
         }
         
-        internal static string Tentative {
+        public static string Tentative {
             get {
                 return ResourceManager.GetString("Tentative", resourceCulture);
             }
         }
         
-        internal static string TermsAndConditions {
+        public static string TermsAndConditions {
             get {
                 return ResourceManager.GetString("TermsAndConditions", resourceCulture);
             }
         }
         
-        internal static string TermsOfUse {
+        public static string TermsOfUse {
             get {
                 return ResourceManager.GetString("TermsOfUse", resourceCulture);
             }
         }
         
-        internal static string Test {
+        public static string Test {
             get {
                 return ResourceManager.GetString("Test", resourceCulture);
             }
         }
         
-        internal static string TestConfiguration {
+        public static string TestConfiguration {
             get {
                 return ResourceManager.GetString("TestConfiguration", resourceCulture);
             }
         }
         
-        internal static string ThankYou {
+        public static string ThankYou {
             get {
                 return ResourceManager.GetString("ThankYou", resourceCulture);
             }
         }
         
-        internal static string The {
+        public static string The {
             get {
                 return ResourceManager.GetString("The", resourceCulture);
             }
         }
         
-        internal static string Third {
+        public static string Third {
             get {
                 return ResourceManager.GetString("Third", resourceCulture);
             }
         }
         
-        internal static string ThirtyMinutes {
+        public static string ThirtyMinutes {
             get {
                 return ResourceManager.GetString("ThirtyMinutes", resourceCulture);
             }
         }
         
-        internal static string ThisMonth {
+        public static string ThisMonth {
             get {
                 return ResourceManager.GetString("ThisMonth", resourceCulture);
             }
         }
         
-        internal static string ThisRoomIsTheHost {
+        public static string ThisRoomIsTheHost {
             get {
                 return ResourceManager.GetString("ThisRoomIsTheHost", resourceCulture);
             }
         }
         
-        internal static string ThisWeek {
+        public static string ThisWeek {
             get {
                 return ResourceManager.GetString("ThisWeek", resourceCulture);
             }
         }
         
-        internal static string Time {
+        public static string Time {
             get {
                 return ResourceManager.GetString("Time", resourceCulture);
             }
         }
         
-        internal static string TimePicker {
+        public static string TimePicker {
             get {
                 return ResourceManager.GetString("TimePicker", resourceCulture);
             }
         }
         
-        internal static string TimeZone {
+        public static string TimeZone {
             get {
                 return ResourceManager.GetString("TimeZone", resourceCulture);
             }
         }
         
-        internal static string Title {
+        public static string Title {
             get {
                 return ResourceManager.GetString("Title", resourceCulture);
             }
         }
         
-        internal static string to {
+        public static string to {
             get {
                 return ResourceManager.GetString("to", resourceCulture);
             }
         }
         
-        internal static string Today {
+        public static string Today {
             get {
                 return ResourceManager.GetString("Today", resourceCulture);
             }
         }
         
-        internal static string TokenDuration {
+        public static string TokenDuration {
             get {
                 return ResourceManager.GetString("TokenDuration", resourceCulture);
             }
         }
         
-        internal static string TokenGroupSearchFilter {
+        public static string TokenGroupSearchFilter {
             get {
                 return ResourceManager.GetString("TokenGroupSearchFilter", resourceCulture);
             }
         }
         
-        internal static string TokenGroupSearchFilterHelp {
+        public static string TokenGroupSearchFilterHelp {
             get {
                 return ResourceManager.GetString("TokenGroupSearchFilterHelp", resourceCulture);
             }
         }
         
-        internal static string TokenizerBillingRefFormat {
+        public static string TokenizerBillingRefFormat {
             get {
                 return ResourceManager.GetString("TokenizerBillingRefFormat", resourceCulture);
             }
         }
         
-        internal static string TokenizerResult {
+        public static string TokenizerResult {
             get {
                 return ResourceManager.GetString("TokenizerResult", resourceCulture);
             }
         }
         
-        internal static string TokenizerTitle {
+        public static string TokenizerTitle {
             get {
                 return ResourceManager.GetString("TokenizerTitle", resourceCulture);
             }
         }
         
-        internal static string ToLabel {
+        public static string ToLabel {
             get {
                 return ResourceManager.GetString("ToLabel", resourceCulture);
             }
         }
         
-        internal static string Tomorrow {
+        public static string Tomorrow {
             get {
                 return ResourceManager.GetString("Tomorrow", resourceCulture);
             }
         }
         
-        internal static string TopXGroupsMatchingYourSearch {
+        public static string TopXGroupsMatchingYourSearch {
             get {
                 return ResourceManager.GetString("TopXGroupsMatchingYourSearch", resourceCulture);
             }
         }
         
-        internal static string TotalNumberBooking {
+        public static string TotalNumberBooking {
             get {
                 return ResourceManager.GetString("TotalNumberBooking", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep1 {
+        public static string TwoFactorStep1 {
             get {
                 return ResourceManager.GetString("TwoFactorStep1", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep2 {
+        public static string TwoFactorStep2 {
             get {
                 return ResourceManager.GetString("TwoFactorStep2", resourceCulture);
             }
         }
         
-        internal static string TwoFactorStep3 {
+        public static string TwoFactorStep3 {
             get {
                 return ResourceManager.GetString("TwoFactorStep3", resourceCulture);
             }
         }
         
-        internal static string TwoHours {
+        public static string TwoHours {
             get {
                 return ResourceManager.GetString("TwoHours", resourceCulture);
             }
         }
         
-        internal static string TwoWeeks {
+        public static string TwoWeeks {
             get {
                 return ResourceManager.GetString("TwoWeeks", resourceCulture);
             }
         }
         
-        internal static string TypeOfRecurrence {
+        public static string TypeOfRecurrence {
             get {
                 return ResourceManager.GetString("TypeOfRecurrence", resourceCulture);
             }
         }
         
-        internal static string TypeToSearch {
+        public static string TypeToSearch {
             get {
                 return ResourceManager.GetString("TypeToSearch", resourceCulture);
             }
         }
         
-        internal static string TZ {
+        public static string TZ {
             get {
                 return ResourceManager.GetString("TZ", resourceCulture);
             }
         }
         
-        internal static string TZColon {
+        public static string TZColon {
             get {
                 return ResourceManager.GetString("TZColon", resourceCulture);
             }
         }
         
-        internal static string Unavailable {
+        public static string Unavailable {
             get {
                 return ResourceManager.GetString("Unavailable", resourceCulture);
             }
         }
         
-        internal static string UnavailableDates {
+        public static string UnavailableDates {
             get {
                 return ResourceManager.GetString("UnavailableDates", resourceCulture);
             }
         }
         
-        internal static string UnavailableDatesAndTimes {
+        public static string UnavailableDatesAndTimes {
             get {
                 return ResourceManager.GetString("UnavailableDatesAndTimes", resourceCulture);
             }
         }
         
-        internal static string UngroupedX {
+        public static string UngroupedX {
             get {
                 return ResourceManager.GetString("UngroupedX", resourceCulture);
             }
         }
         
-        internal static string Unknown {
+        public static string Unknown {
             get {
                 return ResourceManager.GetString("Unknown", resourceCulture);
             }
         }
         
-        internal static string Update {
+        public static string Update {
             get {
                 return ResourceManager.GetString("Update", resourceCulture);
             }
         }
         
-        internal static string UpdateAndNotify {
+        public static string UpdateAndNotify {
             get {
                 return ResourceManager.GetString("UpdateAndNotify", resourceCulture);
             }
         }
         
-        internal static string UpdateBooking {
+        public static string UpdateBooking {
             get {
                 return ResourceManager.GetString("UpdateBooking", resourceCulture);
             }
         }
         
-        internal static string UpdateBookingParenPlural {
+        public static string UpdateBookingParenPlural {
             get {
                 return ResourceManager.GetString("UpdateBookingParenPlural", resourceCulture);
             }
         }
         
-        internal static string UpdateBookingPlural {
+        public static string UpdateBookingPlural {
             get {
                 return ResourceManager.GetString("UpdateBookingPlural", resourceCulture);
             }
         }
         
-        internal static string UpdateBookings {
+        public static string UpdateBookings {
             get {
                 return ResourceManager.GetString("UpdateBookings", resourceCulture);
             }
         }
         
-        internal static string UpdateReservation {
+        public static string UpdateReservation {
             get {
                 return ResourceManager.GetString("UpdateReservation", resourceCulture);
             }
         }
         
-        internal static string UpdateSuccessful {
+        public static string UpdateSuccessful {
             get {
                 return ResourceManager.GetString("UpdateSuccessful", resourceCulture);
             }
         }
         
-        internal static string Upload {
+        public static string Upload {
             get {
                 return ResourceManager.GetString("Upload", resourceCulture);
             }
         }
         
-        internal static string Url {
+        public static string Url {
             get {
                 return ResourceManager.GetString("Url", resourceCulture);
             }
         }
         
-        internal static string UseCommunicationOptions {
+        public static string UseCommunicationOptions {
             get {
                 return ResourceManager.GetString("UseCommunicationOptions", resourceCulture);
             }
         }
         
-        internal static string UseFullVersion {
+        public static string UseFullVersion {
             get {
                 return ResourceManager.GetString("UseFullVersion", resourceCulture);
             }
         }
         
-        internal static string UseLadp {
+        public static string UseLadp {
             get {
                 return ResourceManager.GetString("UseLadp", resourceCulture);
             }
         }
         
-        internal static string UseLDAPForTemplateAssignment {
+        public static string UseLDAPForTemplateAssignment {
             get {
                 return ResourceManager.GetString("UseLDAPForTemplateAssignment", resourceCulture);
             }
         }
         
-        internal static string UseLDAPForTemplateAssignmentHelp {
+        public static string UseLDAPForTemplateAssignmentHelp {
             get {
                 return ResourceManager.GetString("UseLDAPForTemplateAssignmentHelp", resourceCulture);
             }
         }
         
-        internal static string UseLdapHelp {
+        public static string UseLdapHelp {
             get {
                 return ResourceManager.GetString("UseLdapHelp", resourceCulture);
             }
         }
         
-        internal static string UseMobileLDAP {
+        public static string UseMobileLDAP {
             get {
                 return ResourceManager.GetString("UseMobileLDAP", resourceCulture);
             }
         }
         
-        internal static string UseOpenID {
+        public static string UseOpenID {
             get {
                 return ResourceManager.GetString("UseOpenID", resourceCulture);
             }
         }
         
-        internal static string UsePersistentAuthentication {
+        public static string UsePersistentAuthentication {
             get {
                 return ResourceManager.GetString("UsePersistentAuthentication", resourceCulture);
             }
         }
         
-        internal static string UserId {
+        public static string UserId {
             get {
                 return ResourceManager.GetString("UserId", resourceCulture);
             }
         }
         
-        internal static string UserIdLabelOverride {
+        public static string UserIdLabelOverride {
             get {
                 return ResourceManager.GetString("UserIdLabelOverride", resourceCulture);
             }
         }
         
-        internal static string UserNotTiedToGroup {
+        public static string UserNotTiedToGroup {
             get {
                 return ResourceManager.GetString("UserNotTiedToGroup", resourceCulture);
             }
         }
         
-        internal static string UserSearchFilter {
+        public static string UserSearchFilter {
             get {
                 return ResourceManager.GetString("UserSearchFilter", resourceCulture);
             }
         }
         
-        internal static string UserSearchFilterHelp {
+        public static string UserSearchFilterHelp {
             get {
                 return ResourceManager.GetString("UserSearchFilterHelp", resourceCulture);
             }
         }
         
-        internal static string UseSSL {
+        public static string UseSSL {
             get {
                 return ResourceManager.GetString("UseSSL", resourceCulture);
             }
         }
         
-        internal static string UseSSLHelp {
+        public static string UseSSLHelp {
             get {
                 return ResourceManager.GetString("UseSSLHelp", resourceCulture);
             }
         }
         
-        internal static string UseTheCurrentTemplate {
+        public static string UseTheCurrentTemplate {
             get {
                 return ResourceManager.GetString("UseTheCurrentTemplate", resourceCulture);
             }
         }
         
-        internal static string UsingAD {
+        public static string UsingAD {
             get {
                 return ResourceManager.GetString("UsingAD", resourceCulture);
             }
         }
         
-        internal static string UsingADHelp {
+        public static string UsingADHelp {
             get {
                 return ResourceManager.GetString("UsingADHelp", resourceCulture);
             }
         }
         
-        internal static string Value {
+        public static string Value {
             get {
                 return ResourceManager.GetString("Value", resourceCulture);
             }
         }
         
-        internal static string Vendor {
+        public static string Vendor {
             get {
                 return ResourceManager.GetString("Vendor", resourceCulture);
             }
         }
         
-        internal static string VerifyNewPassword {
+        public static string VerifyNewPassword {
             get {
                 return ResourceManager.GetString("VerifyNewPassword", resourceCulture);
             }
         }
         
-        internal static string VerifyPassword {
+        public static string VerifyPassword {
             get {
                 return ResourceManager.GetString("VerifyPassword", resourceCulture);
             }
         }
         
-        internal static string View {
+        public static string View {
             get {
                 return ResourceManager.GetString("View", resourceCulture);
             }
         }
         
-        internal static string ViewOccurrences {
+        public static string ViewOccurrences {
             get {
                 return ResourceManager.GetString("ViewOccurrences", resourceCulture);
             }
         }
         
-        internal static string ViewOnMap {
+        public static string ViewOnMap {
             get {
                 return ResourceManager.GetString("ViewOnMap", resourceCulture);
             }
         }
         
-        internal static string ViewReservationSummary {
+        public static string ViewReservationSummary {
             get {
                 return ResourceManager.GetString("ViewReservationSummary", resourceCulture);
             }
         }
         
-        internal static string Views {
+        public static string Views {
             get {
                 return ResourceManager.GetString("Views", resourceCulture);
             }
         }
         
-        internal static string ViewServices {
+        public static string ViewServices {
             get {
                 return ResourceManager.GetString("ViewServices", resourceCulture);
             }
         }
         
-        internal static string ViewServicesAltTag {
+        public static string ViewServicesAltTag {
             get {
                 return ResourceManager.GetString("ViewServicesAltTag", resourceCulture);
             }
         }
         
-        internal static string ViewVariants {
+        public static string ViewVariants {
             get {
                 return ResourceManager.GetString("ViewVariants", resourceCulture);
             }
         }
         
-        internal static string VirtualEmsVersion {
+        public static string VirtualEmsVersion {
             get {
                 return ResourceManager.GetString("VirtualEmsVersion", resourceCulture);
             }
         }
         
-        internal static string Visitor {
+        public static string Visitor {
             get {
                 return ResourceManager.GetString("Visitor", resourceCulture);
             }
         }
         
-        internal static string WarningAltTag {
+        public static string WarningAltTag {
             get {
                 return ResourceManager.GetString("WarningAltTag", resourceCulture);
             }
         }
         
-        internal static string Weak {
+        public static string Weak {
             get {
                 return ResourceManager.GetString("Weak", resourceCulture);
             }
         }
 
-        internal static string WebAppInterfaceVersion
+        public static string WebAppInterfaceVersion
         {
             get
             {
@@ -6521,284 +6521,284 @@ namespace Resources {
             }
         }
 
-        internal static string WebAppLinkTextOverride
+        public static string WebAppLinkTextOverride
         {
             get {
                 return ResourceManager.GetString("WebAppLinkTextOverride", resourceCulture);
             }
         }
         
-        internal static string WebRequestDetailsTabsList {
+        public static string WebRequestDetailsTabsList {
             get {
                 return ResourceManager.GetString("WebRequestDetailsTabsList", resourceCulture);
             }
         }
         
-        internal static string WebUser {
+        public static string WebUser {
             get {
                 return ResourceManager.GetString("WebUser", resourceCulture);
             }
         }
         
-        internal static string WebUserNotTiedToGroup {
+        public static string WebUserNotTiedToGroup {
             get {
                 return ResourceManager.GetString("WebUserNotTiedToGroup", resourceCulture);
             }
         }
         
-        internal static string Week {
+        public static string Week {
             get {
                 return ResourceManager.GetString("Week", resourceCulture);
             }
         }
         
-        internal static string Weekday {
+        public static string Weekday {
             get {
                 return ResourceManager.GetString("Weekday", resourceCulture);
             }
         }
         
-        internal static string WeekdaysOnly {
+        public static string WeekdaysOnly {
             get {
                 return ResourceManager.GetString("WeekdaysOnly", resourceCulture);
             }
         }
         
-        internal static string WeekendDay {
+        public static string WeekendDay {
             get {
                 return ResourceManager.GetString("WeekendDay", resourceCulture);
             }
         }
         
-        internal static string Weekly {
+        public static string Weekly {
             get {
                 return ResourceManager.GetString("Weekly", resourceCulture);
             }
         }
         
-        internal static string WeeklyBookDifYearMonthFormat {
+        public static string WeeklyBookDifYearMonthFormat {
             get {
                 return ResourceManager.GetString("WeeklyBookDifYearMonthFormat", resourceCulture);
             }
         }
         
-        internal static string WeeklyBookStartDateDifMonthFormat {
+        public static string WeeklyBookStartDateDifMonthFormat {
             get {
                 return ResourceManager.GetString("WeeklyBookStartDateDifMonthFormat", resourceCulture);
             }
         }
         
-        internal static string WeeklyBookStartDateSameMonthFormat {
+        public static string WeeklyBookStartDateSameMonthFormat {
             get {
                 return ResourceManager.GetString("WeeklyBookStartDateSameMonthFormat", resourceCulture);
             }
         }
         
-        internal static string WeeklyCalendar {
+        public static string WeeklyCalendar {
             get {
                 return ResourceManager.GetString("WeeklyCalendar", resourceCulture);
             }
         }
         
-        internal static string WeeklyInterval {
+        public static string WeeklyInterval {
             get {
                 return ResourceManager.GetString("WeeklyInterval", resourceCulture);
             }
         }
         
-        internal static string WeeklyList {
+        public static string WeeklyList {
             get {
                 return ResourceManager.GetString("WeeklyList", resourceCulture);
             }
         }
         
-        internal static string WeeklyNonInterval {
+        public static string WeeklyNonInterval {
             get {
                 return ResourceManager.GetString("WeeklyNonInterval", resourceCulture);
             }
         }
         
-        internal static string WeeklyRecurrence {
+        public static string WeeklyRecurrence {
             get {
                 return ResourceManager.GetString("WeeklyRecurrence", resourceCulture);
             }
         }
         
-        internal static string WeekPlural {
+        public static string WeekPlural {
             get {
                 return ResourceManager.GetString("WeekPlural", resourceCulture);
             }
         }
         
-        internal static string Weeks {
+        public static string Weeks {
             get {
                 return ResourceManager.GetString("Weeks", resourceCulture);
             }
         }
         
-        internal static string WeekSingular {
+        public static string WeekSingular {
             get {
                 return ResourceManager.GetString("WeekSingular", resourceCulture);
             }
         }
         
-        internal static string WeeksOn {
+        public static string WeeksOn {
             get {
                 return ResourceManager.GetString("WeeksOn", resourceCulture);
             }
         }
         
-        internal static string Welcome {
+        public static string Welcome {
             get {
                 return ResourceManager.GetString("Welcome", resourceCulture);
             }
         }
         
-        internal static string WelcomeFormat {
+        public static string WelcomeFormat {
             get {
                 return ResourceManager.GetString("WelcomeFormat", resourceCulture);
             }
         }
         
-        internal static string WelcomeGuest {
+        public static string WelcomeGuest {
             get {
                 return ResourceManager.GetString("WelcomeGuest", resourceCulture);
             }
         }
         
-        internal static string What {
+        public static string What {
             get {
                 return ResourceManager.GetString("What", resourceCulture);
             }
         }
         
-        internal static string When {
+        public static string When {
             get {
                 return ResourceManager.GetString("When", resourceCulture);
             }
         }
         
-        internal static string WindowsAuthentication {
+        public static string WindowsAuthentication {
             get {
                 return ResourceManager.GetString("WindowsAuthentication", resourceCulture);
             }
         }
         
-        internal static string WithXConflicts {
+        public static string WithXConflicts {
             get {
                 return ResourceManager.GetString("WithXConflicts", resourceCulture);
             }
         }
         
-        internal static string WorkingElsewhere {
+        public static string WorkingElsewhere {
             get {
                 return ResourceManager.GetString("WorkingElsewhere", resourceCulture);
             }
         }
         
-        internal static string WorkWeek {
+        public static string WorkWeek {
             get {
                 return ResourceManager.GetString("WorkWeek", resourceCulture);
             }
         }
         
-        internal static string XBeginningY {
+        public static string XBeginningY {
             get {
                 return ResourceManager.GetString("XBeginningY", resourceCulture);
             }
         }
         
-        internal static string XOfYOccurrences {
+        public static string XOfYOccurrences {
             get {
                 return ResourceManager.GetString("XOfYOccurrences", resourceCulture);
             }
         }
         
-        internal static string XOutOfYResultsAreShown {
+        public static string XOutOfYResultsAreShown {
             get {
                 return ResourceManager.GetString("XOutOfYResultsAreShown", resourceCulture);
             }
         }
         
-        internal static string Yes {
+        public static string Yes {
             get {
                 return ResourceManager.GetString("Yes", resourceCulture);
             }
         }
         
-        internal static string YesCancel {
+        public static string YesCancel {
             get {
                 return ResourceManager.GetString("YesCancel", resourceCulture);
             }
         }
         
-        internal static string YesCancelPlural {
+        public static string YesCancelPlural {
             get {
                 return ResourceManager.GetString("YesCancelPlural", resourceCulture);
             }
         }
         
-        internal static string YesCancelReservation {
+        public static string YesCancelReservation {
             get {
                 return ResourceManager.GetString("YesCancelReservation", resourceCulture);
             }
         }
         
-        internal static string YesCreateMyAccount {
+        public static string YesCreateMyAccount {
             get {
                 return ResourceManager.GetString("YesCreateMyAccount", resourceCulture);
             }
         }
         
-        internal static string YesCreateRequest {
+        public static string YesCreateRequest {
             get {
                 return ResourceManager.GetString("YesCreateRequest", resourceCulture);
             }
         }
         
-        internal static string YesEditReservation {
+        public static string YesEditReservation {
             get {
                 return ResourceManager.GetString("YesEditReservation", resourceCulture);
             }
         }
         
-        internal static string YesEndBooking {
+        public static string YesEndBooking {
             get {
                 return ResourceManager.GetString("YesEndBooking", resourceCulture);
             }
         }
         
-        internal static string YesKeepQuantity {
+        public static string YesKeepQuantity {
             get {
                 return ResourceManager.GetString("YesKeepQuantity", resourceCulture);
             }
         }
         
-        internal static string YesRequestMyAccount {
+        public static string YesRequestMyAccount {
             get {
                 return ResourceManager.GetString("YesRequestMyAccount", resourceCulture);
             }
         }
         
-        internal static string YouCannontCurrentlyBookForAnyGroup {
+        public static string YouCannontCurrentlyBookForAnyGroup {
             get {
                 return ResourceManager.GetString("YouCannontCurrentlyBookForAnyGroup", resourceCulture);
             }
         }
         
-        internal static string YourSaved {
+        public static string YourSaved {
             get {
                 return ResourceManager.GetString("YourSaved", resourceCulture);
             }
         }
         
-        internal static string YouveLoggedOut {
+        public static string YouveLoggedOut {
             get {
                 return ResourceManager.GetString("YouveLoggedOut", resourceCulture);
             }
         }
         
-        internal static string ZeroMinutes {
+        public static string ZeroMinutes {
             get {
                 return ResourceManager.GetString("ZeroMinutes", resourceCulture);
             }

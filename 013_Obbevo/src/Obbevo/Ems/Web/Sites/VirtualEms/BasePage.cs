@@ -667,13 +667,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             if (value is DateTime)
             {
                 DateTime date = (DateTime)value;
-                GetItemFromQueryString(ref date, key, qs, redirectOnFail);
+                Obbevo.Web.Core.BasePage.GetItemFromQueryString(ref date, key, qs, redirectOnFail);
                 value = date;
             }
             else
             {
                 int number = (int)value;
-                GetItemFromQueryString(ref number, key, qs, redirectOnFail);
+                Obbevo.Web.Core.BasePage.GetItemFromQueryString(ref number, key, qs, redirectOnFail);
                 value = number;
             }
             item = (T)value;
