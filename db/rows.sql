@@ -19,7 +19,7 @@ INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
 ('Vems_AllowEmailMyPassword', 0), ('VEMS_User_AllowEmailOptOut', 1), ('VEMS_User_RequirePhone', 0), ('Vems_MakeAreaItsOwnFilter', 0),
 ('ConfirmationSummaryRoomDescriptionFormat', 0), ('VEMS_PortalAuthenticationMethod', 2), ('VEMS_User_LoginFields', 0),
 ('VEMS_Default_RoomDisplay', 1), ('VEMS_Book_RoomDisplay', 1), ('VEMS_Book_BuildingDisplay', 1), ('VEMS_DropDown_BuildingDisplay', 1),
-('Vems_Reservations_RoomSort', 0), ('VEMS_Default_BuildingDisplay', 1), ('VEMS_User_WebTemplate', 0), ('VEMS_DefaultCancelReason', 0),
+('Vems_Reservations_RoomSort', 0), ('VEMS_Default_BuildingDisplay', 1), ('VEMS_User_WebTemplate', 1), ('VEMS_DefaultCancelReason', 0),
 ('VEMS_ShowInfographics', 0), ('Vems_ShowBillingRefOnWebUser', 0), ('VEMS_AutoCreateUsers', 0), ('VemsBuildingDropDownDisplay', 1),
 ('VemsBuildingDropDownSortDirection', 0), ('VemsRoomDropDownDisplay', 1), ('VemsRoomDropDownSortDirection', 0), ('VemsPageLabelLookup', 0),
 ('VEMS_Browse_DefaultDisplayFormat', 0), ('VEMS_Browse_ShowGroupNameInResults', 1), ('VEMS_Browse_ThirdLevelSort', 0),
@@ -107,13 +107,21 @@ INSERT IGNORE INTO zstblTimeZone (TimeZoneID, TimeZone, TimeZoneName, Abbreviati
 INSERT IGNORE INTO tblStatus (ID, Description, StatusTypeID) VALUES
 (1, 'Confirmed', -14), (2, 'Tentative', -14), (3, 'Web Request', -13), (4, 'Cancelled', -12), (5, 'Information Only', -11);
 
--- The guest: web user -1 with security template -1 and web process template -1 (unauthenticated mode)
-INSERT IGNORE INTO sSecurityTemplate (TemplateID, Description) VALUES (-1, 'Guest');
+-- The guest: web user -1 with security template -1 (may sign in) and web process template -1 (unauthenticated mode);
+-- security template 1 is the one new web users get (setting VEMS_User_WebTemplate).
+INSERT IGNORE INTO sSecurityTemplate (TemplateID, Description) VALUES (-1, 'Guest'), (1, 'Web User');
+INSERT IGNORE INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (-1, 'login'), (1, 'login');
 INSERT IGNORE INTO tblWebTemplate (TemplateID, MenuText, Mode, TimeZoneID) VALUES (-1, 'Guest', 0, 1);
+INSERT IGNORE INTO sSecurityTemplateProcessTemplate (SecurityTemplateID, ProcessTemplateID) VALUES (-1, -1);
 INSERT IGNORE INTO sWebUser (WebUserID, UserName, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES (-1, 'Guest', -1, 0, -1, 1);
 
 -- Web text culture of translation 0
 INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'English (United States)');
+
+-- Help texts the home page's help buttons look up (a help button without a row throws)
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('vemsDefaultPageGetStarted', 0, 0, 0, 'Home page: getting started (guests)', '<p>Sign in with your user ID and password to request rooms and manage your reservations.</p>'),
+('vemsDefaultPageUserHelp', 0, 0, 0, 'Home page: help for signed-in users', '<p>Use the menu to request rooms, browse events and manage your reservations.</p>');
 
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);

@@ -48,6 +48,7 @@ namespace Obbevo.Tests
             Assert.Contains("userID_input", page);
             // ScreenText.Login from App_GlobalResources, on the sign-in button
             Assert.Matches("<input type=\"submit\" name=\"[^\"]*btnLogin\" value=\"Login\"", page);
+            Assert.DoesNotContain("disabled=", System.Text.RegularExpressions.Regex.Match(page, "<input[^>]*btnLogin[^>]*>").Value);
         }
 
         [Fact]
