@@ -5,7 +5,8 @@ set -eo pipefail
 cd "$(dirname "$0")"
 dotnet build Obbevo.sln -nologo -clp:ErrorsOnly
 bash db/setup.sh
-runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner=$(ls -d "$packages"/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe)
 mkdir -p tests/results
 set +e
 mono "$runner" tests/bin/Debug/net48/Obbevo.Tests.dll -noshadow -nologo -xml tests/results/results.xml
