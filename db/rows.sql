@@ -115,6 +115,11 @@ INSERT IGNORE INTO tblWebTemplate (TemplateID, MenuText, Mode, TimeZoneID) VALUE
 INSERT IGNORE INTO sSecurityTemplateProcessTemplate (SecurityTemplateID, ProcessTemplateID) VALUES (-1, -1);
 INSERT IGNORE INTO sWebUser (WebUserID, UserName, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES (-1, 'Guest', -1, 0, -1, 1);
 
+-- Menu: the fixed items have negative ids, read as MenuIds 'mnu-10' etc.; ParentID 0 is the top level ('mnu0').
+-- Login shows to guests holding role login, Log Out (AuthenticatedOnly) to signed-in users.
+INSERT IGNORE INTO sWebMenu (MenuID, ParentID, MenuText, Link, Sequence, AuthenticatedOnly, MobileDeviceEnabled, WebApp, IconClass) VALUES
+(-10, 0, 'Login', 'Default.aspx', 100, 0, 1, 1, 'fa fa-sign-in'), (-11, 0, 'Log Out', 'Logout.aspx', 101, 1, 1, 1, 'fa fa-sign-out');
+
 -- Web text culture of translation 0
 INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'English (United States)');
 

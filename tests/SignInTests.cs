@@ -1,7 +1,7 @@
 // Sign-in on Default.aspx behind the licence check (a licensed copy of its own, as LicensedSite but on
 // port 8093, since test classes run side by side): a web user the test stores (password
 // encrypted as VirtualSecurity.Logon compares it, setting PasswordEncryptionMethod 1) signs in with the
-// right password and is refused with the wrong one.
+// right password and is refused with the wrong one, and signs out through the Log Out item of the menu.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -56,12 +56,41 @@ namespace Obbevo.Tests
             }
         }
 
+        [Fact]
+        public void ASignedInUserFollowsLogOutInTheMenuAndIsAGuestAgain()
+        {
+            Execute("DELETE FROM sWebUser WHERE EmailAddress = @Email", null);
+            Execute("INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Sign In Test', @Email, @Password, 0, 1, 1, 1)",
+                PasswordHelper.TripleDESEncrypt("Sesame#42"));
+            try
+            {
+                var cookies = new CookieContainer();
+                string signedIn = SignIn("Sesame#42", cookies);
+                Assert.Contains("vems.isAuthd = true;", signedIn);
+                string menu = Regex.Match(signedIn, "vems.menu = (.*);").Groups[1].Value;
+                Assert.DoesNotContain("\"Text\":\"Login\"", menu);
+                string logOut = Regex.Match(menu, "\"Text\":\"Log Out\",\"NavigateUrl\":\"([^\"]+)\"").Groups[1].Value;
+                Assert.Equal("Logout.aspx", logOut);
+
+                Uri final;
+                string guest = _site.Get(logOut, out final, cookies);
+                Assert.Equal("/Default.aspx", final.AbsolutePath);
+                Assert.Contains("vems.isAuthd = false;", guest);
+                Assert.Contains("\"Text\":\"Login\",\"NavigateUrl\":\"Default.aspx\"", guest);
+                Assert.DoesNotContain("Log Out", guest);
+            }
+            finally
+            {
+                Execute("DELETE FROM sWebUser WHERE EmailAddress = @Email", null);
+            }
+        }
+
         /// <summary>
         /// Fetches Default.aspx and posts its form back as a browser does on Login; gives the page it ends on.
         /// </summary>
-        private string SignIn(string password)
+        private string SignIn(string password, CookieContainer cookies = null)
         {
-            var cookies = new CookieContainer();
+            cookies = cookies ?? new CookieContainer();
             Uri final;
             string page = _site.Get("Default.aspx", out final, cookies);
             var fields = new Dictionary<string, string>();
