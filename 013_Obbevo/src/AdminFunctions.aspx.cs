@@ -363,7 +363,7 @@ public partial class AdminFunctions : BasePage
     {
         List<String> codeList = new List<string>();
         
-        foreach (DataRowView row in license.AdditionalPackages)
+        foreach (DataRowView row in license.AdditionalPackages ?? new DataView())
         {
             // Only the first column of each package row is listed, joined with ", "; no packages
             // gives an empty string.

@@ -44,7 +44,7 @@ public partial class ICSDownload : BasePage
         {
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.StatusCode = 403;
-            HttpContext.Current.Response.Status = "Not authorized for this request";
+            HttpContext.Current.Response.StatusDescription = "Not authorized for this request";
             HttpContext.Current.Response.Flush();
         }
     }
