@@ -91,7 +91,6 @@ namespace Obbevo.Tests
                 Assert.Contains("Update Successful", saved);
                 Assert.Contains("&lt;p&gt;New &lt;b&gt;text&lt;/b&gt;&lt;/p&gt;</textarea>", _site.Get(link, out final, admin));
             }
-            catch (Exception ex) { File.WriteAllText("/tmp/ewt/orig.txt", ex.ToString()); throw; }
             finally
             {
                 Cleanup();
