@@ -123,10 +123,12 @@ INSERT IGNORE INTO sWebMenu (MenuID, ParentID, MenuText, Link, Sequence, Authent
 -- Web text culture of translation 0
 INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'English (United States)');
 
--- Help texts the home page's help buttons look up (a help button without a row throws)
+-- Help texts the home page's help buttons look up (a help button without a row throws), and the password reset e-mail's text
 INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
 ('vemsDefaultPageGetStarted', 0, 0, 0, 'Home page: getting started (guests)', '<p>Sign in with your user ID and password to request rooms and manage your reservations.</p>'),
-('vemsDefaultPageUserHelp', 0, 0, 0, 'Home page: help for signed-in users', '<p>Use the menu to request rooms, browse events and manage your reservations.</p>');
+('VEMS_ManualAccountCreation_PasswordResetEmail', 0, 0, 0, 'E-mail: password reset link ({0})', '<p>To reset your password, follow this link: <a href="{0}">{0}</a></p>'),
+('vemsDefaultPageUserHelp', 0, 0, 0, 'Home page: help for signed-in users', '<p>Use the menu to request rooms, browse events and manage your reservations.</p>'),
+('VemsCustomEventsTop', 0, 0, 0, 'Custom events page: help', '<p>The events of this list for today.</p>');
 
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);

@@ -104,7 +104,7 @@ public partial class BillingReferenceLookup : BasePage, System.Web.UI.ICallbackE
             {
                 // Any failure is passed to the shared callback error handler instead of reaching
                 // the client as an exception.
-                HandleCallbackError(ex, _callbackParameters);
+                this._callbackResult = HandleCallbackError(ex, _callbackParameters);
             }
         }
     }

@@ -26,6 +26,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 				try {
 					String sUsername = EmsParameters.AccountForEmail, sPassword = EmsParameters.PasswordForEmail;
 					var smtp = new SmtpClient(EmsParameters.MailServer);
+					// Mono's SmtpClient ignores the delivery method and pickup folder of system.net/mailSettings/smtp: set them from it.
+					var config = (System.Net.Configuration.SmtpSection)System.Configuration.ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+					if (config != null && config.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory) {
+						smtp.DeliveryMethod = config.DeliveryMethod;
+						smtp.PickupDirectoryLocation = config.SpecifiedPickupDirectory.PickupDirectoryLocation;
+					}
 					// Explicit credentials are used only when both account and password are set.
 					if (!String.IsNullOrEmpty(sUsername) && !String.IsNullOrEmpty(sPassword)) {
 						smtp.UseDefaultCredentials = false;

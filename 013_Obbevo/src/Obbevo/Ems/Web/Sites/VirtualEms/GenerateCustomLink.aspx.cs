@@ -168,7 +168,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             customQS["l"] = _callbackParameters["logo"].ToString();
             customQS["ti"] = _callbackParameters["linkTitle"].ToString();
             customQS["f"] = _callbackParameters["displayFormat"].ToString();
-            customQS["o"] = _callbackParameters["ignoreDislayOnWeb"].ToString();
+            customQS["o"] = zeroDisplayOnWeb.ToString();
             customQS["ru"] = _callbackParameters["rollupToReservation"].ToString();
             var dbnames = DatabaseFactory.GetActiveServerAndDBNames();
             // The server and database names travel in the link, so the public page can open the

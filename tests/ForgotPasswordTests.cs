@@ -1,0 +1,137 @@
+// Asking for a password reset on ForgotPassword.aspx behind the licence check (a licensed copy on port 8106): a web
+// user the test stores gives their e-mail address and the captcha's answer read from the page; a wrong answer sends
+// nothing, the right one leads to Confirmation.aspx and the reset e-mail lands in the pickup folder of the copy's
+// web.config, addressed to the user, with a link that opens ChangePassword.aspx for them. The mail settings are set
+// while the copy starts and put back after.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Obbevo.Data;
+using Obbevo.Tests.SiteHost;
+using Xunit;
+
+namespace Obbevo.Tests
+{
+    public class ForgotPasswordSite : IDisposable
+    {
+        private static readonly string[][] Settings = { new[] { "Number", "Vems_AllowEmailMyPassword", "1" },
+            new[] { "Text", "VEMS_EmailServer", "localhost" }, new[] { "Text", "VEMS_EmailSenderAddress", "portal@example.org" } };
+        public readonly TestSite Site;
+
+        public ForgotPasswordSite()
+        {
+            var saved = Settings.Select(s => new[] { s[0], s[1], Convert.ToString(ForgotPasswordTests.Run("SELECT " + s[0] + " FROM tblRegistry WHERE KeyValue = @Key", s[1], null)) }).ToList();
+            foreach (string[] s in Settings)
+                ForgotPasswordTests.Run("UPDATE tblRegistry SET " + s[0] + " = @Value WHERE KeyValue = @Key", s[1], s[2]);
+            try
+            {
+                Site = new TestSite(8106, true);
+            }
+            finally
+            {
+                foreach (string[] s in saved)
+                    ForgotPasswordTests.Run("UPDATE tblRegistry SET " + s[0] + " = @Value WHERE KeyValue = @Key", s[1], s[2]);
+            }
+        }
+
+        public void Dispose()
+        {
+            Site.Dispose();
+        }
+    }
+
+    public class ForgotPasswordTests : IClassFixture<ForgotPasswordSite>
+    {
+        private const string Email = "forgot.password@example.org";
+        private readonly TestSite _site;
+
+        public ForgotPasswordTests(ForgotPasswordSite site)
+        {
+            _site = site.Site;
+        }
+
+        [Fact]
+        public void TheRightCaptchaAnswerMailsTheResetLinkAndAWrongOneNothing()
+        {
+            string mail = Path.Combine(Path.GetDirectoryName(_site.SiteFolder), "mail");
+            Run("DELETE FROM sWebUser WHERE EmailAddress = @Value", null, Email);
+            Run("INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Forgot Password Test', @Value, '', 0, 1, 1, 1)", null, Email);
+            try
+            {
+                Uri final;
+                var cookies = new CookieContainer();
+                string page = _site.Get("ForgotPassword.aspx", out final, cookies);
+
+                page = Post(page, cookies, 1, out final);
+                Assert.Equal("/ForgotPassword.aspx", final.AbsolutePath);
+                Assert.Contains("Enter Valid Code", page);
+                Assert.Empty(Directory.GetFiles(mail, "*.eml"));
+
+                page = Post(page, cookies, 0, out final);
+                Assert.EndsWith("/Confirmation.aspx", final.AbsolutePath);
+                Assert.Contains(Email, page);
+
+                string message = File.ReadAllText(Directory.GetFiles(mail, "*.eml").Single());
+                Assert.Matches("(?m)^To: <?" + Regex.Escape(Email), message);
+                // The HTML part is quoted-printable: join its soft line breaks and decode its escapes.
+                string body = Regex.Replace(Regex.Replace(message, "=\r?\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+                string link = Regex.Match(body, "href=\"([^\"]*/ChangePassword\\.aspx\\?data=[^\"]+)\"").Groups[1].Value;
+                Assert.StartsWith(_site.Url, link);
+                Assert.Contains("<h1>Reset My Password: " + Email + "</h1>", _site.Get(link.Substring(_site.Url.Length), out final));
+            }
+            finally
+            {
+                Run("DELETE FROM sWebUser WHERE EmailAddress = @Value", null, Email);
+                foreach (string file in Directory.GetFiles(mail, "*.eml"))
+                    File.Delete(file);
+            }
+        }
+
+        /// <summary>
+        /// Posts the page's form as the Continue button does: its inputs (hidden ones, the CSRF token among them), the
+        /// e-mail address, and the sum the captcha shows (a + b = ) plus <paramref name="missBy"/> as the answer.
+        /// </summary>
+        private string Post(string page, CookieContainer cookies, int missBy, out Uri final)
+        {
+            Match sum = Regex.Match(page, @"(\d+) \+ (\d+) = ");
+            Assert.True(sum.Success, page);
+            string answer = (int.Parse(sum.Groups[1].Value) + int.Parse(sum.Groups[2].Value) + missBy).ToString();
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
+            {
+                string name = Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value;
+                if (name.Length > 0 && (!input.Value.Contains("type=\"submit\"") || name.EndsWith("btnContinue")))
+                    fields[name] = name.EndsWith("inputEmail") ? Email : name.EndsWith("CaptchaCtl") ? answer
+                        : WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
+            }
+            string action = WebUtility.HtmlDecode(Regex.Match(page, "<form[^>]* action=\"([^\"]*)\"").Groups[1].Value);
+            var request = (HttpWebRequest)WebRequest.Create(_site.Url + action.TrimStart('/'));
+            request.CookieContainer = cookies;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                final = response.ResponseUri;
+                return reader.ReadToEnd();
+            }
+        }
+
+        internal static object Run(string sql, string key, object value)
+        {
+            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
+            var cmd = db.GetSqlStringCommand(sql);
+            db.AddInParameter(cmd, "Key", DbType.String, key);
+            db.AddInParameter(cmd, "Value", DbType.String, value);
+            return db.ExecuteScalar(cmd);
+        }
+    }
+}
