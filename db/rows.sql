@@ -128,7 +128,11 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('vemsDefaultPageGetStarted', 0, 0, 0, 'Home page: getting started (guests)', '<p>Sign in with your user ID and password to request rooms and manage your reservations.</p>'),
 ('VEMS_ManualAccountCreation_PasswordResetEmail', 0, 0, 0, 'E-mail: password reset link ({0})', '<p>To reset your password, follow this link: <a href="{0}">{0}</a></p>'),
 ('vemsDefaultPageUserHelp', 0, 0, 0, 'Home page: help for signed-in users', '<p>Use the menu to request rooms, browse events and manage your reservations.</p>'),
-('VemsCustomEventsTop', 0, 0, 0, 'Custom events page: help', '<p>The events of this list for today.</p>');
+('VemsCustomEventsTop', 0, 0, 0, 'Custom events page: help', '<p>The events of this list for today.</p>'),
+('VemsLocationDetailsHelp', 0, 0, 0, 'Location details popup: help', '<p>The building or room, its setups and features.</p>'),
+('VemsBrowseEventsHelp', 0, 0, 0, 'Browse events page: help', '<p>Browse the events by day, week or month.</p>'),
+('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
+('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>');
 
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
