@@ -130,6 +130,7 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('vemsDefaultPageUserHelp', 0, 0, 0, 'Home page: help for signed-in users', '<p>Use the menu to request rooms, browse events and manage your reservations.</p>'),
 ('VemsCustomEventsTop', 0, 0, 0, 'Custom events page: help', '<p>The events of this list for today.</p>'),
 ('VemsLocationDetailsHelp', 0, 0, 0, 'Location details popup: help', '<p>The building or room, its setups and features.</p>'),
+('vemslocateGroupHelp', 0, 0, 0, 'Locate group page: help', '<p>Find where a group is booked today.</p>'),
 ('VemsBrowseEventsHelp', 0, 0, 0, 'Browse events page: help', '<p>Browse the events by day, week or month.</p>'),
 ('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
 ('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>');

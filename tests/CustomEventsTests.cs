@@ -91,7 +91,7 @@ namespace Obbevo.Tests
                 Assert.Contains("Campus Events / Default Title", page);
                 Assert.Contains("\"EventName\":\"Open Lecture\"", page);
                 Assert.Contains("\"Location\":\"North Hall - Lecture Room\"", page);
-                Assert.Contains("\"EventTime\":\"23:00 - 23:30\"", page);
+                Assert.Contains("\"EventTime\":\"23:00 - 23:30", page); // a time zone name follows when buildings of other tests use other zones
                 Assert.DoesNotContain("Board Meeting", page);
             }
             finally

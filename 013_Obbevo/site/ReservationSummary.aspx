@@ -2,6 +2,8 @@
 <%@ Register TagPrefix="obbevo" Namespace="Obbevo.Web.Controls" Assembly="Obbevo.Web.Controls" %>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
     <obbevo:HelpButton ID="VEMSReservationSummaryQMark" runat="server" LookupKey="VEMSReservationSummaryQMark" />
+    <% if (showCheckinSuccess == 1) { %><p class="alert alert-success"><%= Resources.Messages.CheckinSuccessful %></p><% } %>
+    <% if (showCheckinUnavailable == 1) { %><p class="alert alert-warning"><%= Resources.Messages.CheckinUnsuccessful %></p><% } %>
     <div id="reservation-summary">
         <h1 data-bind="text: ReservationData[0].EventName"></h1>
         <ul class="list-inline" data-bind="foreach: ViewOnly ? [] : ReservationActions.concat(ReservationViewActions)">

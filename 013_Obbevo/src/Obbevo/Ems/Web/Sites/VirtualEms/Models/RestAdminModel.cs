@@ -50,7 +50,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
 
     public void LoadParameters()
     {
-      dynamic JSON = Newtonsoft.Json.JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(Configuration.EmsParameters.MobileEverydayAppConfigJson);
+      dynamic JSON = Newtonsoft.Json.JsonConvert.DeserializeObject(Configuration.EmsParameters.MobileEverydayAppConfigJson);
 
       this.MobileAuthMethod = JSON.ui;
       this.MobileAuthHeaderVariable = Configuration.EmsParameters.MobileAuthHeaderVariable;

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Obbevo.Ems.Web.Sites.VirtualEms.ChangeDb" %>

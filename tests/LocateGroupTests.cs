@@ -1,0 +1,139 @@
+// Locate group (LocateGroup.aspx) behind the licence check (a licensed copy on port 8122): a web user whose
+// security template holds the locate-group role opens the page with a search text and gets it back in the
+// page's model; the procedures of the search (GroupsDatabase.LocateGroup, then GetBookingsForGroup for the
+// group found, which no page code calls yet) give the group's booking of today with its location and time.
+// A user without the role is refused.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Text.RegularExpressions;
+using Obbevo.Data;
+using Obbevo.Security;
+using Obbevo.Tests.SiteHost;
+using Xunit;
+
+namespace Obbevo.Tests
+{
+    public class LocateGroupSite : TestSite
+    {
+        public LocateGroupSite() : base(8122, true) { }
+    }
+
+    public class LocateGroupTests : IClassFixture<LocateGroupSite>
+    {
+        private const int Id = 990122;
+        private const string Email = "locate.group@example.org", Refused = "locate.refused@example.org";
+        private readonly LocateGroupSite _site;
+
+        public LocateGroupTests(LocateGroupSite site)
+        {
+            _site = site;
+        }
+
+        [Fact]
+        public void AUserWithTheLocateRoleFindsWhereTheGroupIsBookedTodayAndAnOtherUserIsRefused()
+        {
+            Cleanup();
+            Execute("INSERT INTO sSecurityTemplate (TemplateID, Description) VALUES (9122, 'Locate Test'); INSERT INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (9122, 'locategroup'), (9122, 'login');"
+                + "INSERT INTO sWebUser (WebUserID, UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES "
+                + "(@Id, 'Locate Test', @Email, @Password, 0, 1, 9122, 1), (@Id + 1, 'Refused Test', @Refused, @Password, 0, 1, 1, 1);"
+                + "INSERT INTO tblGroup (ID, GroupName) VALUES (@Id, 'Wrenfield Locate Orchestra');"
+                + "INSERT INTO tblBuilding (ID, BuildingCode, Description, TimeZoneID) VALUES (@Id, 'LGB', 'North Hall', 1);"
+                + "INSERT INTO tblRoom (ID, BuildingID, RoomCode, Description) VALUES (@Id, @Id, 'LG1', 'Room 12');"
+                + "INSERT INTO tblReservation (ID, EventName, GroupID) VALUES (@Id, 'Rehearsal', @Id);"
+                // today (the user's time zone is UTC) from 23:00 to 23:59
+                + "INSERT INTO tblBooking (ID, ReservationID, RoomID, EventName, StatusID, TimeEventStart, TimeEventEnd, TimeBookingStart, TimeBookingEnd, GMTStartTime, GMTEndTime) "
+                + "VALUES (@Id, @Id, @Id, 'Rehearsal', 1, @Start, @End, @Start, @End, @Start, @End)");
+            try
+            {
+                var cookies = new CookieContainer();
+                Uri final;
+                SignIn(Email, cookies);
+                string page = _site.Get("LocateGroup.aspx?srchstring=Wrenfield", out final, cookies);
+                Assert.Equal("/LocateGroup.aspx", final.AbsolutePath);
+                Assert.Contains("vems.locateGroupModel = {\"SearchString\":\"Wrenfield\",", page);
+
+                DateTime today = DateTime.UtcNow.Date;
+                DataRow group = Call("vems_LocateGroup_GetGroups", "GroupName", "Wrenfield", today).Tables[0].Rows.Cast<DataRow>().Single();
+                Assert.Equal(Id, group.Field<int>("GroupId"));
+                Assert.Equal(1, group.Field<int>("CountOfBookingsToday"));
+                DataRow booking = Call("vems_LocateGroup_GetBookingsForGroup", "GroupId", Id, today).Tables[0].Rows.Cast<DataRow>().Single();
+                Assert.Equal("North Hall Room 12", booking["BuildingDescription"] + " " + booking["RoomDescription"]);
+                Assert.Equal(today.AddHours(23), booking.Field<DateTime>("TimeEventStart"));
+
+                var other = new CookieContainer();
+                SignIn(Refused, other);
+                string refused = _site.Get("LocateGroup.aspx", out final, other);
+                Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
+                Assert.Contains("do not permit you to access", refused);
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        private void SignIn(string email, CookieContainer cookies)
+        {
+            Uri final;
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(_site.Get("Default.aspx", out final, cookies), "<input[^>]*>"))
+            {
+                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
+                if (name.Success && (!input.Value.Contains("type=\"submit\"") || name.Groups[1].Value.EndsWith("btnLogin")))
+                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
+            }
+            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = email;
+            fields["pwdhid"] = "Sesame#42";
+
+            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
+            request.CookieContainer = cookies;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
+        }
+
+        /// <summary>
+        /// Runs a procedure as GroupsDatabase calls it (its text encoding needs a web request, so it is left out).
+        /// </summary>
+        private static DataSet Call(string procedure, string name, object value, DateTime today)
+        {
+            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
+            var cmd = db.GetStoredProcCommand(procedure);
+            db.AddInParameter(cmd, name, value is int ? DbType.Int32 : DbType.String, value);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, Id);
+            db.AddInParameter(cmd, "Today", DbType.DateTime, today);
+            return db.ExecuteDataSet(cmd);
+        }
+
+        private static void Cleanup()
+        {
+            Execute("DELETE FROM tblBooking WHERE ID = @Id; DELETE FROM tblReservation WHERE ID = @Id; DELETE FROM tblRoom WHERE ID = @Id;"
+                + "DELETE FROM tblBuilding WHERE ID = @Id; DELETE FROM tblGroup WHERE ID = @Id; DELETE FROM sWebUser WHERE WebUserID IN (@Id, @Id + 1) OR EmailAddress IN (@Email, @Refused);"
+                + "DELETE FROM sSecurityTemplateRole WHERE TemplateID = 9122; DELETE FROM sSecurityTemplate WHERE TemplateID = 9122");
+        }
+
+        private static void Execute(string sql)
+        {
+            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
+            var cmd = db.GetSqlStringCommand(sql);
+            DateTime today = DateTime.UtcNow.Date;
+            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
+            db.AddInParameter(cmd, "Email", DbType.String, Email);
+            db.AddInParameter(cmd, "Refused", DbType.String, Refused);
+            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
+            db.AddInParameter(cmd, "Start", DbType.DateTime, today.AddHours(23));
+            db.AddInParameter(cmd, "End", DbType.DateTime, today.AddMinutes(1439));
+            db.ExecuteNonQuery(cmd);
+        }
+    }
+}
