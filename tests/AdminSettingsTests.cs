@@ -3,16 +3,10 @@
 // licence lacks IntegratedAuthentication; once the copy's web.config names it, RestAdmin shows the mobile
 // settings and the test's API log file, and the LDAP page the root path set in tblRegistry.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -43,8 +37,7 @@ namespace Obbevo.Tests
                 + "INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Settings Admin', @Admin, @Password, 0, 1, 9124, 1)");
             try
             {
-                string webConfig = Path.Combine(_site.SiteFolder, "web.config");
-                string config = File.ReadAllText(webConfig);
+                string config = File.ReadAllText(Path.Combine(_site.SiteFolder, "web.config"));
                 string logs = Regex.Match(config, "key=\"APILogFileDirectory\" value=\"([^\"]*)\"").Groups[1].Value;
                 Directory.CreateDirectory(logs);
                 File.WriteAllText(Path.Combine(logs, "settings-test.log"), "test");
@@ -61,8 +54,7 @@ namespace Obbevo.Tests
 
                 // With the feature named in the copy's web.config the site restarts and reads the setting afresh.
                 Execute("UPDATE tblRegistry SET Text = @RootPath WHERE KeyValue = 'LDAP_LDAPRootPath'");
-                File.WriteAllText(webConfig, config.Replace("<appSettings>",
-                    "<appSettings>\n    <add key=\"TestLicensedKeys\" value=\"VirtualEMS,IntegratedAuthentication\" />"));
+                _site.LicenseFeatures("VirtualEMS,IntegratedAuthentication");
                 string rest = null;
                 for (int i = 0; i < 60 && (rest == null || final.AbsolutePath != "/Admin/RestAdmin.aspx"); i++)
                 {
@@ -87,41 +79,14 @@ namespace Obbevo.Tests
 
         private CookieContainer SignIn()
         {
-            Uri final;
             var cookies = new CookieContainer();
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                if (name.Success && !input.Value.Contains("type=\"submit\""))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            fields["ctl00$pc$userID_input"] = Admin;
-            fields["pwdhid"] = "Sesame#42";
-            fields["ctl00$pc$btnLogin"] = "Login";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
+            Assert.Contains("vems.isAuthd = true;", _site.SignIn(Admin, cookies));
             return cookies;
         }
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Admin", DbType.String, Admin);
-            db.AddInParameter(cmd, "RootPath", DbType.String, RootPath);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Admin", Admin, "RootPath", RootPath, "Password", TestData.Password);
         }
     }
 }

@@ -3,15 +3,8 @@
 // the licence read from the record without a key, and "Read License" lands on NoLicense; a user
 // without the role is refused; About.aspx shows the server version.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
 using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -42,7 +35,7 @@ namespace Obbevo.Tests
             {
                 var cookies = new CookieContainer();
                 Uri final;
-                Assert.Contains("vems.isAuthd = true;", SignIn(Admin, cookies));
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Admin, cookies));
                 string admin = _site.Get("AdminFunctions.aspx", out final, cookies);
                 Assert.Equal("/AdminFunctions.aspx", final.AbsolutePath);
                 Assert.Contains("id=\"ctl00_pc_ConnectionSuccess\">Yes<", admin);
@@ -50,12 +43,12 @@ namespace Obbevo.Tests
                 Assert.Contains("id=\"ctl00_pc_ExpirationDate\">12/31/2525<", admin);
                 Assert.Contains("id=\"ctl00_pc_AllowedNumberOfUsers\">0<", admin);
 
-                string noLicense = Post("AdminFunctions.aspx", admin, "readLicense", new Dictionary<string, string>(), cookies, out final);
+                string noLicense = _site.Post("AdminFunctions.aspx", TestSite.Fields(admin, "readLicense"), cookies, out final);
                 Assert.Equal("/Error.aspx", final.AbsolutePath);
                 Assert.Contains("did not supply license", noLicense);
 
                 var other = new CookieContainer();
-                Assert.Contains("vems.isAuthd = true;", SignIn(User, other));
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(User, other));
                 string refused = _site.Get("AdminFunctions.aspx", out final, other);
                 Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
                 Assert.Contains("do not permit you to access", refused);
@@ -76,53 +69,9 @@ namespace Obbevo.Tests
             Assert.Contains("id=\"ctl00_pc_ConnectionSuccess\">Yes<", about);
         }
 
-        private string SignIn(string email, CookieContainer cookies)
-        {
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string> { { "pwdhid", "Sesame#42" } };
-            fields[Regex.Match(page, "name=\"([^\"]*userID_input)\"").Groups[1].Value] = email;
-            return Post("Default.aspx", page, "btnLogin", fields, cookies, out final);
-        }
-
-        /// <summary>
-        /// Posts a page's form back as a browser does when the button named ...<paramref name="button"/> is pressed.
-        /// </summary>
-        private string Post(string path, string page, string button, Dictionary<string, string> values, CookieContainer cookies, out Uri final)
-        {
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                if (name.Success && (!input.Value.Contains("type=\"submit\"") || name.Groups[1].Value.EndsWith(button)))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            foreach (var value in values)
-                fields[value.Key] = value.Value;
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + path);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                final = response.ResponseUri;
-                return reader.ReadToEnd();
-            }
-        }
-
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Admin", DbType.String, Admin);
-            db.AddInParameter(cmd, "User", DbType.String, User);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Admin", Admin, "User", User, "Password", TestData.Password);
         }
     }
 }

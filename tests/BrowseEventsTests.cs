@@ -2,15 +2,7 @@
 // security template holds the event browser role opens the page and gets its view model for today (the bookings
 // come later from client script, which the page's own code does not serve); a user without the role is refused.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -43,14 +35,14 @@ namespace Obbevo.Tests
             {
                 var cookies = new CookieContainer();
                 Uri final;
-                SignIn(Email, cookies);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
                 string page = _site.Get("BrowseEvents.aspx", out final, cookies);
                 Assert.Equal("/BrowseEvents.aspx", final.AbsolutePath);
                 Assert.Contains("vems.browseEventsViewModel = {\"MonthlyBookingResults\":[],\"DailyBookingResults\":[],", page);
                 Assert.Contains("\"ListDate\":\"" + DateTime.Now.Date.ToString("yyyy-MM-dd") + "T00:00:00", page);
 
                 var other = new CookieContainer();
-                SignIn(Refused, other);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Refused, other));
                 string refused = _site.Get("BrowseEvents.aspx", out final, other);
                 Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
                 Assert.Contains("do not permit you to access", refused);
@@ -61,32 +53,6 @@ namespace Obbevo.Tests
             }
         }
 
-        private void SignIn(string email, CookieContainer cookies)
-        {
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                if (name.Success && (!input.Value.Contains("type=\"submit\"") || name.Groups[1].Value.EndsWith("btnLogin")))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = email;
-            fields["pwdhid"] = "Sesame#42";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
-        }
-
         private static void Cleanup()
         {
             Execute("DELETE FROM sWebUser WHERE WebUserID IN (@Id, @Id + 1) OR EmailAddress IN (@Email, @Refused);"
@@ -95,13 +61,7 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Refused", DbType.String, Refused);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Id", Id, "Email", Email, "Refused", Refused, "Password", TestData.Password);
         }
     }
 }

@@ -3,17 +3,9 @@
 // now in a room that requires check-in follows the link, signs in, and the booking is checked in and the summary says so;
 // the link of a booking that has ended leads to the summary saying check-in is unavailable, the booking left as it was.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
-using Obbevo.Web.Core;
 using Xunit;
 
 namespace Obbevo.Tests
@@ -22,10 +14,8 @@ namespace Obbevo.Tests
     {
         public CheckInSite() : base(8126, true)
         {
-            // The summary needs the reserve or request feature: the copy's web.config names it (the site restarts on the change).
-            string webConfig = Path.Combine(SiteFolder, "web.config");
-            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
-                "<appSettings>\n    <add key=\"TestLicensedKeys\" value=\"VirtualEMS,VirtualRequestOnly\" />"));
+            // The summary needs the reserve or request feature: the copy's web.config names it.
+            LicenseFeatures("VirtualEMS,VirtualRequestOnly");
         }
     }
 
@@ -38,25 +28,6 @@ namespace Obbevo.Tests
         public CheckInTests(CheckInSite site)
         {
             _site = site;
-        }
-
-        /// <summary>
-        /// The link's query string, encrypted with the key of the copy's web.config (see WebTextEditTests).
-        /// </summary>
-        private class SiteQueryString : SecureQueryString
-        {
-            internal static string SiteKey;
-
-            protected override string getValidationKey()
-            {
-                return null;
-            }
-
-            protected override string encryptQueryString(string queryString)
-            {
-                _validationKey = SiteKey;
-                return "data=" + Uri.EscapeDataString(base.encryptQueryString(queryString));
-            }
         }
 
         [Fact]
@@ -72,7 +43,6 @@ namespace Obbevo.Tests
                 + "(@Id + 1, @Id, @Id, 'Stand-up', 1, @Start - INTERVAL 1 DAY, @End - INTERVAL 1 DAY, @Start - INTERVAL 1 DAY, @End - INTERVAL 1 DAY, @Start - INTERVAL 1 DAY, @End - INTERVAL 1 DAY)");
             try
             {
-                SiteQueryString.SiteKey = Regex.Match(File.ReadAllText(Path.Combine(_site.SiteFolder, "web.config")), "key=\"QueryStringKey\" value=\"([^\"]*)\"").Groups[1].Value;
                 var cookies = new CookieContainer();
                 Uri final;
                 string page = FollowAndSignIn(Id, cookies, out final);
@@ -98,37 +68,17 @@ namespace Obbevo.Tests
         /// </summary>
         private string FollowAndSignIn(int bookingId, CookieContainer cookies, out Uri final)
         {
-            var query = new SiteQueryString();
+            var query = new SiteQueryString(_site);
             query["BookingId"] = bookingId.ToString();
             query["Action"] = "checkin";
             string link = "Default.aspx?" + query.EncryptedString;
             string page = _site.Get(link, out final, cookies);
             Assert.Contains("vems.isAuthd = false;", page);
 
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                if (name.Success)
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(value.Groups[1].Value);
-            }
+            var fields = TestSite.Fields(page, "");
             fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = Email;
-            fields["pwdhid"] = "Sesame#42";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + link);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                final = response.ResponseUri;
-                return reader.ReadToEnd();
-            }
+            fields["pwdhid"] = TestSite.Password;
+            return _site.Post(link, fields, cookies, out final);
         }
 
         private static void Cleanup()
@@ -139,15 +89,8 @@ namespace Obbevo.Tests
 
         private static object Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
             DateTime start = DateTime.UtcNow.AddMinutes(-5);
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.AddInParameter(cmd, "Start", DbType.DateTime, start);
-            db.AddInParameter(cmd, "End", DbType.DateTime, start.AddHours(1));
-            return db.ExecuteScalar(cmd);
+            return TestData.Scalar(sql, "Id", Id, "Email", Email, "Password", TestData.Password, "Start", start, "End", start.AddHours(1));
         }
     }
 }

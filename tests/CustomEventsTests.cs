@@ -3,14 +3,10 @@
 // with the encrypted server and database names), it lists today's booking there and not the one whose status is
 // not shown on the web; while the guest lacks the custom events role the page is refused.
 using System;
-using System.Data;
-using System.IO;
 using System.Net;
-using System.Text.RegularExpressions;
 using Obbevo.Data;
 using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
-using Obbevo.Web.Core;
 using Xunit;
 
 namespace Obbevo.Tests
@@ -30,27 +26,6 @@ namespace Obbevo.Tests
             _site = site;
         }
 
-        /// <summary>
-        /// The link's query string, DES-encrypted with the key of the copy's web.config (see WebTextEditTests).
-        /// </summary>
-        private class SiteQueryString : SecureQueryString
-        {
-            internal static string SiteKey;
-
-            public SiteQueryString() : base(true) { }
-
-            protected override string getValidationKey()
-            {
-                return null;
-            }
-
-            protected override string encryptQueryString(string queryString)
-            {
-                _validationKey = SiteKey;
-                return "data=" + Uri.EscapeDataString(base.encryptQueryString(queryString));
-            }
-        }
-
         [Fact]
         public void AGuestOpeningTheLinkSeesTheBookingShownOnTheWebOnly()
         {
@@ -66,8 +41,7 @@ namespace Obbevo.Tests
                 + "(@Id, @Id, @Id, 'Open Lecture', 1, @Start, @Half, @Start, @Half, @Start, @Half), (@Id + 1, @Id, @Id, 'Board Meeting', @Id, @Half, @End, @Half, @End, @Half, @End)");
             try
             {
-                SiteQueryString.SiteKey = Regex.Match(File.ReadAllText(Path.Combine(_site.SiteFolder, "web.config")), "key=\"QueryStringKey\" value=\"([^\"]*)\"").Groups[1].Value;
-                var query = new SiteQueryString();
+                var query = new SiteQueryString(_site, true);
                 query["b"] = Id.ToString();
                 query["l"] = "";
                 query["ti"] = "Campus Events";
@@ -109,25 +83,18 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            db.ExecuteNonQuery(Command(db, sql));
+            TestData.Execute(sql, Values());
         }
 
         private static string Query(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            return Convert.ToString(db.ExecuteDataSet(Command(db, sql)).Tables[0].Rows[0][0]);
+            return Convert.ToString(TestData.Scalar(sql, Values()));
         }
 
-        private static System.Data.Common.DbCommand Command(Database db, string sql)
+        private static object[] Values()
         {
-            var cmd = db.GetSqlStringCommand(sql);
             DateTime today = DateTime.UtcNow.Date;
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Start", DbType.DateTime, today.AddHours(23));
-            db.AddInParameter(cmd, "Half", DbType.DateTime, today.AddMinutes(1410));
-            db.AddInParameter(cmd, "End", DbType.DateTime, today.AddMinutes(1439));
-            return cmd;
+            return new object[] { "Id", Id, "Start", today.AddHours(23), "Half", today.AddMinutes(1410), "End", today.AddMinutes(1439) };
         }
     }
 }

@@ -5,13 +5,10 @@
 // while the copy starts and put back after.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
-using Obbevo.Data;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -101,37 +98,12 @@ namespace Obbevo.Tests
             Match sum = Regex.Match(page, @"(\d+) \+ (\d+) = ");
             Assert.True(sum.Success, page);
             string answer = (int.Parse(sum.Groups[1].Value) + int.Parse(sum.Groups[2].Value) + missBy).ToString();
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                string name = Regex.Match(input.Value, "name=\"([^\"]*)\"").Groups[1].Value;
-                if (name.Length > 0 && (!input.Value.Contains("type=\"submit\"") || name.EndsWith("btnContinue")))
-                    fields[name] = name.EndsWith("inputEmail") ? Email : name.EndsWith("CaptchaCtl") ? answer
-                        : WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            string action = WebUtility.HtmlDecode(Regex.Match(page, "<form[^>]* action=\"([^\"]*)\"").Groups[1].Value);
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + action.TrimStart('/'));
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                final = response.ResponseUri;
-                return reader.ReadToEnd();
-            }
+            return _site.Submit(page, "btnContinue", new Dictionary<string, string> { { "inputEmail", Email }, { "CaptchaCtl", answer } }, cookies, out final);
         }
 
         internal static object Run(string sql, string key, object value)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Key", DbType.String, key);
-            db.AddInParameter(cmd, "Value", DbType.String, value);
-            return db.ExecuteScalar(cmd);
+            return TestData.Scalar(sql, "Key", key, "Value", value);
         }
     }
 }

@@ -3,15 +3,7 @@
 // the group's booking of today, and checks the group in through the page's callback, posted as the browser's
 // WebForm_DoCallback posts it; the group is checked in afterwards. A user without the role is refused.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -51,7 +43,7 @@ namespace Obbevo.Tests
             {
                 var cookies = new CookieContainer();
                 Uri final;
-                SignIn(Email, cookies);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
                 string page = _site.Get("GroupCheckin.aspx", out final, cookies);
                 Assert.Equal("/GroupCheckin.aspx", final.AbsolutePath);
                 Assert.Contains("Bookings: Chess Club", page);
@@ -59,15 +51,15 @@ namespace Obbevo.Tests
                 Assert.Contains("id=\"ctl00_pc_groupStatus\">Group Hasnt Checked In<", page);
                 Assert.Contains("Obbevo.LG.toggleCheckin(990102, 990102, 990102);\">Checkin</a>", page);
 
-                string answer = Callback(page, "toggleCheckin\", \"groupId\": 990102, \"buildingId\": 990102, \"bookingId\": 990102", cookies);
+                string answer = _site.Callback("GroupCheckin.aspx", page, cookies, "\"router\": \"toggleCheckin\", \"groupId\": 990102, \"buildingId\": 990102, \"bookingId\": 990102");
                 Assert.StartsWith("0|{\"bookingsHtml\":", answer);
                 Assert.Contains("\\>Check Out</a\\>", answer);
                 Assert.EndsWith("\"checkinHtml\":\"Group Is Currently\"}", answer);
                 Assert.Equal("990102 1", Query("SELECT CONCAT(c.BookingID, ' ', b.CheckedIn) FROM tblGroupCheckIn c JOIN tblBooking b ON b.ID = c.BookingID WHERE c.GroupID = @Id AND c.CheckInDate = DATE(@Start)"));
-                Assert.EndsWith("\"checkinHtml\":\"Group Is Currently\"}", Callback(page, "getBookings\"", cookies));
+                Assert.EndsWith("\"checkinHtml\":\"Group Is Currently\"}", _site.Callback("GroupCheckin.aspx", page, cookies, "\"router\": \"getBookings\""));
 
                 var other = new CookieContainer();
-                SignIn(Refused, other);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Refused, other));
                 string refused = _site.Get("GroupCheckin.aspx", out final, other);
                 Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
                 Assert.Contains("do not permit you to access", refused);
@@ -76,54 +68,6 @@ namespace Obbevo.Tests
             {
                 Cleanup();
             }
-        }
-
-        private void SignIn(string email, CookieContainer cookies)
-        {
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = Fields(page, "btnLogin");
-            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = email;
-            fields["pwdhid"] = "Sesame#42";
-            Assert.Contains("vems.isAuthd = true;", Post("Default.aspx", fields, cookies));
-        }
-
-        /// <summary>
-        /// Posts a callback of the page as WebForm_DoCallback does: the form's fields, __CALLBACKID and
-        /// __CALLBACKPARAM (the router and its values, with the page's CSRF token).
-        /// </summary>
-        private string Callback(string page, string routerAndValues, CookieContainer cookies)
-        {
-            var fields = Fields(page, null);
-            fields["__CALLBACKID"] = "__Page";
-            fields["__CALLBACKPARAM"] = "{\"router\": \"" + routerAndValues + ", \"obbevoCSRFToken\": \"" + fields["obbevoCSRFToken"] + "\"}";
-            return Post("GroupCheckin.aspx", fields, cookies);
-        }
-
-        private static Dictionary<string, string> Fields(string page, string button)
-        {
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                if (name.Success && (!input.Value.Contains("type=\"submit\"") || (button != null && name.Groups[1].Value.EndsWith(button))))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            return fields;
-        }
-
-        private string Post(string path, Dictionary<string, string> fields, CookieContainer cookies)
-        {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + path);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return reader.ReadToEnd();
         }
 
         private static void Cleanup()
@@ -135,27 +79,18 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            db.ExecuteNonQuery(Command(db, sql));
+            TestData.Execute(sql, Values());
         }
 
         private static string Query(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            return Convert.ToString(db.ExecuteDataSet(Command(db, sql)).Tables[0].Rows[0][0]);
+            return Convert.ToString(TestData.Scalar(sql, Values()));
         }
 
-        private static System.Data.Common.DbCommand Command(Database db, string sql)
+        private static object[] Values()
         {
-            var cmd = db.GetSqlStringCommand(sql);
             DateTime today = DateTime.UtcNow.Date;
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Refused", DbType.String, Refused);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.AddInParameter(cmd, "Start", DbType.DateTime, today.AddHours(23));
-            db.AddInParameter(cmd, "End", DbType.DateTime, today.AddMinutes(1439));
-            return cmd;
+            return new object[] { "Id", Id, "Email", Email, "Refused", Refused, "Password", TestData.Password, "Start", today.AddHours(23), "End", today.AddMinutes(1439) };
         }
     }
 }

@@ -2,15 +2,11 @@
 // web user downloads the booking of a reservation of theirs (the page reads BookingId and ReservationId from
 // the query string) and gets one calendar event with its name, location and UTC times; a guest gets 403.
 using System;
-using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -50,7 +46,7 @@ namespace Obbevo.Tests
                 Assert.Equal(HttpStatusCode.Forbidden, Download(link, new CookieContainer(), out contentType));
 
                 var cookies = new CookieContainer();
-                SignIn(cookies);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
                 string calendar;
                 Assert.Equal(HttpStatusCode.OK, Download(link, cookies, out contentType, out calendar));
                 Assert.Equal("text/calendar", contentType);
@@ -95,36 +91,6 @@ namespace Obbevo.Tests
             }
         }
 
-        /// <summary>
-        /// Posts Default.aspx's form back as a browser does on Login.
-        /// </summary>
-        private void SignIn(CookieContainer cookies)
-        {
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                if (name.Success)
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(value.Groups[1].Value);
-            }
-            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = Email;
-            fields["pwdhid"] = "Sesame#42";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
-        }
-
         private static void Cleanup()
         {
             Execute("DELETE FROM tblBooking WHERE ID = @Id");
@@ -136,12 +102,7 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Id", Id, "Email", Email, "Password", TestData.Password);
         }
     }
 }

@@ -4,15 +4,10 @@
 // group found, which no page code calls yet) give the group's booking of today with its location and time.
 // A user without the role is refused.
 using System;
-using System.Collections.Generic;
 using System.Data;
-using System.IO;
 using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
 using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -52,7 +47,7 @@ namespace Obbevo.Tests
             {
                 var cookies = new CookieContainer();
                 Uri final;
-                SignIn(Email, cookies);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
                 string page = _site.Get("LocateGroup.aspx?srchstring=Wrenfield", out final, cookies);
                 Assert.Equal("/LocateGroup.aspx", final.AbsolutePath);
                 Assert.Contains("vems.locateGroupModel = {\"SearchString\":\"Wrenfield\",", page);
@@ -66,7 +61,7 @@ namespace Obbevo.Tests
                 Assert.Equal(today.AddHours(23), booking.Field<DateTime>("TimeEventStart"));
 
                 var other = new CookieContainer();
-                SignIn(Refused, other);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Refused, other));
                 string refused = _site.Get("LocateGroup.aspx", out final, other);
                 Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
                 Assert.Contains("do not permit you to access", refused);
@@ -75,31 +70,6 @@ namespace Obbevo.Tests
             {
                 Cleanup();
             }
-        }
-
-        private void SignIn(string email, CookieContainer cookies)
-        {
-            Uri final;
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(_site.Get("Default.aspx", out final, cookies), "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                if (name.Success && (!input.Value.Contains("type=\"submit\"") || name.Groups[1].Value.EndsWith("btnLogin")))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
-            }
-            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = email;
-            fields["pwdhid"] = "Sesame#42";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
         }
 
         /// <summary>
@@ -124,16 +94,8 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
             DateTime today = DateTime.UtcNow.Date;
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Refused", DbType.String, Refused);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.AddInParameter(cmd, "Start", DbType.DateTime, today.AddHours(23));
-            db.AddInParameter(cmd, "End", DbType.DateTime, today.AddMinutes(1439));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Id", Id, "Email", Email, "Refused", Refused, "Password", TestData.Password, "Start", today.AddHours(23), "End", today.AddMinutes(1439));
         }
     }
 }

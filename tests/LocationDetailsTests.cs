@@ -2,15 +2,7 @@
 // on port 8116): a signed-in web user whose security template holds the locationdetails role sees a room's building,
 // code, setup capacities and features and a building alone; once the role is taken away the page is refused.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -80,30 +72,7 @@ namespace Obbevo.Tests
         private CookieContainer SignIn()
         {
             var cookies = new CookieContainer();
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                if (name.Success && !input.Value.Contains("type=\"submit\""))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(value.Groups[1].Value);
-            }
-            fields["ctl00$pc$userID_input"] = Email;
-            fields["pwdhid"] = "Sesame#42";
-            fields["ctl00$pc$btnLogin"] = "Login";
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                Assert.Contains("vems.isAuthd = true;", reader.ReadToEnd());
+            Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
             return cookies;
         }
 
@@ -117,12 +86,7 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Id", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Id", Id, "Email", Email, "Password", TestData.Password);
         }
     }
 }

@@ -3,9 +3,7 @@
 // switches the session to the database dbc/dbs/dbn name (the same one here, an unknown one fails) and follows
 // toPage on this host only.
 using System;
-using System.Data;
 using System.Net;
-using Obbevo.Data;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -75,10 +73,7 @@ namespace Obbevo.Tests
 
         private static void Run(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Text", DbType.String, Text);
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Text", Text);
         }
     }
 }

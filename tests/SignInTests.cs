@@ -3,15 +3,8 @@
 // encrypted as VirtualSecurity.Logon compares it, setting PasswordEncryptionMethod 1) signs in with the
 // right password and is refused with the wrong one, and signs out through the Log Out item of the menu.
 using System;
-using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
 using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -37,7 +30,7 @@ namespace Obbevo.Tests
         {
             Execute("DELETE FROM sWebUser WHERE EmailAddress = @Email", null);
             Execute("INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Sign In Test', @Email, @Password, 0, 1, 1, 1)",
-                PasswordHelper.TripleDESEncrypt("Sesame#42"));
+                TestData.Password);
             try
             {
                 string refused = SignIn("Wr0ng");
@@ -61,7 +54,7 @@ namespace Obbevo.Tests
         {
             Execute("DELETE FROM sWebUser WHERE EmailAddress = @Email", null);
             Execute("INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Sign In Test', @Email, @Password, 0, 1, 1, 1)",
-                PasswordHelper.TripleDESEncrypt("Sesame#42"));
+                TestData.Password);
             try
             {
                 var cookies = new CookieContainer();
@@ -86,47 +79,22 @@ namespace Obbevo.Tests
         }
 
         /// <summary>
-        /// Fetches Default.aspx and posts its form back as a browser does on Login; gives the page it ends on.
+        /// Signs the test user in with the password; gives the page it ends on, Default.aspx.
         /// </summary>
         private string SignIn(string password, CookieContainer cookies = null)
         {
-            cookies = cookies ?? new CookieContainer();
             Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                if (name.Success)
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(value.Groups[1].Value);
-            }
-            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = Email;
-            fields["pwdhid"] = password;
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "Default.aspx");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                Assert.Equal("/Default.aspx", response.ResponseUri.AbsolutePath);
-                return reader.ReadToEnd();
-            }
+            string page = _site.SignIn(Email, cookies ?? new CookieContainer(), out final, password);
+            Assert.Equal("/Default.aspx", final.AbsolutePath);
+            return page;
         }
 
         private static void Execute(string sql, string password)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Email", DbType.String, Email);
-            if (password != null)
-                db.AddInParameter(cmd, "Password", DbType.String, password);
-            db.ExecuteNonQuery(cmd);
+            if (password == null)
+                TestData.Execute(sql, "Email", Email);
+            else
+                TestData.Execute(sql, "Email", Email, "Password", password);
         }
     }
 }

@@ -4,16 +4,8 @@
 // the role is sent to ExpectedError.
 using System;
 using System.Collections.Generic;
-using System.Data;
-using System.IO;
-using System.Linq;
 using System.Net;
-using System.Text;
-using System.Text.RegularExpressions;
-using Obbevo.Data;
-using Obbevo.Security;
 using Obbevo.Tests.SiteHost;
-using Obbevo.Web.Core;
 using Obbevo.Web.Core.Constants;
 using Xunit;
 
@@ -37,27 +29,6 @@ namespace Obbevo.Tests
             _site = site;
         }
 
-        /// <summary>
-        /// The site's query string, encrypted with the key of the copy's web.config. The key is set only when
-        /// encrypting, so EncryptedString skips its HttpUtility.UrlEncode (and nothing reads WebConfigurationManager):
-        /// under Mono either puts the web configuration in place of this process's, hiding its connection string.
-        /// </summary>
-        private class SiteQueryString : SecureQueryString
-        {
-            internal static string SiteKey;
-
-            protected override string getValidationKey()
-            {
-                return null;
-            }
-
-            protected override string encryptQueryString(string queryString)
-            {
-                _validationKey = SiteKey;
-                return "data=" + Uri.EscapeDataString(base.encryptQueryString(queryString));
-            }
-        }
-
         [Fact]
         public void AnAdministratorSavesNewHtmlAndAUserWithoutTheRoleIsRefused()
         {
@@ -68,8 +39,7 @@ namespace Obbevo.Tests
             Execute("INSERT INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES (@Key, 0, 0, 0, 'Web text edit test', '<p>Old text</p>')");
             try
             {
-                SiteQueryString.SiteKey = Regex.Match(File.ReadAllText(Path.Combine(_site.SiteFolder, "web.config")), "key=\"QueryStringKey\" value=\"([^\"]*)\"").Groups[1].Value;
-                var query = new SiteQueryString();
+                var query = new SiteQueryString(_site);
                 query[Querystring.WebTextLookupKey] = Key;
                 query[Querystring.WebTextParentId] = "0";
                 query[Querystring.WebTextParentType] = "0";
@@ -77,17 +47,17 @@ namespace Obbevo.Tests
 
                 Uri final;
                 var user = new CookieContainer();
-                SignIn(User, user);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(User, user));
                 _site.Get(link, out final, user);
                 Assert.Equal("/ExpectedError.aspx", final.AbsolutePath);
 
                 var admin = new CookieContainer();
-                SignIn(Admin, admin);
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Admin, admin));
                 string page = _site.Get(link, out final, admin);
                 Assert.Equal("/Admin/EditWebText.aspx", final.AbsolutePath);
                 Assert.Contains("&lt;p&gt;Old text&lt;/p&gt;</textarea>", page);
 
-                string saved = Post(link, page, admin, new Dictionary<string, string> { { "ctl00$pc$Editor1", "<p>New <b>text</b></p>" }, { "ctl00$pc$CultureSettings", "0" }, { "ctl00$pc$SaveButton", "Save" } });
+                string saved = _site.PostBack(link, page, admin, new Dictionary<string, string> { { "ctl00$pc$Editor1", "<p>New <b>text</b></p>" }, { "ctl00$pc$CultureSettings", "0" }, { "ctl00$pc$SaveButton", "Save" } });
                 Assert.Contains("Update Successful", saved);
                 Assert.Contains("&lt;p&gt;New &lt;b&gt;text&lt;/b&gt;&lt;/p&gt;</textarea>", _site.Get(link, out final, admin));
             }
@@ -95,42 +65,6 @@ namespace Obbevo.Tests
             {
                 Cleanup();
             }
-        }
-
-        private void SignIn(string email, CookieContainer cookies)
-        {
-            Uri final;
-            string page = _site.Get("Default.aspx", out final, cookies);
-            string signedIn = Post("Default.aspx", page, cookies, new Dictionary<string, string> { { "ctl00$pc$userID_input", email }, { "pwdhid", "Sesame#42" }, { "ctl00$pc$btnLogin", "Login" } });
-            Assert.Contains("vems.isAuthd = true;", signedIn);
-        }
-
-        /// <summary>
-        /// Posts a page's form back as a browser does (its inputs but the buttons, then the given fields); gives the page it ends on.
-        /// </summary>
-        private string Post(string path, string page, CookieContainer cookies, Dictionary<string, string> given)
-        {
-            var fields = new Dictionary<string, string>();
-            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
-            {
-                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
-                Match value = Regex.Match(input.Value, "value=\"([^\"]*)\"");
-                if (name.Success && !input.Value.Contains("type=\"submit\""))
-                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(value.Groups[1].Value);
-            }
-            foreach (var field in given)
-                fields[field.Key] = field.Value;
-
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + path);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/x-www-form-urlencoded";
-            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return reader.ReadToEnd();
         }
 
         private static void Cleanup()
@@ -143,14 +77,7 @@ namespace Obbevo.Tests
 
         private static void Execute(string sql)
         {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetSqlStringCommand(sql);
-            db.AddInParameter(cmd, "Id", DbType.Int32, TemplateId);
-            db.AddInParameter(cmd, "Admin", DbType.String, Admin);
-            db.AddInParameter(cmd, "User", DbType.String, User);
-            db.AddInParameter(cmd, "Key", DbType.String, Key);
-            db.AddInParameter(cmd, "Password", DbType.String, PasswordHelper.TripleDESEncrypt("Sesame#42"));
-            db.ExecuteNonQuery(cmd);
+            TestData.Execute(sql, "Id", TemplateId, "Admin", Admin, "User", User, "Key", Key, "Password", TestData.Password);
         }
     }
 }

@@ -1,15 +1,24 @@
 // Serves a copy of 013_Obbevo/site (built, with the database set up) through start-site.sh on its own
 // ports and run folder; licensed copies get LicensedStateModule in their bin and web.config.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
+using Xunit;
 
 namespace Obbevo.Tests.SiteHost
 {
     public class TestSite : IDisposable
     {
+        /// <summary>
+        /// The password of the tests' web users (sWebUser keeps it as TestData.Password).
+        /// </summary>
+        public const string Password = "Sesame#42";
+
         private readonly string _root;
         private readonly string _folder;
         private readonly int _port;
@@ -45,6 +54,16 @@ namespace Obbevo.Tests.SiteHost
         }
 
         public string SiteFolder { get { return Path.Combine(_folder, "site"); } }
+
+        /// <summary>
+        /// Names the licence features LicensedStateModule grants the copy (TestLicensedKeys in its web.config; the site restarts on the change).
+        /// </summary>
+        public void LicenseFeatures(string keys)
+        {
+            string webConfig = Path.Combine(SiteFolder, "web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
+                "<appSettings>\n    <add key=\"TestLicensedKeys\" value=\"" + keys + "\" />"));
+        }
 
         /// <summary>
         /// What the site has logged (its LogFileDirectory is in the copy's folder).
@@ -83,6 +102,100 @@ namespace Obbevo.Tests.SiteHost
                 finalUri = response.ResponseUri;
                 return reader.ReadToEnd();
             }
+        }
+
+        /// <summary>
+        /// The inputs of a page's form as a browser posts them, their values decoded; submit buttons only when their
+        /// name ends with <paramref name="button"/> (all of them for ""), image buttons never.
+        /// </summary>
+        public static Dictionary<string, string> Fields(string page, string button = null)
+        {
+            var fields = new Dictionary<string, string>();
+            foreach (Match input in Regex.Matches(page, "<input[^>]*>"))
+            {
+                Match name = Regex.Match(input.Value, "name=\"([^\"]*)\"");
+                if (name.Success && !input.Value.Contains("type=\"image\"")
+                    && (!input.Value.Contains("type=\"submit\"") || (button != null && name.Groups[1].Value.EndsWith(button))))
+                    fields[name.Groups[1].Value] = WebUtility.HtmlDecode(Regex.Match(input.Value, " value=\"([^\"]*)\"").Groups[1].Value);
+            }
+            return fields;
+        }
+
+        /// <summary>
+        /// Posts fields to a path of the site as a form does; gives the page it ends on and its address.
+        /// </summary>
+        public string Post(string path, Dictionary<string, string> fields, CookieContainer cookies, out Uri final)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Url + path.TrimStart('/'));
+            request.CookieContainer = cookies;
+            request.Method = "POST";
+            request.ContentType = "application/x-www-form-urlencoded";
+            byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+            {
+                final = response.ResponseUri;
+                return reader.ReadToEnd();
+            }
+        }
+
+        /// <summary>
+        /// Posts a page's form back to <paramref name="path"/> as a browser does (its inputs but the buttons, then the given fields).
+        /// </summary>
+        public string PostBack(string path, string page, CookieContainer cookies, Dictionary<string, string> given)
+        {
+            var fields = Fields(page);
+            foreach (var field in given)
+                fields[field.Key] = field.Value;
+            Uri final;
+            return Post(path, fields, cookies, out final);
+        }
+
+        /// <summary>
+        /// Posts a page's form to its action as a browser does when the button named ...<paramref name="button"/> is
+        /// pressed: its inputs (hidden ones, the CSRF token among them), the given values by the end of their names.
+        /// </summary>
+        public string Submit(string page, string button, Dictionary<string, string> values, CookieContainer cookies, out Uri final)
+        {
+            var fields = Fields(page, button);
+            foreach (var value in values)
+                fields[fields.Keys.Single(k => k.EndsWith(value.Key))] = value.Value;
+            return Post(WebUtility.HtmlDecode(Regex.Match(page, "<form[^>]* action=\"([^\"]*)\"").Groups[1].Value), fields, cookies, out final);
+        }
+
+        /// <summary>
+        /// Posts a client callback as WebForm_DoCallback does: the form's fields with __CALLBACKID and __CALLBACKPARAM
+        /// (JSON with the router, the other values and the page's CSRF token); the answer must not report a failure.
+        /// </summary>
+        public string Callback(string path, string page, CookieContainer cookies, string values)
+        {
+            string token = Regex.Match(page, "name=\"obbevoCSRFToken\" id=\"obbevoCSRFToken\" value=\"([^\"]*)\"").Groups[1].Value;
+            string result = PostBack(path, page, cookies, new Dictionary<string, string>
+            {
+                { "__CALLBACKID", "__Page" },
+                { "__CALLBACKPARAM", "{" + values + ",\"obbevoCSRFToken\":\"" + token + "\"}" }
+            });
+            Assert.DoesNotContain("\"success\":\"0\"", result);
+            return result;
+        }
+
+        /// <summary>
+        /// Fetches Default.aspx and posts its form back as a browser does on Login; gives the page it ends on.
+        /// </summary>
+        public string SignIn(string email, CookieContainer cookies, string password = Password)
+        {
+            Uri final;
+            return SignIn(email, cookies, out final, password);
+        }
+
+        public string SignIn(string email, CookieContainer cookies, out Uri final, string password = Password)
+        {
+            var fields = Fields(Get("Default.aspx", out final, cookies), "btnLogin");
+            fields[fields.Keys.Single(k => k.EndsWith("userID_input"))] = email;
+            fields["pwdhid"] = password;
+            return Post("Default.aspx", fields, cookies, out final);
         }
 
         public void Dispose()
