@@ -2,11 +2,9 @@
 // web user whose security template shows the event name, room and event time as tooltip fields opens a booking of theirs
 // by the encrypted link the browse pages make (BookingId and ReservationId) and reads those three in the details panel.
 using System;
-using System.IO;
 using System.Net;
 using System.Text.RegularExpressions;
 using Obbevo.Tests.SiteHost;
-using Obbevo.Web.Core;
 using Xunit;
 
 namespace Obbevo.Tests
@@ -27,25 +25,6 @@ namespace Obbevo.Tests
             _site = site;
         }
 
-        /// <summary>
-        /// The link's query string, encrypted with the key of the copy's web.config (see WebTextEditTests).
-        /// </summary>
-        private class SiteQueryString : SecureQueryString
-        {
-            internal static string SiteKey;
-
-            protected override string getValidationKey()
-            {
-                return null;
-            }
-
-            protected override string encryptQueryString(string queryString)
-            {
-                _validationKey = SiteKey;
-                return "data=" + Uri.EscapeDataString(base.encryptQueryString(queryString));
-            }
-        }
-
         [Fact]
         public void AUserReadsTheEventNameLocationAndTimeOfTheirBooking()
         {
@@ -62,8 +41,7 @@ namespace Obbevo.Tests
                 "Id", Id, "Email", Email, "Password", TestData.Password);
             try
             {
-                SiteQueryString.SiteKey = Regex.Match(File.ReadAllText(Path.Combine(_site.SiteFolder, "web.config")), "key=\"QueryStringKey\" value=\"([^\"]*)\"").Groups[1].Value;
-                var query = new SiteQueryString();
+                var query = new SiteQueryString(_site);
                 query["BookingId"] = Id.ToString();
                 query["ReservationId"] = Id.ToString();
 
