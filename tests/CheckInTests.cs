@@ -12,11 +12,8 @@ namespace Obbevo.Tests
 {
     public class CheckInSite : TestSite
     {
-        public CheckInSite() : base(8126, true)
-        {
-            // The summary needs the reserve or request feature: the copy's web.config names it.
-            LicenseFeatures("VirtualEMS,VirtualRequestOnly");
-        }
+        // The summary needs the reserve or request feature: the copy's web.config names it.
+        public CheckInSite() : base(8126, true, "VirtualEMS,VirtualRequestOnly") { }
     }
 
     public class CheckInTests : IClassFixture<CheckInSite>

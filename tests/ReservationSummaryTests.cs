@@ -10,11 +10,8 @@ namespace Obbevo.Tests
 {
     public class ReservationSummarySite : TestSite
     {
-        public ReservationSummarySite() : base(8114, true)
-        {
-            // The page needs the reserve or request feature: the copy's web.config names it.
-            LicenseFeatures("VirtualEMS,VirtualRequestOnly");
-        }
+        // The page needs the reserve or request feature: the copy's web.config names it.
+        public ReservationSummarySite() : base(8114, true, "VirtualEMS,VirtualRequestOnly") { }
     }
 
     public class ReservationSummaryTests : IClassFixture<ReservationSummarySite>

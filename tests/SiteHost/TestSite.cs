@@ -24,7 +24,7 @@ namespace Obbevo.Tests.SiteHost
         private readonly int _port;
         private readonly int _fastCgiPort;
 
-        public TestSite(int port, bool licensed)
+        public TestSite(int port, bool licensed, string licensedKeys = null)
         {
             _port = port;
             _fastCgiPort = port + 1000;
@@ -46,6 +46,8 @@ namespace Obbevo.Tests.SiteHost
                 config = config.Replace("</httpModules>",
                     "  <add name=\"LicensedStateModule\" type=\"" + typeof(LicensedStateModule).AssemblyQualifiedName + "\" />\n    </httpModules>");
             }
+            if (licensedKeys != null)
+                config = WithLicenseFeatures(config, licensedKeys);
             File.WriteAllText(webConfig, config);
 
             string output = Run("--no-build");
@@ -56,13 +58,17 @@ namespace Obbevo.Tests.SiteHost
         public string SiteFolder { get { return Path.Combine(_folder, "site"); } }
 
         /// <summary>
-        /// Names the licence features LicensedStateModule grants the copy (TestLicensedKeys in its web.config; the site restarts on the change).
+        /// Names the licence features LicensedStateModule grants the running copy (TestLicensedKeys in its web.config; the site restarts on the change).
         /// </summary>
         public void LicenseFeatures(string keys)
         {
             string webConfig = Path.Combine(SiteFolder, "web.config");
-            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<appSettings>",
-                "<appSettings>\n    <add key=\"TestLicensedKeys\" value=\"" + keys + "\" />"));
+            File.WriteAllText(webConfig, WithLicenseFeatures(File.ReadAllText(webConfig), keys));
+        }
+
+        private static string WithLicenseFeatures(string config, string keys)
+        {
+            return config.Replace("<appSettings>", "<appSettings>\n    <add key=\"TestLicensedKeys\" value=\"" + keys + "\" />");
         }
 
         /// <summary>
