@@ -50,6 +50,11 @@ namespace Obbevo.Tests.SiteHost
                 config = WithLicenseFeatures(config, licensedKeys);
             File.WriteAllText(webConfig, config);
 
+            Start();
+        }
+
+        private void Start()
+        {
             string output = Run("--no-build");
             if (!output.Contains("answered 200") && !output.Contains("answered 302"))
                 throw new InvalidOperationException("The test site did not start: " + output);
@@ -58,12 +63,14 @@ namespace Obbevo.Tests.SiteHost
         public string SiteFolder { get { return Path.Combine(_folder, "site"); } }
 
         /// <summary>
-        /// Names the licence features LicensedStateModule grants the running copy (TestLicensedKeys in its web.config; the site restarts on the change).
+        /// Names the licence features LicensedStateModule grants the running copy (TestLicensedKeys in its web.config) and restarts it.
         /// </summary>
         public void LicenseFeatures(string keys)
         {
             string webConfig = Path.Combine(SiteFolder, "web.config");
             File.WriteAllText(webConfig, WithLicenseFeatures(File.ReadAllText(webConfig), keys));
+            // A fresh server rather than the application's own restart on the change, which can leave a request hanging.
+            Start();
         }
 
         private static string WithLicenseFeatures(string config, string keys)
