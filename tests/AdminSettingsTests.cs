@@ -31,7 +31,7 @@ namespace Obbevo.Tests
         public void AnAdministratorSeesTheSettingsOnlyWithTheAuthenticationLicence()
         {
             const string cleanup = "DELETE FROM sWebUser WHERE EmailAddress = @Admin; DELETE FROM sSecurityTemplateRole WHERE TemplateID = 9124; DELETE FROM sSecurityTemplate WHERE TemplateID = 9124;"
-                + "UPDATE tblRegistry SET Text = '' WHERE KeyValue = 'LDAP_LDAPRootPath'";
+                + "UPDATE tblRegistry SET Memo = '' WHERE KeyValue = 'LDAP_LDAPRootPath'";
             Execute(cleanup);
             Execute("INSERT INTO sSecurityTemplate (TemplateID, Description) VALUES (9124, 'Settings Test'); INSERT INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (9124, 'admin'), (9124, 'login');"
                 + "INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Settings Admin', @Admin, @Password, 0, 1, 9124, 1)");
@@ -53,7 +53,7 @@ namespace Obbevo.Tests
                 }
 
                 // With the feature named in the copy's web.config the site restarts and reads the setting afresh.
-                Execute("UPDATE tblRegistry SET Text = @RootPath WHERE KeyValue = 'LDAP_LDAPRootPath'");
+                Execute("UPDATE tblRegistry SET Memo = @RootPath WHERE KeyValue = 'LDAP_LDAPRootPath'");
                 _site.LicenseFeatures("VirtualEMS,IntegratedAuthentication");
                 string rest = null;
                 for (int i = 0; i < 60 && (rest == null || final.AbsolutePath != "/Admin/RestAdmin.aspx"); i++)

@@ -24,7 +24,8 @@ namespace Obbevo.Tests.SiteHost
         private readonly int _port;
         private readonly int _fastCgiPort;
 
-        public TestSite(int port, bool licensed, string licensedKeys = null)
+        /// <param name="licensedCounts">the licence's allowed web users and web templates (HasReserveLicense needs both above 0)</param>
+        public TestSite(int port, bool licensed, string licensedKeys = null, int licensedCounts = 0)
         {
             _port = port;
             _fastCgiPort = port + 1000;
@@ -48,6 +49,8 @@ namespace Obbevo.Tests.SiteHost
             }
             if (licensedKeys != null)
                 config = WithLicenseFeatures(config, licensedKeys);
+            if (licensedCounts > 0)
+                config = config.Replace("<appSettings>", "<appSettings>\n    <add key=\"TestLicensedCounts\" value=\"" + licensedCounts + "\" />");
             File.WriteAllText(webConfig, config);
 
             Start();

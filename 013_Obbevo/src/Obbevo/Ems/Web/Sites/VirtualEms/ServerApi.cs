@@ -24,9 +24,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     /// <summary>
     /// The data the portal pages and their scripts ask for, read through the data classes into the
     /// view models (mostly returned as JSON). Tables are read by column name: a column named as a
-    /// model property fills that property.
+    /// model property fills that property. Served as the site's script service (ServerApi.asmx): its
+    /// web methods answer the page scripts with JSON.
     /// </summary>
-    public static class ServerApi
+    [System.Web.Script.Services.ScriptService]
+    public class ServerApi : System.Web.Services.WebService
     {
         #region Bookings and reservations
 
