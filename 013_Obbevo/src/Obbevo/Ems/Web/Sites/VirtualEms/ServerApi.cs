@@ -28,7 +28,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     /// web methods answer the page scripts with JSON.
     /// </summary>
     [System.Web.Script.Services.ScriptService]
-    public class ServerApi : System.Web.Services.WebService
+    public partial class ServerApi : System.Web.Services.WebService
     {
         #region Bookings and reservations
 
