@@ -133,7 +133,8 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('vemslocateGroupHelp', 0, 0, 0, 'Locate group page: help', '<p>Find where a group is booked today.</p>'),
 ('VemsBrowseEventsHelp', 0, 0, 0, 'Browse events page: help', '<p>Browse the events by day, week or month.</p>'),
 ('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
-('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>');
+('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>'),
+('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>');
 
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);

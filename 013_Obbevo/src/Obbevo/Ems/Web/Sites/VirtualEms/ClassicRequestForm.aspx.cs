@@ -143,6 +143,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                                             rules.GetParameter("VEMS_Reservations_DefaultAttendance",
                                                                EmsParameters.ReservationsDefaultAttendance).ToString()),
                     TermsAndConditions = rules.TermsAndConditions,
+                    AreaList = dsRules.Tables["Areas"],
                     BuildingListHtml = BuildingsDataSource(dsRules.Tables["Facilities"]),
                     DefaultFacilityId = favFac == null ? "-1" : favId,
                     DefaultFacilityName = defaultFacilityName,
