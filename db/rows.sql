@@ -136,6 +136,11 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>'),
 ('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>');
 
+-- Help texts of the cancel-bookings and reconfirm-bookings pages' help buttons
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VemsCancelBookingsHelp', 0, 0, 0, 'Cancel bookings: help', '<p>Tick the bookings to cancel, give the reason and cancel them.</p>'),
+('VemsReconfirmBookingsHelp', 0, 0, 0, 'Reconfirm bookings: help', '<p>Tick the bookings to keep and reconfirm them.</p>');
+
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 

@@ -1,9 +1,10 @@
 -- Procedures called by ReservationsDatabase (005).
 DELIMITER //
 
+-- RequireNotes as a number: the cancel-reason dialog writes it into its script as it is.
 CREATE OR REPLACE PROCEDURE vems_CancelReasons()
 BEGIN
-    SELECT c.ID, c.CancelReason, c.RequireNotes FROM tblCancelReason c ORDER BY c.CancelReason;
+    SELECT c.ID, c.CancelReason, c.RequireNotes + 0 AS RequireNotes FROM tblCancelReason c ORDER BY c.CancelReason;
 END//
 
 -- The web user's bookings in the month of Date, counted per day and reserve type
