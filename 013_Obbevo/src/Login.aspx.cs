@@ -82,6 +82,8 @@ public partial class ObbevoLogin : BasePage
 		{
 			//Navigate to Reconfirm screen
 			redirectUser(false);
+			//Not signed in: the sign-in form on Default keeps the link and follows it once the user signs in
+			Utilities.RedirectUser("Default.aspx", Request.Url.Query.TrimStart('?'));
 		}
 
 		Utilities.RedirectUser("Default.aspx");

@@ -7,6 +7,7 @@ using System.Data;
 using System.Web.UI.HtmlControls;
 using System.Resources;
 using System.Collections.Specialized;
+using System.Text;
 
 using Obbevo.Core;
 using Obbevo.License;
@@ -76,6 +77,41 @@ public partial class ReconfirmBookings : BasePage, ICallbackEventHandler
             // no access to this template
             Utilities.RedirectToExpectedError("NoAccessToItem");
           }
+    }
+
+    /// <summary>
+    /// reconfirmBookings: puts the ticked bookings (bookingIds as "id|id|") in the status the
+    /// reconfirmation link names.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+        base.RaiseCallbackEvent(eventArgument);
+        if (ProcessCallback)
+        {
+            try
+            {
+                switch (_callbackParameters["router"].ToString())
+                {
+                    case "reconfirmBookings":
+                        StringBuilder bookingsXml = new StringBuilder("<bookings>");
+                        foreach (int id in GetSelectedIdsFromMultiSelectGridString(_callbackParameters["bookingIds"].ToString()))
+                        {
+                            bookingsXml.AppendFormat("<booking id=\"{0}\" />", id);
+                        }
+                        ReservationsDatabase.ReconfirmBookings(_statusId, bookingsXml.Append("</bookings>").ToString(), this.WebUser);
+                        StringBuilder result = JsonSB;
+                        BuildJsonPair("msg", Resources.Messages.ReconfirmBookingsSuccessMessage, result);
+                        _callbackResult = CloseJsonSB(result);
+                        break;
+                    default:
+                        break;
+                }
+            }
+            catch (Exception ex)
+            {
+                _callbackResult = HandleCallbackError(ex, _callbackParameters);
+            }
+        }
     }
 
     public BaseMasterPage Master

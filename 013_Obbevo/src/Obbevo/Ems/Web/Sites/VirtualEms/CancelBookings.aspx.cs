@@ -120,6 +120,41 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     }
     #endregion Page Level Events
 
+    #region Callbacks
+
+    /// <summary>
+    /// cancelBookings: cancels the ticked bookings (bookingIds as "id|id|") of the reservation with
+    /// the reason and notes from the cancel-reason dialog.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+      base.RaiseCallbackEvent(eventArgument);
+      if (ProcessCallback)
+      {
+        try
+        {
+          switch (_callbackParameters["router"].ToString())
+          {
+            case "cancelBookings":
+              string bookingsXml = "<bookings>" + String.Concat(GetSelectedIdsFromMultiSelectGridString(_callbackParameters["bookingIds"].ToString())
+                .Select(id => "<booking id=\"" + id + "\" />")) + "</bookings>";
+              ReservationsDatabase.CancelBookings(Obbevo.Core.Utilities.GetInt(_callbackParameters["reservationId"]), bookingsXml,
+                Obbevo.Core.Utilities.GetInt(_callbackParameters["cancelReason"]), Convert.ToString(_callbackParameters["cancelNotes"]));
+              _callbackResult = CloseJsonSB(JsonSB);
+              break;
+            default:
+              break;
+          }
+        }
+        catch (Exception ex)
+        {
+          _callbackResult = HandleCallbackError(ex, _callbackParameters);
+        }
+      }
+    }
+
+    #endregion Callbacks
+
     #endregion Control Events and Overrides
 
     #region Public Properties
