@@ -17,10 +17,17 @@
         </table>
         <obbevo:HelpButton ID="VEMSCategoryAvailabilityHelp" runat="server" LookupKey="VEMSCategoryAvailabilityHelp" />
     </div>
+    <%-- The link to cancel bookings that the model carries (CancelBookingsLink, empty where the user may not cancel). --%>
+    <p><a id="cancel-bookings-link" style="display:none"><%= Resources.ScreenText.CancelBookings %></a></p>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>
         vems.reservationSummaryViewModel = <%= ViewModelData ?? "null" %>;
         if (vems.reservationSummaryViewModel) { ko.applyBindings(vems.reservationSummaryViewModel, document.getElementById("reservation-summary")); }
+    </script>
+    <script>
+        (function (model, link) {
+            if (model && model.CancelBookingsLink) { link.href = model.CancelBookingsLink; link.style.display = ""; }
+        })(vems.reservationSummaryViewModel, document.getElementById("cancel-bookings-link"));
     </script>
 </asp:Content>
