@@ -115,10 +115,24 @@ INSERT IGNORE INTO tblWebTemplate (TemplateID, MenuText, Mode, TimeZoneID) VALUE
 INSERT IGNORE INTO sSecurityTemplateProcessTemplate (SecurityTemplateID, ProcessTemplateID) VALUES (-1, -1);
 INSERT IGNORE INTO sWebUser (WebUserID, UserName, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES (-1, 'Guest', -1, 0, -1, 1);
 
--- Menu: the fixed items have negative ids, read as MenuIds 'mnu-10' etc.; ParentID 0 is the top level ('mnu0').
--- Login shows to guests holding role login, Log Out (AuthenticatedOnly) to signed-in users.
+-- Menu: the fixed items have negative ids, read as MenuIds 'mnu-10' etc. (Security.MenuIds); ParentID 0 is the top level ('mnu0').
+-- Login shows to guests holding role login, Log Out (AuthenticatedOnly) to signed-in users. MenuItemCollection.ShowMenuItem
+-- gives the roles: Browse Events (-5) eventbrowser, Locate Group (-22) locategroup, Browse for Space (-23) spacebrowser,
+-- Group Check-in (-32) allowcheckin, Create Account (-12) createaccount, the admin pages (-20, -30) admin; a parent
+-- without a link shows when a child does. Create a Reservation (-37) lists the process templates (webapp_Configuration_GetMenuItems
+-- puts their items under it) and becomes the request form for guests where Vems_AllowUnauthenticatedRequest allows it.
 INSERT IGNORE INTO sWebMenu (MenuID, ParentID, MenuText, Link, Sequence, AuthenticatedOnly, MobileDeviceEnabled, WebApp, IconClass) VALUES
-(-10, 0, 'Login', 'Default.aspx', 100, 0, 1, 1, 'fa fa-sign-in'), (-11, 0, 'Log Out', 'Logout.aspx', 101, 1, 1, 1, 'fa fa-sign-out');
+(-10, 0, 'Login', 'Default.aspx', 100, 0, 1, 1, 'fa fa-sign-in'), (-11, 0, 'Log Out', 'Logout.aspx', 101, 1, 1, 1, 'fa fa-sign-out'),
+(-1, 0, 'Browse', '', 10, 0, 1, 1, 'fa fa-search'), (-5, -1, 'Browse Events', 'BrowseEvents.aspx', 1, 0, 1, 1, 'fa fa-calendar'),
+(-23, -1, 'Browse for Space', 'BrowseForSpace.aspx', 2, 0, 1, 1, 'fa fa-building'), (-22, -1, 'Locate Group', 'LocateGroup.aspx', 3, 0, 1, 1, 'fa fa-map-marker'),
+(-32, -1, 'Group Check-in', 'GroupCheckin.aspx', 4, 0, 1, 1, 'fa fa-check'),
+(-37, 0, 'Create a Reservation', 'Default.aspx', 20, 1, 1, 1, 'fa fa-plus'), (-2, 0, 'My Reservations', 'BrowseReservations.aspx', 30, 1, 1, 1, 'fa fa-list'),
+(-13, 0, 'My Account', 'AccountManagement.aspx', 40, 1, 1, 1, 'fa fa-user'), (-49, 0, 'Two-Factor Authentication', 'TwoFactor.aspx', 41, 1, 1, 1, 'fa fa-lock'),
+(-12, 0, 'Create an Account', 'AccountManagement.aspx', 99, 0, 1, 1, 'fa fa-user-plus'),
+(-14, 0, 'Admin', '', 50, 1, 0, 1, 'fa fa-cog'), (-30, -14, 'Admin Functions', 'AdminFunctions.aspx', 1, 1, 0, 1, NULL),
+(1, -30, 'LDAP Configuration', 'Admin_LdapConfiguration.aspx', 1, 1, 0, 1, NULL), (2, -30, 'REST Administration', 'Admin/RestAdmin.aspx', 2, 1, 0, 1, NULL),
+(-20, -14, 'Generate Custom Link', 'GenerateCustomLink.aspx', 2, 1, 0, 1, NULL),
+(-33, 0, 'Help', '', 90, 0, 1, 1, 'fa fa-question-circle'), (-36, -33, 'About', 'About.aspx', 1, 0, 1, 1, NULL);
 
 -- Web text culture of translation 0
 INSERT IGNORE INTO tblCulture (ID, Culture, Description) VALUES (0, 'en-us', 'English (United States)');
@@ -134,7 +148,8 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VemsBrowseEventsHelp', 0, 0, 0, 'Browse events page: help', '<p>Browse the events by day, week or month.</p>'),
 ('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
 ('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>'),
-('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>');
+('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>'),
+('VEMSBrowseReservationsHelp', 0, 0, 0, 'My reservations: help', '<p>Your reservations, your bookings of a day and your calendar.</p>');
 
 -- Help texts of the cancel-bookings and reconfirm-bookings pages' help buttons
 INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES

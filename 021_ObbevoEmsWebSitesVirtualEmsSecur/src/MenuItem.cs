@@ -274,7 +274,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 			switch (menuId)
 			{
 				case "mnu-5":
-					if(currentUser.IsInRole(VemsRoles.admin))
+					if(currentUser.IsInRole(VemsRoles.eventbrowser))
 					{
 						return true;
 					}

@@ -7,10 +7,7 @@ DELIMITER //
 CREATE OR REPLACE PROCEDURE webapp_Security_SetForUnauthenticated()
 BEGIN
     SELECT r.RoleName FROM sSecurityTemplateRole r WHERE r.TemplateID = -1;
-    SELECT m.MenuText, IF(m.TemplateID = 0, CONCAT('mnu', m.MenuID), CONCAT('tpl', m.TemplateID)) AS MenuId, CONCAT('mnu', m.ParentID) AS ParentId,
-        m.NewWindow, m.Link, m.Sequence, m.AuthenticatedOnly, m.TemplateID AS TemplateId, IFNULL(t.Mode, 0) AS TemplateMode, m.MobileDeviceEnabled, m.WebApp, m.IconClass
-    FROM sWebMenu m LEFT JOIN tblWebTemplate t ON t.TemplateID = m.TemplateID
-    WHERE m.TemplateID = 0 OR m.TemplateID IN (SELECT p.ProcessTemplateID FROM sSecurityTemplateProcessTemplate p WHERE p.SecurityTemplateID = -1);
+    CALL webapp_Configuration_GetMenuItems(-1, -1, NULL);
     SELECT t.TemplateID AS Id, t.AllowPersonalization, t.MobileDeviceEnabled
     FROM sSecurityTemplateProcessTemplate p JOIN tblWebTemplate t ON t.TemplateID = p.ProcessTemplateID WHERE p.SecurityTemplateID = -1;
     SELECT t.TimeZoneID FROM tblWebTemplate t WHERE t.TemplateID = -1 AND t.TimeZoneID IS NOT NULL;
@@ -44,15 +41,18 @@ BEGIN
     CALL vems_Common_GetProcessTemplatesForUser(vWebUserId, UsersDSGroupsXml);
 END//
 
--- Menu (S:MENU, as for the guest) of a security template. Directory groups (UsersDSGroupsXml) assign
--- no templates here: nothing keeps groups' templates yet.
+-- Menu (S:MENU) of a security template: the menu rows, then an item for each of its process templates but the
+-- guest one, linking to the request page under Create a Reservation (mnu-37). Directory groups (UsersDSGroupsXml)
+-- assign no templates here: nothing keeps groups' templates yet.
 CREATE OR REPLACE PROCEDURE webapp_Configuration_GetMenuItems(IN WebTemplateId INT, IN WebUserId INT, IN UsersDSGroupsXml TEXT)
 BEGIN
-    SELECT m.MenuText, IF(m.TemplateID = 0, CONCAT('mnu', m.MenuID), CONCAT('tpl', m.TemplateID)) AS MenuId, CONCAT('mnu', m.ParentID) AS ParentId,
-        m.NewWindow, m.Link, m.Sequence, m.AuthenticatedOnly, m.TemplateID AS TemplateId, IFNULL(t.Mode, 0) AS TemplateMode, m.MobileDeviceEnabled, m.WebApp, m.IconClass
-    FROM sWebMenu m LEFT JOIN tblWebTemplate t ON t.TemplateID = m.TemplateID
-    WHERE m.TemplateID = 0 OR m.TemplateID IN (SELECT p.ProcessTemplateID FROM sSecurityTemplateProcessTemplate p
-        WHERE p.SecurityTemplateID = WebTemplateId);
+    SELECT m.MenuText, CONCAT('mnu', m.MenuID) AS MenuId, CONCAT('mnu', m.ParentID) AS ParentId,
+        m.NewWindow, m.Link, m.Sequence, m.AuthenticatedOnly, m.TemplateID AS TemplateId, 0 AS TemplateMode, m.MobileDeviceEnabled, m.WebApp, m.IconClass
+    FROM sWebMenu m WHERE m.TemplateID = 0
+    UNION ALL
+    SELECT t.MenuText, CONCAT('tpl', t.TemplateID), 'mnu-37', 0, 'RoomRequest.aspx', 0, 0, t.TemplateID, t.Mode, t.MobileDeviceEnabled, 1, NULL
+    FROM tblWebTemplate t JOIN sSecurityTemplateProcessTemplate p ON p.ProcessTemplateID = t.TemplateID
+    WHERE p.SecurityTemplateID = WebTemplateId AND t.TemplateID > 0;
 END//
 
 -- Process templates (S:PT) of the user's security template (directory groups as for the menu).

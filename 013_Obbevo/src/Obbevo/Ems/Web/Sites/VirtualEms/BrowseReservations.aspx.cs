@@ -83,6 +83,49 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     }
     #endregion Page Level Events
 
+    /// <summary>
+    /// The page's views: "reservations" (current and past, a page of each) and "bookings" (of the
+    /// model's booking list date) refill the posted model; "calendar" gives the bookings and
+    /// holidays from start to end; "quickSearch" the reservations whose id is the text or whose
+    /// event name contains it.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+      base.RaiseCallbackEvent(eventArgument);
+      if (ProcessCallback)
+      {
+        try
+        {
+          switch (_callbackParameters["router"].ToString())
+          {
+            case "reservations":
+              _callbackResult = ServerApi.PopulateReservationList(JsonConvert.DeserializeObject<MyEventsModel>(_callbackParameters["model"].ToString()));
+              break;
+            case "bookings":
+              _callbackResult = ServerApi.PopulateBookingList(JsonConvert.DeserializeObject<MyEventsModel>(_callbackParameters["model"].ToString()));
+              break;
+            case "calendar":
+              DataSet calendar = ReservationsDatabase.BrowseReservationsCalendarData(DateTime.Parse(_callbackParameters["start"].ToString(), System.Globalization.CultureInfo.InvariantCulture),
+                DateTime.Parse(_callbackParameters["end"].ToString(), System.Globalization.CultureInfo.InvariantCulture), Obbevo.Core.Utilities.GetBool(_callbackParameters["showCancelled"]));
+              _callbackResult = WebUtilities.BuildBookingsAndHoldiaysForWeeklyCal(calendar, this, true, false);
+              break;
+            case "quickSearch":
+              string text = _callbackParameters["searchText"].ToString();
+              int reservationId;
+              DataTable found = ReservationsDatabase.GetBrowseReservationsQuickSearch(int.TryParse(text, out reservationId) ? reservationId : -1, text, 0);
+              List<ReservationSummary> reservations = Mapper.DynamicMap<IDataReader, List<ReservationSummary>>(found.CreateDataReader());
+              reservations.ForEach(r => r.EditLink = Helpers.UrlHelpers.GetNavigateUrlForReservation(r.Id, null));
+              _callbackResult = JsonConvert.SerializeObject(reservations);
+              break;
+          }
+        }
+        catch (Exception ex)
+        {
+          _callbackResult = HandleCallbackError(ex, _callbackParameters);
+        }
+      }
+    }
+
     #endregion Control Events and Overrides
 
     #region Public Properties
