@@ -156,6 +156,14 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VemsCancelBookingsHelp', 0, 0, 0, 'Cancel bookings: help', '<p>Tick the bookings to cancel, give the reason and cancel them.</p>'),
 ('VemsReconfirmBookingsHelp', 0, 0, 0, 'Reconfirm bookings: help', '<p>Tick the bookings to keep and reconfirm them.</p>');
 
+-- The account page's help buttons and the account e-mails' texts ({0}: the activation link)
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VemsCreateAccountOnPage', 0, 0, 0, 'Account page: help when asking for an account', '<p>Fill in your details and choose a password; we e-mail you when your account is ready.</p>'),
+('VemsEditAccountOnPage', 0, 0, 0, 'Account page: help when editing an account', '<p>Change your details, time zone or password, and choose who may act for you.</p>'),
+('VEMS_ManualAccountCreation_ConfirmationEmail', 0, 0, 0, 'E-mail: account activation link ({0})', '<p>To activate your account, follow this link: <a href="{0}">{0}</a></p>'),
+('VEMS_ManualAccountCreation_RequestReceivedEmail', 0, 0, 0, 'E-mail: account request received', '<p>We have received your request for an account and will e-mail you when it is ready.</p>'),
+('VEMS_ManualAccountCreation_SignUpSuccessEmail', 0, 0, 0, 'E-mail: account activated', '<p>Your account is active. You can now sign in.</p>');
+
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 

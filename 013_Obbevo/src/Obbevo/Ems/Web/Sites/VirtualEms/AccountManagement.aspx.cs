@@ -224,6 +224,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 if (dtWebUserData != null && dtWebUserData.Rows.Count == 1)
                 {
                     DataTable dtDelegates = ds.Tables["Delegates"];
+                    accountManagementModel.delegatesViewModel.Delegates = AutoMapper.Mapper.DynamicMap<IDataReader, List<DelegateModel>>(dtDelegates.CreateDataReader());
 
                     DataRow row = dtWebUserData.Rows[0];
 

@@ -453,7 +453,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 case EmailTypes.SignUpConfirmation:
                     textKey = EmsParameters.Keys.Email.SignUpConfirmation;
                     subject = ScreenText.AccountConfirmationCreate;
-                    link = BasePage.GenerateConfirmationUrl(ConfirmationTypes.ActivateAccount, email, userId, "Default.aspx");
+                    // MobileLink.aspx activates the account (VirtualSecurity.ValidateUser); it reads this link's query string.
+                    var activation = System.Web.HttpUtility.ParseQueryString(string.Empty);
+                    activation["ConfirmType"] = ConfirmationTypes.ActivateAccount;
+                    activation["ConfirmEmail"] = email;
+                    activation["WebUserId"] = userId;
+                    link = Obbevo.Web.Core.Utilities.FullPathToRoot + "MobileLink.aspx?" + activation;
                     break;
                 case EmailTypes.SignUpRequest:
                     textKey = EmsParameters.Keys.Email.SignUpRequest;
