@@ -1,6 +1,6 @@
 -- Procedures called by SecurityDatabase (021) for the account page (AccountManagement.aspx and its ServerApi
--- methods): the account, its delegates, personalization and favourite rooms; the two-factor key (TwoFactor.aspx);
--- the locations of the favourite-rooms search (FacilitiesDatabase.GetLocationsForFilter).
+-- methods): the account, its delegates, personalization and favourite rooms; the two-factor key (TwoFactor.aspx).
+-- The favourite-rooms search's locations come from webapp_Common_GetLocationsForFilter (myreservations.sql).
 -- Web user questions have ParentTypeID -62; a process template's rooms are those of tblRoomWebTemplate.
 DELIMITER //
 
@@ -188,16 +188,6 @@ BEGIN
         ON DUPLICATE KEY UPDATE OptionValue = VALUES(OptionValue);
         SET i = i + 1;
     END WHILE;
-END//
-
--- Locations (Type -1: buildings) that have rooms in the process template, or with ProcessTemplateId -1 in the
--- templates of TemplateXml.
-CREATE OR REPLACE PROCEDURE webapp_Common_GetLocationsForFilter(IN ProcessTemplateId INT, IN Culture VARCHAR(20), IN WebUserId INT, IN TemplateXml MEDIUMTEXT)
-BEGIN
-    DECLARE vIds TEXT DEFAULT IF(ProcessTemplateId = -1, REPLACE(ExtractValue(TemplateXml, '//webTemplate/@id'), ' ', ','), ProcessTemplateId);
-    DECLARE vType INT DEFAULT -1;
-    SELECT DISTINCT b.ID AS Id, b.Description, vType AS Type FROM tblBuilding b JOIN tblRoom r ON r.BuildingID = b.ID JOIN tblRoomWebTemplate rt ON rt.RoomID = r.ID
-    WHERE FIND_IN_SET(rt.TemplateID, vIds) ORDER BY b.Description;
 END//
 
 -- The user's two-factor secret and its state.
