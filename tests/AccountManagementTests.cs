@@ -1,9 +1,9 @@
 // The account page AccountManagement.aspx behind the licence check (a licensed copy on port 8232), through the web
 // methods its script calls (ServerApi.asmx): a guest (holding role createaccount) signs up with the answer of the
 // page's captcha, while mismatched passwords, an e-mail address that has an account and a wrong answer each get the
-// page's message and make no account; Confirmation.aspx mails the activation link to the pickup folder, MobileLink.aspx
-// activates the account from it and the user signs in. A signed-in user saves time zone, password and e-mail opt-out
-// (a save someone stepped on, and another user's address, are refused), adds and removes a delegate (whose page then
+// page's message and make no account; Confirmation.aspx mails the activation link to the pickup folder (the sign-in
+// message's link sends it again), MobileLink.aspx activates the account from it and the user signs in. A signed-in
+// user saves time zone, password and e-mail opt-out (a save someone stepped on, and another user's address, are refused), adds and removes a delegate (whose page then
 // offers acting as the user), saves the defaults of a process template and adds and removes favourite rooms. New
 // accounts are created active and the mail server is set while the copy starts (and, for the save, the proc's read).
 using System;
@@ -139,7 +139,12 @@ namespace Obbevo.Tests
                 string body = Regex.Replace(Regex.Replace(message, "=\r?\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
                 string link = WebUtility.HtmlDecode(Regex.Match(body, "href=\"([^\"]*/MobileLink\\.aspx\\?[^\"]+)\"").Groups[1].Value);
                 Assert.Contains("ConfirmType=ActivateAccount", link);
-                Assert.DoesNotContain("vems.isAuthd = true;", _site.SignIn(Guest, new CookieContainer(), "Secret#1"));
+                string notValidated = _site.SignIn(Guest, new CookieContainer(), "Secret#1");
+                Assert.DoesNotContain("vems.isAuthd = true;", notValidated);
+
+                // The sign-in message's link (vems.sendEmail) sends the activation mail again.
+                Api("SendAccountEmail", new { emailHash = Regex.Match(notValidated, "vems.sendEmail\\('([^']+)'\\)").Groups[1].Value }, new CookieContainer());
+                Assert.Equal(2, Directory.GetFiles(mail, "*.eml").Count(f => File.ReadAllText(f).Contains("ConfirmType=3DActivateAccount")));
 
                 _site.Get(link.Substring(_site.Url.Length), out final);
                 Assert.EndsWith("/Default.aspx", final.AbsolutePath);
@@ -278,7 +283,10 @@ namespace Obbevo.Tests
                 stream.Write(body, 0, body.Length);
             using (var response = (HttpWebResponse)request.GetResponse())
             using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return JToken.Parse((string)JObject.Parse(reader.ReadToEnd())["d"]);
+            {
+                string answer = (string)JObject.Parse(reader.ReadToEnd())["d"];
+                return answer == null ? null : JToken.Parse(answer);
+            }
         }
 
         internal static void Setting(string column, string key, string value)

@@ -25,6 +25,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     public partial class ServerApi
     {
         /// <summary>
+        /// Sends the account e-mail a sign-in message's link names (vems.sendEmail: the activation mail again, from the
+        /// encrypted hash the page made).
+        /// </summary>
+        [WebMethod(EnableSession = true)]
+        public void SendAccountEmail(string emailHash)
+        {
+            SendEmail(emailHash);
+        }
+
+        /// <summary>
         /// Saves the account tab. A guest answers the page's captcha (its posted name and answer); the password must
         /// match its confirmation, and a new account under standard sign-in needs one. A new account goes on to the
         /// confirmation page, which mails it; an edit answers its new change counter.
