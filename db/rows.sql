@@ -164,6 +164,11 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMS_ManualAccountCreation_RequestReceivedEmail', 0, 0, 0, 'E-mail: account request received', '<p>We have received your request for an account and will e-mail you when it is ready.</p>'),
 ('VEMS_ManualAccountCreation_SignUpSuccessEmail', 0, 0, 0, 'E-mail: account activated', '<p>Your account is active. You can now sign in.</p>');
 
+-- Help texts of the edit reservation and booking tools pages' help buttons
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VEMSEditReservation', 0, 0, 0, 'Edit reservation: help', '<p>Change the details of your reservation.</p>'),
+('VemsEditBookingsHelp', 0, 0, 0, 'Booking tools: help', '<p>Move several bookings of your reservation at once.</p>');
+
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 

@@ -12,7 +12,7 @@ BEGIN
         WebRequestId INT, StatusTypeId INT, CanCancel TINYINT(1), WebTemplateId INT, AllowAddBooking TINYINT(1), TemplateMode INT, ItemId VARCHAR(255),
         ChangeKey VARCHAR(255), VideoConference TINYINT(1), ShowAddServices INT, ShowCancelServices INT, AllowInvitations TINYINT(1), HasConfirmation INT,
         TemplateHasCategories INT, RequireCancelReason TINYINT(1));
-    -- no confirmation is stored (HasConfirmation 0); the status is the first booking's
+    -- a confirmation is built from the reservation under its web template (HasConfirmation 1 when it has one); the status is the first booking's
     INSERT INTO tmpSummary
     SELECT r.ID, r.EventName, IFNULL(r.WebUserID, 0),
         owner OR EXISTS (SELECT 1 FROM sWebDelegate d WHERE d.WebUserID = r.WebUserID AND d.DelegateWebUserID = WebUserId),
@@ -23,7 +23,7 @@ BEGIN
         EXISTS (SELECT 1 FROM tblBooking b WHERE b.ReservationID = r.ID AND b.VideoConference = 1),
         owner AND IFNULL(t.ServicesPossible, 0),
         owner AND EXISTS (SELECT 1 FROM tblServiceOrder o JOIN tblBooking b ON b.ID = o.BookingID WHERE b.ReservationID = r.ID),
-        IFNULL(t.AllowInvitations, 0), 0,
+        IFNULL(t.AllowInvitations, 0), r.WebTemplateID IS NOT NULL,
         EXISTS (SELECT 1 FROM tblWebTemplateCategory c WHERE c.TemplateID = r.WebTemplateID), IFNULL(t.RequireCancelReason, 0)
     FROM tblReservation r LEFT JOIN tblWebTemplate t ON t.TemplateID = r.WebTemplateID
     WHERE r.ID = ReservationId;
