@@ -221,6 +221,92 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
         public Obbevo.Web.Core.BaseMasterPage Master { get { return (BaseMasterPage)base.Master; } }
 
+        #region callback
+        /// <summary>
+        /// The page script's actions on the reservation loaded into Session["Reservation"]: "save" (the details),
+        /// "getContacts" (the contacts of a group chosen) and "updateUdfs" (the answers, given back as stored).
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+            if (ProcessCallback)
+            {
+                try
+                {
+                    var reservation = (Reservation)Session["Reservation"];
+                    switch (_callbackParameters["router"].ToString())
+                    {
+                        case "save":
+                            _callbackResult = Save(reservation, JsonConvert.DeserializeObject<ReservationDetailsModel>(_callbackParameters["details"].ToString()));
+                            break;
+                        case "getContacts":
+                            _callbackResult = GroupContactHelper.GetContactsForGroup(Utilities.GetInt(_callbackParameters["groupId"]), reservation.RulesTemplate.Id,
+                                reservation.RulesTemplate.GetParameter("VEMS_Reservations_RequireContactPhone", Configuration.EmsParameters.ReservationsRequireContactPhone) ||
+                                reservation.RulesTemplate.GetParameter("VEMS_Reservations_RequireContactEmail", Configuration.EmsParameters.ReservationsRequireContactEmail));
+                            break;
+                        case "updateUdfs":
+                            var udfs = new UserDefinedFieldsCollection();
+                            udfs.AddRange(JsonConvert.DeserializeObject<List<UserDefinedField>>(_callbackParameters["answers"].ToString()));
+                            ReservationsDatabase.UpdateUdfs(reservation.Id, (int)UserDefinedFieldParentType.Reservation, udfs.ToXml(), WebUser);
+                            _callbackResult = JsonConvert.SerializeObject(ReservationsDatabase.RefreshUdfsData(reservation.Id).Tables["Answers"]);
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _callbackResult = HandleCallbackError(ex, _callbackParameters);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Saves the details the user gave when the reservation's rules pass: the required values, and a billing reference
+        /// or PO number shown under its validation rule (RequiredAndValid: one of the group's for every booking).
+        /// </summary>
+        private string Save(Reservation reservation, ReservationDetailsModel details)
+        {
+            reservation.EventName = details.EventName;
+            reservation.EventTypeId = details.EventTypeId;
+            reservation.GroupId = details.GroupId;
+            reservation.ContactId = details.FirstContactId;
+            reservation.TempContact = details.FirstContactName;
+            reservation.Phone = details.FirstPhoneOne;
+            reservation.Fax = details.FirstPhoneTwo;
+            reservation.EmailAddress = details.FirstEmail;
+            reservation.AltContactId = details.SecondContactId;
+            reservation.AltTempContact = details.SecondContactName;
+            reservation.AltPhone = details.SecondContactPhoneOne;
+            reservation.AltFax = details.SecondContactPhoneTwo;
+            reservation.AltEmailAddress = details.SecondContactEmail;
+            reservation.BillingReference = details.BillingReference;
+            reservation.PONumber = details.PoNumber;
+            reservation.Comment = details.Comment;
+
+            if (!reservation.ValidateForSave())
+                return ErrorJsonString(Resources.Messages.AllRequiredFormFieldsMustBeFilledOutUnderTheReservationDetailsTab);
+
+            var bookings = ReservationsDatabase.GetBookingsForReservationSummary(reservation.Id, 1, WebUser.UserId).AsEnumerable();
+            if (!IsValid(details.BillingReferenceShowing, reservation.RulesTemplate.GetParameter("VEMS_BillingReferenceValidation", (int)Configuration.EmsParameters.ReservationsBillingReferenceValidation),
+                    reservation.BillingReference, b => GroupsDatabase.IsBillingReferenceValidForBooking(reservation.BillingReference, Utilities.GetInt(b["Id"])), bookings)
+                || !IsValid(details.PONumberShowing, reservation.RulesTemplate.GetParameter("VEMS_PONumberValidation", (int)Configuration.EmsParameters.ReservationsPOValidation),
+                    reservation.PONumber, b => GroupsDatabase.IsPONumberValidForBooking(reservation.PONumber, Utilities.GetInt(b["Id"])), bookings))
+                return ErrorJsonString(Resources.Messages.BillingInvalidMessage);
+
+            if (!ReservationsDatabase.UpdateReservation(reservation, details.BillingReferenceShowing, details.PONumberShowing, WebUser.UserId, WebUser.AuditName))
+                return ErrorJsonString(Resources.Messages.FailedChangeCounter);
+            var response = JsonSB;
+            BuildJsonPair("msg", Resources.Messages.ReservationUpdatedSuccess, response);
+            return CloseJsonSB(response);
+        }
+
+        private static bool IsValid(bool showing, int rule, string value, Func<DataRow, bool> validForBooking, IEnumerable<DataRow> bookings)
+        {
+            if (!showing || rule == (int)Configuration.BillingAndPOValidation.None)
+                return true;
+            return !string.IsNullOrEmpty(value) && (rule != (int)Configuration.BillingAndPOValidation.RequiredAndValid || bookings.All(validForBooking));
+        }
+        #endregion callback
+
         public string AvailableContacts = "[]";
         public string AltContacts = "[]";
         public string UserDefinedFields = "[]";
