@@ -66,6 +66,44 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
         }
 
+        /// <summary>
+        /// "updateBookings": the page script's BookingToolsModel (its selected bookings, change modes and amounts) applied
+        /// through UpdateBookings; gives back the reservation's bookings with what happened to each.
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+            if (ProcessCallback)
+            {
+                try
+                {
+                    if (_callbackParameters["router"].ToString() == "updateBookings")
+                    {
+                        var model = JsonConvert.DeserializeObject<BookingToolsModel>(_callbackParameters["model"].ToString());
+                        var bookings = new System.Text.StringBuilder();
+                        var writer = Obbevo.Core.XmlHelper.GetWriter(bookings, "bookings", false);
+                        foreach (int id in model.SelectedBookingIds)
+                        {
+                            writer.WriteStartElement("booking");
+                            writer.WriteAttributeString("id", id.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            writer.WriteEndElement();
+                        }
+                        Obbevo.Core.XmlHelper.CleanUpWriter(writer);
+
+                        var result = ReservationsDatabase.UpdateBookings(model.ReservationId, bookings.ToString(), model.DateChangeMode, model.TimeChangeMode, model.NumberOfDays,
+                            model.SpecificDate, model.HoursOrMinutes == 0 ? model.NumberOfHoursOrMinutes * 60 : model.NumberOfHoursOrMinutes,
+                            model.SpecificStartTime ?? DateTime.MinValue, model.SpecificEndTime ?? DateTime.MinValue, model.TimeZoneId);
+                        model.BookingList = AutoMapper.Mapper.DynamicMap<System.Data.IDataReader, System.Collections.Generic.List<BookingToolsBooking>>(result.Tables["Bookings"].CreateDataReader());
+                        _callbackResult = JsonConvert.SerializeObject(model);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _callbackResult = HandleCallbackError(ex, _callbackParameters);
+                }
+            }
+        }
+
         public new Obbevo.Web.Core.BaseMasterPage Master
         {
             get { return (Obbevo.Web.Core.BaseMasterPage)base.Master; }
