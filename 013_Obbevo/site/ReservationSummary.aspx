@@ -1,5 +1,14 @@
 <%@ Page Language="C#" Inherits="Reservations_ReservationSummary" %>
 <%@ Register TagPrefix="obbevo" Namespace="Obbevo.Web.Controls" Assembly="Obbevo.Web.Controls" %>
+<script runat="server">
+    // The callback of the summary's own booking actions (RaiseCallbackEvent's router).
+    protected string BookingActionsCallback;
+    protected override void OnPreRender(EventArgs e)
+    {
+        base.OnPreRender(e);
+        BookingActionsCallback = ClientScript.GetCallbackEventReference(this, "arg", "bookingActionDone", "context");
+    }
+</script>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
     <obbevo:HelpButton ID="VEMSReservationSummaryQMark" runat="server" LookupKey="VEMSReservationSummaryQMark" />
     <% if (showCheckinSuccess == 1) { %><p class="alert alert-success"><%= Resources.Messages.CheckinSuccessful %></p><% } %>
@@ -19,6 +28,43 @@
     </div>
     <%-- The link to cancel bookings that the model carries (CancelBookingsLink, empty where the user may not cancel). --%>
     <p><a id="cancel-bookings-link" style="display:none"><%= Resources.ScreenText.CancelBookings %></a></p>
+    <%-- The summary's own booking actions, as each booking of the model allows them: cancel the bookings ticked or one
+         occurrence (with the reason and notes), end now, change the host, the on-demand location, the setup. --%>
+    <div id="booking-actions" data-bind="visible: !ViewOnly">
+        <p data-bind="visible: EditReservationLink"><a id="editReservation" data-bind="attr: { href: EditReservationLink }"><%= Resources.ScreenText.EditReservation %></a></p>
+        <div class="form-inline">
+            <label><%= Resources.ScreenText.CancelReason %> <select id="cancelReason" class="form-control" data-bind="options: CancelReasons, optionsText: 'CancelReason', optionsValue: 'ID', optionsCaption: '', value: reason"></select></label>
+            <label><%= Resources.ScreenText.CancelNotes %> <input id="cancelNotes" class="form-control" data-bind="value: notes" /></label>
+        </div>
+        <table class="table">
+            <tbody data-bind="foreach: BookingData">
+                <tr data-bind="attr: { id: 'actions' + Id }">
+                    <td><input type="checkbox" class="cancel-select" data-bind="visible: CanCancelBooking, checkedValue: Id, checked: $root.selected" /></td>
+                    <td data-bind="text: moment(EventStart).format('L LT') + ' ' + RoomDescription + (SetupType ? ' (' + SetupType + ' ' + SetupCount + ')' : '')"></td>
+                    <td><a href="#" class="cancel-occurrence" data-bind="visible: CanCancelBooking, click: $root.cancelOccurrence"><%= Resources.ScreenText.CancelOccurrence %></a>
+                        <a href="#" class="end-now" data-bind="visible: $root.canEndNow($data), click: $root.endNow"><%= Resources.ScreenText.EndNow %></a>
+                        <a href="#" class="change-host" data-bind="visible: CanEditBooking && VideoConference && IsHost, click: $root.getHosts"><%= Resources.ScreenText.ChangeHost %></a>
+                        <a href="#" class="od-location" data-bind="visible: CanEditBooking && VideoConference && !IsHost, click: $root.editLocation"><%= Resources.ScreenText.Location %></a>
+                        <a href="#" class="edit-setup" data-bind="visible: CanEditBooking && !$root.hideSetup, click: $root.getSetups"><%= Resources.ScreenText.SetupInformation %></a></td>
+                </tr>
+            </tbody>
+        </table>
+        <button type="button" id="cancelSelected" class="btn btn-default" data-bind="visible: selected().length, click: cancelSelected"><%= Resources.ScreenText.CancelBooking %></button>
+        <div id="hostChange" data-bind="if: hosts().length">
+            <select id="newHost" class="form-control" data-bind="options: hosts, optionsText: 'Location', optionsValue: 'Id', value: newHost"></select>
+            <button type="button" id="saveHost" class="btn btn-default" data-bind="click: changeHost"><%= Resources.ScreenText.ChangeHost %></button>
+        </div>
+        <div id="odLocation" data-bind="if: locationBooking">
+            <input id="odLocationText" class="form-control" data-bind="value: odLocation" />
+            <button type="button" id="saveLocation" class="btn btn-default" data-bind="click: saveLocation"><%= Resources.ScreenText.Save %></button>
+        </div>
+        <div id="setupEdit" data-bind="if: setupBooking">
+            <select id="setupType" class="form-control" data-bind="visible: showSetupType, options: setups, optionsText: 'Description', optionsValue: 'Id', optionsCaption: '', value: setupTypeId"></select>
+            <input id="setupCount" type="number" min="0" class="form-control" data-bind="value: setupCount" />
+            <button type="button" id="saveSetup" class="btn btn-default" data-bind="click: saveSetup"><%= Resources.ScreenText.Save %></button>
+        </div>
+        <p id="actionMessage" class="alert alert-danger" data-bind="visible: message, text: message"></p>
+    </div>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>
@@ -29,5 +75,69 @@
         (function (model, link) {
             if (model && model.CancelBookingsLink) { link.href = model.CancelBookingsLink; link.style.display = ""; }
         })(vems.reservationSummaryViewModel, document.getElementById("cancel-bookings-link"));
+    </script>
+    <script>
+        // The summary's own booking actions: each posts the page's callback (selectionType 1, the one booking) and
+        // reloads the summary when it went through.
+        (function (model) {
+            if (!model) return;
+            var p = {
+                ViewOnly: model.ViewOnly, EditReservationLink: model.EditReservationLink, BookingData: model.BookingData, CancelReasons: model.CancelReasons || [],
+                hideSetup: <%= HideSetupEditOnGrid ? "true" : "false" %>, showSetupType: <%= SetupTypeValidation == 2 || SetupTypeValidation == 3 ? "true" : "false" %>,
+                reason: ko.observable(), notes: ko.observable(""), selected: ko.observableArray([]), message: ko.observable(""),
+                hosts: ko.observableArray([]), newHost: ko.observable(), locationBooking: ko.observable(null), odLocation: ko.observable(""),
+                setupBooking: ko.observable(null), setups: ko.observableArray([]), setupTypeId: ko.observable(), setupCount: ko.observable("")
+            };
+            function send(router, values) {
+                values.router = router; values.selectionType = 1;
+                values.obbevoCSRFToken = document.getElementsByName("obbevoCSRFToken")[0].value;
+                var arg = JSON.stringify(values), context = router;
+                <%= BookingActionsCallback %>;
+            }
+            // The reason is asked where the reservation requires one, the notes where the reason does.
+            function cancelValues(values) {
+                var reason = p.CancelReasons.filter(function (r) { return r.ID == p.reason(); })[0];
+                if (!reason && model.ReservationData[0].RequireCancelReason) { p.message("<%= HttpUtility.JavaScriptStringEncode(string.Format(Resources.Messages.IsRequiredFormat, Resources.ScreenText.CancelReason)) %>"); return null; }
+                if (reason && reason.RequireNotes && !p.notes()) { p.message("<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.CancelNotesIsRequired) %>"); return null; }
+                values.cancelReason = reason ? reason.ID : -1; values.cancelNotes = p.notes();
+                return values;
+            }
+            p.canEndNow = function (b) {
+                var now = moment.utc();
+                return b.CanEditBooking && !b.VideoConference && moment.utc(b.GmtStartTime) <= now && now < moment.utc(b.GmtEndTime);
+            };
+            // The reservation's "cancel reservation" action (it has no link) cancels all its bookings that may be.
+            document.getElementById("reservation-summary").addEventListener("click", function (e) {
+                if (e.target.tagName != "A" || e.target.textContent != "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.CancelReservation) %>") return;
+                e.preventDefault();
+                if (!confirm("<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.CancelReservationConfirmMessage) %>")) return;
+                p.selected(p.BookingData.filter(function (b) { return b.CanCancelBooking; }).map(function (b) { return b.Id; }));
+                p.cancelSelected();
+            });
+            p.cancelSelected = function () { var v = cancelValues({ bookingIds: p.selected().join(",") }); if (v) send("cancelBooking", v); };
+            p.cancelOccurrence = function (b) { var v = cancelValues({ bookingId: b.Id }); if (v) send("cancelOccurrence", v); };
+            p.endNow = function (b) { if (confirm("<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.EndNowConfirm) %>")) send("endNow", { bookingId: b.Id }); };
+            p.getHosts = function (b) { send("getLocationsForHostChange", { bookingId: b.Id }); };
+            p.changeHost = function () { send("changeHost", { bookingId: p.newHost() }); };
+            p.editLocation = function (b) { p.odLocation(b.RoomDescription); p.locationBooking(b); };
+            p.saveLocation = function () { send("updateODLocation", { bookingId: p.locationBooking().Id, odLocation: p.odLocation() }); };
+            p.getSetups = function (b) { p.setupBooking(null); send("getSetupsForBooking", { bookingId: b.Id }); };
+            p.saveSetup = function () {
+                if (p.setupCount() === "" || p.setupCount() == null) { p.message("<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.SetupCountMustBeSpecified) %>"); return; }
+                if (<%= SetupTypeValidation == 2 ? "true" : "false" %> && !p.setupTypeId()) { p.message("<%= HttpUtility.JavaScriptStringEncode(string.Format(Resources.Messages.IsRequiredFormat, Resources.ScreenText.SetupType)) %>"); return; }
+                send("updateSetup", { bookingId: p.setupBooking().Id, setupTypeId: p.setupTypeId() || 0, setupCount: p.setupCount() });
+            };
+            window.bookingActionDone = function (result, router) {
+                var r = eval("(" + result + ")"); // error answers escape ">" as "\>", which JSON.parse refuses
+                if (r && r.success === "0") { p.message(r.msg); return; }
+                if (router == "getLocationsForHostChange") { p.hosts(r.Bookings); return; }
+                if (router == "getSetupsForBooking") {
+                    p.setups(r.Setups); p.setupTypeId(r.BookingDetails[0].SetupTypeId || undefined); p.setupCount(r.BookingDetails[0].SetupCount);
+                    p.setupBooking(r.BookingDetails[0]); return;
+                }
+                location.reload();
+            };
+            ko.applyBindings(p, document.getElementById("booking-actions"));
+        })(vems.reservationSummaryViewModel);
     </script>
 </asp:Content>

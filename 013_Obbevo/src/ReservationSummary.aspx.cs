@@ -404,4 +404,68 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
 	{
 		get { return (BaseMasterPage)base.Master; }
 	}
+
+    /// <summary>
+    /// The summary's own booking actions, on the reservation of the query string (the page passes selectionType 1, the
+    /// one booking): cancelBooking (bookingIds, comma separated), cancelOccurrence, endNow, getLocationsForHostChange,
+    /// changeHost, updateODLocation, getSetupsForBooking and updateSetup. Each gives back the procedure's tables as JSON.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+        base.RaiseCallbackEvent(eventArgument);
+        if (ProcessCallback)
+        {
+            try
+            {
+                int reservationId = 0;
+                GetItemFromQueryString(ref reservationId, "ReservationId", Obbevo.Web.Core.Utilities.DecryptedQueryString);
+                int bookingId = _callbackParameters.ContainsKey("bookingId") ? Utilities.GetInt(_callbackParameters["bookingId"]) : -1;
+                int selectionType = Utilities.GetInt(_callbackParameters["selectionType"]);
+                int cancelReason = _callbackParameters.ContainsKey("cancelReason") ? Utilities.GetInt(_callbackParameters["cancelReason"], -1) : -1;
+                string cancelNotes = _callbackParameters.ContainsKey("cancelNotes") ? Convert.ToString(_callbackParameters["cancelNotes"]) : null;
+                object result = null;
+                switch (_callbackParameters["router"].ToString())
+                {
+                    case "cancelBooking":
+                        var bookings = new System.Text.StringBuilder();
+                        var writer = XmlHelper.GetWriter(bookings, "bookings", false);
+                        foreach (string id in _callbackParameters["bookingIds"].ToString().Split(','))
+                        {
+                            writer.WriteStartElement("booking");
+                            writer.WriteAttributeString("id", Utilities.GetInt(id).ToString(System.Globalization.CultureInfo.InvariantCulture));
+                            writer.WriteEndElement();
+                        }
+                        XmlHelper.CleanUpWriter(writer);
+                        result = ReservationsDatabase.ReservationSummaryCancelBooking(reservationId, bookings.ToString(), selectionType, cancelReason, cancelNotes, WebUser);
+                        break;
+                    case "cancelOccurrence":
+                        result = ReservationsDatabase.ReservationSummaryCancelOccurrence(reservationId, bookingId, selectionType, cancelReason, cancelNotes);
+                        break;
+                    case "endNow":
+                        result = ReservationsDatabase.ReservationSummaryEndNow(reservationId, bookingId, selectionType);
+                        break;
+                    case "getLocationsForHostChange":
+                        result = ReservationsDatabase.ReservationSummaryGetLocationsForHostChange(reservationId, bookingId);
+                        break;
+                    case "changeHost":
+                        result = ReservationsDatabase.ReservationSummaryChangeHost(reservationId, bookingId, selectionType, WebUser);
+                        break;
+                    case "updateODLocation":
+                        result = ReservationsDatabase.ReservationSummaryUpdateODLocation(reservationId, bookingId, selectionType, Convert.ToString(_callbackParameters["odLocation"]));
+                        break;
+                    case "getSetupsForBooking":
+                        result = ReservationsDatabase.ReservationSummaryGetSetupsForBooking(bookingId);
+                        break;
+                    case "updateSetup":
+                        result = ReservationsDatabase.UpdateSetupTypeAndCount(bookingId, Utilities.GetInt(_callbackParameters["setupTypeId"]), Utilities.GetInt(_callbackParameters["setupCount"]), reservationId, selectionType, WebUser);
+                        break;
+                }
+                _callbackResult = JsonConvert.SerializeObject(result);
+            }
+            catch (Exception ex)
+            {
+                _callbackResult = HandleCallbackError(ex, _callbackParameters);
+            }
+        }
+    }
 }
