@@ -129,18 +129,46 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
 
         /// <summary>
-        /// Every callback sets warning and information messages and returns "*" so the client
-        /// reloads the same screen.
+        /// Sends the confirmation built as on the page to the recipients the user chose ("recipients": addresses separated
+        /// by ";") through the Emailer, and answers the message to show: sent to all of them, or the problem sending.
         /// </summary>
         public void RaiseCallbackEvent(string eventArgument)
         {
+            base.RaiseCallbackEvent(eventArgument);
+            if (!ProcessCallback)
+            {
+                _callbackResult = base.GetCallbackResult();
+                return;
+            }
             var m = Master.MessageToUser;
+            try
+            {
+                var ds = ReservationsDatabase.ViewReservationSummaryLoadData(_reservationId, Obbevo.Core.Utilities.GetInt(ConfirmationWebTemplateFormats.Detail), _processTemplateId);
+                var dt = ds.Tables.Count == 9 ? ds.Tables[8] : ds.Tables[7];
+                QSBuilder["ReservationId"] = _reservationId.ToString(CultureInfo.InvariantCulture);
+                var msg = new System.Net.Mail.MailMessage
+                {
+                    From = new System.Net.Mail.MailAddress(HttpUtility.HtmlDecode(dt.Rows[0]["EmailOfSender"].ToString()), dt.Rows[0]["NameOfSender"].ToString()),
+                    IsBodyHtml = true,
+                    Body = DetailsBuilder.BuildConfirmation(ds, Resources.ScreenText.ResourceManager, ServerApi.ReservationLink(QSBuilder), false, false, ConfirmationWebTemplateFormats.Detail),
+                    Subject = HttpUtility.HtmlDecode(ds.Tables[1].Rows[0]["EventName"].ToString())
+                };
+                foreach (string recipient in _callbackParameters["recipients"].ToString().Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    msg.To.Add(recipient);
+                }
+                if (Emailer.SendEmail(msg))
+                    m.SetInformation("Email was sent to all selected recipients.");
+                else
+                    m.SetWarning(Resources.Messages.ProblemSendingResSummary);
+            }
+            catch (Exception ex)
+            {
+                Obbevo.ExceptionHandling.ExceptionPrep.LogError(ex, "ViewReservationSummary");
+                m.SetWarning(Resources.Messages.ProblemSendingResSummary);
+            }
 
-            m.SetWarning("Call into contorller lo send email has not been implemented yet");
-            m.SetInformation("Email was sent to all selected recipients.");
-
-            //anyway return the user back to the same screen in jqcallback
-            _callbackResult = "*";
+            _callbackResult = Master.OutMessage;
         }
         #endregion callback
 
