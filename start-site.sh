@@ -14,7 +14,7 @@ run=${RUN_DIR:-/tmp/obbevo-site}
 export MONO_IOMAP=all
 
 stop() {
-    for f in "$run/nginx.pid" "$run/fastcgi.pid"; do
+    for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/ordering.pid"; do
         if [ -s "$f" ]; then
             kill "$(cat "$f")" 2>/dev/null || true
             rm -f "$f"
@@ -56,6 +56,14 @@ nohup fastcgi-mono-server4 "/applications=/:$site" "/socket=tcp:127.0.0.1:$fcgi"
 echo $! >"$run/fastcgi.pid"
 nginx -p "$run" -c "$run/nginx.conf" -e "$run/nginx-error.log" </dev/null >/dev/null 2>>"$run/nginx-error.log" ||
     { cat "$run/nginx-error.log" >&2; exit 1; }
+
+# The outside ordering service's stand-in (stubs/ExternalOrdering, README) on the port of the provider's addCallAction in
+# the site's web.config, unless something answers there already.
+order=$(grep -o 'addCallAction="http://127.0.0.1:[0-9]*' "$site/web.config" | grep -o '[0-9]*$' || true)
+if [ -n "$order" ] && ! (echo >"/dev/tcp/127.0.0.1/$order") 2>/dev/null; then
+    nohup mono stubs/ExternalOrdering/bin/Debug/net48/ExternalOrdering.exe --port "$order" --config "$site/web.config" </dev/null >"$run/ordering.log" 2>&1 &
+    echo $! >"$run/ordering.pid"
+fi
 
 # The first request compiles Global.asax and the pages: wait until the site answers.
 for i in $(seq 120); do

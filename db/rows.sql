@@ -169,6 +169,13 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMSEditReservation', 0, 0, 0, 'Edit reservation: help', '<p>Change the details of your reservation.</p>'),
 ('VemsEditBookingsHelp', 0, 0, 0, 'Booking tools: help', '<p>Move several bookings of your reservation at once.</p>');
 
+-- Help texts of the service pages' help buttons.
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VEMSCategoryGroupsHelp', 0, 0, 0, 'Add and edit services: help', '<p>Choose the services for your bookings.</p>'),
+('VEMSCancelServicesHelp', 0, 0, 0, 'Cancel services: help', '<p>Choose a category, then the services to cancel.</p>'),
+('VEMSEditServiceOnlyBooking', 0, 0, 0, 'Service-only booking edit: help', '<p>Change the event and times of this booking.</p>'),
+('VemsResourceDetailsHelp', 0, 0, 0, 'Resource details popup: help', '<p>The details of this item.</p>');
+
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 

@@ -25,6 +25,14 @@
             </tbody>
         </table>
         <obbevo:HelpButton ID="VEMSCategoryAvailabilityHelp" runat="server" LookupKey="VEMSCategoryAvailabilityHelp" />
+        <%-- Services: each booking's services, a service-only booking's edit page, the category availability popup (showServiceAvailability, the view action's ClickAction). --%>
+        <ul id="booking-services" class="list-unstyled" data-bind="foreach: ViewOnly ? [] : BookingData">
+            <li data-bind="visible: HasServices || $root.ServiceOnly"><span data-bind="text: moment(EventStart).format('L LT')"></span>
+                <a class="edit-services" data-bind="visible: HasServices, attr: { href: EditServicesUrl }"><%= Resources.ScreenText.ManageServices %></a>
+                <a class="edit-service-only" data-bind="visible: $root.ServiceOnly, attr: { href: EditUrl }"><%= Resources.ScreenText.Edit %></a></li>
+        </ul>
+        <a id="category-availability" href="#" data-bind="visible: ReservationViewActions.some(function (a) { return a.ClickAction == 'showServiceAvailability()'; })"
+            onclick="return showServiceAvailability();"><%= Resources.ScreenText.CategoryAvailability %></a>
     </div>
     <%-- The link to cancel bookings that the model carries (CancelBookingsLink, empty where the user may not cancel). --%>
     <p><a id="cancel-bookings-link" style="display:none"><%= Resources.ScreenText.CancelBookings %></a></p>
@@ -70,6 +78,11 @@
     <script>
         vems.reservationSummaryViewModel = <%= ViewModelData ?? "null" %>;
         if (vems.reservationSummaryViewModel) { ko.applyBindings(vems.reservationSummaryViewModel, document.getElementById("reservation-summary")); }
+        function showServiceAvailability() {
+            var m = vems.reservationSummaryViewModel;
+            window.open("CategoryAvailability.aspx?ProcessTemplateId=" + m.TemplateId + "&ReservationId=" + m.ReservationData[0].ReservationId, "categoryAvailability", "width=600,height=500");
+            return false;
+        }
     </script>
     <script>
         (function (model, link) {

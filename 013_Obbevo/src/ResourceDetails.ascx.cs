@@ -68,9 +68,9 @@ public partial class Controls_ResourceDetails : UserControl
         if (Obbevo.Core.Utilities.GetInt(BindTo.Tables[0].Rows[0]["MinQuantity"]) < 2)
             Details.Rows[getColumnIndex("MinQuantity")].Visible = false;
 
-        // The second table of the data set holds the images. The first holds the single resource
-        // row.
-        RoomImages.ItemsDataSource = BindTo.Tables[1];
+        // The images are the data set's ResourceImages table; its first table holds the single
+        // resource row.
+        RoomImages.ItemsDataSource = BindTo.Tables["ResourceImages"];
         RoomImages.DataBind();
 
     }

@@ -107,6 +107,35 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     }
     #endregion Page Level Events
 
+    /// <summary>
+    /// The page's callbacks: getServiceOrders answers a category's service orders (categoryId) with their bookings;
+    /// cancelServiceOrders cancels the orders named (serviceOrderIds, comma separated) and answers the reservation
+    /// summary's address, which reports how many were cancelled.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+      base.RaiseCallbackEvent(eventArgument);
+      if (ProcessCallback)
+      {
+        int reservationId = -1;
+        GetItemFromQueryString(ref reservationId, "ReservationId", Utilities.DecryptedQueryString, true);
+        switch (_callbackParameters["router"].ToString())
+        {
+          case "getServiceOrders":
+            DataTable orders = ServiceOrdersDatabase.CancelServicesGetServiceOrdersForCategory(reservationId, Obbevo.Core.Utilities.GetInt(_callbackParameters["categoryId"]));
+            _callbackResult = JsonConvert.SerializeObject(new { bookingList = Mapper.DynamicMap<IDataReader, List<CancelServicesBooking>>(orders.CreateDataReader()) });
+            break;
+          case "cancelServiceOrders":
+            string[] ids = Convert.ToString(_callbackParameters["serviceOrderIds"]).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+            ServiceOrdersDatabase.CancelServicesCancelSos(reservationId, "<sos>" + string.Concat(ids.Select(id => "<so id=\"" + Obbevo.Core.Utilities.GetInt(id) + "\"/>")) + "</sos>");
+            QSBuilder["ReservationId"] = reservationId.ToString();
+            QSBuilder["ServicesCancelled"] = ids.Length.ToString();
+            _callbackResult = JsonConvert.SerializeObject(new { url = Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) });
+            break;
+        }
+      }
+    }
+
     #endregion Control Events and Overrides
 
     #region Public Properties

@@ -110,6 +110,27 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
         }
 
+        /// <summary>
+        /// The page's callback save: the booking's event name and type, attendance and event times, saved on the room and
+        /// setup read (Session["Booking"]) when nothing changed it since; answers the reservation summary's address, or
+        /// the message of the violation.
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+            if (ProcessCallback && _callbackParameters["router"].ToString() == "save")
+            {
+                var booking = (Booking)Session["Booking"];
+                EditBookingResult result = ReservationsDatabase.EditBookingSave(_bookingId, _callbackParameters["eventName"].ToString(), Utilities.GetInt(_callbackParameters["setupCount"]),
+                    ((Obbevo.Ems.Reservations.Booking)booking).Room.Id, Utilities.GetDate(_callbackParameters["eventStart"]), Utilities.GetDate(_callbackParameters["eventEnd"]),
+                    Utilities.GetInt(_callbackParameters["eventTypeId"]), booking.SetupTypeId, booking.ChangeCounter, WebUser);
+                QSBuilder["ReservationId"] = _reservationId.ToString();
+                _callbackResult = result.Success
+                    ? JsonConvert.SerializeObject(new { url = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) })
+                    : ErrorJsonString(Resources.Messages.EditBookingUpdateUnsuccessful);
+            }
+        }
+
         public Obbevo.Web.Core.BaseMasterPage Master { get { return (Obbevo.Web.Core.BaseMasterPage)base.Master; } }
 }
 }

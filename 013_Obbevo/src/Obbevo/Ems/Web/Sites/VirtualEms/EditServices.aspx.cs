@@ -194,7 +194,23 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     udfAnswers = udfAnswers,
                     bookingResources = data.Tables["BookingResources"],
                 });
+                ServiceOrdersRepeater.DataSource = currentServices;
+                ServiceOrdersRepeater.DataBind();
             }
+        }
+
+        /// <summary>
+        /// Shows each service order in its template: one the user may still change in the AS existing template of its
+        /// category's kind (attendees, notes, else items), else in the view-only one.
+        /// </summary>
+        protected void ServiceOrdersRepeater_ItemCreated(object sender, System.Web.UI.WebControls.RepeaterItemEventArgs e)
+        {
+            var so = e.Item.DataItem as ServiceOrder;
+            if (so == null)
+                return;
+            string kind = so.CategoryTypeCode == CategoryTypeCodes.ATT ? "Att" : so.CategoryTypeCode == CategoryTypeCodes.NOT ? "Not" : "Sod";
+            string template = so.EditAllowed ? "ASExisting" + kind + "ITemplate" : "ViewOnly" + kind + (kind == "Att" ? "Itemplate" : "ITemplate");
+            LoadTemplate("~/Controls/" + template + ".ascx").InstantiateIn(e.Item.FindControl("so"));
         }
         #endregion
     }

@@ -136,10 +136,15 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
 
 
-                // BookingId is carried forward so AddServices.aspx reopens the same booking.
+                // BookingId is carried forward, with the reservation and process template the order was
+                // placed from, which AddServices.aspx opens.
                 AddQuerystringValue("BookingId", bookingId);
+                AddQuerystringValue("ReservationId", qs["ReservationId"]);
+                AddQuerystringValue("ProcessTemplateId", qs["ProcessTemplateId"]);
 
-                Utilities.RedirectUser("AddServices.aspx", QSBuilder.EncryptedString);
+                // The response is not ended here: ending it aborts the thread, which the catch below
+                // would log as a failed order.
+                Utilities.RedirectUser("AddServices.aspx", QSBuilder.EncryptedString, true, false);
             }
             catch (Exception ex)
             {

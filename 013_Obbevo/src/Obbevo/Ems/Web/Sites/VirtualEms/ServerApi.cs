@@ -235,7 +235,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             };
             foreach (ReservationSummaryBookingModel booking in model.BookingData)
             {
-                booking.EditUrl = UrlHelpers.BuildBookingEditUrl(reservationId, booking.Id, templateId, false);
+                booking.EditUrl = UrlHelpers.BuildBookingEditUrl(reservationId, booking.Id, templateId, false, (ProcessTemplateModes)column(details, "TemplateMode").GetInt());
                 booking.EditServicesUrl = UrlHelpers.BuildEditServicesLink(booking.Id);
             }
             return model;
