@@ -299,7 +299,9 @@ namespace Obbevo.Web.Controls
 			string css = Utilities.buildCss(this.LabelColorClass,this.LabelSizeClass);
 			if(!string.IsNullOrEmpty(css))
 				l.Attributes.Add("class",css);
-			l.Attributes.Add("for",this.ClientID + "_" + this._box.ClientID);
+			// The box's ID, not its ClientID: read before the box is added, ClientID would stay "box"
+			// on Mono, and every box of the page would share that id.
+			l.Attributes.Add("for",this.ClientID + "_" + this._box.ID);
 
 			// Prompt placeholders are filled from page parameters only at run time, since in the
 			// designer the page is not a BasePage with parameters.

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Obbevo.Ems.Web.Sites.VirtualEms.EditServices" %>
 <%@ Register TagPrefix="obbevo" Namespace="Obbevo.Web.Controls" Assembly="Obbevo.Web.Controls" %>
+<%@ Register TagPrefix="vems" TagName="NoteEntry" Src="~/Controls/ASNotITemplate.ascx" %>
+<%@ Register TagPrefix="vems" TagName="AttendeeEntry" Src="~/Controls/ASAttITemplate.ascx" %>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
     <obbevo:HelpButton ID="VEMSCategoryGroupsHelp" runat="server" LookupKey="VEMSCategoryGroupsHelp" />
     <div id="edit-services">
@@ -25,15 +27,10 @@
         </div>
         <div id="add-form" style="display:none">
             <table class="table" id="add-resources"></table>
-            <div id="add-note"><label><%= Resources.ScreenText.Notes %> <textarea id="add-note-text" class="form-control"></textarea></label></div>
-            <div id="add-attendee" class="form-inline">
-                <input type="text" id="attendee-name" placeholder="<%= Obbevo.Ems.Configuration.EmsParameters.AttendeeNameLabel %>" />
-                <input type="text" id="attendee-company" placeholder="<%= Obbevo.Ems.Configuration.EmsParameters.AttendeeCompanyLabel %>" />
-                <input type="text" id="attendee-email" placeholder="<%= Obbevo.Ems.Configuration.EmsParameters.AttendeeEmailLabel %>" />
-                <input type="text" id="attendee-phone" placeholder="<%= Obbevo.Ems.Configuration.EmsParameters.AttendeePhoneLabel %>" />
-                <input type="text" id="attendee-notes" placeholder="<%= Obbevo.Ems.Configuration.EmsParameters.AttendeeNotesLabel %>" />
-                <label><input type="checkbox" id="attendee-visitor" /> <%= Obbevo.Ems.Configuration.EmsParameters.AttendeeVisitorLabel %></label>
-            </div>
+            <div id="add-note"><vems:NoteEntry ID="NoteEntry" runat="server" /></div>
+            <div id="add-attendee"><vems:AttendeeEntry ID="AttendeeEntry" runat="server" /></div>
+            <div id="attendee-bookings" style="display:none"><span id="attendee-booking-list"></span>
+                <button type="button" id="copy-attendees" class="btn btn-default"><%= Resources.ScreenText.ApplyToAdditionalBookings %></button></div>
             <button type="button" id="add-save" class="btn btn-primary"><%= Resources.ScreenText.Save %></button>
         </div>
         <dl id="service-questions"></dl>
@@ -90,18 +87,35 @@
                 table.append($("<tr/>").append($("<td/>").text(r.ResourceDescription), $("<td/>").append($("<input type='number' class='add-quantity'/>").attr("data-resource", r.ResourceId))));
             }); });
             $("#add-note").toggle(so.CategoryTypeCode == 2); $("#add-attendee").toggle(so.CategoryTypeCode == 1);
+            $("#add-form legend").text(so.Category); adding = so;
             $("#add-form").show().find("#add-save").off("click").on("click", function () {
                 if (so.CategoryTypeCode == 1) {
-                    api("AddServicesAddAttendee", { bookingId: pageData.bookingId, categoryId: so.CategoryId, name: $("#attendee-name").val(), email: $("#attendee-email").val(),
-                        company: $("#attendee-company").val(), phone: $("#attendee-phone").val(), notes: $("#attendee-notes").val(), visitor: $("#attendee-visitor").prop("checked") }, reload);
+                    var a = $("#add-attendee input[type=text]").map(function () { return this.value; }).get();
+                    api("AddServicesAddAttendee", { bookingId: pageData.bookingId, categoryId: so.CategoryId, name: a[0], company: a[1], email: a[2], phone: a[3], notes: a[4],
+                        visitor: $("#add-attendee input[type=checkbox]").prop("checked") }, reload);
                     return;
                 }
-                var sods = so.CategoryTypeCode == 2 ? [{ ResourceId: 0, Quantity: 0, SpecialInstructions: $("#add-note-text").val() }]
+                var sods = so.CategoryTypeCode == 2 ? [{ ResourceId: 0, Quantity: 0, SpecialInstructions: $("#<%= NoteEntry.NotesBoxClientId %>").val() }]
                     : table.find(".add-quantity").filter(function () { return this.value !== ""; }).map(function () { return { ResourceId: +$(this).attr("data-resource"), Quantity: +this.value }; }).get();
                 api("EditServicesAddItems", { bookingId: pageData.bookingId, soId: id, sods: JSON.stringify(sods), category: JSON.stringify(c) }, reload);
             });
             return false;
         }
+        // The attendees of the category being added to, copied to the reservation's other bookings chosen.
+        var adding = null;
+        function applyToOtherBookings() {
+            api("AddServicesAttendeeBookings", { categoryId: adding.CategoryId, bookingId: pageData.bookingId }, function (r) {
+                var list = $("#attendee-booking-list").empty();
+                r.forEach(function (b) { list.append($("<label/>").text(" " + moment(b.TimeEventStart).format("L LT") + " " + b.Location).prepend($("<input type='checkbox'/>").val(b.BookingId))); });
+                $("#attendee-bookings").show();
+            });
+            return false;
+        }
+        $("#copy-attendees").on("click", function () {
+            api("AddServicesCopyAttendees", { categoryId: adding.CategoryId, bookingId: pageData.bookingId,
+                bookingIds: $("#attendee-booking-list :checked").map(function () { return +this.value; }).get() }, reload);
+        });
+        function suppressSubmitOnReturn(e) { return (e.keyCode || e.which) != 13; }
         function questions(id) {
             api("ServiceQuestions", { serviceOrderId: id }, function (r) {
                 var dl = $("#service-questions").empty();
