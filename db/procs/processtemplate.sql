@@ -2,12 +2,13 @@
 -- (ServerApi.LoadReservationSummaryData) reads for a reservation made with a template.
 DELIMITER //
 
--- The template (its row, Id its template id), its parameters (name, value), the web user's options for it (name, value),
+-- The template (its row, Id its template id; no count of bookings before its last date, which
+-- MakeReservationProcessTemplate.Load reads), its parameters (name, value), the web user's options for it (name, value),
 -- the buildings of the rooms it may book, then the lists its filters offer as (id, description): time zones, floors,
 -- room types, features, setup types, areas, event types shown on the web.
 CREATE OR REPLACE PROCEDURE vems_Common_ProcessTemplateLoadData(WebUserId INT, ProcessTemplateId INT, Culture VARCHAR(20), TemplateXml MEDIUMTEXT)
 BEGIN
-    SELECT t.TemplateID AS Id, t.* FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId;
+    SELECT t.TemplateID AS Id, t.*, 0 AS CurrentNumberOfBookingsBeforeLastDate FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId;
     SELECT p.ParameterName, p.ParameterValue FROM tblWebTemplateParameter p WHERE p.TemplateID = ProcessTemplateId;
     SELECT o.OptionName, o.OptionValue FROM sWebUserOption o WHERE o.WebUserID = WebUserId AND o.TemplateID = ProcessTemplateId;
     SELECT DISTINCT u.ID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription, u.TimeZoneID AS TimeZoneId

@@ -642,34 +642,4 @@ BEGIN
     SET EditViolation = IF(Success, 0, 6);
 END//
 
--- A process template (TemplateDetails as MakeReservationProcessTemplate reads it, for web users whose security template
--- grants it), its parameters, the user's options for it and the lists of its request form.
-CREATE OR REPLACE PROCEDURE vems_Common_ProcessTemplateLoadData(WebUserId INT, ProcessTemplateId INT, Culture VARCHAR(20), TemplateXml MEDIUMTEXT)
-BEGIN
-    SELECT t.TemplateID AS Id, t.AllowPersonalization, t.MobileDeviceEnabled, IFNULL(t.RequestStatusID, 0) AS RequestStatusId,
-        IFNULL(t.ReserveStatusID, 0) AS ReserveStatusId, IFNULL(t.ConflictStatusID, 0) AS ConflictStatusId, IFNULL(t.CancelStatusID, 0) AS CancelStatusId,
-        t.AllowAddGroups, t.AllowAddContacts, t.CanSetDefaultContact, t.AllowInvitations, t.MaxBookings, t.UseMaxDays, t.MaxDays,
-        IFNULL(t.MaxDate, '1900-01-01') AS MaxDate, t.UseMinDays, t.MinCutOffHours, IFNULL(t.MinDate, '1900-01-01') AS MinDate, t.MinUseCutoff,
-        IFNULL(t.MinCutoffTime, '1900-01-01') AS MinCutoffTime, t.MinCutoffDays, IFNULL(t.EventTypeID, 0) AS EventTypeId, t.EventName,
-        IFNULL(t.BuildingID, 0) AS BuildingId, q.Description AS RequestStatus, v.Description AS ReserveStatus, t.StartTime, t.EndTime, t.Mode,
-        IFNULL(t.TimeZoneID, 0) AS TimeZoneId, t.VideoConference, IFNULL(t.FeatureID, 0) AS FeatureID, IFNULL(t.HostEventTypeID, 0) AS HostEventTypeID,
-        t.MenuText, t.NoEasyPass, t.MaxNumberMinutes, t.TermsAndConditions, IFNULL(t.DefaultSetupTypeID, 0) AS DefaultSetupTypeId, t.NumberOfAllowedBookingsPerDay,
-        t.NumberOfAllowedBookingsBeforeLastAllowedDate, 0 AS CurrentNumberOfBookingsBeforeLastDate
-    FROM tblWebTemplate t JOIN sWebUser u ON u.WebUserID = WebUserId
-        JOIN sSecurityTemplateProcessTemplate p ON p.SecurityTemplateID = u.TemplateID AND p.ProcessTemplateID = t.TemplateID
-        LEFT JOIN tblStatus q ON q.ID = t.RequestStatusID LEFT JOIN tblStatus v ON v.ID = t.ReserveStatusID
-    WHERE t.TemplateID = ProcessTemplateId;
-    SELECT p.ParameterName, p.ParameterValue FROM tblWebTemplateParameter p WHERE p.TemplateID = ProcessTemplateId;
-    SELECT o.OptionName, o.OptionValue FROM sWebUserOption o WHERE o.WebUserID = WebUserId AND o.TemplateID = ProcessTemplateId;
-    SELECT DISTINCT u.ID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription, u.TimeZoneID AS TimeZoneId
-    FROM tblRoomWebTemplate w JOIN tblRoom m ON m.ID = w.RoomID JOIN tblBuilding u ON u.ID = m.BuildingID WHERE w.TemplateID = ProcessTemplateId ORDER BY u.Description;
-    SELECT z.TimeZoneID, z.TimeZone FROM zstblTimeZone z ORDER BY z.MinuteBias;
-    SELECT f.ID, f.Description FROM tblFloor f ORDER BY f.Description;
-    SELECT y.ID, y.Description FROM tblRoomType y ORDER BY y.Description;
-    SELECT f.ID, f.Description FROM tblFeature f ORDER BY f.Description;
-    SELECT s.ID AS SetupTypeId, s.Description AS SetupName FROM tblSetupType s ORDER BY s.Description;
-    SELECT a.ID, a.Description FROM tblArea a ORDER BY a.Description;
-    SELECT e.ID, e.Description FROM tblEventType e WHERE e.DisplayOnWeb = 1 ORDER BY e.Description;
-END//
-
 DELIMITER ;
