@@ -126,27 +126,6 @@ BEGIN
     END WHILE;
 END//
 
--- Service questions: with ServiceOrderId those of the order's category and the order's answers, and whether the web user may
--- still change the order; else the reservation's questions (its template's, ParentTypeID -42) and its answers.
-CREATE OR REPLACE PROCEDURE vems_UserDefinedFields_GetForViewing(ReservationId INT, WebUserId INT, ServiceOrderId INT)
-BEGIN
-    IF IFNULL(ServiceOrderId, -1) > 0 THEN
-        SELECT d.ID AS Id, IFNULL(d.Prompt, d.Description) AS Prompt, d.FieldType, IFNULL(d.DefaultValue, '') AS DefaultValue, d.Required, d.Multiline,
-            d.AllowMultiSelect, d.Sequence, d.CategoryID AS CategoryId, d.ParentTypeID AS ParentTypeId
-        FROM tblServiceOrder o JOIN tblUDFDefinition d ON d.CategoryID = o.CategoryID AND d.ParentTypeID = -46 WHERE o.ID = ServiceOrderId ORDER BY d.Sequence;
-        SELECT a.UDFTypeID, a.FieldValue, IFNULL(d.Prompt, d.Description) AS Prompt
-        FROM tblUDFAnswer a JOIN tblUDFDefinition d ON d.ID = a.UDFTypeID WHERE a.ParentID = ServiceOrderId AND a.ParentTypeID = -46 ORDER BY d.Sequence;
-        SELECT services_OwnsBooking(o.BookingID, WebUserId) AND services_PastCutoff(o.CategoryID, b.TimeEventStart) = 0 AS AllowServiceOrderEdit
-        FROM tblServiceOrder o JOIN tblBooking b ON b.ID = o.BookingID WHERE o.ID = ServiceOrderId;
-    ELSE
-        SELECT d.ID AS Id, IFNULL(d.Prompt, d.Description) AS Prompt, d.FieldType, IFNULL(d.DefaultValue, '') AS DefaultValue, d.Required, d.Multiline,
-            d.AllowMultiSelect, d.Sequence, d.CategoryID AS CategoryId, d.ParentTypeID AS ParentTypeId
-        FROM tblReservation r JOIN tblWebTemplateUDF t ON t.TemplateID = r.WebTemplateID JOIN tblUDFDefinition d ON d.ID = t.UDFTypeID AND d.ParentTypeID = -42
-        WHERE r.ID = ReservationId ORDER BY d.Sequence;
-        SELECT a.UDFTypeID, a.FieldValue FROM tblUDFAnswer a WHERE a.ParentID = ReservationId AND a.ParentTypeID = -42;
-    END IF;
-END//
-
 -- Whether a billing reference (a PO number) is an active one of the booking's group or of no group (RecordExists).
 CREATE OR REPLACE PROCEDURE vems_AddServices_BillingReferenceValid(BillingReference VARCHAR(100), BookingID INT)
 BEGIN
