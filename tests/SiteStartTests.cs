@@ -55,9 +55,9 @@ namespace Obbevo.Tests
         public void MvcRouteReachesTheHomeControllerAndTheUnhandledErrorShowsTheErrorPage()
         {
             Uri final;
-            string page = _unlicensed.Get("Home/About", out final);
-            // HomeController.About runs; its view is missing, so Global.Application_Error logs that and redirects.
-            Assert.Contains("The view 'About' or its master was not found", _unlicensed.LoggedErrors);
+            string page = _unlicensed.Get("Home/Missing", out final);
+            // HomeController has no such action, so Global.Application_Error logs that and redirects.
+            Assert.Contains("A public action method 'Missing' was not found", _unlicensed.LoggedErrors);
             Assert.Equal("/Error.aspx", final.AbsolutePath);
             Assert.Contains("An unexpected error has occurred on the server.", page);
         }
