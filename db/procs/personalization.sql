@@ -16,21 +16,31 @@ END//
 
 -- Saves options given as <userOptions><userOption key=".." value=".."/>..</userOptions> and, when a new
 -- password is given, changes the password if oldPassword matches the stored one (both arrive encrypted).
+-- Campus (001) and web (009) PersonalizationUtility both call it: the user is the campus user (sUser) whose
+-- internal name is the audit name (CampusIdentity.AuditName), else the web user.
 CREATE OR REPLACE PROCEDURE vcamp_Save_UserOptions(OptionsXml MEDIUMTEXT, oldPassword VARCHAR(255), newPassword VARCHAR(255), UserId INT, AuditName VARCHAR(50),
     OUT PasswordUpdateSuccessful TINYINT(1))
 BEGIN
     DECLARE i INT DEFAULT 1;
     DECLARE n INT DEFAULT IFNULL(ExtractValue(OptionsXml, 'count(//userOption)'), 0);
+    DECLARE vCampus TINYINT(1) DEFAULT EXISTS (SELECT 1 FROM sUser u WHERE u.UserID = UserId AND u.UserNameInternal = AuditName);
+    DECLARE vKey VARCHAR(100);
+    DECLARE vValue TEXT;
     WHILE i <= n DO
-        INSERT INTO sWebUserOption (WebUserID, TemplateID, OptionName, OptionValue)
-        VALUES (UserId, 0,
-            REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(OptionsXml, '//userOption[$i]/@key'), '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&'),
-            REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(OptionsXml, '//userOption[$i]/@value'), '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&'))
-        ON DUPLICATE KEY UPDATE OptionValue = VALUES(OptionValue);
+        SET vKey = REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(OptionsXml, '//userOption[$i]/@key'), '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
+        SET vValue = REPLACE(REPLACE(REPLACE(REPLACE(REPLACE(ExtractValue(OptionsXml, '//userOption[$i]/@value'), '&lt;', '<'), '&gt;', '>'), '&quot;', '"'), '&apos;', ''''), '&amp;', '&');
+        IF vCampus THEN
+            INSERT INTO sUserOption (UserID, OptionName, OptionValue) VALUES (UserId, vKey, vValue) ON DUPLICATE KEY UPDATE OptionValue = VALUES(OptionValue);
+        ELSE
+            INSERT INTO sWebUserOption (WebUserID, TemplateID, OptionName, OptionValue) VALUES (UserId, 0, vKey, vValue) ON DUPLICATE KEY UPDATE OptionValue = VALUES(OptionValue);
+        END IF;
         SET i = i + 1;
     END WHILE;
     SET PasswordUpdateSuccessful = 1;
-    IF IFNULL(newPassword, '') <> '' THEN
+    IF IFNULL(newPassword, '') <> '' AND vCampus THEN
+        SET PasswordUpdateSuccessful = EXISTS (SELECT 1 FROM sUser u WHERE u.UserID = UserId AND u.Password <=> oldPassword);
+        UPDATE sUser u SET u.Password = newPassword WHERE u.UserID = UserId AND PasswordUpdateSuccessful = 1;
+    ELSEIF IFNULL(newPassword, '') <> '' THEN
         SET PasswordUpdateSuccessful = EXISTS (SELECT 1 FROM sWebUser u WHERE u.WebUserID = UserId AND u.Password <=> oldPassword);
         UPDATE sWebUser u SET u.Password = newPassword, u.AuditName = AuditName WHERE u.WebUserID = UserId AND PasswordUpdateSuccessful = 1;
     END IF;
