@@ -29,10 +29,11 @@ public partial class Controls_MiniCalendar : System.Web.UI.UserControl {
 
     private MakeReservationProcessTemplate rulesTemplate {
         get {
-            // The rules template is taken lazily from the session reservation and stays null when
-            // no reservation is stored.
-            if (_rulesTemplate == null && Session["Reservation"] != null) {
-                _rulesTemplate = ((Reservation)Session["Reservation"]).RulesTemplate;
+            // The rules template is taken lazily from the session reservation of the popup's
+            // template (as Recurrence.aspx keeps it) and stays null when no reservation is stored.
+            string key = "Reservation" + Utilities.GetInt(Request.QueryString["ProcessTemplateId"]);
+            if (_rulesTemplate == null && Session[key] != null) {
+                _rulesTemplate = ((Reservation)Session[key]).RulesTemplate;
             }
 
             return _rulesTemplate;

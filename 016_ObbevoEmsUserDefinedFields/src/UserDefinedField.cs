@@ -168,6 +168,10 @@ namespace Obbevo.Ems.UserDefinedFields
         public int ID { get; set; }
         public string ItemDescription { get; set; }
         public int UDFTypeId { get; set; }
+        /// <summary>
+        /// The text a drop-down bound to a list of items shows (ObbevoDropDownList binds Id and DropDownDisplay).
+        /// </summary>
+        public string DropDownDisplay { get { return ItemDescription; } }
     }
 
     [Serializable()]

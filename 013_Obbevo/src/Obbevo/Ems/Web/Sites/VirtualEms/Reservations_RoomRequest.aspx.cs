@@ -11,6 +11,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
     using Obbevo.Ems.Web.Sites.VirtualEms.Security;
     using Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders;
+    using Obbevo.Ems.UserDefinedFields;
     using Obbevo.Security;
     using Obbevo.Web.Controls;
     using Obbevo.Web.Core;
@@ -19,8 +20,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using System;
     using System.Collections.Generic;
     using System.Data;
+    using System.Globalization;
     using System.Linq;
     using System.Web.UI;
+    using System.Web.UI.WebControls;
 
     public class Reservations_RoomRequest : BaseRoomRequest, ICallbackEventHandler, IRegisterHolidays
     {
@@ -55,6 +58,15 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         protected HelpButton VEMSReservationSummaryHelp;
         protected HelpButton VEMSReservationRecurrenceHelp;
 
+        protected DropDownWithLabel FloorsFilter;
+        protected DropDownWithLabel RoomTypesFilter;
+        protected ObbevoCheckBoxList FeaturesFilter;
+        protected Label FeaturesLabel;
+        protected DropDownWithLabel SetupTypesFilter;
+        protected DropDownWithLabel AreasFilter;
+        protected Controls_Book BookGrid;
+        protected Controls_UserDefinedQuestions ReservationQuestions;
+
         public PageMode PageMode { get; set; }
         public int ReservationID => _reservationId;
         public int BookingID => _bookingId;
@@ -69,6 +81,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         public string AvailableGroups { get; set; }
         public string AvailableContacts { get; set; }
         public string Attendees { get; set; }
+        /// <summary>
+        /// The reservation questions' boxes, "category|udf id|box client id|required" joined by "||".
+        /// </summary>
+        public string UdfBoxes { get; set; }
 
         public string CommentLabel { get; set; }
         public bool ShowComment => !string.IsNullOrEmpty(CommentLabel);
@@ -148,6 +164,25 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 initialDataSet = ReservationsDatabase.GetRoomRequestLoadData(_templateId, _reservationId, _bookingId, (int)PageMode, WebUser);
                 viewModel = new RoomRequestBaseModel(initialDataSet);
 
+                // A new request starts a new session reservation under the template's rules, without
+                // a recurrence: the recurrence popup, the book grid and this page's callbacks fill it,
+                // and the save sends it.
+                if (PageMode == PageMode.InitialRequest && initialDataSet.Tables["TemplateDetails"].Rows.Count > 0)
+                {
+                    var rules = new MakeReservationProcessTemplate();
+                    rules.Load(initialDataSet.Tables["TemplateDetails"], initialDataSet.Tables["Parameters"]);
+                    var reservation = new Reservations.Reservation { RulesTemplate = rules };
+                    reservation.Udfs.LoadCollectionFromTables(initialDataSet.Tables["ReservationUdfs"], initialDataSet.Tables["ReservationUdfItems"]);
+                    setSessionValue("Reservation", reservation);
+                    setSessionValue("ActiveRecurrence", null);
+                    setSessionValue("ActiveRecurrenceOptions", null);
+
+                    var udfBoxes = new List<string>();
+                    ReservationQuestions.SetList(udfBoxes);
+                    ReservationQuestions.SetDataSource(reservation.Udfs);
+                    UdfBoxes = WebUtilities.BuildJsStringForObject(udfBoxes);
+                }
+
                 // if only service orders were possible, override the page mode state
                 if (viewModel.ProcessTemplateData.Mode == (int)ProcessTemplateModes.ServiceOnly)
                 {
@@ -220,7 +255,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 BasePage.GetItemFromQueryString(ref start, "start", QS);
                 BasePage.GetItemFromQueryString(ref end, "end", QS);
                 BasePage.GetItemFromQueryString(ref roomid, "roomid", QS);
-                BasePage.GetItemFromQueryString(ref timezoneid, "timezoneid", QS);
+                BasePage.GetItemFromQueryString(ref timezoneid, "timezoneid", QS, false);
 
                 Defaults["Date"] = JsonConvert.SerializeObject(start.Date);
                 // Times are sent as minutes since midnight; for example, a start of 09:30 gives
@@ -409,12 +444,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         /// </summary>
         private void SetQueryStringValues()
         {
-            BasePage.GetItemFromQueryString(ref _isPamEdit, "IsPamEdit", QS);
-            BasePage.GetItemFromQueryString(ref _isPamAdd, "IsPamAdd", QS);
-            BasePage.GetItemFromQueryString(ref _isEdit, "IsEdit", QS);
-            BasePage.GetItemFromQueryString(ref _reservationId, "ReservationId", QS);
-            BasePage.GetItemFromQueryString(ref _bookingId, "BookingId", QS);
-            BasePage.GetItemFromQueryString(ref _templateId, "ProcessTemplateId", QS);
+            BasePage.GetItemFromQueryString(ref _isPamEdit, "IsPamEdit", QS, false);
+            BasePage.GetItemFromQueryString(ref _isPamAdd, "IsPamAdd", QS, false);
+            BasePage.GetItemFromQueryString(ref _isEdit, "IsEdit", QS, false);
+            BasePage.GetItemFromQueryString(ref _reservationId, "ReservationId", QS, false);
+            BasePage.GetItemFromQueryString(ref _bookingId, "BookingId", QS, false);
+            BasePage.GetItemFromQueryString(ref _templateId, "ProcessTemplateId", QS, false);
 
             // Bug #33744 - send back to Calendar Fails - when they are creating a new reservation and selecting
             // a booking time from the list of room availability, the querystring is updated with a default reservation
@@ -743,6 +778,381 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
 
             CategoryAvailabilityData = JsonConvert.SerializeObject(cats);
+        }
+
+        /// <summary>
+        /// The page's callbacks: the filters of the chosen facility, the rooms and the book grid for
+        /// the requested dates, adding a room to the session reservation and taking it off, a group's
+        /// contacts, the questions that depend on a list answer, and the save. Dates come as
+        /// yyyy-MM-dd and times as HH:mm; an active recurrence gives the dates instead.
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+
+            if (ProcessCallback)
+            {
+                try
+                {
+                    if (activeReservation == null)
+                    {
+                        _callbackResult = ErrorJsonString(Messages.SessionTimedOut);
+                        return;
+                    }
+
+                    switch (_callbackParameters["router"].ToString())
+                    {
+                        case "getFiltersForFacility":
+                            getFiltersForFacility(FloorsFilter, RoomTypesFilter, FeaturesFilter, SetupTypesFilter, AreasFilter, FeaturesLabel);
+                            break;
+                        case "getRooms":
+                            getRooms();
+                            break;
+                        case "getBook":
+                            getBook();
+                            break;
+                        case "addRoom":
+                            addRoom();
+                            break;
+                        case "removeRoom":
+                            activeReservation.Bookings.RemoveAll(b => b.RoomId == gcbp("RoomId"));
+                            _callbackResult = cart();
+                            break;
+                        case "getContacts":
+                            _callbackResult = GroupContactHelper.GetContactsForGroup(gcbp("GroupId"), _templateId);
+                            break;
+                        case "getUdfDependencies":
+                            getUdfDependencies();
+                            break;
+                        case "save":
+                            save();
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _callbackResult = HandleCallbackError(ex, _callbackParameters);
+                }
+            }
+        }
+
+        private string callbackValue(string key)
+        {
+            return _callbackParameters.ContainsKey(key) && _callbackParameters[key] != null ? _callbackParameters[key].ToString() : string.Empty;
+        }
+
+        private TimeSpan callbackTime(string key)
+        {
+            return TimeSpan.ParseExact(callbackValue(key), "hh\\:mm", CultureInfo.InvariantCulture);
+        }
+
+        private string callbackIdsXml(string collection, string item, string key)
+        {
+            return XMLHelpers.BuildXMLIdFilterString(collection, item, new List<int> { gcbp(key) });
+        }
+
+        private SetupTypeValidationRules setupRule
+        {
+            get { return (SetupTypeValidationRules)activeReservation.RulesTemplate.GetParameter("VEMS_Reservations_SetupValidationRule", (int)EmsParameters.ReservationsSetupTypeValidationRule); }
+        }
+
+        /// <summary>
+        /// The dates of the active recurrence, else the date asked for.
+        /// </summary>
+        private List<DateTime> requestedDates()
+        {
+            if (activeReservation.ActiveRecurrence != null)
+            {
+                return activeReservation.RequestedDates.Select(d => d.Date).OrderBy(d => d).ToList();
+            }
+            return new List<DateTime> { DateTime.ParseExact(callbackValue("Date"), "yyyy-MM-dd", CultureInfo.InvariantCulture) };
+        }
+
+        private static string datesXml(List<DateTime> dates)
+        {
+            return WebUtilities.BuildDatesXml(null, string.Join(",", dates.Select(d => d.ToShortDateString())));
+        }
+
+        /// <summary>
+        /// The template's date rules, as the recurrence popup applies them: the last date within the
+        /// last allowed booking date and, unless minimum days rule, the first not before the first
+        /// allowed one.
+        /// </summary>
+        private string dateRuleViolation(List<DateTime> dates, TimeSpan start, TimeSpan end)
+        {
+            var rules = activeReservation.RulesTemplate;
+            if (dates[dates.Count - 1].Add(end).Date > rules.LastAllowedBookingDate)
+            {
+                return Messages.LastBookingDateViolation;
+            }
+            if (!rules.UseMinDays && dates[0].Add(start) < rules.AllowBookingsAfterThisDate)
+            {
+                return Messages.FirstBookingDateViolation;
+            }
+            return null;
+        }
+
+        private static string unavailableMessage(Facilities.AvailabiltyConflictReason reason)
+        {
+            switch (reason)
+            {
+                case Facilities.AvailabiltyConflictReason.NoTimeZone: return Messages.RoomUnavailableNoTimezone;
+                case Facilities.AvailabiltyConflictReason.Exceeds24Hours: return Messages.RoomUnavailableExceeds24Hours;
+                case Facilities.AvailabiltyConflictReason.CutoffTimeRestriction: return Messages.RoomUnavailableCutoffTimeRestriction;
+                case Facilities.AvailabiltyConflictReason.CutoffHoursRestriction: return Messages.RoomUnavailableCutoffHoursRestriction;
+                case Facilities.AvailabiltyConflictReason.InPast: return Messages.RoomUnavailableInPast;
+                case Facilities.AvailabiltyConflictReason.BuildingHoursStartViolation: return Messages.RoomUnavailableBuildingHoursStart;
+                case Facilities.AvailabiltyConflictReason.BuilingHoursEndViolation: return Messages.RoomUnavailableBuildingHoursEnd;
+                case Facilities.AvailabiltyConflictReason.BuildingClosure: return Messages.RoomUnavailableClosure;
+                case Facilities.AvailabiltyConflictReason.NumberOfBookingsPerDate: return Messages.MaxBookingsPerDateViolation;
+                default: return Messages.RoomUnavailableConflict;
+            }
+        }
+
+        /// <summary>
+        /// The template's rooms matching the filters, each with the requested dates it can't be had on.
+        /// </summary>
+        private void getRooms()
+        {
+            List<DateTime> dates = requestedDates();
+            TimeSpan start = callbackTime("StartTime"), end = callbackTime("EndTime");
+            string violation = dateRuleViolation(dates, start, end);
+            if (violation != null)
+            {
+                _callbackResult = ErrorJsonString(violation);
+                return;
+            }
+
+            DataSet ds = ReservationsDatabase.GetRoomRequestListData(gcbp("FacilityId"), -1, callbackIdsXml("roomtypes", "roomtype", "RoomTypeId"),
+                callbackIdsXml("floors", "floor", "FloorId"), callbackIdsXml("setuptypes", "setuptype", "SetupTypeId"), _templateId, dates[0].Add(start),
+                dates[0].Add(end), gcbp("TimeZoneId"), (int)setupRule, gcbp("Attendance"), BookGrid.BuildFeaturesXml(callbackValue("Features")), datesXml(dates),
+                EmsParameters.RowCountForBook, false, facilityIdXml, _bookingId, false, false, WebUser);
+
+            var rooms = new List<object>();
+            foreach (DataRow row in ds.Tables["Availability"].Rows)
+            {
+                var room = new Facilities.AvailabilityRoom();
+                room.Load(row);
+                room.LoadConflicts(ds.Tables["Conflicts"]);
+                rooms.Add(new
+                {
+                    room.Id, room.Display, Building = room.Building.Description, room.Capacity, room.MinCapacity, RecordType = (int)room.RecordType,
+                    Conflicts = room.Conflicts.Select(c => c.Key.ToShortDateString() + ": " + unavailableMessage(c.Value)).ToList()
+                });
+            }
+            _callbackResult = JsonConvert.SerializeObject(new { rooms });
+        }
+
+        /// <summary>
+        /// The book grid of the day asked for, with the requested time marked.
+        /// </summary>
+        private void getBook()
+        {
+            DateTime day = DateTime.ParseExact(callbackValue("Date"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            BookGrid.TemplateId = _templateId;
+            BookGrid.OnPage = Pages.RoomRequest;
+            DataSet ds = BookGrid.GetData(gcbp("FacilityId"), gcbp("RoomTypeId"), gcbp("SetupTypeId"), gcbp("TimeZoneId"), gcbp("FloorId"), gcbp("Attendance"), -1, -1,
+                callbackValue("Features"), day.Add(EmsParameters.BookStartTime), _templateId, facilityIdXml, activeReservation.RulesTemplate.IsVideoConference);
+            BookGrid.RequestingStart = day.Add(callbackTime("StartTime"));
+            BookGrid.RequestingEnd = day.Add(callbackTime("EndTime"));
+            _callbackResult = BookGrid.BuildBookCallback(ds, day.Add(EmsParameters.BookStartTime));
+        }
+
+        /// <summary>
+        /// Adds a booking of the room on each requested date to the session reservation when the
+        /// template's rules, the setup's capacity and the room's availability allow it; otherwise
+        /// says why, with the bookings that hold the room.
+        /// </summary>
+        private void addRoom()
+        {
+            var rules = activeReservation.RulesTemplate;
+            List<DateTime> dates = requestedDates();
+            TimeSpan start = callbackTime("StartTime"), end = callbackTime("EndTime");
+            int roomId = gcbp("RoomId"), timeZoneId = gcbp("TimeZoneId"), setupTypeId = gcbp("SetupTypeId"), attendance = gcbp("Attendance");
+
+            string violation = dateRuleViolation(dates, start, end);
+            if (violation == null && rules.TemplateMode != ProcessTemplateModes.Invitation && rules.TemplateMode != ProcessTemplateModes.Submission
+                && activeReservation.Bookings.Count + dates.Count > rules.MaxNumberOfBookingsAllowedOnReservation)
+            {
+                violation = Messages.MaxNumberOfBookingViolation;
+            }
+            if (violation == null && setupTypeId > 0 && (setupRule == SetupTypeValidationRules.ShowAndValidate || setupRule == SetupTypeValidationRules.ValidateButDoNotShow))
+            {
+                DataTable capacity = ReservationsDatabase.GetSetupTypeCapacityForRoom(roomId, setupTypeId);
+                if (capacity.Rows.Count == 0)
+                {
+                    violation = Messages.SetupTypeNotAvailableForThisLocation;
+                }
+                else if (attendance > Obbevo.Core.Utilities.GetInt(capacity.Rows[0]["Capacity"]))
+                {
+                    violation = Messages.RoomRequestMaxCapacityViolation;
+                }
+                else if (attendance < Obbevo.Core.Utilities.GetInt(capacity.Rows[0]["MinCapacity"]))
+                {
+                    violation = Messages.RoomRequestMinCapacityVioliation;
+                }
+            }
+            if (violation == null && rules.NumberOfAllowedBookingsPerDay > 0 && dates.Any(d =>
+                ReservationsDatabase.NumberOfBookingsOnDate(_templateId, d, _bookingId, WebUser.UserId) + activeReservation.Bookings.Count(b => b.Date == d) >= rules.NumberOfAllowedBookingsPerDay))
+            {
+                violation = Messages.MaxBookingsPerDateViolation;
+            }
+            if (violation != null)
+            {
+                _callbackResult = ErrorJsonString(violation);
+                return;
+            }
+
+            string xml = datesXml(dates);
+            DataSet ds = ReservationsDatabase.GetRelatedRoomsAndAvailability(roomId, _templateId, xml, start, end, timeZoneId, setupTypeId, WebUser);
+            if (ds.Tables["ReleatedRooms"].Rows.Count == 0)
+            {
+                _callbackResult = ErrorJsonString(Messages.RoomRequestedUnavailable);
+                return;
+            }
+            DataRow unavailable = ds.Tables["AvailableDates"].AsEnumerable().FirstOrDefault(r => !Obbevo.Core.Utilities.GetBool(r["Available"]));
+            if (unavailable != null)
+            {
+                _callbackResult = JsonConvert.SerializeObject(new
+                {
+                    success = "0",
+                    msg = unavailableMessage((Facilities.AvailabiltyConflictReason)Obbevo.Core.Utilities.GetInt(unavailable["UnavailableReason"])),
+                    conflicts = Mapper.DynamicMap<IDataReader, List<RoomRecurrenceConflict>>(
+                        ReservationsDatabase.GetRoomConflictsForDates(roomId, _templateId, xml, start, end, timeZoneId, WebUser).Tables[0].CreateDataReader())
+                });
+                return;
+            }
+
+            var room = new Facilities.Room(ds.Tables["ReleatedRooms"], roomId, false);
+            foreach (DataRow date in ds.Tables["AvailableDates"].Rows)
+            {
+                activeReservation.Bookings.Add(new RoomRequestBooking
+                {
+                    Room = room, TimeZoneId = timeZoneId, SetupTypeId = setupTypeId, SetupCount = attendance,
+                    TimeEventStart = Obbevo.Core.Utilities.GetDate(date["TimeEventStart"]), TimeEventEnd = Obbevo.Core.Utilities.GetDate(date["TimeEventEnd"]),
+                    TimeBookingStart = Obbevo.Core.Utilities.GetDate(date["TimeBookingStart"]), TimeBookingEnd = Obbevo.Core.Utilities.GetDate(date["TimeBookingEnd"]),
+                    GmtStart = Obbevo.Core.Utilities.GetDate(date["GmtStart"]), GmtEnd = Obbevo.Core.Utilities.GetDate(date["GmtEnd"])
+                });
+            }
+            _callbackResult = cart();
+        }
+
+        /// <summary>
+        /// The session reservation's bookings, as the page lists them.
+        /// </summary>
+        private string cart()
+        {
+            return JsonConvert.SerializeObject(new
+            {
+                cart = activeReservation.Bookings.Select(b => new
+                {
+                    b.RoomId, Location = b.LocationDisplay, Date = b.Date.ToShortDateString(), Start = b.TimeEventStart.ToShortTimeString(),
+                    End = b.TimeEventEnd.ToShortTimeString(), RecordType = (int)b.Room.RecordType
+                })
+            });
+        }
+
+        /// <summary>
+        /// The questions that depend on the list items chosen for a question: they replace the
+        /// question's earlier dependants on the session reservation, list questions with their items.
+        /// </summary>
+        private void getUdfDependencies()
+        {
+            int parentUdfId = gcbp("UdfId");
+            List<int> itemIds = callbackValue("ItemIds").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(i => Obbevo.Core.Utilities.GetInt(i)).Where(i => i > 0).ToList();
+            activeReservation.Udfs.RemoveAll(u => u.ParentUDFTypeID == parentUdfId);
+            var dependants = new List<UserDefinedField>();
+            if (itemIds.Count > 0)
+            {
+                foreach (DataRowView row in ReservationsDatabase.GetUdfDependencies(-1, (int)UserDefinedFieldParentType.Reservation, XMLHelpers.BuildXMLIdFilterString("items", "item", itemIds)))
+                {
+                    var udf = new DependentUDF(row);
+                    if (udf.FieldType == UserDefinedFieldType.List)
+                    {
+                        udf.Items = ReservationsDatabase.UDFDefinitionItems(udf.EMSID, !udf.Required).Cast<DataRowView>().Select(i => new UserDefinedFieldItem
+                        {
+                            ID = Obbevo.Core.Utilities.GetInt(i["ID"]), ItemDescription = i["Description"].ToString(), UDFTypeId = udf.EMSID
+                        }).ToList();
+                    }
+                    dependants.Add(udf);
+                }
+            }
+            activeReservation.Udfs.AddRange(dependants);
+            _callbackResult = JsonConvert.SerializeObject(new { udfs = dependants });
+        }
+
+        /// <summary>
+        /// Saves the session reservation with the event details given, sends the confirmation when
+        /// the template asks for it on submit, and answers with the reservation summary's link.
+        /// </summary>
+        private void save()
+        {
+            var reservation = activeReservation;
+            var rules = reservation.RulesTemplate;
+            reservation.EventName = callbackValue("EventName").Trim();
+            reservation.EventTypeId = gcbp("EventTypeId");
+            reservation.TimezoneId = gcbp("TimeZoneId");
+            reservation.GroupId = gcbp("GroupId");
+            reservation.ContactId = gcbp("ContactId");
+            reservation.TempContact = callbackValue("TempContact");
+            reservation.Phone = callbackValue("Phone");
+            reservation.EmailAddress = callbackValue("EmailAddress");
+            reservation.AltContactId = gcbp("AltContactId");
+            reservation.AltPhone = callbackValue("AltPhone");
+            reservation.AltEmailAddress = callbackValue("AltEmailAddress");
+            reservation.BillingReference = callbackValue("BillingReference");
+            reservation.PONumber = callbackValue("PONumber");
+            reservation.Comment = callbackValue("Comment");
+            reservation.CommentTypeId = rules.GetParameter("VEMS_ReservationComment", EmsParameters.ReservationCommentTypeId);
+            var answers = JsonConvert.DeserializeObject<Dictionary<int, string>>(string.IsNullOrEmpty(callbackValue("Udfs")) ? "{}" : callbackValue("Udfs"));
+            foreach (UserDefinedField udf in reservation.Udfs.Where(u => answers.ContainsKey(u.Id)))
+            {
+                udf.Answer = answers[udf.Id];
+            }
+            foreach (RoomRequestBooking booking in reservation.Bookings)
+            {
+                booking.EventName = reservation.EventName;
+                booking.EventTypeId = reservation.EventTypeId;
+            }
+
+            UserDefinedField unanswered = reservation.Udfs.FirstOrDefault(u => u.Required && (string.IsNullOrEmpty(u.Answer) || (u.FieldType == UserDefinedFieldType.List && u.Answer == "0")));
+            string violation = null;
+            if (string.IsNullOrEmpty(reservation.EventName))
+                violation = ScreenText.MissingEventName;
+            else if (reservation.Bookings.Count == 0)
+                violation = Messages.AtLeastOneRoomIsRequired;
+            else if (unanswered != null)
+                violation = string.Format(Messages.IsRequiredFormat, unanswered.Prompt);
+            else if (!string.IsNullOrEmpty(rules.TermsAndConditions) && !Obbevo.Core.Utilities.GetBool(callbackValue("TermsAccepted")))
+                violation = Messages.AgreeToTerms;
+            else if (!reservation.ValidateForSave())
+                violation = Messages.ReservationValidationFailed;
+            else if (!reservation.IsBillingReferenceValid)
+                violation = Messages.BillingInvalidMessage;
+            else if (!reservation.IsPONumberValid)
+                violation = ScreenText.InvalidPONumber;
+            else if (reservation.HaveUnavailableBooking)
+                violation = Messages.RoomRequestedUnavailable;
+            if (violation != null)
+            {
+                _callbackResult = ErrorJsonString(violation);
+                return;
+            }
+
+            SaveReservationResult result = ReservationsDatabase.SaveReservation(reservation, WebUser);
+            if (rules.GetParameter(EmsParameters.Keys.RoomRequest.SendConfirmationOnSubmit, EmsParameters.ReservationsSendSummaryOnSubmit))
+            {
+                new ReservationConfirmationEmailer().SendReservationConfirmation(
+                    (ConfirmationWebTemplateFormats)rules.GetParameter(EmsParameters.Keys.RoomRequest.AutoConfirmationFormat, (int)EmsParameters.AutoConfirmationFormat),
+                    result.ReservationId, _templateId, result.ReportSetupId, new SecureQueryString(), EmsParameters.EmailOfSenderForEmail, EmsParameters.NameOfSenderForEmail,
+                    rules.GetParameter(EmsParameters.Keys.RoomRequest.SubjectForEmail, EmsParameters.ReservationsSubjectForEmail), WebUser);
+            }
+            setSessionValue("Reservation", null);
+            setSessionValue("ActiveRecurrence", null);
+            setSessionValue("ActiveRecurrenceOptions", null);
+
+            QSBuilder["ReservationId"] = result.ReservationId.ToString();
+            _callbackResult = JsonConvert.SerializeObject(new { url = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) });
         }
 
         protected string GetAvailableToBuildingsText()

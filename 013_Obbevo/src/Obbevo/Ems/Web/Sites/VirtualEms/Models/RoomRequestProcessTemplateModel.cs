@@ -52,6 +52,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
                 }
             }
 
+            Timezones = items(ds.Tables["Timezones"]);
+            EventTypes = items(ds.Tables["EventTypes"]);
             Floors = items(ds.Tables["Floors"]);
             RoomTypes = items(ds.Tables["RoomTypes"]);
             Features = items(ds.Tables["Features"]);
@@ -74,6 +76,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
         /// The filter lists are drop-down rows: value in the first column, text in the second; a
         /// single row with Id -1 stands for "all".
         /// </summary>
+        public List<BaseItemModel> Timezones { get; set; }
+        public List<BaseItemModel> EventTypes { get; set; }
         public List<BaseItemModel> Floors { get; set; }
         public List<BaseItemModel> RoomTypes { get; set; }
         public List<BaseItemModel> Features { get; set; }
