@@ -319,7 +319,9 @@ namespace Obbevo.Web.Controls
             {
                 hc.Attributes.Add("class", css);
             }
-            hc.Attributes.Add("for", FinalClientId);
+            // The drop-down's ID, not FinalClientId: Mono keeps a ClientID read before the drop-down
+            // joins the tree ("ddl"), which would give every such drop-down on a page the same id.
+            hc.Attributes.Add("for", this.ClientID + "_" + _ddl.ID);
             if (!string.IsNullOrEmpty(ParameterKeys) && !DesignMode)
             {
                 Prompt = Obbevo.Core.Utilities.SafeStringFormat(Prompt, Utilities.buildParametersFromKeys(ParameterKeys, ((BasePage)this.Page).ParameterObject));

@@ -4,12 +4,19 @@
 <script runat="server">
     // Captions from the string resources (Mono's resource expressions cannot reach the precompiled ones) and the popup's client callback.
     protected string CallbackReference;
+    protected override void OnInit(EventArgs e)
+    {
+        // The boxes build their labels when the page first reads them (in its load), so their prompts come first.
+        base.OnInit(e);
+        StartTime.Prompt = Resources.ScreenText.StartTime;
+        EndTime.Prompt = Resources.ScreenText.EndTime;
+        StartDate.Prompt = Resources.ScreenText.StartDate;
+        EndBy.Prompt = Resources.ScreenText.EndBy;
+    }
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
         Legend2.Text = Resources.ScreenText.Time;
-        StartTime.Prompt = Resources.ScreenText.StartTime;
-        EndTime.Prompt = Resources.ScreenText.EndTime;
         RecurrencePatter.Text = Resources.ScreenText.RecurrencePattern;
         DailyOption.Text = Resources.ScreenText.Daily;
         WeeklyOption.Text = Resources.ScreenText.Weekly;
@@ -27,7 +34,6 @@
         Label3.Text = Resources.ScreenText.ofEvery;
         Label4.Text = Resources.ScreenText.Months;
         Literal1.Text = Resources.ScreenText.RangeOfRecurrence;
-        StartDate.Prompt = Resources.ScreenText.StartDate;
         EndAfterXOption.Text = Resources.ScreenText.EndAfter;
         Label5.Text = Resources.ScreenText.Occurrences;
         EndAfterDateOption.Text = Resources.ScreenText.EndBy;

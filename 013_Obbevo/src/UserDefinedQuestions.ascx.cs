@@ -63,6 +63,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 			sortColumns.Add(new PropertySorter("Prompt", System.ComponentModel.ListSortDirection.Ascending));
 			this._udfs.Sort(new GenericComparer<UserDefinedField>(sortColumns));
 
+			// Each box is named for its question, so the boxes of a page have ids of their own.
 			foreach (UserDefinedField udf in this._udfs)
 			{
 				DataView dv = null;
@@ -74,6 +75,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 				{
 					case UserDefinedFieldType.List:
 						UdfDropDownBox listBox = new UdfDropDownBox();
+						listBox.ID = "udf" + udf.Id.ToString();
 						listBox.CssClass = "row inputMargin";
 						listBox.UdfId = udf.Id;
 						listBox.IsRequired = udf.Required;
@@ -112,6 +114,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 					case UserDefinedFieldType.Text:
 					case UserDefinedFieldType.Numeric:
 						UdfTextBox textBox = new UdfTextBox();
+						textBox.ID = "udf" + udf.Id.ToString();
 						textBox.CssClass = "row inputMargin";
 						textBox.UdfId = udf.Id;
 						textBox.Prompt = udf.Prompt;
@@ -160,6 +163,7 @@ public partial class Controls_UserDefinedQuestions : System.Web.UI.UserControl
 						break;
 					case UserDefinedFieldType.Date:
 						UdfDateBox dateBox = new UdfDateBox();
+						dateBox.ID = "udf" + udf.Id.ToString();
 						dateBox.CssClass = "row inputMargin";
 						dateBox.UdfId = udf.Id;
 						dateBox.Prompt = udf.Prompt;
