@@ -165,7 +165,7 @@
                         var tr = document.createElement("tr"), add = document.createElement("button");
                         tr.innerHTML = "<td></td><td></td><td></td><td></td><td></td>";
                         tr.cells[0].textContent = rr.text(room.Display); tr.cells[1].textContent = rr.text(room.Building); tr.cells[2].textContent = room.Capacity;
-                        tr.cells[3].textContent = room.Conflicts.join("; ");
+                        tr.cells[3].textContent = room.Conflicts.map(function (c) { return moment(c.Date).format("L") + ": " + c.Message; }).join("; ");
                         add.type = "button"; add.className = "btn btn-default rr-add"; add.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.AddRoom) %>";
                         add.setAttribute("data-room", room.Id);
                         add.onclick = function () { rr.addRoom(room.Id); };
@@ -196,7 +196,7 @@
                 r.cart.forEach(function (b) {
                     var tr = document.createElement("tr"), remove = document.createElement("button");
                     tr.innerHTML = "<td></td><td></td><td></td><td></td>";
-                    tr.cells[0].textContent = rr.text(b.Location); tr.cells[1].textContent = b.Date; tr.cells[2].textContent = b.Start + " - " + b.End;
+                    tr.cells[0].textContent = rr.text(b.Location); tr.cells[1].textContent = moment(b.Start).format("L"); tr.cells[2].textContent = moment(b.Start).format("LT") + " - " + moment(b.End).format("LT");
                     remove.type = "button"; remove.className = "btn btn-link"; remove.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.RemoveLocation) %>";
                     remove.onclick = function () { rr.call("removeRoom", { RoomId: b.RoomId }, rr.showCart); };
                     tr.cells[3].appendChild(remove);

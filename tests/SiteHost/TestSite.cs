@@ -96,12 +96,18 @@ namespace Obbevo.Tests.SiteHost
         public string Url { get { return "http://127.0.0.1:" + _port + "/"; } }
 
         /// <summary>
+        /// The User-Agent header the requests send, as a browser does (none when null); the book grid reads it.
+        /// </summary>
+        public string UserAgent { get; set; }
+
+        /// <summary>
         /// Requests a path of the site, following redirects; gives the final address and the body.
         /// </summary>
         public string Get(string path, out Uri finalUri, CookieContainer cookies = null)
         {
             var request = (HttpWebRequest)WebRequest.Create(Url + path.TrimStart('/'));
             request.CookieContainer = cookies ?? new CookieContainer();
+            request.UserAgent = UserAgent;
             request.Timeout = 300000;
             HttpWebResponse response;
             try
@@ -144,6 +150,7 @@ namespace Obbevo.Tests.SiteHost
         {
             var request = (HttpWebRequest)WebRequest.Create(Url + path.TrimStart('/'));
             request.CookieContainer = cookies;
+            request.UserAgent = UserAgent;
             request.Method = "POST";
             request.ContentType = "application/x-www-form-urlencoded";
             byte[] body = Encoding.UTF8.GetBytes(string.Join("&", fields.Select(f => Uri.EscapeDataString(f.Key) + "=" + Uri.EscapeDataString(f.Value))));

@@ -910,7 +910,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
 
         /// <summary>
-        /// The template's rooms matching the filters, each with the requested dates it can't be had on.
+        /// The template's rooms matching the filters, each with the requested dates (yyyy-MM-dd) it can't be had on.
         /// </summary>
         private void getRooms()
         {
@@ -937,7 +937,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 rooms.Add(new
                 {
                     room.Id, room.Display, Building = room.Building.Description, room.Capacity, room.MinCapacity, RecordType = (int)room.RecordType,
-                    Conflicts = room.Conflicts.Select(c => c.Key.ToShortDateString() + ": " + unavailableMessage(c.Value)).ToList()
+                    Conflicts = room.Conflicts.Select(c => new { Date = c.Key.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), Message = unavailableMessage(c.Value) }).ToList()
                 });
             }
             _callbackResult = JsonConvert.SerializeObject(new { rooms });
@@ -1038,7 +1038,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
 
         /// <summary>
-        /// The session reservation's bookings, as the page lists them.
+        /// The session reservation's bookings, as the page lists them (times as yyyy-MM-ddTHH:mm:ss).
         /// </summary>
         private string cart()
         {
@@ -1046,8 +1046,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 cart = activeReservation.Bookings.Select(b => new
                 {
-                    b.RoomId, Location = b.LocationDisplay, Date = b.Date.ToShortDateString(), Start = b.TimeEventStart.ToShortTimeString(),
-                    End = b.TimeEventEnd.ToShortTimeString(), RecordType = (int)b.Room.RecordType
+                    b.RoomId, Location = b.LocationDisplay, Start = b.TimeEventStart.ToString("s", CultureInfo.InvariantCulture),
+                    End = b.TimeEventEnd.ToString("s", CultureInfo.InvariantCulture), RecordType = (int)b.Room.RecordType
                 })
             });
         }
