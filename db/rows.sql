@@ -149,18 +149,7 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
 ('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>'),
 ('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>'),
-('VEMSBrowseReservationsHelp', 0, 0, 0, 'My reservations: help', '<p>Your reservations, your bookings of a day and your calendar.</p>'),
-('VEMSAddBookingHelp', 0, 0, 0, 'Room request: adding a booking', '<p>Pick a date, a time and a room to add a booking to your reservation.</p>'),
-('VEMSEditBookingHelp', 0, 0, 0, 'Room request: editing a booking', '<p>Change the date, time or room of the booking.</p>'),
-('VEMSReservationRecurrenceHelp', 0, 0, 0, 'Room request: recurrence', '<p>Repeat the booking daily, weekly, monthly or on dates you pick.</p>'),
-('VEMSResDetailsEventHelp', 0, 0, 0, 'Room request: event details', '<p>Name your event and choose its type.</p>'),
-('VEMSResDetailsGroupHelp', 0, 0, 0, 'Room request: group and contact', '<p>The group you book for and its contact.</p>'),
-('VEMSManageUserGroupsHelp', 0, 0, 0, 'Room request: your groups', '<p>Add or remove the groups you book for.</p>'),
-('VEMSFindContacts', 0, 0, 0, 'Room request: contacts', '<p>Find or add a contact of the group.</p>'),
-('VemsResDetailsPayHelp', 0, 0, 0, 'Room request: billing', '<p>The billing reference and PO number of the reservation.</p>'),
-('VEMSResDetailsTicklerHelp', 0, 0, 0, 'Room request: additional information', '<p>Answer the questions about your event.</p>'),
-('VEMSResCheckoutMessageHelp', 0, 0, 0, 'Room request: before you book', '<p>Check your rooms and details, then create the reservation.</p>'),
-('VEMSReservationSummaryHelp', 0, 0, 0, 'Room request: reservation summary', '<p>Your reservation opens once it is created.</p>');
+('VEMSBrowseReservationsHelp', 0, 0, 0, 'My reservations: help', '<p>Your reservations, your bookings of a day and your calendar.</p>');
 
 -- Help texts of the cancel-bookings and reconfirm-bookings pages' help buttons
 INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
@@ -195,3 +184,17 @@ INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);
 INSERT INTO tblVersion (ID, ClientVersion, ClientSQLInterface, VirtualSQLInterface, RoomWizardSQLInterface, KioskSQLInterface, MasterCalendarSQLInterface, PatchNumber, ServerVersion, ServerMinorVersion)
 VALUES (1, '1.0.0.0', 0, 6, 0, 0, 0, 201503021, 43, 1)
 ON DUPLICATE KEY UPDATE ClientVersion = VALUES(ClientVersion), VirtualSQLInterface = VALUES(VirtualSQLInterface), PatchNumber = VALUES(PatchNumber), ServerVersion = VALUES(ServerVersion), ServerMinorVersion = VALUES(ServerMinorVersion);
+
+-- Help texts of the room request page's help buttons
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VEMSAddBookingHelp', 0, 0, 0, 'Room request: adding a booking', '<p>Pick a date, a time and a room to add a booking to your reservation.</p>'),
+('VEMSEditBookingHelp', 0, 0, 0, 'Room request: editing a booking', '<p>Change the date, time or room of the booking.</p>'),
+('VEMSReservationRecurrenceHelp', 0, 0, 0, 'Room request: recurrence', '<p>Repeat the booking daily, weekly, monthly or on dates you pick.</p>'),
+('VEMSResDetailsEventHelp', 0, 0, 0, 'Room request: event details', '<p>Name your event and choose its type.</p>'),
+('VEMSResDetailsGroupHelp', 0, 0, 0, 'Room request: group and contact', '<p>The group you book for and its contact.</p>'),
+('VEMSManageUserGroupsHelp', 0, 0, 0, 'Room request: your groups', '<p>Add or remove the groups you book for.</p>'),
+('VEMSFindContacts', 0, 0, 0, 'Room request: contacts', '<p>Find or add a contact of the group.</p>'),
+('VemsResDetailsPayHelp', 0, 0, 0, 'Room request: billing', '<p>The billing reference and PO number of the reservation.</p>'),
+('VEMSResDetailsTicklerHelp', 0, 0, 0, 'Room request: additional information', '<p>Answer the questions about your event.</p>'),
+('VEMSResCheckoutMessageHelp', 0, 0, 0, 'Room request: before you book', '<p>Check your rooms and details, then create the reservation.</p>'),
+('VEMSReservationSummaryHelp', 0, 0, 0, 'Room request: reservation summary', '<p>Your reservation opens once it is created.</p>');

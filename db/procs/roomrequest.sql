@@ -81,9 +81,8 @@ BEGIN
 END//
 
 -- A process template for the room request page as the web user may use it (none unless TemplateXml, the user's templates,
--- holds it; as MakeReservationProcessTemplate.Load reads it): the template
--- (S:TEMPLATE; an id not set is 0, a date limit not set no limit; CurrentNumberOfBookingsBeforeLastDate the user's bookings under it from
--- today), its parameters and the
+-- holds it): the template as MakeReservationProcessTemplate.Load reads it (S:TEMPLATE; an id not set is 0, a date limit not
+-- set no limit; CurrentNumberOfBookingsBeforeLastDate the user's bookings under it from today), its parameters and the
 -- user's options for it (key, value), the buildings of its rooms, time zones, floors and room types of those buildings
 -- (-1 '(all)' first), features, setup types, areas, and the event types shown on the web.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_TemplateData(WebUserId INT, ProcessTemplateId INT, Culture VARCHAR(20), TemplateXml MEDIUMTEXT)
@@ -93,14 +92,16 @@ BEGIN
     DECLARE vAllowed TINYINT(1) DEFAULT FIND_IN_SET(ProcessTemplateId, REPLACE(ExtractValue(IFNULL(TemplateXml, ''), '//webTemplate/@id'), ' ', ',')) > 0;
     DECLARE vCount INT DEFAULT (SELECT COUNT(*) FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblStatus s ON s.ID = b.StatusID
         WHERE r.WebUserID = WebUserId AND r.WebTemplateID = ProcessTemplateId AND s.StatusTypeID <> -12 AND b.TimeEventStart >= CURDATE());
-    SELECT t.TemplateID AS Id, t.MenuText AS Description, t.MenuText, t.Mode, t.AllowPersonalization, t.MobileDeviceEnabled, IFNULL(t.RequestStatusID, vNone) AS RequestStatusId,
-        IFNULL(t.ReserveStatusID, vNone) AS ReserveStatusId, IFNULL(t.ConflictStatusID, vNone) AS ConflictStatusId, IFNULL(t.CancelStatusID, vNone) AS CancelStatusId, q.Description AS RequestStatus,
-        v.Description AS ReserveStatus, t.AllowAddGroups, t.AllowAddContacts, t.CanSetDefaultContact, t.AllowInvitations, t.MaxBookings, t.UseMaxDays, t.MaxDays,
-        IFNULL(t.MaxDate, CAST('9999-12-31' AS DATETIME)) AS MaxDate, t.UseMinDays, t.MinCutOffHours, IFNULL(t.MinDate, CAST('1900-01-01' AS DATETIME)) AS MinDate, t.MinUseCutoff,
+    SELECT t.TemplateID AS Id, t.MenuText AS Description, t.MenuText, t.Mode, t.AllowPersonalization, t.MobileDeviceEnabled,
+        IFNULL(t.RequestStatusID, vNone) AS RequestStatusId, IFNULL(t.ReserveStatusID, vNone) AS ReserveStatusId, IFNULL(t.ConflictStatusID, vNone) AS ConflictStatusId,
+        IFNULL(t.CancelStatusID, vNone) AS CancelStatusId, q.Description AS RequestStatus, v.Description AS ReserveStatus, t.AllowAddGroups, t.AllowAddContacts,
+        t.CanSetDefaultContact, t.AllowInvitations, t.MaxBookings, t.UseMaxDays, t.MaxDays, IFNULL(t.MaxDate, CAST('9999-12-31' AS DATETIME)) AS MaxDate,
+        t.UseMinDays, t.MinCutOffHours, IFNULL(t.MinDate, CAST('1900-01-01' AS DATETIME)) AS MinDate, t.MinUseCutoff,
         IFNULL(t.MinCutoffTime, CAST('1900-01-01' AS DATETIME)) AS MinCutoffTime, t.MinCutoffDays, IFNULL(t.EventTypeID, vNone) AS EventTypeId, t.EventName,
-        IFNULL(t.BuildingID, vNone) AS BuildingId, t.StartTime, t.EndTime, IFNULL(t.TimeZoneID, vNone) AS TimeZoneId, t.VideoConference, IFNULL(t.FeatureID, vNone) AS FeatureID, IFNULL(t.HostEventTypeID, vNone) AS HostEventTypeID, t.NoEasyPass,
-        t.MaxNumberMinutes, t.TermsAndConditions, IFNULL(t.DefaultSetupTypeID, vNone) AS DefaultSetupTypeId, t.NumberOfAllowedBookingsPerDay,
-        t.NumberOfAllowedBookingsBeforeLastAllowedDate, vCount AS CurrentNumberOfBookingsBeforeLastDate, t.ServicesPossible
+        IFNULL(t.BuildingID, vNone) AS BuildingId, t.StartTime, t.EndTime, IFNULL(t.TimeZoneID, vNone) AS TimeZoneId, t.VideoConference,
+        IFNULL(t.FeatureID, vNone) AS FeatureID, IFNULL(t.HostEventTypeID, vNone) AS HostEventTypeID, t.NoEasyPass, t.MaxNumberMinutes, t.TermsAndConditions,
+        IFNULL(t.DefaultSetupTypeID, vNone) AS DefaultSetupTypeId, t.NumberOfAllowedBookingsPerDay, t.NumberOfAllowedBookingsBeforeLastAllowedDate,
+        vCount AS CurrentNumberOfBookingsBeforeLastDate, t.ServicesPossible
     FROM tblWebTemplate t LEFT JOIN tblStatus q ON q.ID = t.RequestStatusID LEFT JOIN tblStatus v ON v.ID = t.ReserveStatusID
     WHERE t.TemplateID = ProcessTemplateId AND vAllowed;
     SELECT p.ParameterName, p.ParameterValue FROM tblWebTemplateParameter p WHERE p.TemplateID = ProcessTemplateId;
@@ -179,7 +180,7 @@ END//
 
 -- The template's rooms of the chosen facilities (FacilityIdsXml <facilities><facility id=".."/>..; else buildingId or
 -- roomId when above 0; -1 all) matching the room types, floors and features, and, when FilterType validates the setup
--- (above 0), holding the setup type; attendance within their capacity (the setup's, else the largest), at most RowCount
+-- (1 or 2), holding the setup type; attendance within their capacity (the setup's, else the largest), at most RowCount
 -- rooms (S:ROOM + RecordType, Capacity, MinCapacity, Price, RoomType); then, per room and requested date the room can't
 -- be had, why (vems_RoomRequest_Availability).
 CREATE OR REPLACE PROCEDURE webapp_RoomRequest_GetListData(buildingId INT, roomId INT, roomTypesXml MEDIUMTEXT, floorsXml MEDIUMTEXT, setupTypesXml MEDIUMTEXT,
@@ -208,7 +209,7 @@ BEGIN
         AND EXISTS (SELECT 1 FROM tmpRRFloors f WHERE f.Id IN (-1, m.FloorID))
         AND NOT EXISTS (SELECT 1 FROM tmpRRIds x WHERE x.Id > 0 AND NOT EXISTS (SELECT 1 FROM tblRoomFeature rf WHERE rf.RoomID = m.ID AND rf.FeatureID = x.Id))
     GROUP BY m.ID, w.CanReserve
-    HAVING (FilterType <= 0 OR vSetupTypeId = 0 OR COUNT(rs.RoomID) > 0) AND (IFNULL(attendance, 0) <= 0 OR IFNULL(MAX(rs.Capacity), 0) >= attendance);
+    HAVING (FilterType NOT IN (1, 2) OR vSetupTypeId = 0 OR COUNT(rs.RoomID) > 0) AND (IFNULL(attendance, 0) <= 0 OR IFNULL(MAX(rs.Capacity), 0) >= attendance);
 
     SELECT m.ID AS RoomId, m.RoomCode, m.Description AS RoomDescription, m.SeqNo, m.BuildingID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription,
         z.Abbreviation AS Timezone, x.RecordType, x.Capacity, x.MinCapacity, m.Price, IFNULL(m.RoomTypeID, vNone) AS RoomType
@@ -316,7 +317,7 @@ BEGIN
         AND EXISTS (SELECT 1 FROM tmpRRFacilities f WHERE f.Id IN (-1, m.BuildingID))
         AND NOT EXISTS (SELECT 1 FROM tmpRRIds x WHERE x.Id > 0 AND NOT EXISTS (SELECT 1 FROM tblRoomFeature rf WHERE rf.RoomID = m.ID AND rf.FeatureID = x.Id))
     GROUP BY m.ID
-    HAVING (FilterType <= 0 OR IFNULL(setupTypeId, 0) <= 0 OR COUNT(rs.RoomID) > 0) AND (IFNULL(attendance, 0) <= 0 OR IFNULL(MAX(rs.Capacity), 0) >= attendance)
+    HAVING (FilterType NOT IN (1, 2) OR IFNULL(setupTypeId, 0) <= 0 OR COUNT(rs.RoomID) > 0) AND (IFNULL(attendance, 0) <= 0 OR IFNULL(MAX(rs.Capacity), 0) >= attendance)
     ORDER BY MIN(IF(SortBy = 'Description', 0, m.SeqNo)), MIN(m.Description) LIMIT `RowCount`;
 
     SELECT vGmtStart AS BookGmtStart, vGmtEnd AS BookGmtEnd, IFNULL((SELECT z.Abbreviation FROM zstblTimeZone z WHERE z.TimeZoneID = timeZoneId), '') AS Timezone,
