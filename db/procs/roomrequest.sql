@@ -424,15 +424,6 @@ BEGIN
     WHERE p.TemplateID = WebTemplateId AND (p.ParameterName LIKE 'EmailTo%' OR p.ParameterName LIKE 'EmailCC%');
 END//
 
--- A group's active contacts (the phone labels from the settings) and its billing reference and PO number.
-CREATE OR REPLACE PROCEDURE vems_Common_GetContactsForGroup(GroupId INT, ProcessTemplateId INT)
-BEGIN
-    SELECT c.ID AS ContactId, c.Contact, c.Phone, (SELECT g.Text FROM tblRegistry g WHERE g.KeyValue = 'DefaultPhone1Label') AS PhoneLabel, c.Fax,
-        (SELECT g.Text FROM tblRegistry g WHERE g.KeyValue = 'DefaultPhone2Label') AS FaxLabel, c.EmailAddress, c.IsDefault, c.Active
-    FROM tblContact c WHERE c.GroupID = GroupId AND c.Active = 1 ORDER BY c.Contact;
-    SELECT g.BillingReference, g.PONumber FROM tblGroup g WHERE g.ID = GroupId;
-END//
-
 -- The questions that depend on the chosen list items (UDFItemsList: <items><item id=".."/>..): ID and UdfID the question,
 -- FieldValue its answer for the parent (ParentID, ParentTypeID), RequiredType its Required.
 CREATE OR REPLACE PROCEDURE ems_CFG_Edit_DependentUDFs(ParentID INT, ParentTypeID INT, UDFItemsList MEDIUMTEXT)
