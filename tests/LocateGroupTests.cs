@@ -1,13 +1,10 @@
 // Locate group (LocateGroup.aspx) behind the licence check (a licensed copy on port 8122): a web user whose
-// security template holds the locate-group role opens the page with a search text and gets it back in the
-// page's model; the procedures of the search (GroupsDatabase.LocateGroup, then GetBookingsForGroup for the
-// group found, which no page code calls yet) give the group's booking of today with its location and time.
-// A user without the role is refused.
+// security template holds the locate-group role opens the page with a search text, gets it back in the page's
+// model and searches through the page's callback router (GroupsDatabase.LocateGroup, then GetBookingsForGroup
+// for each group found): the group comes back with its booking of today, its location and time; a name that
+// matches nothing gives no group. A user without the role is refused.
 using System;
-using System.Data;
-using System.Linq;
 using System.Net;
-using Obbevo.Data;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -30,7 +27,7 @@ namespace Obbevo.Tests
         }
 
         [Fact]
-        public void AUserWithTheLocateRoleFindsWhereTheGroupIsBookedTodayAndAnOtherUserIsRefused()
+        public void AUserWithTheLocateRoleFindsWhereTheGroupIsBookedTodayFromThePageAndAnOtherUserIsRefused()
         {
             Cleanup();
             Execute("INSERT INTO sSecurityTemplate (TemplateID, Description) VALUES (9122, 'Locate Test'); INSERT INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (9122, 'locategroup'), (9122, 'login');"
@@ -52,13 +49,12 @@ namespace Obbevo.Tests
                 Assert.Equal("/LocateGroup.aspx", final.AbsolutePath);
                 Assert.Contains("vems.locateGroupModel = {\"SearchString\":\"Wrenfield\",", page);
 
-                DateTime today = DateTime.UtcNow.Date;
-                DataRow group = Call("vems_LocateGroup_GetGroups", "GroupName", "Wrenfield", today).Tables[0].Rows.Cast<DataRow>().Single();
-                Assert.Equal(Id, group.Field<int>("GroupId"));
-                Assert.Equal(1, group.Field<int>("CountOfBookingsToday"));
-                DataRow booking = Call("vems_LocateGroup_GetBookingsForGroup", "GroupId", Id, today).Tables[0].Rows.Cast<DataRow>().Single();
-                Assert.Equal("North Hall Room 12", booking["BuildingDescription"] + " " + booking["RoomDescription"]);
-                Assert.Equal(today.AddHours(23), booking.Field<DateTime>("TimeEventStart"));
+                string found = _site.Callback("LocateGroup.aspx?srchstring=Wrenfield", page, cookies, "\"router\":\"locateGroup\",\"srchstring\":\"Wrenfield\"");
+                Assert.StartsWith("0|[{\"GroupName\":\"Wrenfield Locate Orchestra\",\"IsCheckedIn\":-1,\"Bookings\":[{", found);
+                Assert.Contains("\"EventName\":\"Rehearsal\"", found);
+                Assert.Contains("\"Location\":\"North Hall - Room 12\"", found);
+                Assert.Contains("\"EventTime\":\"23:00 - 23:59", found);
+                Assert.Equal("0|[]", _site.Callback("LocateGroup.aspx?srchstring=Wrenfield", page, cookies, "\"router\":\"locateGroup\",\"srchstring\":\"Nobody Of That Name\""));
 
                 var other = new CookieContainer();
                 Assert.Contains("vems.isAuthd = true;", _site.SignIn(Refused, other));
@@ -70,19 +66,6 @@ namespace Obbevo.Tests
             {
                 Cleanup();
             }
-        }
-
-        /// <summary>
-        /// Runs a procedure as GroupsDatabase calls it (its text encoding needs a web request, so it is left out).
-        /// </summary>
-        private static DataSet Call(string procedure, string name, object value, DateTime today)
-        {
-            Database db = DatabaseFactory.CreateDatabase("obbevoConnection");
-            var cmd = db.GetStoredProcCommand(procedure);
-            db.AddInParameter(cmd, name, value is int ? DbType.Int32 : DbType.String, value);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, Id);
-            db.AddInParameter(cmd, "Today", DbType.DateTime, today);
-            return db.ExecuteDataSet(cmd);
         }
 
         private static void Cleanup()

@@ -6,6 +6,7 @@ using Obbevo.Ems.Reservations;
 using Obbevo.Ems.Security;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Facilities;
+using Obbevo.Ems.Web.Sites.VirtualEms.Groups;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
 using Obbevo.Security;
 using Obbevo.Web.Controls;
@@ -13,6 +14,8 @@ using Obbevo.Web.Core;
 using Newtonsoft.Json;
 using Resources;
 using System;
+using System.Data;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Web;
@@ -73,6 +76,47 @@ public partial class LocateGroup : BasePage, ICallbackEventHandler
 
 		}
 	}
+
+	#region Callback
+	/// <summary>
+	/// The page's callback router: "locateGroup" finds the groups whose name holds srchstring, each
+	/// with its bookings of the user's today.
+	/// </summary>
+	public override void RaiseCallbackEvent(string eventArgument)
+	{
+		base.RaiseCallbackEvent(eventArgument);
+		if (ProcessCallback)
+		{
+			try
+			{
+				switch (_callbackParameters["router"].ToString())
+				{
+					case "locateGroup":
+						locateGroup();
+						break;
+					default:
+						break;
+				}
+			}
+			catch (Exception ex)
+			{
+				_callbackResult = HandleCallbackError(ex, _callbackParameters);
+			}
+		}
+	}
+
+	private void locateGroup()
+	{
+		DataTable groups = GroupsDatabase.LocateGroup(_callbackParameters["srchstring"].ToString().CleanStringParameter().ToString(), WebUser.UserId, WebUser.TodayForUser).Tables[0];
+		_callbackResult = JsonConvert.SerializeObject(groups.AsEnumerable().Select(g => new
+		{
+			GroupName = g["GroupName"].ToString(),
+			IsCheckedIn = Obbevo.Core.Utilities.GetInt(g["IsCheckedIn"]),
+			Bookings = GroupsDatabase.GetBookingsForGroup(Obbevo.Core.Utilities.GetInt(g["GroupId"]), WebUser.UserId, WebUser.TodayForUser).Tables[0].AsEnumerable()
+				.Select(b => ServerApi.CreateBookingFromDataRow(WebUser, b, false))
+		}));
+	}
+	#endregion
 
 	#region Properties
 	/// <summary>
