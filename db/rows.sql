@@ -146,6 +146,7 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VemsLocationDetailsHelp', 0, 0, 0, 'Location details popup: help', '<p>The building or room, its setups and features.</p>'),
 ('vemslocateGroupHelp', 0, 0, 0, 'Locate group page: help', '<p>Find where a group is booked today.</p>'),
 ('VemsBrowseEventsHelp', 0, 0, 0, 'Browse events page: help', '<p>Browse the events by day, week or month.</p>'),
+('VemsBrowseForSpaceHelp', 0, 0, 0, 'Browse for space page: help', '<p>The rooms you can book on a day; pick a room and an hour to book it.</p>'),
 ('VEMSReservationSummaryQMark', 0, 0, 0, 'Reservation summary: help', '<p>Your reservation and its bookings.</p>'),
 ('VEMSCategoryAvailabilityHelp', 0, 0, 0, 'Reservation summary: service availability help', '<p>The services available in each building.</p>'),
 ('VemsWebRequestThankYouHelp', 0, 0, 0, 'Request thank-you page: help', '<p>Thank you. Your request has been received and will now be processed.</p>'),
@@ -175,6 +176,13 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMSCancelServicesHelp', 0, 0, 0, 'Cancel services: help', '<p>Choose a category, then the services to cancel.</p>'),
 ('VEMSEditServiceOnlyBooking', 0, 0, 0, 'Service-only booking edit: help', '<p>Change the event and times of this booking.</p>'),
 ('VemsResourceDetailsHelp', 0, 0, 0, 'Resource details popup: help', '<p>The details of this item.</p>');
+
+-- The dynamic filters of browse for space (parent 0: the day and time zone are required) and browse events (parent 1)
+INSERT IGNORE INTO tblMasterTemplateFilter (ID, ParentID, ParameterName, FilterTypeID, Label, Required, Sequence) VALUES
+(1, 0, 'StartDate', 3, 'Date', 1, 1), (2, 0, 'TimeZone', 5, 'Time Zone', 1, 2), (3, 0, 'Locations', 8, 'Locations', 0, 3), (4, 0, 'RoomTypes', 6, 'Room Types', 0, 4),
+(5, 0, 'SetupTypes', 6, 'Setup Types', 0, 5), (6, 0, 'Features', 6, 'Features', 0, 6), (7, 0, 'Floors', 6, 'Floors', 0, 7), (8, 0, 'Capacity', 2, 'Capacity', 0, 8),
+(11, 1, 'Locations', 8, 'Locations', 0, 1), (12, 1, 'EventTypes', 6, 'Event Types', 0, 2), (13, 1, 'GroupTypes', 6, 'Group Types', 0, 3), (14, 1, 'RoomTypes', 6, 'Room Types', 0, 4),
+(15, 1, 'Room', 1, 'Room', 0, 5), (16, 1, 'EventName', 1, 'Event Name', 0, 6), (17, 1, 'GroupName', 1, 'Group Name', 0, 7);
 
 -- The licence record read by LicenseDb (id 2012); it holds no licence.
 INSERT IGNORE INTO tblLicense (VersionID, License) VALUES (2012, NULL);

@@ -142,6 +142,9 @@ CREATE TABLE IF NOT EXISTS sWebUserOption (WebUserID INT NOT NULL, TemplateID IN
 CREATE TABLE IF NOT EXISTS sWebUserView (ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY, WebUserID INT NOT NULL, Description VARCHAR(255) NOT NULL, AuditName VARCHAR(50) NULL);
 CREATE TABLE IF NOT EXISTS sWebUserViewRoom (ViewID INT NOT NULL, RoomID INT NOT NULL, PRIMARY KEY (ViewID, RoomID));
 CREATE TABLE IF NOT EXISTS sWebUserFilter (ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY, WebUserID INT NOT NULL, ParentID INT NOT NULL, FilterName VARCHAR(255) NOT NULL, FilterValues TEXT NULL, SaveTime DATETIME NULL, KEY (WebUserID, ParentID));
+-- the options of the browse pages' dynamic filters (ParentID: 0 locations, 1 events; FilterTypeID as DynamicFilterTypes)
+CREATE TABLE IF NOT EXISTS tblMasterTemplateFilter (ID INT NOT NULL AUTO_INCREMENT PRIMARY KEY, ParentID INT NOT NULL, ParameterName VARCHAR(50) NOT NULL, FilterTypeID INT NOT NULL,
+  Label VARCHAR(100) NOT NULL, Required TINYINT(1) NOT NULL DEFAULT 0, Hide TINYINT(1) NOT NULL DEFAULT 0, Sequence INT NOT NULL DEFAULT 0, KEY (ParentID));
 
 -- campus (academic) users, their options, domain terms and the rooms each domain schedules
 CREATE TABLE IF NOT EXISTS sUser (UserID INT NOT NULL AUTO_INCREMENT PRIMARY KEY, UserName VARCHAR(100) NOT NULL, UserNameInternal VARCHAR(100) NULL, Password VARCHAR(255) NULL, EmailAddress VARCHAR(255) NULL,

@@ -40,11 +40,15 @@ BEGIN
 END//
 
 -- The dynamic filter options of a browse page (ServerApi.GetFilterOptions, read when BrowseEventsModel is made), columns as
--- DynamicFilterOption reads them. This database stores no filter options: no rows.
+-- DynamicFilterOption reads them: the parent's rows of tblMasterTemplateFilter; a date starts on today, the time zone on the user's.
 CREATE OR REPLACE PROCEDURE webapp_DynamicFilter_GetOptions(ParentId INT, ProcessTemplateId INT, WebUserId INT, Culture VARCHAR(20))
 BEGIN
-    SELECT '' AS filterName, '' AS value, '' AS displayValue, 0 AS filterType, '' AS filterLabel, FALSE AS hide, FALSE AS required,
-        '' AS linkedFilterName, NULL AS linkedFilterType, NULL AS linkedFilterInterval, '' AS defaultDisplayValue FROM DUAL WHERE FALSE;
+    DECLARE vZone INT DEFAULT IFNULL((SELECT u.TimeZoneID FROM sWebUser u WHERE u.WebUserID = WebUserId), -1);
+    SELECT f.ParameterName AS filterName, CASE f.FilterTypeID WHEN 3 THEN DATE_FORMAT(CURDATE(), '%Y-%m-%d') WHEN 5 THEN CAST(vZone AS CHAR) ELSE '' END AS value,
+        CASE f.FilterTypeID WHEN 5 THEN IFNULL(z.TimeZone, '') ELSE '' END AS displayValue, f.FilterTypeID AS filterType, f.Label AS filterLabel, f.Hide AS hide,
+        f.Required AS required, '' AS linkedFilterName, NULL AS linkedFilterType, NULL AS linkedFilterInterval, CASE f.FilterTypeID WHEN 5 THEN IFNULL(z.TimeZone, '') ELSE '' END AS defaultDisplayValue
+    FROM tblMasterTemplateFilter f LEFT JOIN zstblTimeZone z ON z.TimeZoneID = vZone AND f.FilterTypeID = 5
+    WHERE f.ParentID = ParentId ORDER BY f.Sequence;
 END//
 
 DELIMITER ;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Web.UI;
 using Newtonsoft.Json;
@@ -58,14 +59,83 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
       }
     }
     #endregion Page Level Events
+
+    #region Callback
+
+    /// <summary>
+    /// The page's callback router: "loadGrid" the grid of the day and filters sent (filters: the
+    /// filter items as JSON), "loadFilters" and "changeArea" the filter lists, "roomTip" a room's
+    /// tip, "book" the room requests a pick of room and time goes on to.
+    /// </summary>
+    public override void RaiseCallbackEvent(string eventArgument)
+    {
+      base.RaiseCallbackEvent(eventArgument);
+      if (ProcessCallback)
+      {
+        try
+        {
+          switch (_callbackParameters["router"].ToString())
+          {
+            case "loadGrid":
+              FilterModel = new DynamicFilterModel { Filters = JsonConvert.DeserializeObject<List<DynamicFilterItem>>(_callbackParameters["filters"].ToString()) };
+              _callbackResult = JsonConvert.SerializeObject(LoadEventGridModel(ServerApi.GetTimeZonesData(-1)));
+              break;
+            case "loadFilters":
+              _callbackResult = JsonConvert.SerializeObject(FacilitiesDatabase.GetBrowseFacilitiesData(-1, -1, true, -1));
+              break;
+            case "changeArea":
+              _callbackResult = JsonConvert.SerializeObject(FacilitiesDatabase.ChangeAreaCallback(Obbevo.Core.Utilities.GetInt(_callbackParameters["areaId"]), -1));
+              break;
+            case "roomTip":
+              _callbackResult = JsonConvert.SerializeObject(FacilitiesDatabase.BrowseFacilitiesRoomTipCallback(Obbevo.Core.Utilities.GetInt(_callbackParameters["roomId"])));
+              break;
+            case "book":
+              book();
+              break;
+            default:
+              break;
+          }
+        }
+        catch (Exception ex)
+        {
+          _callbackResult = HandleCallbackError(ex, _callbackParameters);
+        }
+      }
+    }
+
+    /// <summary>
+    /// The room request link of each of the user's templates that books the room, with the room,
+    /// start, end and time zone picked; none for a user who may not book (CanBook).
+    /// </summary>
+    private void book()
+    {
+      var links = new List<object>();
+      if (WebUser.UserId > 0)
+      {
+        int roomId = Obbevo.Core.Utilities.GetInt(_callbackParameters["roomId"]);
+        foreach (DataRow template in FacilitiesDatabase.GetRoomTemplates(roomId, WebUser.UserId).Rows)
+        {
+          var qs = new SecureQueryString();
+          qs["ProcessTemplateId"] = template["TemplateId"].ToString();
+          qs["start"] = DateTime.Parse(_callbackParameters["start"].ToString(), CultureInfo.InvariantCulture).ToString();
+          qs["end"] = DateTime.Parse(_callbackParameters["end"].ToString(), CultureInfo.InvariantCulture).ToString();
+          qs["roomid"] = roomId.ToString();
+          qs["timezoneid"] = Obbevo.Core.Utilities.GetInt(_callbackParameters["timezoneId"]).ToString();
+          links.Add(new { Description = template["Description"].ToString(), Url = Obbevo.Web.Core.Utilities.BuildVirtualPath("RoomRequest.aspx?" + qs.EncryptedString) });
+        }
+      }
+      _callbackResult = JsonConvert.SerializeObject(links);
+    }
+
+    #endregion Callback
     #endregion Event Handlers
 
     #region Private Methods
     private EventGridModel LoadEventGridModel(IEnumerable<TimeZoneModel> tzData)
     {
-      // FilterModel is created here and serialized afterwards by Page_Load, so this call must run
-      // before FilterJSON is built.
-      FilterModel = new DynamicFilterModel(DynamicFilterParents.Locations, -1);
+      // FilterModel is created here (unless a callback set it from the filters sent) and serialized
+      // afterwards by Page_Load, so this call must run before FilterJSON is built.
+      FilterModel = FilterModel ?? new DynamicFilterModel(DynamicFilterParents.Locations, -1);
       var date = (DateTime)FilterModel.GetValue(DynamicFilterNames.StartDate);
       int tz = (int)FilterModel.GetValue(DynamicFilterNames.TimeZone);
 
