@@ -1,6 +1,6 @@
 // Browse events (BrowseEvents.aspx) behind the licence check (a licensed copy on port 8118): a web user whose
 // security template holds the event browser role opens the page and gets its view model for today (the bookings
-// come later from client script, which the page's own code does not serve); a user without the role is refused.
+// come through the page's callback router: BrowseEventsBookingsTests); a user without the role is refused.
 using System;
 using System.Net;
 using Obbevo.Tests.SiteHost;

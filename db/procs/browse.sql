@@ -115,4 +115,97 @@ BEGIN
     ORDER BY t.MenuText;
 END//
 
+-- Browse events' lists: the buildings, event types and group types shown on the web, the room types, the rooms shown on the
+-- web and the areas.
+CREATE OR REPLACE PROCEDURE vems_BrowseEvents_LoadData(StartDate DATETIME, EndDate DATETIME, GroupTypeId INT, EventTypeId INT, buildingId INT, RoomId INT, RoomTypeId INT,
+    GroupName VARCHAR(255), EventName VARCHAR(255), PageSize INT, PageIndex INT, Culture VARCHAR(20), DropEventsInPast TINYINT(1), RollupToReservation TINYINT(1), WebUserId INT)
+BEGIN
+    SELECT b.ID AS BuildingId, b.BuildingCode, b.Description AS BuildingDescription FROM tblBuilding b WHERE b.DisplayOnWeb = 1 ORDER BY b.Description;
+    SELECT e.ID AS EventTypeId, e.Description FROM tblEventType e WHERE e.DisplayOnWeb = 1 ORDER BY e.Description;
+    SELECT t.ID AS GroupTypeId, t.Description FROM tblGroupType t ORDER BY t.Description;
+    SELECT t.ID AS RoomTypeId, t.Description AS RoomType FROM tblRoomType t ORDER BY t.Description;
+    SELECT m.ID AS RoomId, m.RoomCode, m.Description AS RoomDescription, m.BuildingID AS BuildingId FROM tblRoom m WHERE m.DisplayOnWeb = 1 ORDER BY m.Description;
+    SELECT a.ID AS AreaId, a.Description FROM tblArea a ORDER BY a.Description;
+END//
+
+-- The buildings of an area shown on the web.
+CREATE OR REPLACE PROCEDURE vems_BrowseEvents_GetFacilitiesForArea(AreaId INT, Culture VARCHAR(20), WebUserId INT)
+BEGIN
+    SELECT b.ID AS BuildingId, b.BuildingCode, b.Description AS BuildingDescription FROM tblBuilding b WHERE b.DisplayOnWeb = 1 AND b.AreaID = AreaId ORDER BY b.Description;
+END//
+
+-- The bookings the three browse events procedures below give (not called by the C#): events starting from StartDate to
+-- EndDate, not cancelled, of statuses and rooms shown on the web, filtered by ids (each when above 0), by XML id lists, by
+-- names holding the texts given, and with DropEventsInPast only events not yet ended; with Rollup the first booking of each
+-- reservation in a part. Each falls in a part by PartBy (1 date, 2 group, 3 building code and room); NumberOfEvents counts
+-- the part's, and its page PageIndex of PageSize is given. First the parts: with SummaryRow one row of all found (which the
+-- C# drops before it adds the parts itself), else one row a part; then the bookings, columns as Booking.Load reads them.
+CREATE OR REPLACE PROCEDURE vems_BrowseEvents_Bookings(StartDate DATETIME, EndDate DATETIME, PartBy INT, GroupTypeId INT, EventTypeId INT, BuildingId INT, RoomId INT,
+    RoomTypeId INT, GroupName VARCHAR(255), EventName VARCHAR(255), RoomName VARCHAR(255), GroupTypeXml MEDIUMTEXT, EventTypeXml MEDIUMTEXT, RoomTypesXml MEDIUMTEXT,
+    FacilityIdsXml MEDIUMTEXT, DropEventsInPast TINYINT(1), Rollup TINYINT(1), PageSize INT, PageIndex INT, SummaryRow TINYINT(1))
+BEGIN
+    DECLARE total INT;
+    CREATE OR REPLACE TEMPORARY TABLE tmpBrowseEvents (BookingId INT, GroupByPart VARCHAR(600), RowNumber INT, NumberOfEvents INT);
+    INSERT INTO tmpBrowseEvents
+    SELECT x.ID, x.Part, ROW_NUMBER() OVER (PARTITION BY x.Part ORDER BY x.TimeEventStart, x.ID), COUNT(*) OVER (PARTITION BY x.Part)
+    FROM (SELECT b.ID, b.TimeEventStart, CASE PartBy WHEN 2 THEN IFNULL(g.GroupName, '') WHEN 3 THEN CONCAT(u.BuildingCode, ' ', m.Description)
+            ELSE DATE_FORMAT(b.TimeEventStart, '%Y-%m-%d') END AS Part,
+            ROW_NUMBER() OVER (PARTITION BY b.ReservationID, CASE PartBy WHEN 2 THEN IFNULL(g.GroupName, '') WHEN 3 THEN CONCAT(u.BuildingCode, ' ', m.Description)
+                ELSE DATE_FORMAT(b.TimeEventStart, '%Y-%m-%d') END ORDER BY b.TimeEventStart, b.ID) AS InReservation
+        FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblStatus s ON s.ID = b.StatusID JOIN tblRoom m ON m.ID = b.RoomID
+            JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN tblGroup g ON g.ID = r.GroupID
+        WHERE b.TimeEventStart >= StartDate AND b.TimeEventStart <= EndDate AND s.StatusTypeID <> -12 AND s.DisplayOnWeb = 1 AND m.DisplayOnWeb = 1
+            AND (IFNULL(DropEventsInPast, 0) = 0 OR b.TimeEventEnd >= NOW())
+            AND (IFNULL(BuildingId, 0) <= 0 OR m.BuildingID = BuildingId) AND (IFNULL(RoomId, 0) <= 0 OR b.RoomID = RoomId)
+            AND (IFNULL(RoomTypeId, 0) <= 0 OR m.RoomTypeID = RoomTypeId) AND (IFNULL(GroupTypeId, 0) <= 0 OR g.GroupTypeID = GroupTypeId)
+            AND (IFNULL(EventTypeId, 0) <= 0 OR b.EventTypeID = EventTypeId)
+            AND (IFNULL(GroupName, '') = '' OR g.GroupName LIKE CONCAT('%', GroupName, '%')) AND (IFNULL(EventName, '') = '' OR b.EventName LIKE CONCAT('%', EventName, '%'))
+            AND (IFNULL(RoomName, '') = '' OR m.Description LIKE CONCAT('%', RoomName, '%') OR m.RoomCode LIKE CONCAT('%', RoomName, '%'))
+            AND vems_IdInXml(GroupTypeXml, IFNULL(g.GroupTypeID, 0)) AND vems_IdInXml(EventTypeXml, IFNULL(b.EventTypeID, 0))
+            AND vems_IdInXml(RoomTypesXml, IFNULL(m.RoomTypeID, 0)) AND vems_IdInXml(FacilityIdsXml, m.BuildingID)) x
+    WHERE IFNULL(Rollup, 0) = 0 OR x.InReservation = 1;
+    SELECT COUNT(*) INTO total FROM tmpBrowseEvents;
+
+    IF SummaryRow THEN
+        SELECT CAST(NULL AS CHAR(600)) AS GroupByPart, total AS NumberOfEvents;
+    ELSE
+        SELECT DISTINCT t.GroupByPart, t.NumberOfEvents FROM tmpBrowseEvents t ORDER BY t.GroupByPart;
+    END IF;
+    SELECT b.ID AS Id, b.ReservationID AS ReservationId, b.EventName, g.GroupName, IFNULL(r.GroupID, 0) AS GroupId, IFNULL(g.GroupTypeID, 0) AS GroupTypeId, s.Description AS Status,
+        s.StatusTypeID AS StatusTypeId, b.StatusID AS StatusId, IFNULL(b.EventTypeID, 0) AS EventTypeId, b.RoomID AS RoomId, m.RoomCode, m.Description AS RoomDescription,
+        IFNULL(m.RoomTypeID, 0) AS RoomTypeId, m.BuildingID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription, z.Abbreviation AS Timezone, u.TimeZoneID AS TimeZoneId,
+        b.SetupCount, b.TimeEventStart, b.TimeEventEnd, b.TimeBookingStart, b.TimeBookingEnd, b.GMTStartTime AS GmtStart, b.GMTEndTime AS GmtEnd, IFNULL(r.WebUserID, 0) AS WebUserId,
+        t.GroupByPart, t.NumberOfEvents
+    FROM tmpBrowseEvents t JOIN tblBooking b ON b.ID = t.BookingId JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblStatus s ON s.ID = b.StatusID
+        JOIN tblRoom m ON m.ID = b.RoomID JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID LEFT JOIN tblGroup g ON g.ID = r.GroupID
+    WHERE IFNULL(PageSize, 0) <= 0 OR t.RowNumber > IFNULL(PageIndex, 0) * PageSize AND t.RowNumber <= (IFNULL(PageIndex, 0) + 1) * PageSize
+    ORDER BY b.TimeEventStart, t.GroupByPart, b.ID;
+    DROP TEMPORARY TABLE tmpBrowseEvents;
+END//
+
+-- Browse events' bookings by ids and names, each booking (ReservationsDatabase.GetBrowseEventsPostBackData).
+CREATE OR REPLACE PROCEDURE vems_BrowseEvents_SimpleGetBookings(PartBy SMALLINT, GroupName VARCHAR(255), EventName VARCHAR(255), DropEventsInPast TINYINT(1), StartDate DATETIME,
+    EndDate DATETIME, GroupTypeId INT, EventTypeId INT, buildingId INT, RoomId INT, RoomTypeId INT, PageSize INT, PageIndex INT)
+BEGIN
+    CALL vems_BrowseEvents_Bookings(StartDate, EndDate, PartBy, GroupTypeId, EventTypeId, buildingId, RoomId, RoomTypeId, GroupName, EventName, NULL, NULL, NULL, NULL, NULL,
+        DropEventsInPast, 0, PageSize, PageIndex, 1);
+END//
+
+-- The same, rolled up to reservations when RollupToReservation is set (ReservationsDatabase.GetBrowseEventsPostBackData).
+CREATE OR REPLACE PROCEDURE vems_BrowseEvents_GetBookings(RollupToReservation TINYINT(1), PartBy SMALLINT, GroupName VARCHAR(255), EventName VARCHAR(255), DropEventsInPast TINYINT(1),
+    StartDate DATETIME, EndDate DATETIME, GroupTypeId INT, EventTypeId INT, buildingId INT, RoomId INT, RoomTypeId INT, PageSize INT, PageIndex INT)
+BEGIN
+    CALL vems_BrowseEvents_Bookings(StartDate, EndDate, PartBy, GroupTypeId, EventTypeId, buildingId, RoomId, RoomTypeId, GroupName, EventName, NULL, NULL, NULL, NULL, NULL,
+        DropEventsInPast, RollupToReservation, PageSize, PageIndex, 1);
+END//
+
+-- Browse events' bookings by the dynamic filters: XML id lists of group types, event types, room types and buildings, and
+-- names (ReservationsDatabase.GetBrowseEventsWithFilters, which reads the parts as given).
+CREATE OR REPLACE PROCEDURE webapp_BrowseEvents_SimpleGetBookings(GroupName VARCHAR(255), EventName VARCHAR(255), RoomName VARCHAR(255), DropEventsInPast TINYINT(1),
+    StartDate DATETIME, EndDate DATETIME, GroupTypeXml MEDIUMTEXT, EventTypeXml MEDIUMTEXT, RoomTypesXml MEDIUMTEXT, PageSize INT, PageIndex INT, PartBy INT, FacilityIdsXml MEDIUMTEXT)
+BEGIN
+    CALL vems_BrowseEvents_Bookings(StartDate, EndDate, PartBy, NULL, NULL, NULL, NULL, NULL, GroupName, EventName, RoomName, GroupTypeXml, EventTypeXml, RoomTypesXml, FacilityIdsXml,
+        DropEventsInPast, 0, PageSize, PageIndex, 0);
+END//
+
 DELIMITER ;
