@@ -9,7 +9,7 @@
             <h2 data-bind="text: groups().length ? '<%= Resources.ScreenText.GroupsMatchingYourSearch %>' : '<%= Resources.ScreenText.NoMatchingGroups %>'"></h2>
             <div data-bind="foreach: groups">
                 <h3 data-bind="text: GroupName"></h3>
-                <p data-bind="text: IsCheckedIn == 0 ? '<%= Resources.ScreenText.CheckedIn %>' : '<%= Resources.ScreenText.GroupHasntCheckedIn %>'"></p>
+                <p data-bind="text: IsCheckedIn == -1 ? '<%= Resources.ScreenText.GroupHasntCheckedIn %>' : IsCheckedIn == 0 ? '<%= Resources.ScreenText.CheckedIn %>' : '<%= Resources.ScreenText.CheckedOut %>'"></p>
                 <table class="table">
                     <tbody data-bind="foreach: Bookings">
                         <tr><td data-bind="text: EventTime"></td><td><a data-bind="text: EventName, attr: { href: EventLink }"></a></td><td data-bind="text: Location"></td></tr>
