@@ -17,6 +17,7 @@ namespace Obbevo.Tests
         public AdminSettingsSite() : base(8124, true) { }
     }
 
+    [Collection("Settings rows")]
     public class AdminSettingsTests : IClassFixture<AdminSettingsSite>
     {
         private const string Admin = "settings.admin@example.org", RootPath = "LDAP://ldap.settings.test/dc=example,dc=org";

@@ -14,6 +14,7 @@
     <h1><%= Resources.PageTitles.AdminFunctions %></h1>
     <asp:HiddenField ID="HasLDAP" runat="server" />
     <asp:HiddenField ID="HasPAM" runat="server" />
+    <p id="ldap-links" style="display:none"><a href="Admin_LdapConfiguration.aspx"><%= Resources.PageTitles.LdapConfiguration %></a> | <a href="Admin/RestAdmin.aspx"><%= Resources.PageTitles.RestAdmin %></a></p>
     <asp:HiddenField ID="IsLicensePostBack" runat="server" />
     <p><%= Resources.ScreenText.VirtualEmsVersion %> <asp:Literal ID="VirtualEmsVersion" runat="server" /><asp:Literal ID="NumericVersionNumber" runat="server" /></p>
     <table class="table">
@@ -36,4 +37,10 @@
         <tr><th><%= Resources.ScreenText.CurrentActiveUsers %></th><td><asp:Label ID="ActualUsers" runat="server" /></td></tr>
     </table>
     <asp:Button ID="readLicense" runat="server" CssClass="btn btn-primary" OnClick="readLicense_Click" />
+</asp:Content>
+<asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
+    <script>
+        // The directory and REST settings pages are offered with the authentication licence (HasLDAP).
+        if (document.getElementById("<%= HasLDAP.ClientID %>").value) document.getElementById("ldap-links").style.display = "";
+    </script>
 </asp:Content>

@@ -1,7 +1,8 @@
 <%@ Page Language="C#" Inherits="Obbevo.Ems.Web.Sites.VirtualEms._Default" %>
 <%@ Register TagPrefix="obbevo" Namespace="Obbevo.Web.Controls" Assembly="Obbevo.Web.Controls" %>
 <script runat="server">
-    // The sign-in button's caption from the string resources (Mono's resource expressions cannot reach the precompiled ones).
+    // The sign-in button's and the domain list's captions from the string resources (Mono's resource expressions cannot reach the precompiled ones).
+    protected override void OnInit(EventArgs e) { base.OnInit(e); DomainList.Prompt = Resources.ScreenText.DomainList; }
     protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); btnLogin.Text = Resources.ScreenText.Login; }
 </script>
 <asp:Content ContentPlaceHolderID="pc" runat="server">

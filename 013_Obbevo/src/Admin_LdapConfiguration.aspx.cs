@@ -2,6 +2,7 @@ using Obbevo.Ems.Configuration;
 using Obbevo.Ems.License;
 using Obbevo.Ems.Web.Sites.VirtualEms;
 using Obbevo.Ems.Web.Sites.VirtualEms.Models;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Security;
 using Obbevo.Web.Core;
 using Newtonsoft.Json;
@@ -15,6 +16,9 @@ public partial class Admin_LdapConfiguration : BasePage
 {
 	// added to JsonViewModel to the properties collected in Page_Load
 	public string JsonViewModel = string.Empty;
+
+	// what the directory sign-in with the test fields reported
+	public string TestResults = string.Empty;
 
 	protected override void OnInit(EventArgs e)
 	{
@@ -132,6 +136,29 @@ public partial class Admin_LdapConfiguration : BasePage
 	/// </summary>
 	private void saveScreen()
 	{
+		// the page posts the settings it shows as the model's JSON
+		var thisModel = JsonConvert.DeserializeObject<LdapConfigurationModel>(Request.Form["LdapConfiguration"]);
+
+		EmsConfigurationDb.SaveLdapConfigurationParameters(thisModel.AuthenticateWithLdap, thisModel.LdapPath,
+			thisModel.LdapUser, thisModel.AuthenticationMethod, thisModel.UsingActiveDirectory, thisModel.txtLdapNameProperty,
+			thisModel.txtLdapPhoneProperty, thisModel.LdapAccount, thisModel.txtLdapFullUserId, thisModel.LdapGroupCatetory,
+			thisModel.txtLdapGroupName, thisModel.txtLdapGroupMemberName, thisModel.txtLdapGroupMemberUserName,
+			thisModel.LdapQueryForSecurityGroups, thisModel.LdapQueryToFindUsers, thisModel.LdapQueryToFindUsersWithSpace, thisModel.LdapUserPassword,
+			thisModel.txtLdapDomainToAppend, thisModel.LdapDomainList,
+			thisModel.UseLdapForAssignTemplates, thisModel.UseCommunicationOptions, thisModel.UseSSL, thisModel.CertificatePath, thisModel.ProtocolAuthType,
+			thisModel.SearchRoot, thisModel.UserSearchFilter, thisModel.TokenGroupSearchFilter, Obbevo.Core.Utilities.GetInt(thisModel.LdapProtocolVersion),
+			thisModel.ddlWebUserFieldToUse);
+		EmsParameters.Refresh();
+
+		// test options: a directory sign-in with the saved settings
+		if (!string.IsNullOrEmpty(thisModel.TestUserId))
+		{
+			TestResults = VirtualSecurity.TestLdapAuthentication(thisModel.TestUserId, thisModel.TestPassword ?? string.Empty);
+		}
+
+		thisModel.LdapUserPassword = string.Empty;
+		thisModel.TestPassword = string.Empty;
+		JsonViewModel = JsonConvert.SerializeObject(thisModel);
 	}
 
 

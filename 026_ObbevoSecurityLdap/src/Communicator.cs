@@ -90,9 +90,12 @@ namespace Obbevo.Security.Ldap
         /// </summary>
         internal void CheckLdap()
         {
-            // Reading NativeObject forces the bind to happen now, so bad credentials or an
+            // Refreshing the property cache forces the bind to happen now, so bad credentials or an
             // unreachable server throw here rather than on the first search.
-            var tmp = getDomainRoot().NativeObject;
+            using (var root = getDomainRoot())
+            {
+                root.RefreshCache();
+            }
         }
 
         #endregion
@@ -713,7 +716,7 @@ namespace Obbevo.Security.Ldap
                 StringBuilder SecurityGroupsList = new StringBuilder("");
                 // Builds "(&(|(objectClass=X))(|(name=g1)(name=g2)))". This matches groups of the
                 // configured class whose name is any of the requested ones.
-                SecurityGroupsList.AppendFormat("(& (|(objectClass={0}) )(|", LdapGroupCategoryName);
+                SecurityGroupsList.AppendFormat("(&(|(objectClass={0}))(|", LdapGroupCategoryName);
 
                 foreach (string securityGroup in securityGroups)
                 {

@@ -41,9 +41,10 @@ BEGIN
     CALL vems_Common_GetProcessTemplatesForUser(vWebUserId, UsersDSGroupsXml);
 END//
 
--- Menu (S:MENU) of a security template: the menu rows, then an item for each of its process templates but the
--- guest one, linking to the request page under Create a Reservation (mnu-37). Directory groups (UsersDSGroupsXml)
--- assign no templates here: nothing keeps groups' templates yet.
+-- Menu (S:MENU) of a security template: the menu rows, then an item for each process template but the guest one of the
+-- security template and of the security templates that the user's directory groups (UsersDSGroupsXml: userDSgroup
+-- elements, groupName attribute) are mapped to in sLdapGroupTemplate, linking to the request page under Create a
+-- Reservation (mnu-37).
 CREATE OR REPLACE PROCEDURE webapp_Configuration_GetMenuItems(IN WebTemplateId INT, IN WebUserId INT, IN UsersDSGroupsXml TEXT)
 BEGIN
     SELECT m.MenuText, CONCAT('mnu', m.MenuID) AS MenuId, CONCAT('mnu', m.ParentID) AS ParentId,
@@ -51,8 +52,10 @@ BEGIN
     FROM sWebMenu m WHERE m.TemplateID = 0
     UNION ALL
     SELECT t.MenuText, CONCAT('tpl', t.TemplateID), 'mnu-37', 0, 'RoomRequest.aspx', 0, 0, t.TemplateID, t.Mode, t.MobileDeviceEnabled, 1, NULL
-    FROM tblWebTemplate t JOIN sSecurityTemplateProcessTemplate p ON p.ProcessTemplateID = t.TemplateID
-    WHERE p.SecurityTemplateID = WebTemplateId AND t.TemplateID > 0;
+    FROM tblWebTemplate t
+    WHERE t.TemplateID > 0 AND t.TemplateID IN (SELECT p.ProcessTemplateID FROM sSecurityTemplateProcessTemplate p
+        WHERE p.SecurityTemplateID = WebTemplateId
+            OR p.SecurityTemplateID IN (SELECT g.TemplateID FROM sLdapGroupTemplate g WHERE dsGroupsXmlHasGroup(UsersDSGroupsXml, g.GroupName)));
 END//
 
 -- Process templates (S:PT) of the user's security template (directory groups as for the menu).
@@ -60,7 +63,8 @@ CREATE OR REPLACE PROCEDURE vems_Common_GetProcessTemplatesForUser(IN WebUserId 
 BEGIN
     SELECT t.TemplateID AS Id, t.AllowPersonalization, t.MobileDeviceEnabled FROM tblWebTemplate t
     WHERE t.TemplateID IN (SELECT p.ProcessTemplateID FROM sSecurityTemplateProcessTemplate p
-        WHERE p.SecurityTemplateID = (SELECT w.TemplateID FROM sWebUser w WHERE w.WebUserID = WebUserId));
+        WHERE p.SecurityTemplateID = (SELECT w.TemplateID FROM sWebUser w WHERE w.WebUserID = WebUserId)
+            OR p.SecurityTemplateID IN (SELECT g.TemplateID FROM sLdapGroupTemplate g WHERE dsGroupsXmlHasGroup(UsersDSGroupsXml, g.GroupName)));
 END//
 
 -- The required web-user questions (ParentTypeID -62) the user has not answered.

@@ -53,6 +53,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models
       dynamic JSON = Newtonsoft.Json.JsonConvert.DeserializeObject(Configuration.EmsParameters.MobileEverydayAppConfigJson);
 
       this.MobileAuthMethod = JSON.ui;
+      if (JSON.ntlmConfig != null)
+      {
+        this.NTLMRequireDomain = JSON.ntlmConfig.UseNTLMDomain;
+        this.NTLMDomainValue = JSON.ntlmConfig.DefaultNTLMDomain;
+      }
       this.MobileAuthHeaderVariable = Configuration.EmsParameters.MobileAuthHeaderVariable;
       this.MobileAuthIsPersistent = Configuration.EmsParameters.MobileAuthIsPersistent;
       this.MobileAuthPersistMinutes = Configuration.EmsParameters.MobileAuthPersistMinutes;
