@@ -127,13 +127,15 @@ namespace Obbevo.Tests
                 Uri final;
                 string signedIn = _site.SignIn("jdoe", new CookieContainer(), out final, "jdoe-Pass1");
                 Assert.True(signedIn.Contains("vems.isAuthd = true;"), signedIn + _site.LoggedErrors);
-                Assert.Contains("\"Text\":\"" + Staff + "\"", Regex.Match(signedIn, "vems.webTemplates = (.*);").Groups[1].Value);
+                string templates = Regex.Match(signedIn, "vems.webTemplates = (.*);").Groups[1].Value;
+                Assert.True(templates.Contains("\"Text\":\"" + Staff + "\""), templates + _site.LoggedErrors);
 
                 string refused = _site.SignIn("jdoe", new CookieContainer(), out final, "Wr0ng");
                 Assert.Contains("<p class=\"text-danger\">Login Directory Service Failure</p>", refused);
                 Assert.Contains("vems.isAuthd = false;", refused);
 
-                // With a domain list the sign-in sends DOMAIN\id (asmith answers to EXAMPLE\asmith and is in no group).
+                // With a domain list the sign-in sends DOMAIN\id: asmith's web user has the network id EXAMPLE\asmith (the directory
+                // answers to it too); asmith is in no group.
                 SaveLdapSettings(admin, new { LdapDomainList = "EXAMPLE,OTHER" });
                 var cookies = new CookieContainer();
                 string home = _site.Get("Default.aspx", out final, cookies);
