@@ -4,8 +4,10 @@
 // and its test fields sign a directory user in (and fail with a wrong password); with LDAP_Authenticate on, a
 // directory user signs in on Default.aspx with the directory password, gets the templates of the security template
 // their directory group maps to (sLdapGroupTemplate), is refused with a wrong one, and a domain from the domain list
-// goes before the id; the administrator saves the mobile settings through ServerApi.asmx/SaveRestAdmin, which
-// refuses a user who is no administrator. Shares the settings rows with AdminSettingsTests, hence the collection.
+// goes before the id; a directory user the portal does not know is made a web user with their group's template
+// (VEMS_AutoCreateUsers) and kept up to date from the directory (LDAP_UdpateUserFromDS); the administrator saves the
+// mobile settings through ServerApi.asmx/SaveRestAdmin, which refuses a user who is no administrator. Shares the
+// settings rows with AdminSettingsTests, hence the collection.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -155,6 +157,32 @@ namespace Obbevo.Tests
         }
 
         [Fact]
+        public void ADirectoryUserThePortalDoesNotKnowIsMadeAWebUserWithTheTemplateOfTheirGroupAndKeptUpToDate()
+        {
+            Setup();
+            try
+            {
+                // With VEMS_AutoCreateUsers the first sign-in makes jdoe a web user, its template from group staff; with
+                // LDAP_UdpateUserFromDS a later one puts the directory's name back. Saving the LDAP page rereads the settings.
+                Execute("DELETE FROM sWebUser WHERE NetworkID = 'jdoe'; UPDATE tblRegistry SET Number = 1 WHERE KeyValue IN ('VEMS_AutoCreateUsers', 'LDAP_UdpateUserFromDS')");
+                SaveLdapSettings(SignIn(Admin, TestSite.Password), new { });
+                Uri final;
+                _site.SignIn("jdoe", new CookieContainer(), out final, "jdoe-Pass1");
+                string made = Convert.ToString(TestData.Scalar("SELECT CONCAT_WS(' ', UserName, EmailAddress, Validated, TemplateID) FROM sWebUser WHERE NetworkID = 'jdoe'"));
+                Assert.True(made == "John Doe jdoe.directory@example.org 1 " + (Id + 1), made + _site.LoggedErrors);
+
+                Execute("UPDATE sWebUser SET UserName = 'Old Name', SecurityStatus = 0 WHERE NetworkID = 'jdoe'");
+                string signedIn = _site.SignIn("jdoe", new CookieContainer(), out final, "jdoe-Pass1");
+                Assert.True(signedIn.Contains("vems.isAuthd = true;"), signedIn + _site.LoggedErrors);
+                Assert.Equal("John Doe", Convert.ToString(TestData.Scalar("SELECT UserName FROM sWebUser WHERE NetworkID = 'jdoe'")));
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        [Fact]
         public void AnAdministratorSavesTheMobileSettingsThatTheNextReadShows()
         {
             Setup();
@@ -254,13 +282,14 @@ namespace Obbevo.Tests
         /// </summary>
         private static void Cleanup()
         {
-            Execute("DELETE FROM sWebUser WHERE EmailAddress LIKE '%.directorytest@example.org'; DELETE FROM sSecurityTemplateRole WHERE TemplateID BETWEEN @Id AND @Id + 2;"
+            Execute("DELETE FROM sWebUser WHERE EmailAddress LIKE '%.directorytest@example.org' OR NetworkID = 'jdoe'; DELETE FROM sSecurityTemplateRole WHERE TemplateID BETWEEN @Id AND @Id + 2;"
                 + "DELETE FROM sSecurityTemplate WHERE TemplateID BETWEEN @Id AND @Id + 2; DELETE FROM sLdapGroupTemplate WHERE TemplateID = @Id + 1;"
                 + "DELETE FROM sSecurityTemplateProcessTemplate WHERE SecurityTemplateID = @Id + 1; DELETE FROM tblWebTemplate WHERE TemplateID = @Id + 3; DELETE FROM sWebMenu WHERE MenuID = @Id + 3;"
                 + "CALL vems_Configuration_SaveLdapParameters(0, '', '', 0, 0, 'displayname', 'telephonenumber', '', 'cn', 'groupOfNames', 'cn', 'member', 'cn', '', '', '', '', '', '', 1, 0, 0, '', 1, '', '', '', 3, 0);"
                 + "UPDATE tblRegistry SET Memo = '{}' WHERE KeyValue = 'MOBILE_EverydayAppConfigJson'; UPDATE tblRegistry SET Text = '' WHERE KeyValue IN ('Mobile_AuthHeaderVariable', 'OpenIdProviderUserInfoURL', 'SAML_HttpFormPostAttribute', 'SAML_IdentityAttributeName');"
                 + "UPDATE tblRegistry SET Number = 0, DisplayValue = NULL WHERE KeyValue IN ('MOBILE_PersistAuthentication', 'MOBILE_Require2fa', 'OpenIdProviderHttpMethod', 'SAML_IdentityField');"
                 + "UPDATE tblRegistry SET Number = 20 WHERE KeyValue = 'MOBILE_MinutesToRememberLogin';"
+                + "UPDATE tblRegistry SET Number = 0 WHERE KeyValue IN ('VEMS_AutoCreateUsers', 'LDAP_UdpateUserFromDS');"
                 + "UPDATE tblRegistry SET Memo = '' WHERE KeyValue IN ('SAML_IdpIssuer', 'SAML_SPIssuer', 'SAML_IdpRedirectURL', 'SAML_SPCallbackURL', 'SAML_IdpCertPublicPath', 'SAML_SPCertPrivatePath', 'SAML_SPCertPublicPath')");
         }
 

@@ -14,11 +14,10 @@ BEGIN
 END//
 
 -- Sign-in: the web users whose e-mail address, external reference or network id (setting VEMS_User_LoginFields:
--- 0 all, 1, 2, 3 one of them) is the login; then, for the one found, the user row, the roles of the user's
--- security template, the users the user may act for (the user first), menu and process templates.
+-- 0 all, 1, 2, 3 one of them) is the login; then, for the one found, what webapp_Security_UserSignInData gives.
 CREATE OR REPLACE PROCEDURE webapp_Security_ValidateUser(IN UserId VARCHAR(255), IN OriginalUserId INT, IN UsersDSGroupsXml TEXT)
 BEGIN
-    DECLARE vCount, vWebUserId, vTemplateId, vFields INT DEFAULT 0;
+    DECLARE vCount, vWebUserId, vFields INT DEFAULT 0;
     SELECT IFNULL(MAX(r.Number), 0) INTO vFields FROM tblRegistry r WHERE r.KeyValue = 'VEMS_User_LoginFields';
     SELECT COUNT(*), MIN(w.WebUserID) INTO vCount, vWebUserId FROM sWebUser w
     WHERE w.WebUserID > 0 AND w.ToBeDeleted = 0 AND ((vFields IN (0, 1) AND w.EmailAddress = UserId)
@@ -26,8 +25,18 @@ BEGIN
     IF vCount <> 1 THEN
         SET vWebUserId = 0;
     END IF;
+    CALL webapp_Security_UserSignInData(vCount, vWebUserId, UsersDSGroupsXml);
+END//
+
+-- The sets a sign-in reads (CountOfUsers, User, Roles, Delegates, Menu, ProcessTemplates): the count of users found,
+-- the user row, the roles of the user's security template, the users the user may act for (the user first), menu
+-- and process templates.
+CREATE OR REPLACE PROCEDURE webapp_Security_UserSignInData(IN UserCount INT, IN WebUserId INT, IN UsersDSGroupsXml TEXT)
+BEGIN
+    DECLARE vTemplateId INT DEFAULT 0;
+    DECLARE vWebUserId INT DEFAULT WebUserId;
     SELECT w.TemplateID INTO vTemplateId FROM sWebUser w WHERE w.WebUserID = vWebUserId;
-    SELECT vCount AS CountOfUsers;
+    SELECT UserCount AS CountOfUsers;
     SELECT w.WebUserID AS UserId, w.Password, w.UserName, w.EmailAddress, w.Phone, w.Fax, w.SecurityStatus AS SecurityState, w.Validated,
         w.TemplateID AS TemplateId, w.CustomPAMPath, z.TimeZoneID AS TimeZoneId, z.TimeZone, z.MinuteBias AS BiasToGmt, w.ExternalReference,
         w.NetworkID AS NetworkId, w.EmailOptOut, w.TwoFactorState
