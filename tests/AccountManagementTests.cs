@@ -81,6 +81,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with the mail settings set, which the other classes of this collection change too.
+    [Collection("Mail settings")]
     public class AccountManagementTests : IClassFixture<AccountManagementSite>
     {
         private const int Id = AccountManagementSite.Id;

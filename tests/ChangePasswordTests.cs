@@ -39,6 +39,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with the mail settings set, which the other classes of this collection change too.
+    [Collection("Mail settings")]
     public class ChangePasswordTests : IClassFixture<ChangePasswordSite>
     {
         private const string Email = "change.password@example.org";

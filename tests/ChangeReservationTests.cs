@@ -40,6 +40,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with the mail settings set, which the other classes of this collection change too.
+    [Collection("Mail settings")]
     public class ChangeReservationTests : IClassFixture<ChangeReservationSite>
     {
         private const int Id = 819200;

@@ -42,6 +42,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with the mail settings set, which the other classes of this collection change too.
+    [Collection("Mail settings")]
     public class ForgotPasswordTests : IClassFixture<ForgotPasswordSite>
     {
         private const string Email = "forgot.password@example.org";

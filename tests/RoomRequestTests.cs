@@ -38,6 +38,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with the mail settings set, which the other classes of this collection change too.
+    [Collection("Mail settings")]
     public class RoomRequestTests : IClassFixture<RoomRequestSite>
     {
         internal const int Id = 816100;
