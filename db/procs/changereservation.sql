@@ -68,14 +68,18 @@ BEGIN
     END IF;
 END//
 
--- The reservation's bookings for its summary and edit pages (the columns Booking.Load and the edit page read).
--- LookupRules and SelectionType are given by one caller and change nothing here.
+-- A condition as TINYINT(1), the column type the pages read as a bool.
+CREATE OR REPLACE FUNCTION changereservation_Bool(Value INT) RETURNS TINYINT(1) DETERMINISTIC
+    RETURN IFNULL(Value, 0) <> 0//
+
+-- The reservation's bookings for its summary and edit pages (the columns Booking.Load and the edit page read; the room
+-- request page reads CanEditBooking as a bool). LookupRules and SelectionType are given by one caller and change nothing here.
 CREATE OR REPLACE PROCEDURE webapp_ReservationSummary_GetBookings(ReservationId INT, WebUserId INT, LookupRules TINYINT(1), SelectionType INT)
 BEGIN
     SELECT b.ID AS Id, b.ReservationID AS ReservationId, b.RoomID AS RoomId, m.BuildingID AS BuildingId, b.EventName, b.TimeBookingStart, b.TimeBookingEnd,
         b.TimeEventStart, b.TimeEventEnd, b.GMTStartTime, b.GMTEndTime, IFNULL(z.Abbreviation, '') AS TimeZoneAbbreviation, m.RoomCode,
         COALESCE(NULLIF(b.TempRoomDescription, ''), m.Description) AS RoomDescription, 1 AS CanViewRoom, b.SetupCount, b.VideoConference, b.IsHost,
-        b.StatusID AS StatusId, s.StatusTypeID AS StatusTypeId, r.ItemID AS ItemId, r.WebUserID = WebUserId AND s.StatusTypeID <> -12 AS CanEditBooking,
+        b.StatusID AS StatusId, s.StatusTypeID AS StatusTypeId, r.ItemID AS ItemId, changereservation_Bool(r.WebUserID = WebUserId AND s.StatusTypeID <> -12) AS CanEditBooking,
         0 AS PromptForBillingReference
     FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblStatus s ON s.ID = b.StatusID JOIN tblRoom m ON m.ID = b.RoomID
         JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID

@@ -40,8 +40,8 @@ END//
 -- EventStart-EventEnd (times of day in time zone TimeZoneId) and why the room can't be had then (UnavailableReason, the
 -- AvailabiltyConflictReason values; NULL = available): 5 in the past, 4 within the template's cut-off hours, 3 before
 -- its cut-off days, 8 the building closed that day, 6/7 before its opening or after its closing, 0 a booking holds the
--- room, 11 the user's bookings that day reach the template's number per day.
-CREATE OR REPLACE PROCEDURE vems_RoomRequest_Availability(ProcessTemplateId INT, EventStart DATETIME, EventEnd DATETIME, TimeZoneId INT, WebUserId INT)
+-- room, 11 the user's bookings that day reach the template's number per day; BookingId (a booking being edited) counts for neither.
+CREATE OR REPLACE PROCEDURE vems_RoomRequest_Availability(ProcessTemplateId INT, EventStart DATETIME, EventEnd DATETIME, TimeZoneId INT, WebUserId INT, BookingId INT)
 BEGIN
     DECLARE vBias INT DEFAULT IFNULL((SELECT z.MinuteBias FROM zstblTimeZone z WHERE z.TimeZoneID = TimeZoneId), 0);
     DECLARE vUseMinDays, vUseCutoff TINYINT(1) DEFAULT 0;
@@ -74,16 +74,18 @@ BEGIN
     WHERE a.UnavailableReason IS NULL AND EXISTS (SELECT 1 FROM tblHoliday h WHERE DATE(h.Date) = a.RequestedDate AND h.BuildingID IN (-1, m.BuildingID));
     UPDATE tmpRRAvailable a SET a.UnavailableReason = 0
     WHERE a.UnavailableReason IS NULL AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
-        WHERE b.RoomID = a.RoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < a.GmtEnd AND b.GMTEndTime > a.GmtStart);
+        WHERE b.RoomID = a.RoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < a.GmtEnd AND b.GMTEndTime > a.GmtStart AND b.ID <> BookingId);
     UPDATE tmpRRAvailable a SET a.UnavailableReason = 11
     WHERE a.UnavailableReason IS NULL AND vPerDay > 0 AND vPerDay <= (SELECT COUNT(*) FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID
-        JOIN tblStatus s ON s.ID = b.StatusID WHERE r.WebUserID = WebUserId AND r.WebTemplateID = ProcessTemplateId AND s.StatusTypeID <> -12 AND DATE(b.TimeEventStart) = a.RequestedDate);
+        JOIN tblStatus s ON s.ID = b.StatusID WHERE r.WebUserID = WebUserId AND r.WebTemplateID = ProcessTemplateId AND s.StatusTypeID <> -12 AND DATE(b.TimeEventStart) = a.RequestedDate
+        AND b.ID <> BookingId);
 END//
 
 -- A process template for the room request page as the web user may use it (none unless TemplateXml, the user's templates,
 -- holds it): the template as MakeReservationProcessTemplate.Load reads it (S:TEMPLATE; an id not set is 0, a date limit not
 -- set no limit; CurrentNumberOfBookingsBeforeLastDate the user's bookings under it from today), its parameters and the
--- user's options for it (key, value), the buildings of its rooms, time zones, floors and room types of those buildings
+-- user's options for it (key, value), the buildings of its rooms (OptType 2 under a service-only template: its rooms
+-- carry the service-only bookings), time zones, floors and room types of those buildings
 -- (-1 '(all)' first), features, setup types, areas, and the event types shown on the web.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_TemplateData(WebUserId INT, ProcessTemplateId INT, Culture VARCHAR(20), TemplateXml MEDIUMTEXT)
 BEGIN
@@ -110,7 +112,8 @@ BEGIN
     CREATE OR REPLACE TEMPORARY TABLE tmpRRBuildings (BuildingId INT NOT NULL PRIMARY KEY);
     INSERT INTO tmpRRBuildings SELECT DISTINCT m.BuildingID FROM tblRoomWebTemplate w JOIN tblRoom m ON m.ID = w.RoomID
     WHERE w.TemplateID = ProcessTemplateId AND m.DisplayOnWeb = 1 AND vAllowed;
-    SELECT u.ID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription, u.TimeZoneID AS TimeZoneId, z.TimeZone, a.Description AS OptGroup
+    SELECT u.ID AS BuildingId, u.BuildingCode, u.Description AS BuildingDescription, u.TimeZoneID AS TimeZoneId, z.TimeZone, a.Description AS OptGroup,
+        (SELECT IF(t.Mode = 3, 2, 0) FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId) AS OptType
     FROM tmpRRBuildings x JOIN tblBuilding u ON u.ID = x.BuildingId LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID LEFT JOIN tblArea a ON a.ID = u.AreaID
     ORDER BY u.Description;
     SELECT z.TimeZoneID AS TimeZoneId, z.TimeZone, z.Abbreviation AS TimeZoneAbbreviation FROM zstblTimeZone z ORDER BY z.TimeZone;
@@ -132,7 +135,8 @@ END//
 -- under it, the contacts of the reservation's group, its billing reference and PO number (a row always), the comment
 -- label (the note type of the template's VEMS_ReservationComment, else the setting's), the reservation questions of the
 -- template (ParentTypeID -42, top-level ones) with their list items (an empty item 0, no answer, first), no service availability, the user's bookings
--- under the template, the reservation's id and name, the booking being edited, and no book grid.
+-- under the template, the reservation's id and name, its bookings (only the one being edited when BookingId is given),
+-- and no book grid.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_LoadData(WebUserId INT, ProcessTemplateId INT, Culture VARCHAR(20), ReservationId INT, BookingId INT,
     TemplateXml MEDIUMTEXT, PageMode INT)
 BEGIN
@@ -167,8 +171,9 @@ BEGIN
     SELECT b.ID, b.ReservationID, b.EventName, IFNULL(b.EventTypeID, vNone) AS EventTypeID, b.RoomID, m.BuildingID, m.RoomCode, m.Description AS RoomDescription,
         u.BuildingCode, u.Description AS BuildingDescription, b.TimeEventStart, b.TimeEventEnd, b.TimeBookingStart, b.TimeBookingEnd, u.TimeZoneID AS TimeZoneId,
         IFNULL(r.GroupID, vNone) AS GroupID, IFNULL(g.GroupName, '') AS GroupName, b.SetupCount, IFNULL(b.SetupTypeID, vNone) AS SetupTypeID,
-        IFNULL(r.BillingReference, '') AS BillingReference, IFNULL(r.PONumber, '') AS PONumber, IFNULL(rs.MinCapacity, vNone) AS MinCapacity, IFNULL(rs.Capacity, vNone) AS Capacity
-    FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblRoom m ON m.ID = b.RoomID JOIN tblBuilding u ON u.ID = m.BuildingID
+        IFNULL(r.BillingReference, '') AS BillingReference, IFNULL(r.PONumber, '') AS PONumber, IFNULL(rs.MinCapacity, vNone) AS MinCapacity, IFNULL(rs.Capacity, vNone) AS Capacity,
+        s.StatusTypeID AS StatusTypeId, b.ChangeCounter, b.GMTStartTime AS GmtStart, b.GMTEndTime AS GmtEnd
+    FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID JOIN tblStatus s ON s.ID = b.StatusID JOIN tblRoom m ON m.ID = b.RoomID JOIN tblBuilding u ON u.ID = m.BuildingID
         LEFT JOIN tblGroup g ON g.ID = r.GroupID LEFT JOIN tblRoomSetup rs ON rs.RoomID = b.RoomID AND rs.SetupTypeID = b.SetupTypeID
     WHERE b.ReservationID = ReservationId AND r.WebUserID = WebUserId AND (BookingId <= 0 OR b.ID = BookingId);
     SELECT UTC_TIMESTAMP() AS BookGmtStart, UTC_TIMESTAMP() AS BookGmtEnd, '' AS Timezone, vNone AS OffsetToLocal FROM DUAL WHERE FALSE;
@@ -215,7 +220,7 @@ BEGIN
         z.Abbreviation AS Timezone, x.RecordType, x.Capacity, x.MinCapacity, m.Price, IFNULL(m.RoomTypeID, vNone) AS RoomType
     FROM tmpRRRooms x JOIN tblRoom m ON m.ID = x.RoomId JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID
     ORDER BY u.Description, m.SeqNo, m.Description LIMIT `RowCount`;
-    CALL vems_RoomRequest_Availability(templateId, EventStartTime, EventEndTime, timeZoneId, WebUserId);
+    CALL vems_RoomRequest_Availability(templateId, EventStartTime, EventEndTime, timeZoneId, WebUserId, IFNULL(bookingId, -1));
     SELECT a.RoomId, CAST(a.RequestedDate AS DATETIME) AS `Date`, a.UnavailableReason AS UnavailableReasonFlag FROM tmpRRAvailable a
     WHERE a.UnavailableReason IS NOT NULL ORDER BY a.RoomId, a.RequestedDate;
 END//
@@ -236,7 +241,7 @@ BEGIN
         LEFT JOIN tblRoomSetup rs ON rs.RoomID = m.ID AND (SetupTypeId <= 0 OR rs.SetupTypeID = SetupTypeId)
     WHERE w.RoomID = RoomId AND w.TemplateID = ProcessTemplateId
     GROUP BY m.ID, m.RoomCode, m.Description, m.SeqNo, m.BuildingID, u.BuildingCode, u.Description, z.Abbreviation, w.CanReserve;
-    CALL vems_RoomRequest_Availability(ProcessTemplateId, EventStart, EventEnd, TimeZoneId, WebUserId);
+    CALL vems_RoomRequest_Availability(ProcessTemplateId, EventStart, EventEnd, TimeZoneId, WebUserId, -1);
     SELECT CAST(a.RequestedDate AS DATETIME) AS RequestedDate, a.UnavailableReason IS NULL AS Available, IFNULL(a.UnavailableReason, -1) AS UnavailableReason,
         a.TimeEventStart, a.TimeEventEnd, a.TimeBookingStart, a.TimeBookingEnd, a.GmtStart, a.GmtEnd, m.Alert
     FROM tmpRRAvailable a JOIN tblRoom m ON m.ID = a.RoomId ORDER BY a.RequestedDate;
@@ -255,7 +260,7 @@ BEGIN
     CALL vems_RoomRequest_ReadDates(DateXml);
     CREATE OR REPLACE TEMPORARY TABLE tmpRRRooms (RoomId INT NOT NULL PRIMARY KEY);
     INSERT INTO tmpRRRooms VALUES (RoomId);
-    CALL vems_RoomRequest_Availability(ProcessTemplateId, EventStart, EventEnd, TimeZoneId, WebUserId);
+    CALL vems_RoomRequest_Availability(ProcessTemplateId, EventStart, EventEnd, TimeZoneId, WebUserId, -1);
     SELECT b.EventName, b.TimeBookingStart, b.TimeBookingEnd, g.GroupName, IFNULL(r.EmailAddress, '') AS EmailAddress
     FROM tmpRRAvailable a JOIN tblBooking b ON b.RoomID = a.RoomId AND b.GMTStartTime < a.GmtEnd AND b.GMTEndTime > a.GmtStart
         JOIN tblStatus s ON s.ID = b.StatusID AND s.StatusTypeID = -14 JOIN tblReservation r ON r.ID = b.ReservationID LEFT JOIN tblGroup g ON g.ID = r.GroupID
@@ -344,7 +349,8 @@ END//
 -- Saves a room request: the reservation, its comment (a note of CommentTypeId), its answers (<udfs><udf udfId answer/>..)
 -- and its bookings (<bookings><booking rId start end stId etId sc od isHost sId/>..; start/end the reserved GMT times),
 -- in the building's local time with the room's setup and teardown around the event, in the template's conflict status
--- when a booking in a booked status already holds the room then. Services are not saved here.
+-- when a booking in a booked status already holds the room then, its room description the booking's (od), else
+-- TempRoomDescription (a service-only request's location). Services are not saved here.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_SaveReservation(EventName VARCHAR(255), EventTypeId INT, Comment MEDIUMTEXT, CommentTypeId INT, TimeZoneId INT,
     GroupId INT, BillingReference VARCHAR(100), PONumber VARCHAR(100), ContactId INT, TempContact VARCHAR(255), Phone VARCHAR(50), Fax VARCHAR(50),
     EmailAddress VARCHAR(255), AltContactId INT, AltTempContact VARCHAR(255), AltPhone VARCHAR(50), AltFax VARCHAR(50), AltEmailAddress VARCHAR(255),
@@ -392,7 +398,8 @@ BEGIN
             vStart + INTERVAL vBias MINUTE + INTERVAL CAST(vSetup * 60 AS INT) MINUTE, vEnd + INTERVAL vBias MINUTE - INTERVAL CAST(vTeardown * 60 AS INT) MINUTE,
             vStart + INTERVAL vBias MINUTE, vEnd + INTERVAL vBias MINUTE, vStart, vEnd,
             NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@stId')) AS INT), 0), CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sc')) AS INT),
-            NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@od')), ''), ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@isHost')) = '1', AuditName, NOW());
+            COALESCE(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@od')), ''), NULLIF(TempRoomDescription, '')),
+            ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@isHost')) = '1', AuditName, NOW());
         SET i = i + 1;
     END WHILE;
     SET ServiceOrderViolation = 0, ReportSetupId = -1;

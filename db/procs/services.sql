@@ -562,7 +562,7 @@ BEGIN
     FROM tblWebTemplateCategory t JOIN tblCategory c ON c.ID = t.CategoryID
     WHERE t.TemplateID = IF(IFNULL(ReservationId, -1) > 0, (SELECT r.WebTemplateID FROM tblReservation r WHERE r.ID = ReservationId), WebTemplateId)
     ORDER BY c.WebSequence, c.Description;
-    SELECT DISTINCT c.ID AS CategoryId, u.ID AS BuildingId, u.BuildingCode, u.Description
+    SELECT DISTINCT c.ID AS CategoryId, u.ID AS BuildingId, u.BuildingCode, u.Description, u.Description AS BuildingDescription
     FROM tblWebTemplateCategory t JOIN tblCategory c ON c.ID = t.CategoryID
         JOIN tblBuilding u ON EXISTS (SELECT 1 FROM tblCategoryBuilding x WHERE x.CategoryID = c.ID AND x.BuildingID = u.ID)
             OR (NOT EXISTS (SELECT 1 FROM tblCategoryBuilding x WHERE x.CategoryID = c.ID)
@@ -612,8 +612,10 @@ BEGIN
 END//
 
 -- Service-only booking edit: the booking (only for the web user who made its reservation), the event types, its service
--- orders; saves a booking's name, type, attendance, room, times and setup when ChangeCounter is the stored one (its booking
--- and GMT times move with the event times; EditViolation 6: changed since it was read).
+-- orders; saves a booking's name, type, attendance, room, times and setup when ChangeCounter is the stored one (the event
+-- times local to the room's building, its reserved and GMT times taking the room's setup and teardown around them;
+-- EditViolation 6: changed since it was read; where the template validates the setup (its rule 1 or 2, else the
+-- setting's): 10 the room lacks the setup, 3 attendance above its capacity, 7 below its minimum).
 CREATE OR REPLACE PROCEDURE vems_EditServiceOnlyBooking_LoadData(ReservationId INT, BookingId INT, WebUserId INT)
 BEGIN
     IF EXISTS (SELECT 1 FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID WHERE b.ID = BookingId AND b.ReservationID = ReservationId
@@ -629,17 +631,28 @@ END//
 CREATE OR REPLACE PROCEDURE vems_EditBooking_Save(BookingId INT, EventName VARCHAR(255), EventTypeId INT, Attendance INT, RoomId INT, EventStart DATETIME,
     EventEnd DATETIME, SetupTypeId INT, ChangeCounter INT, TempRoomDescription VARCHAR(255), AuditName VARCHAR(50), OUT Success TINYINT(1), OUT EditViolation INT)
 BEGIN
-    UPDATE tblBooking b
-    SET b.GMTStartTime = b.GMTStartTime + INTERVAL TIMESTAMPDIFF(SECOND, b.TimeEventStart, EventStart) SECOND,
-        b.GMTEndTime = b.GMTEndTime + INTERVAL TIMESTAMPDIFF(SECOND, b.TimeEventEnd, EventEnd) SECOND,
-        b.TimeBookingStart = b.TimeBookingStart + INTERVAL TIMESTAMPDIFF(SECOND, b.TimeEventStart, EventStart) SECOND,
-        b.TimeBookingEnd = b.TimeBookingEnd + INTERVAL TIMESTAMPDIFF(SECOND, b.TimeEventEnd, EventEnd) SECOND,
-        b.EventName = EventName, b.EventTypeID = NULLIF(EventTypeId, 0), b.SetupCount = Attendance, b.RoomID = RoomId, b.TimeEventStart = EventStart,
-        b.TimeEventEnd = EventEnd, b.SetupTypeID = NULLIF(SetupTypeId, 0), b.TempRoomDescription = IFNULL(NULLIF(TempRoomDescription, ''), b.TempRoomDescription),
-        b.ChangeCounter = b.ChangeCounter + 1, b.AuditName = AuditName
-    WHERE b.ID = BookingId AND b.ChangeCounter = ChangeCounter;
-    SET Success = ROW_COUNT() = 1;
-    SET EditViolation = IF(Success, 0, 6);
+    DECLARE vRule, vMin, vMax, vBias, vSetup, vTeardown INT;
+    SELECT COALESCE(MAX(CAST(p.ParameterValue AS INT)), (SELECT g.Number FROM tblRegistry g WHERE g.KeyValue = 'VEMS_Reservations_SetupValidationRule'), 0) INTO vRule
+    FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID
+        LEFT JOIN tblWebTemplateParameter p ON p.TemplateID = r.WebTemplateID AND p.ParameterName = 'VEMS_Reservations_SetupValidationRule'
+    WHERE b.ID = BookingId;
+    SELECT MIN(s.MinCapacity), MAX(s.Capacity) INTO vMin, vMax FROM tblRoomSetup s WHERE s.RoomID = RoomId AND s.SetupTypeID = SetupTypeId;
+    SELECT CAST(m.SetupHours * 60 AS INT), CAST(m.TeardownHours * 60 AS INT), IFNULL(z.MinuteBias, 0) INTO vSetup, vTeardown, vBias
+    FROM tblRoom m JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID WHERE m.ID = RoomId;
+    SET Success = 0;
+    SET EditViolation = CASE WHEN NOT EXISTS (SELECT 1 FROM tblBooking b WHERE b.ID = BookingId AND b.ChangeCounter = ChangeCounter) THEN 6
+        WHEN IFNULL(SetupTypeId, 0) <= 0 OR vRule NOT IN (1, 2) THEN 0 WHEN vMax IS NULL THEN 10 WHEN Attendance > vMax THEN 3 WHEN Attendance < vMin THEN 7 ELSE 0 END;
+    IF EditViolation = 0 THEN
+        UPDATE tblBooking b
+        SET b.TimeBookingStart = EventStart - INTERVAL vSetup MINUTE, b.TimeBookingEnd = EventEnd + INTERVAL vTeardown MINUTE,
+            b.GMTStartTime = EventStart - INTERVAL vSetup MINUTE - INTERVAL vBias MINUTE, b.GMTEndTime = EventEnd + INTERVAL vTeardown MINUTE - INTERVAL vBias MINUTE,
+            b.EventName = EventName, b.EventTypeID = NULLIF(EventTypeId, 0), b.SetupCount = Attendance, b.RoomID = RoomId, b.TimeEventStart = EventStart,
+            b.TimeEventEnd = EventEnd, b.SetupTypeID = NULLIF(SetupTypeId, 0), b.TempRoomDescription = IFNULL(NULLIF(TempRoomDescription, ''), b.TempRoomDescription),
+            b.ChangeCounter = b.ChangeCounter + 1, b.AuditName = AuditName
+        WHERE b.ID = BookingId AND b.ChangeCounter = ChangeCounter;
+        SET Success = ROW_COUNT() = 1;
+        SET EditViolation = IF(Success, 0, 6);
+    END IF;
 END//
 
 DELIMITER ;

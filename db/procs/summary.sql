@@ -4,6 +4,7 @@ DELIMITER //
 -- The reservation summary: the reservation row (the rules the page reads, as the web user may use them), its bookings,
 -- the holidays on their days, its comments, the cancel reasons, its attachments, its user-defined answers and the setups
 -- of its rooms. The owner and the owner's delegates may view it; others get it too, the page showing it view-only.
+-- Attachments are allowed, and of which file extensions, as the template's parameters, else the settings, say.
 CREATE OR REPLACE PROCEDURE webapp_ReservationSummary_LoadData(ReservationId INT, WebUserId INT)
 BEGIN
     DECLARE owner TINYINT(1) DEFAULT EXISTS (SELECT 1 FROM tblReservation r WHERE r.ID = ReservationId AND r.WebUserID = WebUserId);
@@ -11,7 +12,7 @@ BEGIN
     CREATE OR REPLACE TEMPORARY TABLE tmpSummary (ReservationId INT, EventName VARCHAR(255), WebUserId INT, CanView TINYINT(1), AllowReservationEdit TINYINT(1),
         WebRequestId INT, StatusTypeId INT, CanCancel TINYINT(1), WebTemplateId INT, AllowAddBooking TINYINT(1), TemplateMode INT, ItemId VARCHAR(255),
         ChangeKey VARCHAR(255), VideoConference TINYINT(1), ShowAddServices INT, ShowCancelServices INT, AllowInvitations TINYINT(1), HasConfirmation INT,
-        TemplateHasCategories INT, RequireCancelReason TINYINT(1));
+        TemplateHasCategories INT, RequireCancelReason TINYINT(1), AllowAttachments TINYINT(1), AllowedAttachmentFileExtensions VARCHAR(255));
     -- a confirmation is built from the reservation under its web template (HasConfirmation 1 when it has one); the status is the first booking's
     INSERT INTO tmpSummary
     SELECT r.ID, r.EventName, IFNULL(r.WebUserID, 0),
@@ -24,7 +25,11 @@ BEGIN
         owner AND IFNULL(t.ServicesPossible, 0),
         owner AND EXISTS (SELECT 1 FROM tblServiceOrder o JOIN tblBooking b ON b.ID = o.BookingID WHERE b.ReservationID = r.ID),
         IFNULL(t.AllowInvitations, 0), r.WebTemplateID IS NOT NULL,
-        EXISTS (SELECT 1 FROM tblWebTemplateCategory c WHERE c.TemplateID = r.WebTemplateID), IFNULL(t.RequireCancelReason, 0)
+        EXISTS (SELECT 1 FROM tblWebTemplateCategory c WHERE c.TemplateID = r.WebTemplateID), IFNULL(t.RequireCancelReason, 0),
+        COALESCE((SELECT p.ParameterValue FROM tblWebTemplateParameter p WHERE p.TemplateID = r.WebTemplateID AND p.ParameterName = 'VEMS_Reservations_AllowAttachments'),
+            (SELECT g.Number FROM tblRegistry g WHERE g.KeyValue = 'VEMS_Reservations_AllowAttachments'), 0) <> 0,
+        COALESCE((SELECT p.ParameterValue FROM tblWebTemplateParameter p WHERE p.TemplateID = r.WebTemplateID AND p.ParameterName = 'VEMS_Reservations_AttachmentExtensions'),
+            (SELECT g.Text FROM tblRegistry g WHERE g.KeyValue = 'VEMS_Reservations_AttachmentExtensions'), '')
     FROM tblReservation r LEFT JOIN tblWebTemplate t ON t.TemplateID = r.WebTemplateID
     WHERE r.ID = ReservationId;
     SELECT * FROM tmpSummary;
