@@ -3,16 +3,22 @@
 <script runat="server">
     // The callback of the summary's own booking actions (RaiseCallbackEvent's router).
     protected string BookingActionsCallback;
+    // The callback of the reservation's attachments (the same router).
+    protected string AttachmentsCallback;
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
         BookingActionsCallback = ClientScript.GetCallbackEventReference(this, "arg", "bookingActionDone", "context");
+        AttachmentsCallback = ClientScript.GetCallbackEventReference(this, "arg", "attachmentsDone", "context");
     }
 </script>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
     <obbevo:HelpButton ID="VEMSReservationSummaryQMark" runat="server" LookupKey="VEMSReservationSummaryQMark" />
     <% if (showCheckinSuccess == 1) { %><p class="alert alert-success"><%= Resources.Messages.CheckinSuccessful %></p><% } %>
     <% if (showCheckinUnavailable == 1) { %><p class="alert alert-warning"><%= Resources.Messages.CheckinUnsuccessful %></p><% } %>
+    <%-- What the room request page did, as its link back says. --%>
+    <% if (ShowBookingAddedMessage) { %><p id="booking-added" class="alert alert-success"><%= Resources.Messages.AddBookingSuccess %></p><% } %>
+    <% if (ShowBookingEditedMessage) { %><p id="booking-edited" class="alert alert-success"><%= Resources.Messages.EditBookingSuccess %></p><% } %>
     <div id="reservation-summary">
         <h1 data-bind="text: ReservationData[0].EventName"></h1>
         <ul class="list-inline" data-bind="foreach: ViewOnly ? [] : ReservationActions.concat(ReservationViewActions)">
@@ -72,6 +78,23 @@
             <button type="button" id="saveSetup" class="btn btn-default" data-bind="click: saveSetup"><%= Resources.ScreenText.Save %></button>
         </div>
         <p id="actionMessage" class="alert alert-danger" data-bind="visible: message, text: message"></p>
+    </div>
+    <%-- The links the model carries to add a booking to the reservation and to edit each booking on RoomRequest.aspx (a
+         service-only booking's edit is offered with its services above). --%>
+    <div id="booking-changes">
+        <p><a id="add-booking-link" style="display:none"><%= Resources.ScreenText.AddBooking %></a></p>
+        <ul id="booking-edit-links" class="list-unstyled"></ul>
+    </div>
+    <%-- The reservation's attachments where its template allows them: each downloads through AttachmentHandler.axd; a file
+         is added, or one removed, through the page's callback. --%>
+    <div id="attachments" style="display:none">
+        <h2><%= Resources.ScreenText.ReservationAttachments %></h2>
+        <ul id="attachment-list" class="list-unstyled"></ul>
+        <p id="no-attachments"><%= Resources.ScreenText.NoAttachments %></p>
+        <label><%= Resources.ScreenText.SelectYourFile %> <input type="file" id="attachmentFile" /></label>
+        <label><%= Resources.ScreenText.Description %> <input type="text" id="attachmentDescription" class="form-control" /></label>
+        <button type="button" id="attachmentUpload" class="btn btn-default"><%= Resources.ScreenText.Upload %></button>
+        <p id="attachmentMessage" style="display:none"></p>
     </div>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
@@ -151,6 +174,72 @@
                 location.reload();
             };
             ko.applyBindings(p, document.getElementById("booking-actions"));
+        })(vems.reservationSummaryViewModel);
+    </script>
+    <script>
+        (function (model) {
+            if (!model || model.ViewOnly) return;
+            var add = document.getElementById("add-booking-link");
+            if (model.AddBookingLink) { add.href = model.AddBookingLink; add.style.display = ""; }
+            if (model.ServiceOnly) return;
+            model.BookingData.filter(function (b) { return b.CanEditBooking && b.EditUrl; }).forEach(function (b) {
+                var li = document.createElement("li"), edit = document.createElement("a");
+                li.textContent = moment(b.EventStart).format("L LT") + " " + b.RoomDescription + " ";
+                edit.className = "edit-booking"; edit.href = b.EditUrl; edit.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.EditBooking) %>";
+                li.appendChild(edit);
+                document.getElementById("booking-edit-links").appendChild(li);
+            });
+        })(vems.reservationSummaryViewModel);
+    </script>
+    <script>
+        // The attachments: the model's list, then the list each callback answers; a file is read in the browser and sent in base64.
+        (function (model) {
+            if (!model || !model.AllowAttachments || model.ViewOnly) return;
+            var message = document.getElementById("attachmentMessage");
+            document.getElementById("attachments").style.display = "";
+            function say(text, ok) {
+                message.textContent = text; message.className = "alert " + (ok ? "alert-success" : "alert-danger"); message.style.display = text ? "" : "none";
+            }
+            function send(router, values, done) {
+                values.router = router; values.selectionType = 1;
+                values.obbevoCSRFToken = document.getElementsByName("obbevoCSRFToken")[0].value;
+                var arg = JSON.stringify(values), context = done;
+                <%= AttachmentsCallback %>;
+            }
+            function list(files) {
+                var ul = document.getElementById("attachment-list");
+                ul.innerHTML = "";
+                document.getElementById("no-attachments").style.display = files.length ? "none" : "";
+                files.forEach(function (f) {
+                    var li = document.createElement("li"), link = document.createElement("a");
+                    link.className = "attachment-link"; link.href = f.Link; link.textContent = f.name;
+                    li.appendChild(link);
+                    li.appendChild(document.createTextNode(f.Description ? " " + f.Description + " " : " "));
+                    if (f.AllowWebDelete) {
+                        var remove = document.createElement("a");
+                        remove.className = "attachment-remove"; remove.href = "#"; remove.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.RemoveAttachment) %>";
+                        remove.onclick = function () { send("deleteAttachment", { attachmentId: f.Id }, "<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.AttachmentRemoved) %>"); return false; };
+                        li.appendChild(remove);
+                    }
+                    ul.appendChild(li);
+                });
+            }
+            window.attachmentsDone = function (result, done) {
+                var r = eval("(" + result + ")");
+                if (r.success === "0") { say(r.msg, false); return; }
+                list(r.attachments);
+                say(done, true);
+            };
+            document.getElementById("attachmentUpload").onclick = function () {
+                var file = document.getElementById("attachmentFile").files[0], reader = new FileReader();
+                if (!file) return;
+                reader.onload = function () {
+                    send("addAttachment", { fileName: file.name, file: reader.result.split(",")[1], description: document.getElementById("attachmentDescription").value },
+                        "<%= HttpUtility.JavaScriptStringEncode(Resources.Messages.AttachmentAdded) %>");
+                };
+                reader.readAsDataURL(file);
+            };
+            list(model.Attachments || []);
         })(vems.reservationSummaryViewModel);
     </script>
 </asp:Content>

@@ -92,6 +92,24 @@
         <obbevo:HelpButton ID="VEMSReservationSummaryHelp" runat="server" LookupKey="VEMSReservationSummaryHelp" />
         <button type="button" id="rrSave" class="btn btn-primary" onclick="rr.save();"><%= Resources.ScreenText.CreateReservation %></button>
     </fieldset>
+
+    <%-- Adding bookings to a saved reservation and editing one of its bookings: the booking edited, the way back, the save. --%>
+    <div id="rrSavedReservation" style="display:none">
+        <p id="rrEditing"></p>
+        <button type="button" id="rrAddBookings" class="btn btn-primary" onclick="rr.addBookings();"><%= Resources.ScreenText.AddBooking %></button>
+        <button type="button" id="rrUpdateBooking" class="btn btn-primary" onclick="rr.updateBooking();"><%= Resources.ScreenText.UpdateBooking %></button>
+        <a id="rrBackToSummary" href="<%= BreadcrumbLink %>"><%= Resources.ScreenText.BackToSummary %></a>
+    </div>
+    <%-- A service-only request: where the services go (a building of the template, a location there) and the categories offered. --%>
+    <fieldset id="rrServiceOnly" style="display:none">
+        <legend><%= Resources.ScreenText.Services %></legend>
+        <label><%= Resources.ScreenText.Building %> <select id="rrServiceBuilding"></select></label>
+        <label><%= Resources.ScreenText.Location %> <input type="text" id="rrServiceLocation" /></label>
+        <label><%= Resources.ScreenText.Attendance %> <input type="text" id="rrServiceAttendance" size="5" /></label>
+        <button type="button" id="rrServiceAdd" class="btn btn-default" onclick="rr.addServiceOnly();"><%= Resources.ScreenText.Add %></button>
+        <h3><%= Resources.ScreenText.CategoryAvailability %></h3>
+        <ul id="rrCategories"></ul>
+    </fieldset>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>
@@ -306,5 +324,55 @@
             });
             if (rr.templateId > 0) rr.loadFilters();
         })();
+    </script>
+    <script>
+        // The page's other modes. Adding bookings to a saved reservation: rooms are added as for a new request, then sent to
+        // it. Editing a booking: the booking's date, times and attendance to start with; a room of the search (or the
+        // booking's own) is sent with the date, times, attendance and setup. A service-only request: the building, the
+        // location and the attendance give its bookings, saved with the event details as a new request is.
+        (function (mode, editing, categories) {
+            var show = function (id, shown) { document.getElementById(id).style.display = shown ? "" : "none"; };
+            var value = function (id, v) { document.getElementById(id).value = v; };
+            var toSummary = function (r) { window.location = r.url; };
+            if (mode === <%= (int)Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.AddBooking %> || editing) {
+                show("rrDetails", false);
+                show("rrSavedReservation", true);
+                show(editing ? "rrAddBookings" : "rrUpdateBooking", false);
+            }
+            rr.addBookings = function () { rr.call("addBookings", {}, toSummary); };
+            if (editing) {
+                var start = moment(editing.EventStart), end = moment(editing.EventEnd);
+                value("rrDate", start.format("YYYY-MM-DD"));
+                value("rrStart", start.format("HH:mm"));
+                value("rrEnd", end.format("HH:mm"));
+                value("rrTimeZone", editing.TimeZoneId);
+                value("rrAttendance", editing.SetupCount);
+                show("rrRecurrenceLink", false);
+                document.getElementById("rrEditing").textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.EditBooking) %>: " + rr.text(editing.RoomDescription) + ", "
+                    + start.format("L LT") + " - " + end.format("LT");
+                rr.editBooking = function (roomId) {
+                    var values = rr.filters({ RoomId: roomId });
+                    values.SetupTypeId = values.SetupTypeId > 0 ? values.SetupTypeId : editing.SetupTypeId;
+                    rr.call("editBooking", values, toSummary);
+                };
+                rr.addRoom = rr.editBooking;
+                rr.updateBooking = function () { rr.editBooking(editing.RoomId); };
+            }
+            if (mode === <%= (int)Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.ServiceOnlyRequest %>) {
+                ["rrWhere", "rrRooms", "rrBook"].forEach(function (id) { show(id, false); });
+                show("rrServiceOnly", true);
+                rr.options(document.getElementById("rrServiceBuilding"), [{ Id: -1, Description: "" }].concat((rr.rules || {}).Facilities || []), "Id", "Description", -1);
+                categories.forEach(function (c) {
+                    var li = document.createElement("li");
+                    li.textContent = rr.text(c.Description) + " (" + rr.text(c.TimeRestriction) + "). <%= HttpUtility.JavaScriptStringEncode(GetAvailableToBuildingsText()) %>: "
+                        + c.CategoryBuildings.map(function (b) { return rr.text(b.BuildingDescription); }).join(", ");
+                    document.getElementById("rrCategories").appendChild(li);
+                });
+                rr.addServiceOnly = function () {
+                    rr.call("validateServiceOnly", rr.when({ FacilityId: rr.value("rrServiceBuilding"), TempRoomDescription: rr.value("rrServiceLocation"),
+                        Attendance: rr.value("rrServiceAttendance") }), rr.showCart);
+                };
+            }
+        })(<%= (int)PageMode %>, typeof roomRequestEditData === "undefined" ? null : roomRequestEditData, <%= CategoryAvailabilityData %>);
     </script>
 </asp:Content>

@@ -400,6 +400,42 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
         return actions;
     }
 
+    /// <summary>
+    /// The reservation's attachments where the summary offers them (its template allows them and the user sees more than
+    /// a view): addAttachment stores the file given (fileName, file in base64, description) when its extension is one the
+    /// template allows (any when it names none), deleteAttachment removes one; each answers with the attachments, every one
+    /// with its download link.
+    /// </summary>
+    private object attachmentsCallback(int reservationId, string router)
+    {
+        var model = ServerApi.LoadReservationSummaryData(reservationId, WebUser);
+        if (!model.AllowAttachments || (!model.WebUserIsOwner && !model.CanView))
+        {
+            return new { success = "0", msg = Messages.GenericCallbackErrorMsg };
+        }
+        DataSet attachments;
+        if (router == "deleteAttachment")
+        {
+            attachments = ReservationsDatabase.DeleteAttachment(Utilities.GetInt(_callbackParameters["attachmentId"]), reservationId, (int)ParentTypes.Reservation);
+        }
+        else
+        {
+            string fileName = System.IO.Path.GetFileName(Convert.ToString(_callbackParameters["fileName"]));
+            string[] allowed = (model.AllowedAttachmentFileExtensions ?? string.Empty).Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(e => e.TrimStart('.').ToLowerInvariant()).ToArray();
+            if (allowed.Length > 0 && !allowed.Contains(System.IO.Path.GetExtension(fileName).TrimStart('.').ToLowerInvariant()))
+            {
+                return new { success = "0", msg = Messages.FileTypeNotAllowed };
+            }
+            ReservationsDatabase.AddAttachment(reservationId, (int)ParentTypes.Reservation, fileName, Convert.FromBase64String(Convert.ToString(_callbackParameters["file"])),
+                Convert.ToString(_callbackParameters["description"]), WebUser);
+            attachments = ReservationsDatabase.GetAttachments(reservationId, (int)ParentTypes.Reservation);
+        }
+        var files = AutoMapper.Mapper.DynamicMap<IDataReader, List<AttachmentFile>>(attachments.Tables["Attachments"].CreateDataReader());
+        files.ForEach(f => f.Link = Obbevo.Ems.Web.Sites.VirtualEms.Helpers.UrlHelpers.BuildAttachmentLink(f.Id));
+        return new { attachments = files };
+    }
+
 	public BaseMasterPage Master
 	{
 		get { return (BaseMasterPage)base.Master; }
@@ -458,6 +494,10 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                         break;
                     case "updateSetup":
                         result = ReservationsDatabase.UpdateSetupTypeAndCount(bookingId, Utilities.GetInt(_callbackParameters["setupTypeId"]), Utilities.GetInt(_callbackParameters["setupCount"]), reservationId, selectionType, WebUser);
+                        break;
+                    case "addAttachment":
+                    case "deleteAttachment":
+                        result = attachmentsCallback(reservationId, _callbackParameters["router"].ToString());
                         break;
                 }
                 _callbackResult = JsonConvert.SerializeObject(result);

@@ -22,5 +22,8 @@
             Resources.ScreenText.Serves, Resources.ScreenText.MinimumQty, Resources.ScreenText.ResourceNotes };
         for (int i = 0; i < captions.Length; i++)
             Details.Fields[i].HeaderText = captions[i];
+        // Its files other than images download through AttachmentHandler.axd, read by the attachment procedure.
+        RoomImages.StoredProcedureName = Obbevo.Ems.Web.Sites.VirtualEms.Constants.Other.AttachmentStoredProcedure;
+        RoomImages.AuthorizationCookieName = new Obbevo.Ems.Web.Sites.VirtualEms.Security.VirtualSecurity().AuthCookieName;
     }
 </script>

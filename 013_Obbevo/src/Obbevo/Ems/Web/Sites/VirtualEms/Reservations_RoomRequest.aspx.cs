@@ -183,6 +183,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     UdfBoxes = WebUtilities.BuildJsStringForObject(udfBoxes);
                 }
 
+                // Adding bookings to a saved reservation, or editing one of its bookings, starts the session reservation
+                // from the saved one.
+                if ((PageMode == PageMode.AddBooking || PageMode == PageMode.EditBooking) && initialDataSet.Tables["TemplateDetails"].Rows.Count > 0)
+                {
+                    startFromSavedReservation(initialDataSet, viewModel);
+                }
+
                 // if only service orders were possible, override the page mode state
                 if (viewModel.ProcessTemplateData.Mode == (int)ProcessTemplateModes.ServiceOnly)
                 {
@@ -827,6 +834,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         case "save":
                             save();
                             break;
+                        // The steps of adding bookings to a saved reservation, editing one booking and a service-only request.
+                        case "addBookings" when PageMode == PageMode.AddBooking:
+                            addBookings();
+                            break;
+                        case "editBooking" when PageMode == PageMode.EditBooking:
+                            editBooking();
+                            break;
+                        case "validateServiceOnly" when activeReservation.RulesTemplate.TemplateMode == ProcessTemplateModes.ServiceOnly:
+                            validateServiceOnly();
+                            break;
                     }
                 }
                 catch (Exception ex)
@@ -972,7 +989,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             string violation = dateRuleViolation(dates, start, end);
             if (violation == null && rules.TemplateMode != ProcessTemplateModes.Invitation && rules.TemplateMode != ProcessTemplateModes.Submission
-                && activeReservation.Bookings.Count + dates.Count > rules.MaxNumberOfBookingsAllowedOnReservation)
+                && activeReservation.NumberOfExisitingBookings + activeReservation.Bookings.Count + dates.Count > rules.MaxNumberOfBookingsAllowedOnReservation)
             {
                 violation = Messages.MaxNumberOfBookingViolation;
             }
@@ -1154,6 +1171,175 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             QSBuilder["ReservationId"] = result.ReservationId.ToString();
             _callbackResult = JsonConvert.SerializeObject(new { url = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) });
         }
+
+        #region Add bookings, edit a booking, service-only request
+
+        /// <summary>
+        /// The session reservation of a saved one: its id, event name and type and the number of its bookings; when a
+        /// booking is edited, that booking (with its change counter) is its booking.
+        /// </summary>
+        private void startFromSavedReservation(DataSet initialDataSet, RoomRequestBaseModel viewModel)
+        {
+            var rules = new MakeReservationProcessTemplate();
+            rules.Load(initialDataSet.Tables["TemplateDetails"], initialDataSet.Tables["Parameters"]);
+            DataTable bookings = initialDataSet.Tables["BookingDetails"];
+            var reservation = new Reservations.Reservation { RulesTemplate = rules, Id = _reservationId, NumberOfExisitingBookings = bookings.Rows.Count };
+            reservation.EventName = viewModel.ReservationDetails == null ? string.Empty : viewModel.ReservationDetails.EventName;
+            foreach (DataRow row in bookings.Rows)
+            {
+                reservation.EventTypeId = Obbevo.Core.Utilities.GetInt(row["EventTypeID"]);
+                if (PageMode == PageMode.EditBooking)
+                {
+                    var booking = new RoomRequestBooking();
+                    booking.Load(row);
+                    reservation.Bookings.Add(booking);
+                }
+            }
+            setSessionValue("Reservation", reservation);
+            setSessionValue("ActiveRecurrence", null);
+            setSessionValue("ActiveRecurrenceOptions", null);
+        }
+
+        /// <summary>
+        /// Adds the rooms added to the saved reservation (under its event name and type) and answers with its summary's
+        /// link, saying a booking was added.
+        /// </summary>
+        private void addBookings()
+        {
+            var reservation = activeReservation;
+            if (reservation.Bookings.Count == 0)
+            {
+                _callbackResult = ErrorJsonString(Messages.AtLeastOneRoomIsRequired);
+                return;
+            }
+            foreach (RoomRequestBooking booking in reservation.Bookings)
+            {
+                booking.EventName = reservation.EventName;
+                booking.EventTypeId = reservation.EventTypeId;
+            }
+            ReservationsDatabase.AddBookings(reservation, WebUser);
+            _callbackResult = summaryLink("BookingAdded");
+        }
+
+        /// <summary>
+        /// Moves the booking edited to the room, date and times asked for (in the time zone given), with the attendance and
+        /// setup given, where the template's date rules allow it and nothing else holds the room then (the page's message,
+        /// with the bookings holding it, otherwise); answers with the summary's link, saying the booking was edited, or
+        /// with the message of the edit's result.
+        /// </summary>
+        private void editBooking()
+        {
+            var booking = activeReservation.Bookings.GetById(_bookingId);
+            var dates = new List<DateTime> { DateTime.ParseExact(callbackValue("Date"), "yyyy-MM-dd", CultureInfo.InvariantCulture) };
+            TimeSpan start = callbackTime("StartTime"), end = callbackTime("EndTime");
+            int roomId = gcbp("RoomId"), timeZoneId = gcbp("TimeZoneId");
+            string violation = dateRuleViolation(dates, start, end);
+            if (violation != null)
+            {
+                _callbackResult = ErrorJsonString(violation);
+                return;
+            }
+
+            string xml = datesXml(dates), all = XMLHelpers.BuildXMLIdFilterString("ids", "id", new List<int> { -1 });
+            DataSet ds = ReservationsDatabase.GetRoomRequestListData(-1, roomId, all, all, all, _templateId, dates[0].Add(start), dates[0].Add(end), timeZoneId,
+                (int)SetupTypeValidationRules.None, -1, BookGrid.BuildFeaturesXml(string.Empty), xml, 1, false, WebUtilities.BuildFacilityXmlFromString("-1"), _bookingId, false, false, WebUser);
+            if (ds.Tables["Availability"].Rows.Count == 0)
+            {
+                _callbackResult = ErrorJsonString(Messages.RoomRequestedUnavailable);
+                return;
+            }
+            if (ds.Tables["Conflicts"].Rows.Count > 0)
+            {
+                _callbackResult = JsonConvert.SerializeObject(new
+                {
+                    success = "0",
+                    msg = unavailableMessage((Facilities.AvailabiltyConflictReason)Obbevo.Core.Utilities.GetInt(ds.Tables["Conflicts"].Rows[0]["UnavailableReasonFlag"])),
+                    conflicts = Mapper.DynamicMap<IDataReader, List<RoomRecurrenceConflict>>(
+                        ReservationsDatabase.GetRoomConflictsForDates(roomId, _templateId, xml, start, end, timeZoneId, WebUser).Tables[0].CreateDataReader())
+                });
+                return;
+            }
+
+            DataRow times = ReservationsDatabase.GetRelatedRoomsAndAvailability(roomId, _templateId, xml, start, end, timeZoneId, gcbp("SetupTypeId"), WebUser).Tables["AvailableDates"].Rows[0];
+            EditBookingResult result = ReservationsDatabase.EditBookingSave(_bookingId, booking.EventName, Math.Max(gcbp("Attendance"), 0), roomId,
+                Obbevo.Core.Utilities.GetDate(times["TimeEventStart"]), Obbevo.Core.Utilities.GetDate(times["TimeEventEnd"]), booking.EventTypeId, Math.Max(gcbp("SetupTypeId"), 0),
+                booking.ChangeCounter, WebUser);
+            _callbackResult = result.Success ? summaryLink("BookingEdited") : ErrorJsonString(editBookingMessage(result.ErrorCode));
+        }
+
+        private static string editBookingMessage(EditBookingErrors error)
+        {
+            switch (error)
+            {
+                case EditBookingErrors.BookingWindowViolation: return Messages.EditBookingWindowViolation;
+                case EditBookingErrors.CategoryWindowViolation: return Messages.EditBookingCategoryWindowViolation;
+                case EditBookingErrors.MaxCapacityViolation: return Messages.EditBookingMaxCapacityViolation;
+                case EditBookingErrors.BuildingHoursViolation: return Messages.EditBookingBuildingHoursViolation;
+                case EditBookingErrors.LastAvailableDateViolation: return Messages.EditBookingLastDateViolation;
+                case EditBookingErrors.MinCapacityViolation: return Messages.EditBookingMinCapacityViolation;
+                case EditBookingErrors.TwentyFourHourViolation: return Messages.EditBookingsBookingWouldExceed24Hours;
+                case EditBookingErrors.SetupTypeNotOnRoom: return Messages.EditBookingSetupNotOnRoom;
+                case EditBookingErrors.CategoryNotAllowedOnWeekend: return Messages.EditBookingsCategoryWeekendViolation;
+                case EditBookingErrors.NumberOfBookingsPerDateViolation: return Messages.EditBookingsMaxNumberPerDateViolation;
+                default: return Messages.EditBookingUpdateUnsuccessful;
+            }
+        }
+
+        /// <summary>
+        /// A service-only request's bookings on the requested dates, at the times asked for (local to the building), in
+        /// the building chosen, where the template's date rules and the building allow them; the location described is
+        /// the reservation's. Answers with the bookings as the page lists them.
+        /// </summary>
+        private void validateServiceOnly()
+        {
+            List<DateTime> dates = requestedDates();
+            TimeSpan start = callbackTime("StartTime"), end = callbackTime("EndTime");
+            string violation = dateRuleViolation(dates, start, end) ?? (gcbp("FacilityId") > 0 ? null : Messages.YouMustSelectALocation);
+            if (violation != null)
+            {
+                _callbackResult = ErrorJsonString(violation);
+                return;
+            }
+
+            DataSet ds = ReservationsDatabase.ValidateServiceOnlyRequest(gcbp("FacilityId"), _templateId, datesXml(dates), start, end);
+            DataRow unavailable = ds.Tables["Bookings"].AsEnumerable().FirstOrDefault(r => Obbevo.Core.Utilities.GetInt(r["UnavailableReason"]) >= 0);
+            if (ds.Tables["ReservationDetails"].Rows.Count == 0 || unavailable != null)
+            {
+                _callbackResult = ErrorJsonString(unavailable == null ? Messages.RoomRequestedUnavailable
+                    : unavailableMessage((Facilities.AvailabiltyConflictReason)Obbevo.Core.Utilities.GetInt(unavailable["UnavailableReason"])));
+                return;
+            }
+
+            DataRow details = ds.Tables["ReservationDetails"].Rows[0];
+            var room = new Facilities.Room(ds.Tables["ReservationDetails"], Obbevo.Core.Utilities.GetInt(details["RoomId"]), false);
+            activeReservation.TempRoomDescription = callbackValue("TempRoomDescription");
+            foreach (DataRow date in ds.Tables["Bookings"].Rows)
+            {
+                activeReservation.Bookings.Add(new RoomRequestBooking
+                {
+                    Room = room, TimeZoneId = Obbevo.Core.Utilities.GetInt(details["TimeZoneId"]), SetupCount = Math.Max(gcbp("Attendance"), 0),
+                    TimeEventStart = Obbevo.Core.Utilities.GetDate(date["TimeEventStart"]), TimeEventEnd = Obbevo.Core.Utilities.GetDate(date["TimeEventEnd"]),
+                    TimeBookingStart = Obbevo.Core.Utilities.GetDate(date["TimeBookingStart"]), TimeBookingEnd = Obbevo.Core.Utilities.GetDate(date["TimeBookingEnd"]),
+                    GmtStart = Obbevo.Core.Utilities.GetDate(date["GmtStart"]), GmtEnd = Obbevo.Core.Utilities.GetDate(date["GmtEnd"])
+                });
+            }
+            _callbackResult = cart();
+        }
+
+        /// <summary>
+        /// Ends the session reservation and gives the reservation summary's link with the flag of what was done.
+        /// </summary>
+        private string summaryLink(string done)
+        {
+            setSessionValue("Reservation", null);
+            setSessionValue("ActiveRecurrence", null);
+            setSessionValue("ActiveRecurrenceOptions", null);
+            QSBuilder["ReservationId"] = _reservationId.ToString();
+            QSBuilder[done] = "1";
+            return JsonConvert.SerializeObject(new { url = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) });
+        }
+
+        #endregion
 
         protected string GetAvailableToBuildingsText()
         {

@@ -238,6 +238,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 booking.EditUrl = UrlHelpers.BuildBookingEditUrl(reservationId, booking.Id, templateId, false, (ProcessTemplateModes)column(details, "TemplateMode").GetInt());
                 booking.EditServicesUrl = UrlHelpers.BuildEditServicesLink(booking.Id);
             }
+            model.Attachments.ForEach(a => a.Link = UrlHelpers.BuildAttachmentLink(a.Id));
             return model;
         }
 

@@ -188,6 +188,23 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
             return Obbevo.Web.Core.Utilities.BuildVirtualPath("RoomRequest.aspx" + "?" + query.EncryptedString);
         }
 
+        /// <summary>
+        /// The download link of a reservation's attachment: AttachmentHandler.axd reads it with the attachment procedure
+        /// (for the user of the site's sign-in cookie).
+        /// </summary>
+        public static string BuildAttachmentLink(int attachmentId)
+        {
+            var query = new SecureQueryString
+            {
+                ["ConnectionName"] = Obbevo.Core.Configuration.Defaults.ConnectionName,
+                ["StoredProcName"] = Constants.Other.AttachmentStoredProcedure,
+                ["authCookieName"] = new Security.VirtualSecurity().AuthCookieName,
+                ["AttachmentId"] = attachmentId.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                ["FromImageTable"] = "0"
+            };
+            return Obbevo.Web.Core.Utilities.BuildVirtualPath("AttachmentHandler.axd?" + query.EncryptedString);
+        }
+
         public static string BuildEditServicesLink(int bookingId)
         {
             var query = new SecureQueryString
