@@ -4,7 +4,8 @@
 // template's maximum); the summary's edit link opens it for one booking, moved to another time and room through
 // EditBookingSave, refused where another booking holds the room, where the setup doesn't fit or where the booking changed
 // since (the EditBookingResult messages), not counting the booking itself as in the way; a service-only template's page
-// books the building chosen through ValidateServiceOnlyRequest with the location described; the summary's callback adds
+// books the building chosen through ValidateServiceOnlyRequest with the location described (another's services there then
+// not in the way); the summary's callback adds
 // and removes attachments, each downloaded through AttachmentHandler.axd, as is a resource's file from its details.
 using System;
 using System.Collections.Generic;
@@ -133,6 +134,9 @@ namespace Obbevo.Tests
                 Assert.Matches("\"Facilities\":\\[\\{[^\\]]*\"OptType\":2,\"Id\":" + (Id + 1) + ",", page);
                 Assert.Contains("\"Description\":\"MD Catering\"", page);
 
+                // Another's services in the annex then: services don't hold its room.
+                Execute("INSERT INTO tblBooking (ID, ReservationID, RoomID, EventName, StatusID, TimeEventStart, TimeEventEnd, TimeBookingStart, TimeBookingEnd, GMTStartTime, GMTEndTime) "
+                    + "VALUES (@Id + 2, @Id + 1, @Id + 2, 'Held Elsewhere', 1, @Start, @End, @Start, @End, @Start, @End)", "Start", _day.AddDays(2).AddHours(12), "End", _day.AddDays(2).AddHours(13));
                 string when = When(_day.AddDays(2), "12:00", "13:00") + ",\"TempRoomDescription\":\"Main lobby\",\"Attendance\":15,\"router\":\"validateServiceOnly\"";
                 Assert.Contains("\"msg\":\"You Must Select A Location\"", Raw(link, page, cookies, when));
                 Assert.Contains("Annex (services only)", _site.Callback(link, page, cookies, when + ",\"FacilityId\":" + (Id + 1)));
@@ -140,7 +144,7 @@ namespace Obbevo.Tests
                     + ",\"ContactId\":" + Id + ",\"AltContactId\":-1,\"router\":\"save\"");
                 Assert.Contains("ReservationSummary.aspx?", saved);
                 Assert.Equal(1, Count("SELECT COUNT(*) FROM tblBooking b JOIN tblReservation r ON r.ID = b.ReservationID WHERE r.WebTemplateID = @Id + 1 AND r.EventName = 'Lobby Lunch' "
-                    + "AND b.RoomID = @Id + 2 AND b.TempRoomDescription = 'Main lobby' AND b.SetupCount = 15 AND b.TimeEventStart = @Start", "Start", _day.AddDays(2).AddHours(12)));
+                    + "AND b.RoomID = @Id + 2 AND b.TempRoomDescription = 'Main lobby' AND b.SetupCount = 15 AND b.StatusID = 1 AND b.TimeEventStart = @Start", "Start", _day.AddDays(2).AddHours(12)));
             }
             finally
             {
@@ -266,7 +270,7 @@ namespace Obbevo.Tests
         private static void Cleanup()
         {
             Execute("DELETE FROM tblAttachment WHERE ParentTypeID = -42 AND ParentID IN (SELECT ID FROM tblReservation WHERE WebTemplateID IN (@Id, @Id + 1));"
-                + "DELETE FROM tblBooking WHERE ID = @Id + 1 OR ReservationID IN (SELECT ID FROM tblReservation WHERE WebTemplateID IN (@Id, @Id + 1));"
+                + "DELETE FROM tblBooking WHERE ID IN (@Id + 1, @Id + 2) OR ReservationID IN (SELECT ID FROM tblReservation WHERE WebTemplateID IN (@Id, @Id + 1));"
                 + "DELETE FROM tblReservation WHERE ID IN (@Id, @Id + 1) OR WebTemplateID IN (@Id, @Id + 1);"
                 + "DELETE FROM tblRoomWebTemplate WHERE TemplateID IN (@Id, @Id + 1); DELETE FROM tblRoomSetup WHERE RoomID BETWEEN @Id AND @Id + 2;"
                 + "DELETE FROM tblRoom WHERE ID BETWEEN @Id AND @Id + 2; DELETE FROM tblBuilding WHERE ID IN (@Id, @Id + 1); DELETE FROM tblSetupType WHERE ID = @Id;"

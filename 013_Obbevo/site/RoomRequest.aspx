@@ -57,6 +57,16 @@
     </fieldset>
     <table id="rrRooms" class="table"><tbody></tbody></table>
     <div id="rrBook" style="display:none"><vems:Book ID="BookGrid" runat="server" /></div>
+    <%-- A service-only request: where the services go (a building of the template, a location there) and the categories offered. --%>
+    <fieldset id="rrServiceOnly" style="display:none">
+        <legend><%= Resources.ScreenText.Services %></legend>
+        <label><%= Resources.ScreenText.Building %> <select id="rrServiceBuilding"></select></label>
+        <label><%= Resources.ScreenText.Location %> <input type="text" id="rrServiceLocation" /></label>
+        <label><%= Resources.ScreenText.Attendance %> <input type="text" id="rrServiceAttendance" size="5" /></label>
+        <button type="button" id="rrServiceAdd" class="btn btn-default" onclick="rr.addServiceOnly();"><%= Resources.ScreenText.Add %></button>
+        <h3><%= Resources.ScreenText.CategoryAvailability %></h3>
+        <ul id="rrCategories"></ul>
+    </fieldset>
 
     <h2><%= Resources.ScreenText.SelectedRooms %></h2>
     <table id="rrCart" class="table"><tbody></tbody></table>
@@ -100,16 +110,6 @@
         <button type="button" id="rrUpdateBooking" class="btn btn-primary" onclick="rr.updateBooking();"><%= Resources.ScreenText.UpdateBooking %></button>
         <a id="rrBackToSummary" href="<%= BreadcrumbLink %>"><%= Resources.ScreenText.BackToSummary %></a>
     </div>
-    <%-- A service-only request: where the services go (a building of the template, a location there) and the categories offered. --%>
-    <fieldset id="rrServiceOnly" style="display:none">
-        <legend><%= Resources.ScreenText.Services %></legend>
-        <label><%= Resources.ScreenText.Building %> <select id="rrServiceBuilding"></select></label>
-        <label><%= Resources.ScreenText.Location %> <input type="text" id="rrServiceLocation" /></label>
-        <label><%= Resources.ScreenText.Attendance %> <input type="text" id="rrServiceAttendance" size="5" /></label>
-        <button type="button" id="rrServiceAdd" class="btn btn-default" onclick="rr.addServiceOnly();"><%= Resources.ScreenText.Add %></button>
-        <h3><%= Resources.ScreenText.CategoryAvailability %></h3>
-        <ul id="rrCategories"></ul>
-    </fieldset>
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>

@@ -349,7 +349,8 @@ END//
 -- Saves a room request: the reservation, its comment (a note of CommentTypeId), its answers (<udfs><udf udfId answer/>..)
 -- and its bookings (<bookings><booking rId start end stId etId sc od isHost sId/>..; start/end the reserved GMT times),
 -- in the building's local time with the room's setup and teardown around the event, in the template's conflict status
--- when a booking in a booked status already holds the room then, its room description the booking's (od), else
+-- when a booking in a booked status already holds the room then (not under a service-only template: services don't hold
+-- the room), its room description the booking's (od), else
 -- TempRoomDescription (a service-only request's location). Services are not saved here.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_SaveReservation(EventName VARCHAR(255), EventTypeId INT, Comment MEDIUMTEXT, CommentTypeId INT, TimeZoneId INT,
     GroupId INT, BillingReference VARCHAR(100), PONumber VARCHAR(100), ContactId INT, TempContact VARCHAR(255), Phone VARCHAR(50), Fax VARCHAR(50),
@@ -388,7 +389,8 @@ BEGIN
             vStatusId = CAST(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sId')), '') AS INT);
         SELECT m.SetupHours, m.TeardownHours, IFNULL(z.MinuteBias, 0) INTO vSetup, vTeardown, vBias
         FROM tblRoom m JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID WHERE m.ID = vRoomId;
-        IF IFNULL(ConflictStatusId, 0) > 0 AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
+        IF IFNULL(ConflictStatusId, 0) > 0 AND NOT EXISTS (SELECT 1 FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId AND t.Mode = 3)
+            AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
             WHERE b.RoomID = vRoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < vEnd AND b.GMTEndTime > vStart) THEN
             SET vStatusId = ConflictStatusId;
         END IF;
