@@ -14,7 +14,7 @@ run=${RUN_DIR:-/tmp/obbevo-site}
 export MONO_IOMAP=all
 
 stop() {
-    for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/ordering.pid"; do
+    for f in "$run/nginx.pid" "$run/fastcgi.pid" "$run/ordering.pid" "$run/calendar.pid"; do
         if [ -s "$f" ]; then
             kill "$(cat "$f")" 2>/dev/null || true
             rm -f "$f"
@@ -63,6 +63,15 @@ order=$(grep -o 'addCallAction="http://127.0.0.1:[0-9]*' "$site/web.config" | gr
 if [ -n "$order" ] && ! (echo >"/dev/tcp/127.0.0.1/$order") 2>/dev/null; then
     nohup mono stubs/ExternalOrdering/bin/Debug/net48/ExternalOrdering.exe --port "$order" --config "$site/web.config" </dev/null >"$run/ordering.log" 2>&1 &
     echo $! >"$run/ordering.pid"
+fi
+
+# The calendar-invitation service's stand-in (stubs/PlanAMeeting, README) on the port of the setting PAM_WebServiceURL,
+# unless something answers there already.
+calendar=$(mariadb -uobbevo -pobbevo -N -B dbo -e "SELECT Text FROM tblRegistry WHERE KeyValue = 'PAM_WebServiceURL'" 2>/dev/null |
+    grep -o '^http://127.0.0.1:[0-9]*' | grep -o '[0-9]*$' || true)
+if [ -n "$calendar" ] && ! (echo >"/dev/tcp/127.0.0.1/$calendar") 2>/dev/null; then
+    nohup mono stubs/PlanAMeeting/bin/Debug/net48/PlanAMeeting.exe --port "$calendar" --directory stubs/PlanAMeeting/directory.xml </dev/null >"$run/calendar.log" 2>&1 &
+    echo $! >"$run/calendar.pid"
 fi
 
 # The first request compiles Global.asax and the pages: wait until the site answers.

@@ -5,7 +5,8 @@
 -- code's own default applies: keys whose default no single row can hold (EmsCampusMasterPage,
 -- EmsCampusTitle, VirtualEmsTitle, MOBILE_QueryStringKey, AcademicBookRoomSortProperty) and
 -- PAM_MsgAddedToMeetingRequest (default text kept in the code; vems_PamConfiguration_Save adds the row).
--- CUSTOM_ShowTimezones must stay absent (the code computes it).
+-- CUSTOM_ShowTimezones must stay absent (the code computes it). PAM_WebServiceURL points at the calendar-invitation
+-- service's stand-in (stubs/PlanAMeeting, which start-site.sh starts on its port).
 INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
 ('VEMS_Reservations_ShowServiceAvailability', 1), ('VEMS_RequireAuthenticationFromLink', 1), ('Vems_Services_RestrictSOTimeToEvent', 0),
 ('VEMS_Services_PopulateEstimatedCount', 0), ('VEMS_Reservations_AllowAttachments', 0), ('Vems_ShowBillingRefLookup', 0),
@@ -60,7 +61,7 @@ INSERT IGNORE INTO tblRegistry (KeyValue, Number) VALUES
 ('VEMS_DefaultHomePageUnauthenticated', 0);
 INSERT IGNORE INTO tblRegistry (KeyValue, Text) VALUES
 ('VEMS_Reservations_AttachmentExtensions', ''), ('EmsCampusTheme', 'Default'), ('VirtualURL', ''), ('Vems_FloorMappingWebServiceUrl', ''),
-('PAM_WebServiceURL', ''), ('PAM_ExchangeUser', ''), ('PAM_AttendeePropertyLabels', ''), ('PAM_AttendeePropertiesToDisplay', ''),
+('PAM_WebServiceURL', 'http://127.0.0.1:8229/service.asmx'), ('PAM_ExchangeUser', ''), ('PAM_AttendeePropertyLabels', ''), ('PAM_AttendeePropertiesToDisplay', ''),
 ('PAM_ServiceCallingAccount', ''), ('PAM_ServiceCallingAccountPwd', ''), ('SODAttendeeCompanyName', ''), ('SODAttendeeEmailAddress', ''),
 ('SODAttendeeName', ''), ('SODAttendeeNotes', ''), ('SODAttendeePhone', ''), ('SODAttendeeVisitor', ''), ('VEMS_EmailServer', ''),
 ('VEMS_EmailAccount', ''), ('VEMS_EmailAccountPassword', ''), ('VEMS_EmailSender', ''), ('VEMS_EmailSenderAddress', ''),
@@ -206,3 +207,8 @@ INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID,
 ('VEMSResDetailsTicklerHelp', 0, 0, 0, 'Room request: additional information', '<p>Answer the questions about your event.</p>'),
 ('VEMSResCheckoutMessageHelp', 0, 0, 0, 'Room request: before you book', '<p>Check your rooms and details, then create the reservation.</p>'),
 ('VEMSReservationSummaryHelp', 0, 0, 0, 'Room request: reservation summary', '<p>Your reservation opens once it is created.</p>');
+
+-- Help texts of the meeting invitation pages' help buttons
+INSERT IGNORE INTO tblWebText (LookupKey, ParentTypeID, ParentID, TranslationID, Description, Text) VALUES
+('VEMSMultiBookingHelp', 0, 0, 0, 'Manage bookings of a meeting: help', '<p>Change the meeting''s time and message, add or take off its locations, then save.</p>'),
+('VEMSManageAttendeesHelp', 0, 0, 0, 'Manage attendees of a meeting: help', '<p>Add or take off the meeting''s attendees, then save; they are told of the change.</p>');

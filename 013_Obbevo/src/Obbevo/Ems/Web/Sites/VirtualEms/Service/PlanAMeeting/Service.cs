@@ -45,6 +45,29 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Service.PlanAMeeting
             object[] results = this.Invoke("LookupAttendee", new object[] { userName, password, emailAddress, calendarPath, searchText });
             return (DataTable)results[0];
         }
+
+        /// <remarks>The new meeting's ids: a table of one row, ItemId and ChangeKey (times in GMT).</remarks>
+        [SoapDocumentMethod("http://tempuri.org/CreateMeetingAndSendInvitations", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public DataTable CreateMeetingAndSendInvitations(string userName, string password, string emailAddress, string calendarPath, string subject, string body, string location, DateTime startTime, DateTime endTime, string timeZoneId, string recurrenceRule, string[] attendeeEmails, string showTimeAs, int reminderMinutes, string attachmentName, string attachmentContentType, string attachmentBase64)
+        {
+            object[] results = this.Invoke("CreateMeetingAndSendInvitations", new object[] { userName, password, emailAddress, calendarPath, subject, body, location, startTime, endTime, timeZoneId, recurrenceRule, attendeeEmails, showTimeAs, reminderMinutes, attachmentName, attachmentContentType, attachmentBase64 });
+            return (DataTable)results[0];
+        }
+
+        /// <remarks>A value left null (times DateTime.MinValue) stays as it was; gives the ids with the new ChangeKey.</remarks>
+        [SoapDocumentMethod("http://tempuri.org/UpdateCalendarItem", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public DataTable UpdateCalendarItem(string userName, string password, string emailAddress, string calendarPath, string itemId, string changeKey, string subject, string body, string location, DateTime startTime, DateTime endTime, string timeZoneId, string[] attendeeEmails, bool sendToAll)
+        {
+            object[] results = this.Invoke("UpdateCalendarItem", new object[] { userName, password, emailAddress, calendarPath, itemId, changeKey, subject, body, location, startTime, endTime, timeZoneId, attendeeEmails, sendToAll });
+            return (DataTable)results[0];
+        }
+
+        /// <remarks/>
+        [SoapDocumentMethod("http://tempuri.org/CancelCalendarItem", RequestNamespace = "http://tempuri.org/", ResponseNamespace = "http://tempuri.org/", Use = System.Web.Services.Description.SoapBindingUse.Literal, ParameterStyle = SoapParameterStyle.Wrapped)]
+        public void CancelCalendarItem(string userName, string password, string emailAddress, string calendarPath, string itemId, string changeKey)
+        {
+            this.Invoke("CancelCalendarItem", new object[] { userName, password, emailAddress, calendarPath, itemId, changeKey });
+        }
     }
 
     /// <remarks/>
