@@ -2,6 +2,7 @@
 <%@ Register TagPrefix="obbevo" Namespace="Obbevo.Web.Controls" Assembly="Obbevo.Web.Controls" %>
 <%@ Register TagPrefix="vems" TagName="Book" Src="~/Controls/Book.ascx" %>
 <%@ Register TagPrefix="vems" TagName="UserDefinedQuestions" Src="~/Controls/UserDefinedQuestions.ascx" %>
+<%@ Register TagPrefix="vems" TagName="PamBook" Src="~/Controls/PamBook.ascx" %>
 <script runat="server">
     // Captions from the string resources (Mono's resource expressions cannot reach the precompiled ones) and the page's client callback.
     // The filters' captions are set before the callbacks that render them.
@@ -70,6 +71,31 @@
 
     <h2><%= Resources.ScreenText.SelectedRooms %></h2>
     <table id="rrCart" class="table"><tbody></tbody></table>
+
+    <%-- Invitations, on templates that allow them (Reservations_RoomRequest.Pam.cs): the attendees found on the calendar
+         service, a distribution list opened into its members, their free/busy; the meeting's message, how it shows the
+         time, its reminder and attachment. A meeting's location (IsPamAdd, IsPamEdit) goes back to PamManageBookings. --%>
+    <fieldset id="rrInvitations" style="display:none">
+        <legend><%= Resources.ScreenText.Attendees %></legend>
+        <% if (!string.IsNullOrEmpty(PAMServiceError)) { %><div class="alert alert-warning"><%= HttpUtility.HtmlEncode(PAMServiceError) %></div><% } %>
+        <label><%= Resources.ScreenText.FindAttendee %> <input type="text" id="rrAttendeeSearch" /></label>
+        <button type="button" id="rrFindAttendee" class="btn btn-default" onclick="rr.pam.find();"><%= Resources.ScreenText.Search %></button>
+        <table id="rrAttendeesFound" class="table"><tbody></tbody></table>
+        <vems:PamBook ID="AttendeeBook" runat="server" />
+        <div id="rrPamDetails">
+            <label><%= Resources.ScreenText.Message %> <textarea id="rrPamMessage"></textarea></label>
+            <label><%= Resources.ScreenText.ShowTimeAs %> <select id="rrPamShowTimeAs"><option value="FREE"><%= Resources.ScreenText.Free %></option>
+                <option value="TENTATIVE"><%= Resources.ScreenText.Tentative %></option><option value="BUSY"><%= Resources.ScreenText.Busy %></option>
+                <option value="OOF"><%= Resources.ScreenText.OutOfOffice %></option></select></label>
+            <label><%= Resources.ScreenText.Reminder %> <select id="rrPamReminder"><option value="-1"><%= Resources.ScreenText.None %></option>
+                <option value="0"><%= Resources.ScreenText.ZeroMinutes %></option><option value="5"><%= Resources.ScreenText.FiveMinutes %></option>
+                <option value="10"><%= Resources.ScreenText.TenMinutes %></option><option value="15"><%= Resources.ScreenText.FifteenMinutes %></option>
+                <option value="30"><%= Resources.ScreenText.ThirtyMinutes %></option></select></label>
+            <% if (AllowPAMAttachments) { %><a href="#" id="rrAttach" onclick="return rr.popup('PamUploadAttachment.aspx?tid=' + rr.templateId);"><%= Resources.ScreenText.AttachFile %></a>
+            <span id="rrAttachment"></span><% } %>
+        </div>
+    </fieldset>
+    <% if (IsPamLocation) { %><p><a id="rrPamDone" class="btn btn-primary" href="<%= BreadcrumbBookingUpdatedLink %>"><%= Resources.ScreenText.Done %></a></p><% } %>
 
     <fieldset id="rrDetails">
         <legend><%= Resources.ScreenText.EventDetails %></legend>
@@ -374,5 +400,71 @@
                 };
             }
         })(<%= (int)PageMode %>, typeof roomRequestEditData === "undefined" ? null : roomRequestEditData, <%= CategoryAvailabilityData %>);
+
+        // Invitations (Reservations_RoomRequest.Pam.cs): on a template that allows them the attendees are looked up on the calendar
+        // service and added to the session reservation, their free/busy shown in the attendee book (its links take one off or open a
+        // distribution list); the save sends the meeting's message, how it shows the time and its reminder. Adding or changing a
+        // meeting's location keeps it on the session reservation and goes back to PamManageBookings (Done).
+        rr.pam = {
+            on: !!(rr.rules && rr.rules.AllowInvitations) && <%= PageMode == Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.AddPamLocation ? "false" : "true" %>,
+            hours: 0,
+            find: function () {
+                rr.call("findAttendee", rr.when({ SearchText: rr.value("rrAttendeeSearch") }), function (r) {
+                    var body = document.querySelector("#rrAttendeesFound tbody");
+                    body.innerHTML = "";
+                    r.attendees.forEach(function (a) {
+                        var tr = document.createElement("tr"), add = document.createElement("button");
+                        tr.innerHTML = "<td></td><td></td><td></td><td></td>";
+                        tr.cells[0].textContent = rr.text(a.Name); tr.cells[1].textContent = a.Email; tr.cells[2].textContent = rr.text(a.JobTitle);
+                        add.type = "button"; add.className = "btn btn-default rr-add-attendee"; add.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.Add) %>";
+                        add.onclick = function () { rr.call("addAttendee", rr.when({ Email: a.Email }), rr.pam.later); };
+                        tr.cells[3].appendChild(add);
+                        body.appendChild(tr);
+                    });
+                });
+            },
+            show: function () {
+                rr.call("getPamBook", rr.when({ Hours: rr.pam.hours }), function (r) {
+                    document.getElementById("pamBookHeader").innerHTML = r.pamHeaderHtml || "";
+                    document.getElementById("pamBookContent").innerHTML = r.pamBookHtml || "";
+                    document.getElementById(sAttendeeBookDateLabelId).textContent = r.pamDisplayDate || "";
+                });
+            },
+            // After a change, once its callback has finished.
+            later: function () { setTimeout(rr.pam.show, 0); }
+        };
+        function removeAttendee(guid) { rr.call("removeAttendee", rr.when({ toRemove: guid }), rr.pam.later); return false; }
+        function explodeGroup(guid) { rr.call("explodeGroup", rr.when({ groupToExplode: guid }), rr.pam.later); return false; }
+        // PamUploadAttachment.aspx names the file it kept.
+        function setAttachment(name) { document.getElementById("rrAttachment").textContent = name; }
+        // The attendee book moves with the book grid (movePamBook): by the hours asked within the day, to the grid's date.
+        var rrMoveBooks = movePamBook;
+        movePamBook = function (hours) {
+            if (Math.abs(hours) < 24) rr.pam.hours += hours;
+            rrMoveBooks(hours);
+            if (rr.pam.on) rr.pam.show();
+            return false;
+        };
+        // The save sends the meeting's details.
+        var rrCall = rr.call;
+        rr.call = function (router, values, done) {
+            if (router === "save") {
+                values.PamMessage = rr.value("rrPamMessage"); values.PamShowTimeAs = rr.value("rrPamShowTimeAs"); values.PamReminder = rr.value("rrPamReminder");
+            }
+            return rrCall(router, values, done);
+        };
+        (function () {
+            if (rr.pam.on) {
+                document.getElementById("rrInvitations").style.display = "";
+                document.getElementById("rrPamShowTimeAs").value = rr.defaults.PamShowTimeAs;
+                document.getElementById("rrPamReminder").value = rr.defaults.PamReminder;
+                document.getElementById("rrDate").addEventListener("change", rr.pam.show);
+                rr.pam.show();
+            }
+            <% if (IsPamLocation) { %>
+            document.getElementById("rrDetails").style.display = "none";
+            document.getElementById("rrPamDetails").style.display = "none";
+            <% } %>
+        })();
     </script>
 </asp:Content>

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.Security;
@@ -407,6 +408,119 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     ConflictedRooms = JsonConvert.SerializeObject(res.Bookings.Where(bk => !((RoomRequestBooking)bk).IgnoreConflict && ((RoomRequestBooking)bk).StatusId == res.RulesTemplate.ConflictStatusId).Select(c => c.RoomId).ToList());
                 }
             }
+        }
+
+        #endregion
+
+        #region Callbacks
+
+        /// <summary>
+        /// The page's callbacks on the meeting's locations kept on the session reservation: getBook, the book grid of Date
+        /// (yyyy-MM-dd); save, the event's name, type and times (Date, StartTime and EndTime as HH:mm, local to the
+        /// booking's building) with the locations, less those Cancelled names ([{RoomId, ReasonId, Notes}] as JSON),
+        /// then the calendar item changed to match (PamSubject, PamMessage, the rooms as its location, the times, the
+        /// attendees, notified all when SendToAll) or cancelled when no location is left, its new change key kept;
+        /// answers the reservation summary's link.
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+
+            if (ProcessCallback)
+            {
+                try
+                {
+                    if (activeReservation == null)
+                    {
+                        _callbackResult = ErrorJsonString(Resources.Messages.SessionTimedOut);
+                        return;
+                    }
+
+                    switch (_callbackParameters["router"].ToString())
+                    {
+                        case "getBook":
+                            DateTime day = DateTime.ParseExact(callbackValue("Date"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+                            BuildBookGridData(ReservationsDatabase.PamManageBookingsBookCallback(_reservationId, _bookingId, _templateId, day, activeReservation.Bookings.ToPamEditXml()),
+                                day, activeReservation.Bookings.Where(bk => bk.Id == 0).ToList());
+                            _callbackResult = "{\"BookGridModel\":" + BookGridModel + ",\"BookGridBookings\":" + BookGridBookings + "}";
+                            break;
+                        case "save":
+                            save();
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _callbackResult = HandleCallbackError(ex, _callbackParameters);
+                }
+            }
+        }
+
+        private string callbackValue(string key)
+        {
+            return _callbackParameters.ContainsKey(key) && _callbackParameters[key] != null ? _callbackParameters[key].ToString() : string.Empty;
+        }
+
+        private void save()
+        {
+            Reservation res = activeReservation;
+            foreach (Dictionary<string, string> cancel in JsonConvert.DeserializeObject<List<Dictionary<string, string>>>(callbackValue("Cancelled") == string.Empty ? "[]" : callbackValue("Cancelled")))
+            {
+                RoomRequestBooking booking = res.Bookings.GetByRoomId(Utilities.GetInt(cancel["RoomId"]));
+                if (booking == null)
+                    continue;
+                if (booking.Id == 0)
+                {
+                    res.Bookings.Remove(booking);
+                    continue;
+                }
+                // A location taken off keeps its booking id and is written as cancelled (room -1) with its reason.
+                booking.CancelReasonId = Utilities.GetInt(cancel["ReasonId"], 0);
+                booking.CancelReasonNotes = cancel["Notes"];
+                booking.Room.Id = -1;
+            }
+
+            DateTime day = DateTime.ParseExact(callbackValue("Date"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
+            DateTime start = day.Add(TimeSpan.ParseExact(callbackValue("StartTime"), "hh\\:mm", CultureInfo.InvariantCulture));
+            DateTime end = day.Add(TimeSpan.ParseExact(callbackValue("EndTime"), "hh\\:mm", CultureInfo.InvariantCulture));
+            SavePamManageBookingsResult result = ReservationsDatabase.PamManageBookingsSave(_reservationId, callbackValue("EventName").Trim(), gcbp("EventTypeId"), start, end,
+                _bookingId, res.Bookings.ToPamManageBookingsSaveXml(), _templateId, res.Bookings.ToPamManageBookingsCancelXml(), WebUser);
+            if (!result.Success)
+            {
+                _callbackResult = ErrorJsonString(Resources.Messages.PamManageBookingsErrorSaving);
+                return;
+            }
+            Session[resSessionKey] = null;
+
+            if (!String.IsNullOrEmpty(res.ChangeKey))
+            {
+                bool allCancelled = res.Bookings.AllBookingsCancelled;
+                try
+                {
+                    if (allCancelled)
+                    {
+                        PamService.CancelCalendarItem(EmsParameters.PamUserName, EmsParameters.PamPassword, HttpUtility.HtmlDecode(WebUser.EmailAddress), WebUser.CalendarPathText, res.ItemId, res.ChangeKey);
+                    }
+                    else
+                    {
+                        res.Attendees.WebUser = WebUser;
+                        res.FullLocationForPam(",", true);
+                        DataTable item = PamService.UpdateCalendarItem(EmsParameters.PamUserName, EmsParameters.PamPassword, HttpUtility.HtmlDecode(WebUser.EmailAddress), WebUser.CalendarPathText,
+                            res.ItemId, res.ChangeKey, callbackValue("PamSubject"), callbackValue("PamMessage"), res.LocationForPam, result.GmtStart, result.GmtEnd,
+                            new EmsTimeZone(start, gcbp("TimeZoneId")).TimeZoneId, res.Attendees.EmailsToInvite, Utilities.GetBool(callbackValue("SendToAll")));
+                        ReservationsDatabase.AddPamIdsToReservation(_reservationId, item.Rows[0]["ItemId"].ToString(), item.Rows[0]["ChangeKey"].ToString());
+                    }
+                }
+                catch (Exception ex)
+                {
+                    ExceptionPrep.LogError(ex, "Changing the calendar item on PamManageBookings.aspx");
+                    _callbackResult = ErrorJsonString(allCancelled ? Resources.Messages.PamManageBookingsCalendaringCancelError : Resources.Messages.PamManageBookingsCalendaringUpdateError);
+                    return;
+                }
+            }
+
+            QSBuilder["ReservationId"] = _reservationId.ToString();
+            _callbackResult = JsonConvert.SerializeObject(new { url = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString) });
         }
 
         #endregion

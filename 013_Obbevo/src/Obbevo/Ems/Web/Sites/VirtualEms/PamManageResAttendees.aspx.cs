@@ -31,6 +31,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         private int _bookingId = -1;
         private int _templateId;
         protected HelpButton VEMSManageAttendeesHelp;
+        protected Controls_PamBook AttendeeBook;
 
         private int timezoneId
         {
@@ -171,6 +172,72 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
 
        
+        #endregion
+
+        #region Callbacks
+
+        /// <summary>
+        /// The page's callbacks on the attendees of the session reservation: the invitation callbacks (PamAttendeeCallbacks),
+        /// a change answering the attendees; getPamBook, the attendee book of the meeting's day moved by Days, from the book's
+        /// start time moved by Hours; save, the attendees sent to the calendar item (those added or taken off notified), its
+        /// new change key kept, answering the page's message.
+        /// </summary>
+        public override void RaiseCallbackEvent(string eventArgument)
+        {
+            base.RaiseCallbackEvent(eventArgument);
+
+            if (ProcessCallback)
+            {
+                try
+                {
+                    var res = Session[resSessionKey] as Reservation;
+                    if (res == null)
+                    {
+                        _callbackResult = ErrorJsonString(Resources.Messages.SessionTimedOut);
+                        return;
+                    }
+                    AttendeeBook.TemplateId = _templateId;
+                    switch (_callbackParameters["router"].ToString())
+                    {
+                        case "getPamBook":
+                            var tz = new EmsTimeZone(res.PamOriginalGmtStart, timezoneId);
+                            DateTime day = res.PamOriginalGmtStart.AddMinutes(-tz.Bias).Date.AddDays(Utilities.GetInt(_callbackParameters["Days"], 0));
+                            string book = AttendeeBook.BuildBookCallback(day.Add(EmsParameters.BookStartTime).AddHours(Utilities.GetInt(_callbackParameters["Hours"], 0)), timezoneId);
+                            _callbackResult = AttendeeBook.PamConfigOk ? book : ErrorJsonString(Resources.Errors.PamBookProblem);
+                            break;
+                        case "save":
+                            res.Attendees.WebUser = WebUser;
+                            try
+                            {
+                                DataTable item = PamService.UpdateCalendarItem(EmsParameters.PamUserName, EmsParameters.PamPassword, HttpUtility.HtmlDecode(WebUser.EmailAddress),
+                                    WebUser.CalendarPathText, res.ItemId, res.ChangeKey, null, null, null, DateTime.MinValue, DateTime.MinValue, null, res.Attendees.EmailsToInvite, false);
+                                res.ChangeKey = item.Rows[0]["ChangeKey"].ToString();
+                                ReservationsDatabase.AddPamIdsToReservation(_reservationId, res.ItemId, res.ChangeKey);
+                            }
+                            catch (Exception ex)
+                            {
+                                ExceptionPrep.LogError(ex, "Updating the calendar item on PamManageResAttendees.aspx");
+                                _callbackResult = ErrorJsonString(Resources.Messages.PamManageResAttendeesError);
+                                return;
+                            }
+                            _callbackResult = JsonConvert.SerializeObject(new { saved = Resources.Messages.PamManageResAttendeesSuccess });
+                            break;
+                        default:
+                            _callbackResult = Infrastructure.PamAttendeeCallbacks.Answer(this, AttendeeBook, res.Attendees, _callbackParameters, timezoneId);
+                            if (_callbackResult == "{}")
+                            {
+                                _callbackResult = JsonConvert.SerializeObject(new { attendees = res.Attendees.Where(a => a.SendToFreebusyCall) });
+                            }
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _callbackResult = HandleCallbackError(ex, _callbackParameters);
+                }
+            }
+        }
+
         #endregion
     }
 }

@@ -25,7 +25,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
     using System.Web.UI;
     using System.Web.UI.WebControls;
 
-    public class Reservations_RoomRequest : BaseRoomRequest, ICallbackEventHandler, IRegisterHolidays
+    public partial class Reservations_RoomRequest : BaseRoomRequest, ICallbackEventHandler, IRegisterHolidays
     {
         private Reservations.Booking _booking;
 
@@ -844,6 +844,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         case "validateServiceOnly" when activeReservation.RulesTemplate.TemplateMode == ProcessTemplateModes.ServiceOnly:
                             validateServiceOnly();
                             break;
+                        default:
+                            pamCallback(_callbackParameters["router"].ToString());
+                            break;
                     }
                 }
                 catch (Exception ex)
@@ -1156,7 +1159,14 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 return;
             }
 
+            // The template's invitations: the meeting is made on the calendar service first (Reservations_RoomRequest.Pam.cs).
+            if (!createPamMeeting(reservation))
+            {
+                _callbackResult = ErrorJsonString(Messages.ErrorCreatingCalendarItem);
+                return;
+            }
             SaveReservationResult result = ReservationsDatabase.SaveReservation(reservation, WebUser);
+            addPamIds(result.ReservationId);
             if (rules.GetParameter(EmsParameters.Keys.RoomRequest.SendConfirmationOnSubmit, EmsParameters.ReservationsSendSummaryOnSubmit))
             {
                 new ReservationConfirmationEmailer().SendReservationConfirmation(

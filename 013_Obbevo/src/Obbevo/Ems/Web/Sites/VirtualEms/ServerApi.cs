@@ -235,7 +235,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             };
             foreach (ReservationSummaryBookingModel booking in model.BookingData)
             {
-                booking.EditUrl = UrlHelpers.BuildBookingEditUrl(reservationId, booking.Id, templateId, false, (ProcessTemplateModes)column(details, "TemplateMode").GetInt());
+                booking.EditUrl = UrlHelpers.BuildBookingEditUrl(reservationId, booking.Id, templateId, !string.IsNullOrEmpty(Convert.ToString(column(details, "ItemId"))),
+                    (ProcessTemplateModes)column(details, "TemplateMode").GetInt());
                 booking.EditServicesUrl = UrlHelpers.BuildEditServicesLink(booking.Id);
             }
             model.Attachments.ForEach(a => a.Link = UrlHelpers.BuildAttachmentLink(a.Id));
