@@ -80,6 +80,13 @@ namespace Obbevo.Tests
         }
     }
 
+    // Apart from the other classes: a copy of the site that stops while these run stops the calendar stand-in its start started.
+    [CollectionDefinition("Invitations", DisableParallelization = true)]
+    public class InvitationsCollection
+    {
+    }
+
+    [Collection("Invitations")]
     public class InvitationTests : IClassFixture<InvitationsSite>
     {
         internal const int Id = 822200;

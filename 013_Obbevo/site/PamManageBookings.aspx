@@ -52,8 +52,9 @@
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>
         // The meeting's locations kept on the session reservation, its details and attendees from the calendar item: a location
-        // is taken off (with the cancel reason) or added on RoomRequest (its add link, with the meeting's date and times), the
-        // rooms' book grid moves by day, and the save stores the locations and changes the calendar item (the page's callback).
+        // is taken off (with the cancel reason), added or edited on RoomRequest (its add and modify links, with the meeting's
+        // date and times), the rooms' book grid moves by day, and the save stores the locations and changes the calendar item
+        // (the page's callback).
         var pm = {
             options: <%= PageOptions ?? "{}" %>,
             rules: <%= TemplateRules ?? "{}" %>,
@@ -86,13 +87,19 @@
                     var where = pm.room(b.RoomId), tr = document.createElement("tr"), remove = document.createElement("button");
                     if (!where) return;
                     var off = pm.cancelled.some(function (c) { return c.RoomId == b.RoomId; });
-                    tr.innerHTML = "<td></td><td></td>";
+                    tr.innerHTML = "<td></td><td></td><td></td>";
                     tr.cells[0].textContent = pm.text(where.building.Description) + " - " + pm.text(where.room.Description) + (pm.conflicted.indexOf(b.RoomId) >= 0 ? " (!)" : "");
                     tr.style.textDecoration = off ? "line-through" : "";
                     remove.type = "button"; remove.className = "btn btn-link pm-remove"; remove.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.RemoveLocation) %>";
                     remove.style.display = off || pm.options.ReadOnly ? "none" : "";
                     remove.onclick = function () { pm.remove(b.RoomId); };
                     tr.cells[1].appendChild(remove);
+                    if (b.Id > 0 && !off && !pm.options.ReadOnly) {
+                        var edit = document.createElement("a");
+                        edit.className = "pm-edit"; edit.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.EditLocation) %>";
+                        edit.href = pm.options.RoomRequestModifyUrl + "&BookingId=" + b.Id + pm.times();
+                        tr.cells[2].appendChild(edit);
+                    }
                     body.appendChild(tr);
                 });
             },
@@ -105,11 +112,13 @@
                 pm.cancelled.push({ RoomId: roomId, ReasonId: reason ? reason.ID : 0, Notes: pm.value("pmCancelNotes") });
                 pm.locations();
             },
-            minutes: function (id) { var t = moment(pm.value(id), "HH:mm"); return t.hours() * 60 + t.minutes(); },
+            // The meeting's date and times as the room request page takes them (minutes from midnight), in the booking's time zone.
+            times: function () {
+                var minutes = function (id) { var t = moment(pm.value(id), "HH:mm"); return t.hours() * 60 + t.minutes(); };
+                return "&bd=" + encodeURIComponent(pm.value("pmDate")) + "&st=" + minutes("pmStart") + "&et=" + minutes("pmEnd") + "&tzId=" + pm.value("ems_TimezoneId");
+            },
             addLocation: function () {
-                if (!pm.options.RoomRequestAddUrl) return false;
-                location.href = pm.options.RoomRequestAddUrl + "&bd=" + encodeURIComponent(pm.value("pmDate")) + "&st=" + pm.minutes("pmStart") + "&et=" + pm.minutes("pmEnd")
-                    + "&tzId=" + pm.value("ems_TimezoneId");
+                if (pm.options.RoomRequestAddUrl) location.href = pm.options.RoomRequestAddUrl + pm.times();
                 return false;
             },
             showBook: function () {
@@ -162,7 +171,7 @@
             document.getElementById("pmSubject").value = <%= Json(PamSubject ?? "") %>;
             document.getElementById("pmMessageText").value = <%= Json(PamMessage ?? "") %>;
             document.getElementById("pmMeeting").style.display = typeof Ems_isPam !== "undefined" && Ems_isPam ? "" : "none";
-            pm.attendees.forEach(function (a) {
+            pm.attendees.filter(function (a) { return a.Email !== "All Attendees"; }).forEach(function (a) {
                 var li = document.createElement("li");
                 li.textContent = pm.text(a.DisplayName) + " <" + a.Email + "> " + a.ResponseStatus;
                 document.getElementById("pmAttendees").appendChild(li);

@@ -139,6 +139,80 @@
 </asp:Content>
 <asp:Content ContentPlaceHolderID="bottomJSHolder" runat="server">
     <script>
+        // Invitations (Reservations_RoomRequest.Pam.cs): on a template that allows them the attendees are looked up on the calendar
+        // service and added to the session reservation, their free/busy shown in the attendee book (its links take one off or open a
+        // distribution list); the save sends the meeting's message, how it shows the time and its reminder. Adding or changing a
+        // meeting's location keeps it on the session reservation and goes back to PamManageBookings (Done).
+        // The attendee book's links, and PamUploadAttachment.aspx naming the file it kept.
+        function removeAttendee(guid) { rr.call("removeAttendee", rr.when({ toRemove: guid }), rr.pam.later); return false; }
+        function explodeGroup(guid) { rr.call("explodeGroup", rr.when({ groupToExplode: guid }), rr.pam.later); return false; }
+        function setAttachment(name) { document.getElementById("rrAttachment").textContent = name; }
+        // Once the page's script has made rr.
+        document.addEventListener("DOMContentLoaded", function () {
+            rr.pam = {
+                on: !!(rr.rules && rr.rules.AllowInvitations) && <%= PageMode == Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.AddPamLocation ? "false" : "true" %>,
+                // The attendee book's day (the requested date until it is moved) and its hours from the book's start time.
+                day: "",
+                hours: 0,
+                find: function () {
+                    rr.call("findAttendee", rr.when({ SearchText: rr.value("rrAttendeeSearch") }), function (r) {
+                        var body = document.querySelector("#rrAttendeesFound tbody");
+                        body.innerHTML = "";
+                        r.attendees.forEach(function (a) {
+                            var tr = document.createElement("tr"), add = document.createElement("button");
+                            tr.innerHTML = "<td></td><td></td><td></td><td></td>";
+                            tr.cells[0].textContent = rr.text(a.Name); tr.cells[1].textContent = a.Email; tr.cells[2].textContent = rr.text(a.JobTitle);
+                            add.type = "button"; add.className = "btn btn-default rr-add-attendee"; add.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.Add) %>";
+                            add.onclick = function () { rr.call("addAttendee", rr.when({ Email: a.Email }), rr.pam.later); };
+                            tr.cells[3].appendChild(add);
+                            body.appendChild(tr);
+                        });
+                    });
+                },
+                show: function () {
+                    if (!rr.pam.day) return;
+                    var values = rr.when({ Hours: rr.pam.hours });
+                    values.Date = rr.pam.day;
+                    rr.call("getPamBook", values, function (r) {
+                        document.getElementById("pamBookHeader").innerHTML = r.pamHeaderHtml || "";
+                        document.getElementById("pamBookContent").innerHTML = r.pamBookHtml || "";
+                        document.getElementById(sAttendeeBookDateLabelId).textContent = r.pamDisplayDate || "";
+                    });
+                },
+                // After a change, once its callback has finished.
+                later: function () { setTimeout(rr.pam.show, 0); }
+            };
+            // The attendee book moves with the book grid (movePamBook) by the hours asked; a new date starts it again.
+            var rrMoveBooks = movePamBook;
+            movePamBook = function (hours) {
+                rr.pam.hours += hours;
+                rrMoveBooks(hours);
+                if (rr.pam.on) rr.pam.show();
+                return false;
+            };
+            // The save sends the meeting's details.
+            var rrCall = rr.call;
+            rr.call = function (router, values, done) {
+                if (router === "save") {
+                    values.PamMessage = rr.value("rrPamMessage"); values.PamShowTimeAs = rr.value("rrPamShowTimeAs"); values.PamReminder = rr.value("rrPamReminder");
+                }
+                return rrCall(router, values, done);
+            };
+            if (rr.pam.on) {
+                document.getElementById("rrInvitations").style.display = "";
+                document.getElementById("rrPamShowTimeAs").value = rr.defaults.PamShowTimeAs;
+                document.getElementById("rrPamReminder").value = rr.defaults.PamReminder;
+                rr.pam.day = rr.value("rrDate");
+                document.getElementById("rrDate").addEventListener("change", function () { rr.pam.day = rr.value("rrDate"); rr.pam.hours = 0; rr.pam.show(); });
+                rr.pam.show();
+            }
+            <% if (IsPamLocation) { %>
+            document.getElementById("rrDetails").style.display = "none";
+            document.getElementById("rrPamDetails").style.display = "none";
+            <% } %>
+        });
+    </script>
+    <script>
         // The page's data (template rules, defaults, groups, contacts, questions) shown in its fields; each action goes to
         // the page's callback router and its answer is shown: filters, rooms, the book grid, the selected rooms, the save.
         var rr = {
@@ -399,72 +473,7 @@
                         Attendance: rr.value("rrServiceAttendance") }), rr.showCart);
                 };
             }
-        })(<%= (int)PageMode %>, typeof roomRequestEditData === "undefined" ? null : roomRequestEditData, <%= CategoryAvailabilityData %>);
+        })(<%= (int)PageMode %>, <%= PageMode == Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.EditBooking ? "roomRequestEditData" : "null" %>, <%= CategoryAvailabilityData %>);
 
-        // Invitations (Reservations_RoomRequest.Pam.cs): on a template that allows them the attendees are looked up on the calendar
-        // service and added to the session reservation, their free/busy shown in the attendee book (its links take one off or open a
-        // distribution list); the save sends the meeting's message, how it shows the time and its reminder. Adding or changing a
-        // meeting's location keeps it on the session reservation and goes back to PamManageBookings (Done).
-        rr.pam = {
-            on: !!(rr.rules && rr.rules.AllowInvitations) && <%= PageMode == Obbevo.Ems.Web.Sites.VirtualEms.Models.PageMode.AddPamLocation ? "false" : "true" %>,
-            hours: 0,
-            find: function () {
-                rr.call("findAttendee", rr.when({ SearchText: rr.value("rrAttendeeSearch") }), function (r) {
-                    var body = document.querySelector("#rrAttendeesFound tbody");
-                    body.innerHTML = "";
-                    r.attendees.forEach(function (a) {
-                        var tr = document.createElement("tr"), add = document.createElement("button");
-                        tr.innerHTML = "<td></td><td></td><td></td><td></td>";
-                        tr.cells[0].textContent = rr.text(a.Name); tr.cells[1].textContent = a.Email; tr.cells[2].textContent = rr.text(a.JobTitle);
-                        add.type = "button"; add.className = "btn btn-default rr-add-attendee"; add.textContent = "<%= HttpUtility.JavaScriptStringEncode(Resources.ScreenText.Add) %>";
-                        add.onclick = function () { rr.call("addAttendee", rr.when({ Email: a.Email }), rr.pam.later); };
-                        tr.cells[3].appendChild(add);
-                        body.appendChild(tr);
-                    });
-                });
-            },
-            show: function () {
-                rr.call("getPamBook", rr.when({ Hours: rr.pam.hours }), function (r) {
-                    document.getElementById("pamBookHeader").innerHTML = r.pamHeaderHtml || "";
-                    document.getElementById("pamBookContent").innerHTML = r.pamBookHtml || "";
-                    document.getElementById(sAttendeeBookDateLabelId).textContent = r.pamDisplayDate || "";
-                });
-            },
-            // After a change, once its callback has finished.
-            later: function () { setTimeout(rr.pam.show, 0); }
-        };
-        function removeAttendee(guid) { rr.call("removeAttendee", rr.when({ toRemove: guid }), rr.pam.later); return false; }
-        function explodeGroup(guid) { rr.call("explodeGroup", rr.when({ groupToExplode: guid }), rr.pam.later); return false; }
-        // PamUploadAttachment.aspx names the file it kept.
-        function setAttachment(name) { document.getElementById("rrAttachment").textContent = name; }
-        // The attendee book moves with the book grid (movePamBook): by the hours asked within the day, to the grid's date.
-        var rrMoveBooks = movePamBook;
-        movePamBook = function (hours) {
-            if (Math.abs(hours) < 24) rr.pam.hours += hours;
-            rrMoveBooks(hours);
-            if (rr.pam.on) rr.pam.show();
-            return false;
-        };
-        // The save sends the meeting's details.
-        var rrCall = rr.call;
-        rr.call = function (router, values, done) {
-            if (router === "save") {
-                values.PamMessage = rr.value("rrPamMessage"); values.PamShowTimeAs = rr.value("rrPamShowTimeAs"); values.PamReminder = rr.value("rrPamReminder");
-            }
-            return rrCall(router, values, done);
-        };
-        (function () {
-            if (rr.pam.on) {
-                document.getElementById("rrInvitations").style.display = "";
-                document.getElementById("rrPamShowTimeAs").value = rr.defaults.PamShowTimeAs;
-                document.getElementById("rrPamReminder").value = rr.defaults.PamReminder;
-                document.getElementById("rrDate").addEventListener("change", rr.pam.show);
-                rr.pam.show();
-            }
-            <% if (IsPamLocation) { %>
-            document.getElementById("rrDetails").style.display = "none";
-            document.getElementById("rrPamDetails").style.display = "none";
-            <% } %>
-        })();
     </script>
 </asp:Content>

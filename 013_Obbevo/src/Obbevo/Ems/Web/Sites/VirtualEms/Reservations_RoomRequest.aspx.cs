@@ -809,6 +809,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
                     switch (_callbackParameters["router"].ToString())
                     {
+                        // The invitation callbacks (Reservations_RoomRequest.Pam.cs).
+                        default:
+                            pamCallback(_callbackParameters["router"].ToString());
+                            break;
                         case "getFiltersForFacility":
                             getFiltersForFacility(FloorsFilter, RoomTypesFilter, FeaturesFilter, SetupTypesFilter, AreasFilter, FeaturesLabel);
                             break;
@@ -843,9 +847,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                             break;
                         case "validateServiceOnly" when activeReservation.RulesTemplate.TemplateMode == ProcessTemplateModes.ServiceOnly:
                             validateServiceOnly();
-                            break;
-                        default:
-                            pamCallback(_callbackParameters["router"].ToString());
                             break;
                     }
                 }
