@@ -27,9 +27,7 @@
         <table class="table">
             <tbody data-bind="foreach: BookingData">
                 <tr><td data-bind="text: moment(EventStart).format('L')"></td><td data-bind="text: moment(EventStart).format('LT') + ' - ' + moment(EventEnd).format('LT')"></td>
-                    <td data-bind="text: Location"></td><td data-bind="text: Status"></td>
-                    <%-- A booking of a reservation tied to a calendar item is edited with the meeting's locations (PamManageBookings.aspx). --%>
-                    <td><a class="pam-edit-location" data-bind="visible: $root.ReservationData[0].ItemId && !$root.ViewOnly, attr: { href: EditUrl }"><%= Resources.ScreenText.EditLocation %></a></td></tr>
+                    <td data-bind="text: Location"></td><td data-bind="text: Status"></td></tr>
             </tbody>
         </table>
         <obbevo:HelpButton ID="VEMSCategoryAvailabilityHelp" runat="server" LookupKey="VEMSCategoryAvailabilityHelp" />
