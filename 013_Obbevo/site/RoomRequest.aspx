@@ -265,12 +265,13 @@
                 values.Features = Array.prototype.map.call(document.querySelectorAll("#rrFeaturesHolder input:checked"), function (c) { return c.value; }).join(",");
                 return rr.when(values);
             },
-            loadFilters: function () {
+            loadFilters: function (then) {
                 rr.call("getFiltersForFacility", { FacilityId: rr.value("rrFacility") }, function (r) {
                     document.getElementById("rrFloorsHolder").innerHTML = r.floorsHtml || "";
                     document.getElementById("rrRoomTypesHolder").innerHTML = r.roomTypesHtml || "";
                     document.getElementById("rrSetupTypesHolder").innerHTML = r.setupTypesHtml || "";
                     document.getElementById("rrFeaturesHolder").innerHTML = r.featuresHtml || "";
+                    if (then) setTimeout(then, 0);
                 });
             },
             search: function () {
@@ -422,7 +423,8 @@
                     if (select) select.addEventListener("change", function () { rr.dependants(u.Id, select.value); });
                 });
             });
-            if (rr.templateId > 0) rr.loadFilters();
+            // A room picked with its times elsewhere (Browse for Space: roomid, start, end) is added once the filters are in.
+            if (rr.templateId > 0) rr.loadFilters(rr.defaults.RoomId > 0 ? function () { rr.addRoom(rr.defaults.RoomId); } : null);
         })();
     </script>
     <script>
