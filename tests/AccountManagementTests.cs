@@ -81,8 +81,8 @@ namespace Obbevo.Tests
         }
     }
 
-    // Its site starts with the mail settings set, which the other classes of this collection change too.
-    [Collection("Mail settings")]
+    // Its site starts with settings set for it (the mail server), which the other classes of this collection set or read too.
+    [Collection("Settings at site start")]
     public class AccountManagementTests : IClassFixture<AccountManagementSite>
     {
         private const int Id = AccountManagementSite.Id;
@@ -276,19 +276,8 @@ namespace Obbevo.Tests
         /// </summary>
         private JToken Api(string method, object arguments, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "ServerApi.asmx/" + method);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(arguments ?? new object()));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-            {
-                string answer = (string)JObject.Parse(reader.ReadToEnd())["d"];
-                return answer == null ? null : JToken.Parse(answer);
-            }
+            string answer = (string)_site.Api(method, arguments, cookies);
+            return answer == null ? null : JToken.Parse(answer);
         }
 
         internal static void Setting(string column, string key, string value)

@@ -40,8 +40,8 @@ namespace Obbevo.Tests
         }
     }
 
-    // Its site starts with the mail settings set, which the other classes of this collection change too.
-    [Collection("Mail settings")]
+    // Its site starts with settings set for it (the mail server), which the other classes of this collection set or read too.
+    [Collection("Settings at site start")]
     public class ChangeReservationTests : IClassFixture<ChangeReservationSite>
     {
         private const int Id = 819200;

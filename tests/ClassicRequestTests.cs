@@ -44,6 +44,8 @@ namespace Obbevo.Tests
         }
     }
 
+    // Its site starts with settings set for it (guests' requests), which the other classes of this collection set or read too.
+    [Collection("Settings at site start")]
     public class ClassicRequestTests : IClassFixture<ClassicRequestSite>
     {
         private const int Id = 818100;
@@ -240,16 +242,7 @@ namespace Obbevo.Tests
         /// </summary>
         private JObject Call(string method, object args, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "ServerApi.asmx/" + method);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(args));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return JObject.Parse((string)JObject.Parse(reader.ReadToEnd())["d"]);
+            return JObject.Parse((string)_site.Api(method, args, cookies));
         }
 
         /// <summary>

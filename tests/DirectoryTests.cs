@@ -239,16 +239,7 @@ namespace Obbevo.Tests
 
         private JObject SaveRestAdmin(JObject settings, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "ServerApi.asmx/SaveRestAdmin");
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { settings = settings.ToString(Formatting.None) }));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return JObject.Parse((string)JObject.Parse(reader.ReadToEnd())["d"]);
+            return JObject.Parse((string)_site.Api("SaveRestAdmin", new { settings = settings.ToString(Formatting.None) }, cookies));
         }
 
         private CookieContainer SignIn(string email, string password)

@@ -23,6 +23,8 @@ namespace Obbevo.Tests
         public MyReservationsSite() : base(8142, true, "VirtualEMS,VirtualRequestOnly") { }
     }
 
+    // Its guest menu reads a setting (guests' requests) that other classes of this collection set while their sites start.
+    [Collection("Settings at site start")]
     public class MyReservationsTests : IClassFixture<MyReservationsSite>
     {
         private const int Id = 814200;
@@ -179,16 +181,7 @@ namespace Obbevo.Tests
         /// </summary>
         private string ServerApi(string method, string date, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "ServerApi.asmx/" + method);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes("{\"date\":\"" + date + "\"}");
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return (string)JObject.Parse(reader.ReadToEnd())["d"];
+            return (string)_site.Api(method, new { date }, cookies);
         }
 
         private static void Setup()

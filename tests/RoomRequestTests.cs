@@ -38,8 +38,8 @@ namespace Obbevo.Tests
         }
     }
 
-    // Its site starts with the mail settings set, which the other classes of this collection change too.
-    [Collection("Mail settings")]
+    // Its site starts with settings set for it (the mail server), which the other classes of this collection set or read too.
+    [Collection("Settings at site start")]
     public class RoomRequestTests : IClassFixture<RoomRequestSite>
     {
         internal const int Id = 816100;

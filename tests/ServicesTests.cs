@@ -285,16 +285,7 @@ namespace Obbevo.Tests
         /// </summary>
         private string Api(string method, object args, CookieContainer cookies)
         {
-            var request = (HttpWebRequest)WebRequest.Create(_site.Url + "ServerApi.asmx/" + method);
-            request.CookieContainer = cookies;
-            request.Method = "POST";
-            request.ContentType = "application/json; charset=utf-8";
-            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(args));
-            using (Stream stream = request.GetRequestStream())
-                stream.Write(body, 0, body.Length);
-            using (var response = (HttpWebResponse)request.GetResponse())
-            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
-                return (string)JObject.Parse(reader.ReadToEnd())["d"];
+            return (string)_site.Api(method, args, cookies);
         }
 
         /// <summary>

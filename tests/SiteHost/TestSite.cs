@@ -8,6 +8,8 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Obbevo.Tests.SiteHost
@@ -202,6 +204,24 @@ namespace Obbevo.Tests.SiteHost
             });
             Assert.DoesNotContain("\"success\":\"0\"", result);
             return result;
+        }
+
+        /// <summary>
+        /// Posts the arguments as JSON to a web method of the site's script service (ServerApi.asmx), as the page scripts
+        /// do; gives the "d" of its answer.
+        /// </summary>
+        public JToken Api(string method, object arguments, CookieContainer cookies)
+        {
+            var request = (HttpWebRequest)WebRequest.Create(Url + "ServerApi.asmx/" + method);
+            request.CookieContainer = cookies;
+            request.Method = "POST";
+            request.ContentType = "application/json; charset=utf-8";
+            byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(arguments ?? new object()));
+            using (Stream stream = request.GetRequestStream())
+                stream.Write(body, 0, body.Length);
+            using (var response = (HttpWebResponse)request.GetResponse())
+            using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
+                return JObject.Parse(reader.ReadToEnd())["d"];
         }
 
         /// <summary>
