@@ -44,32 +44,8 @@ namespace Obbevo.Tests
         /// </summary>
         public void Calendar()
         {
-            int port = new Uri(CalendarUrl).Port;
-            if (Answers(port))
-                return;
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "start-site.sh")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            _calendar = Process.Start(new ProcessStartInfo("mono", "stubs/PlanAMeeting/bin/Debug/net48/PlanAMeeting.exe --port " + port + " --directory stubs/PlanAMeeting/directory.xml")
-                { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true });
-            for (int i = 0; i < 50 && !Answers(port); i++)
-                System.Threading.Thread.Sleep(200);
-        }
-
-        private static bool Answers(int port)
-        {
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    client.Connect("127.0.0.1", port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            _calendar = TestSite.StandIn("stubs/PlanAMeeting/bin/Debug/net48/PlanAMeeting.exe", new Uri(CalendarUrl).Port,
+                "--directory stubs/PlanAMeeting/directory.xml") ?? _calendar;
         }
 
         public void Dispose()

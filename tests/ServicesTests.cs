@@ -337,32 +337,7 @@ namespace Obbevo.Tests
         {
             string config = Path.Combine(_site.SiteFolder, "web.config");
             int port = int.Parse(Regex.Match(File.ReadAllText(config), "addCallAction=\"http://127.0.0.1:(\\d+)").Groups[1].Value);
-            if (Answers(port))
-                return null;
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "start-site.sh")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
-            Process process = Process.Start(new ProcessStartInfo("mono", "stubs/ExternalOrdering/bin/Debug/net48/ExternalOrdering.exe --port " + port + " --config " + config)
-                { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true });
-            for (int i = 0; i < 50 && !Answers(port); i++)
-                System.Threading.Thread.Sleep(200);
-            return process;
-        }
-
-        private static bool Answers(int port)
-        {
-            try
-            {
-                using (var client = new TcpClient())
-                {
-                    client.Connect("127.0.0.1", port);
-                    return true;
-                }
-            }
-            catch (SocketException)
-            {
-                return false;
-            }
+            return TestSite.StandIn("stubs/ExternalOrdering/bin/Debug/net48/ExternalOrdering.exe", port, "--config " + config);
         }
 
         /// <summary>

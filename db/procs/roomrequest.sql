@@ -346,6 +346,41 @@ BEGIN
     SELECT vNone AS ResourceId, vNone AS QuantityInUse, bookStart AS StartTime, bookEnd AS EndTime FROM DUAL WHERE FALSE;
 END//
 
+-- The bookings of a reservation (<bookings><booking rId start end stId etId sc od isHost sId/>..; start/end the reserved
+-- GMT times) under its event name: the building's local time with the room's setup and teardown around the event, the
+-- conflict status when a booking in a booked status already holds the room then (none with ConflictStatusId 0), else
+-- the booking's own status or the reserve status; the location text od, else TempRoomDescription.
+CREATE OR REPLACE PROCEDURE vems_RoomRequest_InsertBookings(ReservationId INT, EventName VARCHAR(255), BookingsXml MEDIUMTEXT, ConflictStatusId INT,
+    ReserveStatusId INT, TempRoomDescription VARCHAR(255), AuditName VARCHAR(50))
+BEGIN
+    DECLARE i INT DEFAULT 1;
+    DECLARE n INT DEFAULT IFNULL(ExtractValue(BookingsXml, 'count(//booking)'), 0);
+    DECLARE vRoomId, vStatusId, vBias INT;
+    DECLARE vStart, vEnd DATETIME;
+    DECLARE vSetup, vTeardown DECIMAL(5,2);
+    WHILE i <= n DO
+        SET vRoomId = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@rId')) AS INT),
+            vStart = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@start')) AS DATETIME),
+            vEnd = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@end')) AS DATETIME),
+            vStatusId = CAST(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sId')), '') AS INT);
+        SELECT m.SetupHours, m.TeardownHours, IFNULL(z.MinuteBias, 0) INTO vSetup, vTeardown, vBias
+        FROM tblRoom m JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID WHERE m.ID = vRoomId;
+        IF IFNULL(ConflictStatusId, 0) > 0 AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
+            WHERE b.RoomID = vRoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < vEnd AND b.GMTEndTime > vStart) THEN
+            SET vStatusId = ConflictStatusId;
+        END IF;
+        INSERT INTO tblBooking (ReservationID, RoomID, EventName, EventTypeID, StatusID, TimeEventStart, TimeEventEnd, TimeBookingStart, TimeBookingEnd,
+            GMTStartTime, GMTEndTime, SetupTypeID, SetupCount, TempRoomDescription, IsHost, AuditName, DateAdded)
+        VALUES (ReservationId, vRoomId, EventName, NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@etId')) AS INT), 0), IFNULL(vStatusId, ReserveStatusId),
+            vStart + INTERVAL vBias MINUTE + INTERVAL CAST(vSetup * 60 AS INT) MINUTE, vEnd + INTERVAL vBias MINUTE - INTERVAL CAST(vTeardown * 60 AS INT) MINUTE,
+            vStart + INTERVAL vBias MINUTE, vEnd + INTERVAL vBias MINUTE, vStart, vEnd,
+            NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@stId')) AS INT), 0), CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sc')) AS INT),
+            COALESCE(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@od')), ''), NULLIF(TempRoomDescription, '')),
+            ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@isHost')) = '1', AuditName, NOW());
+        SET i = i + 1;
+    END WHILE;
+END//
+
 -- Saves a room request: the reservation, its comment (a note of CommentTypeId), its answers (<udfs><udf udfId answer/>..)
 -- and its bookings (<bookings><booking rId start end stId etId sc od isHost sId/>..; start/end the reserved GMT times),
 -- in the building's local time with the room's setup and teardown around the event, in the template's conflict status
@@ -362,9 +397,6 @@ CREATE OR REPLACE PROCEDURE vems_RoomRequest_SaveReservation(EventName VARCHAR(2
 BEGIN
     DECLARE i INT DEFAULT 1;
     DECLARE n INT DEFAULT IFNULL(ExtractValue(UdfsXml, 'count(//udf)'), 0);
-    DECLARE vRoomId, vStatusId, vBias INT;
-    DECLARE vStart, vEnd DATETIME;
-    DECLARE vSetup, vTeardown DECIMAL(5,2);
     DECLARE vAnswer TEXT;
     INSERT INTO tblReservation (EventName, EventTypeID, GroupID, ContactID, TempContact, Phone, Fax, EmailAddress, AltContactID, AltTempContact, AltPhone, AltFax,
         AltEmailAddress, BillingReference, PONumber, WebUserID, WebTemplateID, TimeZoneID, ReservationSourceID, AuditName, DateAdded)
@@ -381,29 +413,9 @@ BEGIN
         END IF;
         SET i = i + 1;
     END WHILE;
-    SET i = 1, n = IFNULL(ExtractValue(BookingsXml, 'count(//booking)'), 0);
-    WHILE i <= n DO
-        SET vRoomId = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@rId')) AS INT),
-            vStart = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@start')) AS DATETIME),
-            vEnd = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@end')) AS DATETIME),
-            vStatusId = CAST(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sId')), '') AS INT);
-        SELECT m.SetupHours, m.TeardownHours, IFNULL(z.MinuteBias, 0) INTO vSetup, vTeardown, vBias
-        FROM tblRoom m JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID WHERE m.ID = vRoomId;
-        IF IFNULL(ConflictStatusId, 0) > 0 AND NOT EXISTS (SELECT 1 FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId AND t.Mode = 3)
-            AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
-            WHERE b.RoomID = vRoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < vEnd AND b.GMTEndTime > vStart) THEN
-            SET vStatusId = ConflictStatusId;
-        END IF;
-        INSERT INTO tblBooking (ReservationID, RoomID, EventName, EventTypeID, StatusID, TimeEventStart, TimeEventEnd, TimeBookingStart, TimeBookingEnd,
-            GMTStartTime, GMTEndTime, SetupTypeID, SetupCount, TempRoomDescription, IsHost, AuditName, DateAdded)
-        VALUES (ReservationId, vRoomId, EventName, NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@etId')) AS INT), 0), IFNULL(vStatusId, ReserveStatusId),
-            vStart + INTERVAL vBias MINUTE + INTERVAL CAST(vSetup * 60 AS INT) MINUTE, vEnd + INTERVAL vBias MINUTE - INTERVAL CAST(vTeardown * 60 AS INT) MINUTE,
-            vStart + INTERVAL vBias MINUTE, vEnd + INTERVAL vBias MINUTE, vStart, vEnd,
-            NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@stId')) AS INT), 0), CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sc')) AS INT),
-            COALESCE(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@od')), ''), NULLIF(TempRoomDescription, '')),
-            ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@isHost')) = '1', AuditName, NOW());
-        SET i = i + 1;
-    END WHILE;
+    CALL vems_RoomRequest_InsertBookings(ReservationId, EventName, BookingsXml,
+        IF(EXISTS (SELECT 1 FROM tblWebTemplate t WHERE t.TemplateID = ProcessTemplateId AND t.Mode = 3), 0, ConflictStatusId), ReserveStatusId,
+        TempRoomDescription, AuditName);
     SET ServiceOrderViolation = 0, ReportSetupId = -1;
 END//
 

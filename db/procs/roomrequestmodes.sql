@@ -4,41 +4,14 @@
 -- Attachments of a reservation: tblAttachment rows of ParentTypeID -42.
 DELIMITER //
 
--- Adds bookings to a saved reservation (<bookings><booking rId start end stId etId sc od isHost sId/>..; start/end the
--- reserved GMT times), as vems_RoomRequest_SaveReservation saves them: the reservation's event name, the building's
--- local time with the room's setup and teardown around the event, the template's conflict status when a booking in a
--- booked status already holds the room then. Services are not saved here.
+-- Adds bookings to a saved reservation as vems_RoomRequest_SaveReservation saves them (vems_RoomRequest_InsertBookings):
+-- under the reservation's event name, with its template's conflict and reserve statuses. Services are not saved here.
 CREATE OR REPLACE PROCEDURE vems_RoomRequest_AddBookings(ReservationId INT, AuditName VARCHAR(50), WebTemplateId INT, BookingsXml MEDIUMTEXT,
     ServiceOrdersXml MEDIUMTEXT)
 BEGIN
-    DECLARE i INT DEFAULT 1;
-    DECLARE n INT DEFAULT IFNULL(ExtractValue(BookingsXml, 'count(//booking)'), 0);
-    DECLARE vRoomId, vStatusId, vBias INT;
-    DECLARE vStart, vEnd DATETIME;
-    DECLARE vSetup, vTeardown DECIMAL(5,2);
-    DECLARE vEventName VARCHAR(255) DEFAULT (SELECT r.EventName FROM tblReservation r WHERE r.ID = ReservationId);
-    DECLARE vConflictStatusId INT DEFAULT (SELECT t.ConflictStatusID FROM tblWebTemplate t WHERE t.TemplateID = WebTemplateId);
-    DECLARE vReserveStatusId INT DEFAULT (SELECT t.ReserveStatusID FROM tblWebTemplate t WHERE t.TemplateID = WebTemplateId);
-    WHILE i <= n DO
-        SET vRoomId = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@rId')) AS INT),
-            vStart = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@start')) AS DATETIME),
-            vEnd = CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@end')) AS DATETIME),
-            vStatusId = CAST(NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sId')), '') AS INT);
-        SELECT m.SetupHours, m.TeardownHours, IFNULL(z.MinuteBias, 0) INTO vSetup, vTeardown, vBias
-        FROM tblRoom m JOIN tblBuilding u ON u.ID = m.BuildingID LEFT JOIN zstblTimeZone z ON z.TimeZoneID = u.TimeZoneID WHERE m.ID = vRoomId;
-        IF IFNULL(vConflictStatusId, 0) > 0 AND EXISTS (SELECT 1 FROM tblBooking b JOIN tblStatus s ON s.ID = b.StatusID
-            WHERE b.RoomID = vRoomId AND s.StatusTypeID = -14 AND b.GMTStartTime < vEnd AND b.GMTEndTime > vStart) THEN
-            SET vStatusId = vConflictStatusId;
-        END IF;
-        INSERT INTO tblBooking (ReservationID, RoomID, EventName, EventTypeID, StatusID, TimeEventStart, TimeEventEnd, TimeBookingStart, TimeBookingEnd,
-            GMTStartTime, GMTEndTime, SetupTypeID, SetupCount, TempRoomDescription, IsHost, AuditName, DateAdded)
-        VALUES (ReservationId, vRoomId, vEventName, NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@etId')) AS INT), 0), IFNULL(vStatusId, vReserveStatusId),
-            vStart + INTERVAL vBias MINUTE + INTERVAL CAST(vSetup * 60 AS INT) MINUTE, vEnd + INTERVAL vBias MINUTE - INTERVAL CAST(vTeardown * 60 AS INT) MINUTE,
-            vStart + INTERVAL vBias MINUTE, vEnd + INTERVAL vBias MINUTE, vStart, vEnd,
-            NULLIF(CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@stId')) AS INT), 0), CAST(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@sc')) AS INT),
-            NULLIF(ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@od')), ''), ExtractValue(BookingsXml, CONCAT('//booking[', i, ']/@isHost')) = '1', AuditName, NOW());
-        SET i = i + 1;
-    END WHILE;
+    CALL vems_RoomRequest_InsertBookings(ReservationId, (SELECT r.EventName FROM tblReservation r WHERE r.ID = ReservationId), BookingsXml,
+        (SELECT t.ConflictStatusID FROM tblWebTemplate t WHERE t.TemplateID = WebTemplateId),
+        (SELECT t.ReserveStatusID FROM tblWebTemplate t WHERE t.TemplateID = WebTemplateId), NULL, AuditName);
 END//
 
 -- A service-only request in a building on the requested dates (<Dates><Date requestedDate="yyyy-MM-dd"/>..) at the

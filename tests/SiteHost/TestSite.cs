@@ -207,6 +207,40 @@ namespace Obbevo.Tests.SiteHost
         }
 
         /// <summary>
+        /// Starts a stand-in of stubs/ (its exe, relative to the checkout) on the port with the arguments, unless something
+        /// answers there already (a site's start starts the stand-ins); gives the process it started, else null.
+        /// </summary>
+        public static Process StandIn(string exe, int port, string arguments)
+        {
+            if (Answers(port))
+                return null;
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "start-site.sh")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            Process process = Process.Start(new ProcessStartInfo("mono", exe + " --port " + port + " " + arguments)
+                { WorkingDirectory = root, UseShellExecute = false, RedirectStandardOutput = true });
+            for (int i = 0; i < 50 && !Answers(port); i++)
+                System.Threading.Thread.Sleep(200);
+            return process;
+        }
+
+        private static bool Answers(int port)
+        {
+            try
+            {
+                using (var client = new System.Net.Sockets.TcpClient())
+                {
+                    client.Connect("127.0.0.1", port);
+                    return true;
+                }
+            }
+            catch (System.Net.Sockets.SocketException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Posts the arguments as JSON to a web method of the site's script service (ServerApi.asmx), as the page scripts
         /// do; gives the "d" of its answer.
         /// </summary>
