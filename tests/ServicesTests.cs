@@ -34,7 +34,13 @@ namespace Obbevo.Tests
         public ServicesUnlicensedSite() : base(8213, true, "VirtualEMS") { }
     }
 
-    // One after the other: both classes use the same rows.
+    // One after the other: both classes use the same rows. Apart from the other classes: a copy of the site that stops
+    // while these run stops the ordering stand-in its start started.
+    [CollectionDefinition("Services", DisableParallelization = true)]
+    public class ServicesCollection
+    {
+    }
+
     [Collection("Services")]
     public class ServicesTests : IClassFixture<ServicesSite>
     {
