@@ -16,6 +16,8 @@ namespace Obbevo.Tests
         public CustomEventsSite() : base(8112, true) { }
     }
 
+    // One after the other with GenerateCustomLinkTests: both give the guest the custom events role and take it off.
+    [Collection("Guest custom events role")]
     public class CustomEventsTests : IClassFixture<CustomEventsSite>
     {
         private const int Id = 990112;
