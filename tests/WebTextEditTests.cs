@@ -1,7 +1,8 @@
 // Editing a web text on Admin/EditWebText.aspx behind the licence check (a licensed copy on port 8096): a
 // web user whose security template holds the admin role opens the page by the link Utilities.PathToEditWebText
 // makes (the query string encrypted with the site's key), posts new HTML and reads it back; a user without
-// the role is sent to ExpectedError.
+// the role is sent to ExpectedError. With the edit mode switched on (Admin Functions), the home page's help text has an
+// Edit link to that page for its key, and the text saved there shows on the home page.
 using System;
 using System.Collections.Generic;
 using System.Net;
@@ -67,12 +68,40 @@ namespace Obbevo.Tests
             }
         }
 
+        [Fact]
+        public void WithEditModeOnTheHomeTextsEditLinkOpensItsEditPageAndTheSavedTextShowsOnTheHomePage()
+        {
+            Cleanup();
+            Execute("INSERT INTO sSecurityTemplate (TemplateID, Description) VALUES (@Id, 'Web Text Admin')");
+            Execute("INSERT INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (@Id, 'login'), (@Id, 'admin')");
+            Execute("INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Web Text Admin', @Admin, @Password, 0, 1, @Id, 1)");
+            try
+            {
+                Uri final;
+                var admin = new CookieContainer();
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Admin, admin));
+                Assert.DoesNotContain("HelpTextEditLink", _site.Get("Default.aspx", out final, admin));
+                _site.Post("AdminFunctions.aspx", TestSite.Fields(_site.Get("AdminFunctions.aspx", out final, admin), "EnableHelpText"), admin, out final);
+
+                string home = _site.Get("Default.aspx", out final, admin);
+                string link = WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Match(home, "<a href=\"/?([^\"]*)\" class=\"HelpTextEditLink\" data-helpTextKey='vemsDefaultPageMain'").Groups[1].Value);
+                string page = _site.Get(link, out final, admin);
+                Assert.Equal("/Admin/EditWebText.aspx", final.AbsolutePath);
+                _site.PostBack(link, page, admin, new Dictionary<string, string> { { "ctl00$pc$Editor1", "<p>Welcome to the <b>portal</b></p>" }, { "ctl00$pc$CultureSettings", "0" }, { "ctl00$pc$SaveButton", "Save" } });
+                Assert.Contains("<p>Welcome to the <b>portal</b></p>", _site.Get("Default.aspx", out final, admin));
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
         private static void Cleanup()
         {
             Execute("DELETE FROM sWebUser WHERE EmailAddress IN (@Admin, @User)");
             Execute("DELETE FROM sSecurityTemplateRole WHERE TemplateID = @Id");
             Execute("DELETE FROM sSecurityTemplate WHERE TemplateID = @Id");
-            Execute("DELETE FROM tblWebText WHERE LookupKey = @Key");
+            Execute("DELETE FROM tblWebText WHERE LookupKey IN (@Key, 'vemsDefaultPageMain')");
         }
 
         private static void Execute(string sql)

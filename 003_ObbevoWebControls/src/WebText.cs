@@ -236,10 +236,10 @@ namespace Obbevo.Web.Controls
                             // Format slots: 0 is the href, 1 the edit caption, 2 the parsed text
                             // and 3 the data attributes; the slot order must match the argument
                             // order.
-                            return string.Format(CultureInfo.InvariantCulture, "<div class=\"centerRow\"> <a href=\"{0}\" class=\"HelpTextEditLink\" {3}>{1}</a>&nbsp;{2}</div>", "#", Resources.Edit, parsedText, htmlAttributes);
+                            return string.Format(CultureInfo.InvariantCulture, "<div class=\"centerRow\"> <a href=\"{0}\" class=\"HelpTextEditLink\" {3}>{1}</a>&nbsp;{2}</div>", buildEditPath(), Resources.Edit, parsedText, htmlAttributes);
                         }
 
-                        return string.Format(CultureInfo.InvariantCulture, "<a href=\"{0}\" class=\"HelpTextEditLink\" {3}>{1}</a>&nbsp;{2}", "#", Resources.Edit, parsedText, htmlAttributes);
+                        return string.Format(CultureInfo.InvariantCulture, "<a href=\"{0}\" class=\"HelpTextEditLink\" {3}>{1}</a>&nbsp;{2}", buildEditPath(), Resources.Edit, parsedText, htmlAttributes);
                     }
 
                     if (CenterText)

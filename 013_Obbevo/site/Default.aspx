@@ -3,7 +3,13 @@
 <script runat="server">
     // The sign-in button's and the domain list's captions from the string resources (Mono's resource expressions cannot reach the precompiled ones).
     protected override void OnInit(EventArgs e) { base.OnInit(e); DomainList.Prompt = Resources.ScreenText.DomainList; }
-    protected override void OnPreRender(EventArgs e) { base.OnPreRender(e); btnLogin.Text = Resources.ScreenText.Login; }
+    protected override void OnPreRender(EventArgs e)
+    {
+        base.OnPreRender(e);
+        btnLogin.Text = Resources.ScreenText.Login;
+        // The guest home text's edit link opens the web text edit page for its key.
+        loginHelpEdit.HRef = Obbevo.Web.Core.Utilities.PathToEditWebText(loginHelpEdit.Attributes["data-helptextkey"], 0, Obbevo.Web.Text.ParentTypes.None);
+    }
 </script>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
     <obbevo:ApplicationLabelText ID="ApplicationTitle" runat="server" LookupKey="vemsDefaultPageTitle" AllowEmpty="true" />
@@ -12,7 +18,7 @@
             <obbevo:WebText ID="HomeHelp" runat="server" LookupKey="vemsDefaultPageMain" AllowEmpty="true" />
             <obbevo:HelpButton ID="guestHelp" runat="server" LookupKey="vemsDefaultPageGetStarted" />
             <obbevo:HelpButton ID="userHelp" runat="server" LookupKey="vemsDefaultPageUserHelp" />
-            <a id="loginHelpEdit" runat="server" href="#" class="HelpTextEditLink" data-helptextkey="vemsDefaultPageMainGuest"><%= Resources.ScreenText.Edit %></a>
+            <a id="loginHelpEdit" runat="server" class="HelpTextEditLink" data-helptextkey="vemsDefaultPageMainGuest"><%= Resources.ScreenText.Edit %></a>
         </div>
         <div id="sign-in" class="col-md-4">
             <h2><%= Resources.ScreenText.Login %></h2>

@@ -172,6 +172,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     var rules = new MakeReservationProcessTemplate();
                     rules.Load(initialDataSet.Tables["TemplateDetails"], initialDataSet.Tables["Parameters"]);
                     var reservation = new Reservations.Reservation { RulesTemplate = rules };
+                    // The group and contact lookups this page opens read the template's rules under this key.
+                    Session["RulesTemplate" + _templateId] = rules;
                     reservation.Udfs.LoadCollectionFromTables(initialDataSet.Tables["ReservationUdfs"], initialDataSet.Tables["ReservationUdfItems"]);
                     setSessionValue("Reservation", reservation);
                     setSessionValue("ActiveRecurrence", null);
