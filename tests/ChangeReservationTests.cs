@@ -3,8 +3,9 @@
 // answers on EditReservation.aspx (required values, billing reference rule, change counter), the booking tools on
 // EditBookings.aspx (two bookings an hour later, a conflict kept), the summary's own actions on ReservationSummary.aspx
 // (end now, cancel an occurrence and bookings with a reason, setup, on-demand location, video conference host) and the
-// confirmation e-mailed from ViewReservationSummary.aspx into the copy's pickup folder. The mail server setting is set
-// while the copy starts and the sender's address while the e-mail is sent, each put back after.
+// confirmation e-mailed from ViewReservationSummary.aspx into the copy's pickup folder; the summary's calendar download and
+// invitation. The mail server setting is set while the copy starts, the summary's calendar actions and the sender's address
+// while it runs (and again while the confirmation is sent), each put back after.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,10 +21,13 @@ namespace Obbevo.Tests
     public class ChangeReservationSite : IDisposable
     {
         public readonly TestSite Site;
+        private readonly string _sender;
 
         public ChangeReservationSite()
         {
             string saved = ChangeReservationTests.Setting("VEMS_EmailServer", "localhost");
+            _sender = ChangeReservationTests.Setting("VEMS_EmailSenderAddress", "portal@example.org");
+            TestData.Execute("UPDATE tblRegistry SET Number = 1 WHERE KeyValue IN ('Vems_AllowAddToPersonalCalendar', 'Vems_ShowSendInviteOnResSum')");
             try
             {
                 Site = new TestSite(8192, true, "VirtualEMS", 9999);
@@ -37,6 +41,8 @@ namespace Obbevo.Tests
         public void Dispose()
         {
             Site.Dispose();
+            ChangeReservationTests.Setting("VEMS_EmailSenderAddress", _sender);
+            TestData.Execute("UPDATE tblRegistry SET Number = 0 WHERE KeyValue IN ('Vems_AllowAddToPersonalCalendar', 'Vems_ShowSendInviteOnResSum')");
         }
     }
 
@@ -214,6 +220,36 @@ namespace Obbevo.Tests
                 string message = Directory.GetFiles(mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains(Owner));
                 Assert.Matches("(?m)^To: <?" + Regex.Escape(Owner), message);
                 Assert.Contains("Change Hall - Oak Room", message);
+            }
+            finally
+            {
+                Cleanup();
+                foreach (string file in Directory.Exists(mail) ? Directory.GetFiles(mail, "*.eml") : new string[0])
+                    File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void TheSummaryDownloadsTheReservationsCalendarAndMailsItToTheRecipientsGiven()
+        {
+            string mail = Path.Combine(Path.GetDirectoryName(_site.SiteFolder), "mail");
+            Setup();
+            try
+            {
+                var cookies = SignIn(Owner);
+                string link = Link("ReservationSummary.aspx");
+                string page = Get(link, cookies);
+                Assert.Contains("\"ClickAction\":\"showIcsModal()\"", page);
+                Assert.Contains("\"ClickAction\":\"vems.GetICSDownload(0, " + Id + ", null)\"", page);
+                string calendar = Get(Regex.Match(page, "location.href = \"/?(ICSDownload.aspx[^\"]*)\"").Groups[1].Value, cookies);
+                Assert.Equal(3, Regex.Matches(calendar, "LOCATION:(Oak|Elm|Ash) Room - Change Hall").Count);
+
+                Assert.Contains("Email Sent", _site.Callback(link, page, cookies, "\"router\":\"sendInvitation\",\"selectionType\":1,\"recipients\":\"ann@example.org; ben@example.org\""));
+                Assert.Contains("Problem Sending Invitation", RawCallback(link, page, cookies, "\"router\":\"sendInvitation\",\"selectionType\":1,\"recipients\":\"no address\""));
+                string message = Directory.GetFiles(mail, "*.eml").Select(File.ReadAllText).Single(m => m.Contains("ann@example.org"));
+                Assert.Matches("(?m)^To: .*ann@example.org.*ben@example.org", message);
+                Match attachment = Regex.Match(message, "content-type: text/calendar; name=EmsReservationId" + Id + "\\.ics[\\s\\S]*?\r?\n\r?\n([A-Za-z0-9+/=\\r\\n]+)", RegexOptions.IgnoreCase);
+                Assert.Contains("LOCATION:Oak Room - Change Hall", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(attachment.Groups[1].Value)));
             }
             finally
             {

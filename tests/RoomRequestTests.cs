@@ -4,7 +4,9 @@
 // grid, add a room for the requested dates (or say who holds it), give a group's contacts and the questions depending
 // on a list answer, and save: the reservation is booked, its confirmation lands in the pickup folder and the answer
 // leads to its ReservationSummary. The template's date and capacity rules and the required details refuse with the
-// page's messages. Without the licence counts (port 8162) the page answers NoLicense.
+// page's messages. The popup's date pickers find jQuery and their script; the template's terms come as their HTML, and
+// its contact lookup, opened from the page, makes a contact the default. Without the licence counts (port 8162) the page
+// answers NoLicense.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,6 +84,68 @@ namespace Obbevo.Tests
                 foreach (int week in new[] { 0, 7, 14 })
                     Assert.Contains("\"Start\":\"" + day.AddDays(week).ToString("yyyy-MM-dd") + "T14:00:00\",\"End\":\"" + day.AddDays(week).ToString("yyyy-MM-dd") + "T15:00:00\"", cart);
                 Assert.Equal(3, Regex.Matches(cart, "\"RoomId\":" + (Id + 1)).Count);
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        [Fact]
+        public void TheRecurrencePopupsDatePickersFindJQueryAndTheirScript()
+        {
+            Seed();
+            try
+            {
+                // The copy's jQuery UI, where start-site.sh has not copied the front-end libraries in.
+                string jQueryUi = Path.Combine(_site.SiteFolder, "Scripts", "jqueryui.1.11.4", "jquery-ui.js");
+                Directory.CreateDirectory(Path.GetDirectoryName(jQueryUi));
+                if (!File.Exists(jQueryUi))
+                    File.WriteAllText(jQueryUi, "");
+                var cookies = new CookieContainer();
+                _site.Get(SignInAndOpen(_site, cookies), out _, cookies);
+                string recurrence = _site.Get("Recurrence.aspx?ProcessTemplateId=" + Id + "&sd=" + DateTime.Today.AddDays(9).ToString("yyyy-MM-dd") + "&st=14:00&et=15:00", out _, cookies);
+                Assert.InRange(recurrence.IndexOf("jquery-ui.js"), 0, recurrence.IndexOf("$.datepicker.regional"));
+                string code = string.Concat(Regex.Matches(recurrence, "<script src=\"/?([^\"]*WebResource.axd[^\"]*)\"").Cast<Match>()
+                    .Select(m => _site.Get(WebUtility.HtmlDecode(m.Groups[1].Value), out _)));
+                Assert.Contains("Obbevo.dp = {", code);
+                Assert.Contains("Obbevo.calRollover = function", code);
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        [Fact]
+        public void TheTemplatesTermsComeAsTheirHtml()
+        {
+            Seed();
+            try
+            {
+                var cookies = new CookieContainer();
+                Assert.Contains("\"TermsAndConditions\":\"<p>Leave the room tidy.</p>\"", _site.Get(SignInAndOpen(_site, cookies), out _, cookies));
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        [Fact]
+        public void TheContactLookupOpenedFromTheRequestMakesAContactTheDefault()
+        {
+            Seed();
+            Execute("UPDATE tblWebTemplate SET CanSetDefaultContact = 1 WHERE TemplateID = @Id;"
+                + "INSERT INTO tblContact (ID, GroupID, Contact, IsDefault) VALUES (@Id + 1, @Id, 'Theo Contact', 0)");
+            try
+            {
+                var cookies = new CookieContainer();
+                _site.Get(SignInAndOpen(_site, cookies), out _, cookies);
+                string lookup = "Contact_lookup.aspx?gId=" + Id + "&ProcessTemplateId=" + Id, contacts = _site.Get(lookup, out _, cookies);
+                Assert.Contains("setDefaultContact", contacts);
+                Assert.Contains("Theo Contact</td\\><td\\>Yes</td\\>", _site.Callback(lookup, contacts, cookies, "\"router\":\"setDefaultContact\",\"contactId\":" + (Id + 1)));
+                Assert.Equal("1|0", Convert.ToString(Scalar("SELECT CONCAT((SELECT IsDefault FROM tblContact WHERE ID = @Id + 1), '|', (SELECT IsDefault FROM tblContact WHERE ID = @Id))")));
             }
             finally
             {

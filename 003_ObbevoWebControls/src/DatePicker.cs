@@ -3,6 +3,9 @@ using System.Web;
 
 using Obbevo.Web.Core;
 
+[assembly: System.Web.UI.WebResource("Obbevo.Web.Controls.EmbeddedResources.DatePicker.js", "text/javascript")]
+[assembly: System.Web.UI.WebResource("Obbevo.Web.Controls.EmbeddedResources.btn-Calendar.png", "image/png")]
+
 namespace Obbevo.Web.Controls
 {
 

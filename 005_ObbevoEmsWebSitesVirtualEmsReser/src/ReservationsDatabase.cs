@@ -337,8 +337,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "PageMode", DbType.Int32, pageMode);
 
             var ds = new DataSet();
-            // This exclusion list is empty, so every table in this set is subject to encoding.
+            // The template's terms and conditions are HTML shown as such; every other field is subject to encoding.
             var fieldsToExclude = new Collection<TableFieldExclusion>();
+            fieldsToExclude.Add(new TableFieldExclusion("TemplateDetails", "TermsAndConditions"));
             db.LoadDataSet(cmd, ds, new string[] { "TemplateDetails", "Parameters", "UserOptions", "Facilities", "Timezones",
             "Floors", "RoomTypes", "Features", "SetupTypes",
                                 "Areas", "EventTypes", "Groups", "Contacts", "BillingInfo",

@@ -5,11 +5,19 @@
     protected string BookingActionsCallback;
     // The callback of the reservation's attachments (the same router).
     protected string AttachmentsCallback;
+    // The callback of the send invitation action, and the download action's link: the reservation's calendar from ICSDownload.aspx.
+    protected string InvitationCallback;
+    protected string IcsDownloadLink;
     protected override void OnPreRender(EventArgs e)
     {
         base.OnPreRender(e);
         BookingActionsCallback = ClientScript.GetCallbackEventReference(this, "arg", "bookingActionDone", "context");
         AttachmentsCallback = ClientScript.GetCallbackEventReference(this, "arg", "attachmentsDone", "context");
+        InvitationCallback = ClientScript.GetCallbackEventReference(this, "arg", "invitationDone", "null");
+        var ics = new Obbevo.Web.Core.SecureQueryString();
+        ics["BookingId"] = "0";
+        ics["ReservationId"] = QSBuilder["ReservationId"];
+        IcsDownloadLink = Obbevo.Web.Core.Utilities.BuildVirtualPath("ICSDownload.aspx?" + ics.EncryptedString);
     }
 </script>
 <asp:Content ContentPlaceHolderID="pc" runat="server">
@@ -22,7 +30,7 @@
     <div id="reservation-summary">
         <h1 data-bind="text: ReservationData[0].EventName"></h1>
         <ul class="list-inline" data-bind="foreach: ViewOnly ? [] : ReservationActions.concat(ReservationViewActions)">
-            <li><a data-bind="text: Description, attr: { href: Link || '#' }"></a></li>
+            <li><a data-bind="text: Description, attr: { href: Link || '#', onclick: ClickAction ? ClickAction + '; return false;' : null }"></a></li>
         </ul>
         <table class="table">
             <tbody data-bind="foreach: BookingData">
@@ -39,6 +47,12 @@
         </ul>
         <a id="category-availability" href="#" data-bind="visible: ReservationViewActions.some(function (a) { return a.ClickAction == 'showServiceAvailability()'; })"
             onclick="return showServiceAvailability();"><%= Resources.ScreenText.CategoryAvailability %></a>
+    </div>
+    <%-- The send invitation action's box (showIcsModal): the reservation's calendar mailed to the addresses given. --%>
+    <div id="ics-modal" class="form-inline" style="display:none">
+        <label><%= Resources.ScreenText.SendIcsTo %> <input type="text" id="icsRecipients" class="form-control" /></label>
+        <button type="button" id="icsSend" class="btn btn-default" onclick="sendInvitation()"><%= Resources.ScreenText.SendInvitation %></button>
+        <p id="icsMessage" style="display:none"></p>
     </div>
     <%-- The link to cancel bookings that the model carries (CancelBookingsLink, empty where the user may not cancel). --%>
     <p><a id="cancel-bookings-link" style="display:none"><%= Resources.ScreenText.CancelBookings %></a></p>
@@ -105,6 +119,18 @@
             var m = vems.reservationSummaryViewModel;
             window.open("CategoryAvailability.aspx?ProcessTemplateId=" + m.TemplateId + "&ReservationId=" + m.ReservationData[0].ReservationId, "categoryAvailability", "width=600,height=500");
             return false;
+        }
+        // The view actions' clicks: the reservation's calendar downloaded; the invitation's box, and its sending.
+        vems.GetICSDownload = function () { location.href = "<%= IcsDownloadLink %>"; };
+        function showIcsModal() { document.getElementById("ics-modal").style.display = ""; document.getElementById("icsRecipients").focus(); }
+        function sendInvitation() {
+            var arg = JSON.stringify({ router: "sendInvitation", selectionType: 1, recipients: document.getElementById("icsRecipients").value,
+                obbevoCSRFToken: document.getElementsByName("obbevoCSRFToken")[0].value });
+            <%= InvitationCallback %>;
+        }
+        function invitationDone(result) {
+            var r = eval("(" + result + ")"), message = document.getElementById("icsMessage"); // error answers escape ">" as "\>"
+            message.textContent = r.msg; message.className = "alert " + (r.success === "0" ? "alert-danger" : "alert-success"); message.style.display = "";
         }
     </script>
     <script>

@@ -436,6 +436,41 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
         return new { attachments = files };
     }
 
+    /// <summary>
+    /// The send invitation action: the reservation's calendar (IcsCreator's text of GetIcsData) mailed through the Emailer as a
+    /// text/calendar attachment to the recipients given ("recipients": addresses separated by ";" or ","); answers the
+    /// problem sending when it fails.
+    /// </summary>
+    private object sendInvitation(int reservationId)
+    {
+        try
+        {
+            DataSet ics = ReservationsDatabase.GetIcsData(reservationId, 0, 0, -1, -1, -1, -1, -1, -1);
+            string eventName = System.Web.HttpUtility.HtmlDecode(ics.Tables[0].Rows[0]["EventName"].ToString());
+            var msg = new System.Net.Mail.MailMessage
+            {
+                From = new System.Net.Mail.MailAddress(EmsParameters.EmailOfSenderForEmail, EmsParameters.NameOfSenderForEmail),
+                Subject = eventName,
+                Body = eventName
+            };
+            foreach (string recipient in Convert.ToString(_callbackParameters["recipients"]).Split(new[] { ';', ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                msg.To.Add(recipient.Trim());
+            }
+            msg.Attachments.Add(System.Net.Mail.Attachment.CreateAttachmentFromString(IcsCreator.CreateIcsString(ics, false),
+                "EmsReservationId" + reservationId + ".ics", System.Text.Encoding.UTF8, "text/calendar"));
+            if (Emailer.SendEmail(msg))
+            {
+                return new { msg = Messages.EmailSent };
+            }
+        }
+        catch (Exception ex)
+        {
+            Obbevo.ExceptionHandling.ExceptionPrep.LogError(ex, "ReservationSummary");
+        }
+        return new { success = "0", msg = Messages.ProblemSendingInvitation };
+    }
+
 	public BaseMasterPage Master
 	{
 		get { return (BaseMasterPage)base.Master; }
@@ -445,6 +480,7 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
     /// The summary's own booking actions, on the reservation of the query string (the page passes selectionType 1, the
     /// one booking): cancelBooking (bookingIds, comma separated), cancelOccurrence, endNow, getLocationsForHostChange,
     /// changeHost, updateODLocation, getSetupsForBooking and updateSetup. Each gives back the procedure's tables as JSON.
+    /// The attachments' routes and sendInvitation answer their own objects.
     /// </summary>
     public override void RaiseCallbackEvent(string eventArgument)
     {
@@ -498,6 +534,9 @@ public partial class Reservations_ReservationSummary : BasePage, System.Web.UI.I
                     case "addAttachment":
                     case "deleteAttachment":
                         result = attachmentsCallback(reservationId, _callbackParameters["router"].ToString());
+                        break;
+                    case "sendInvitation":
+                        result = sendInvitation(reservationId);
                         break;
                 }
                 _callbackResult = JsonConvert.SerializeObject(result);
