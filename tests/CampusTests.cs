@@ -103,6 +103,11 @@ namespace Obbevo.Tests
             var unknown = new CampusIdentity();
             CampusSecurity.Logon("campus825099", 0, Password, unknown);
             Assert.Equal(LoginResult.UserNotFound, unknown.LoginResult);
+
+            // The identity's sign-in keeps a clear-text password encrypted too.
+            TestData.Execute("UPDATE sUser SET Password = @Value WHERE UserID = 825001", "Value", Password);
+            Assert.Equal(LoginResult.LoginSuccess, signIn(Password).LoginResult);
+            Assert.Equal(PasswordHelper.TripleDESEncrypt(Password), TestData.Scalar("SELECT Password FROM sUser WHERE UserID = 825001"));
         }
 
         [Fact]

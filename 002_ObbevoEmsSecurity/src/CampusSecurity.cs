@@ -85,7 +85,7 @@ namespace Obbevo.Ems.Security
                     }
                     if (password == drValidUser["Password"].ToString())
                     {
-                        campusIdentity.LoginResult = LoginResult.InvalidPassword;
+                        SecurityDatabase.UpdateUserPassword(Utilities.GetInt(drValidUser["UserID"]), newlyEncryptedPassword);
                     }
                     else if (newlyEncryptedPassword != drValidUser["Password"].ToString())
                     {
