@@ -304,10 +304,10 @@ namespace Obbevo.Web.Controls
                     {
                         // The box holds the short date, a space and the abbreviated day name, as
                         // the setter writes it. The text before the first space is parsed, so
-                        // "3/14/2024 Thu" gives March 14. Text with no space makes IndexOf return
-                        // -1 and Substring throw ArgumentOutOfRangeException, which is not caught;
+                        // "3/14/2024 Thu" gives March 14. Text with no space is parsed whole;
                         // only unparseable dates fall back to today.
-                        date = Convert.ToDateTime(_dateBox.Text.Substring(0, _dateBox.Text.IndexOf(" ", 0)), CultureInfo.CurrentCulture);
+                        int spaceIndex = _dateBox.Text.IndexOf(" ", 0);
+                        date = Convert.ToDateTime(spaceIndex < 0 ? _dateBox.Text : _dateBox.Text.Substring(0, spaceIndex), CultureInfo.CurrentCulture);
                     }
                     catch (FormatException)
                     {
