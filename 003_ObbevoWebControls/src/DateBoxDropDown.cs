@@ -138,8 +138,8 @@ namespace Obbevo.Web.Controls
             sb.AppendFormat("var localDateSeparator = '{0}';", _dtfi.DateSeparator);
             // Dates are written as MM/dd/yyyy, regardless of culture, for the client-side Date
             // constructor.
-            sb.AppendFormat("var endDate = new Date('{0}');", StartDate.AddDays(this.DaysForward).ToString("MM/dd/yyyy"));
-            sb.AppendFormat("var startDate = new Date('{0}');", StartDate.ToString("MM/dd/yyyy"));
+            sb.AppendFormat("var endDate = new Date('{0}');", StartDate.AddDays(this.DaysForward).ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
+            sb.AppendFormat("var startDate = new Date('{0}');", StartDate.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture));
 
 
             // Registered under one key per type, so only the first control on a page emits this
