@@ -220,10 +220,10 @@ namespace Obbevo.Web.Controls
                 builder.Append("{");
                 builder.AppendFormat("$.datepicker.regional['{0}'] = ", System.Globalization.CultureInfo.CurrentCulture.Name);
                 builder.Append("{");
-		        builder.AppendFormat("closeText: '{0}',", CloseTheCalendar);
-		        builder.AppendFormat("prevText: '{0}',", Previous);
-		        builder.AppendFormat("nextText: '{0}',", Next);
-                builder.AppendFormat("currentText: '{0}',", Current);
+		        builder.AppendFormat("closeText: '{0}',", CloseTheCalendar.Replace("'", "\\'"));
+		        builder.AppendFormat("prevText: '{0}',", Previous.Replace("'", "\\'"));
+		        builder.AppendFormat("nextText: '{0}',", Next.Replace("'", "\\'"));
+                builder.AppendFormat("currentText: '{0}',", Current.Replace("'", "\\'"));
 		        builder.AppendFormat("monthNames: [");
                 for (Int32 name = 1; name <= 13; name++)
                 {
