@@ -65,7 +65,7 @@ namespace Obbevo.Web.Controls
             string str = this.Attributes["onclick"];
             if (this.AutoPostBack)
             {
-                if (str != null)
+                if (str == null)
                 {
                     str = string.Empty;
                 }
