@@ -20,6 +20,7 @@ namespace Obbevo.Web.Controls
 		ParentTypes _parentType;
 		ITextDatabase _dbForLookup = null;
 		int _translationId;
+		bool _noHelpText;
 
 
 		public string LookupKey
@@ -73,13 +74,20 @@ namespace Obbevo.Web.Controls
 
 			WebTextCollection webTextCol = new WebTextCollection();
 			webTextCol.DatabaseObject = DatabaseObjectToPreformLookup;
+			_noHelpText = false;
 			
 			// In editing mode the icon stays visible even with no text, so editors can add it.
 			if(!Obbevo.Core.Utilities.GetBool(HttpContext.Current.Session["EditWebText"]) 
 				&& string.IsNullOrEmpty(webTextCol.GetByLookupKey(LookupKey, ParentId, ParentType, TranslationId).Text))
 			{
-				this.Visible = false;
+				_noHelpText = true;
 			}
+		}
+
+		protected override void Render(HtmlTextWriter writer)
+		{
+			if(!_noHelpText)
+				base.Render(writer);
 		}
 
 		/// <summary>
