@@ -28,6 +28,8 @@ namespace Obbevo.Web.Controls
                         }
                         break;
                     case "{0:html}":
+                        if (dataValue == null || dataValue is DBNull)
+                            return base.FormatDataValue(dataValue, encode);
                         return HttpUtility.HtmlEncode(dataValue.ToString()).Replace("\r\n", "<br />").Replace("\n\r", "<br />").Replace("\n", "<br />").Replace("\r", "<br />");
                 }
             }
