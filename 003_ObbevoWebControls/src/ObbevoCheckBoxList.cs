@@ -51,7 +51,7 @@ namespace Obbevo.Web.Controls
         {
             writer.WriteBeginTag("input");
             writer.WriteAttribute("type", "checkbox");
-            writer.WriteAttribute("name", UniqueID);
+            writer.WriteAttribute("name", UniqueID + IdSeparator + repeatIndex.ToString(NumberFormatInfo.InvariantInfo));
             writer.WriteAttribute("id", ClientID + "_" + repeatIndex.ToString(NumberFormatInfo.InvariantInfo));
             writer.WriteAttribute("value", Items[repeatIndex].Value);
 
