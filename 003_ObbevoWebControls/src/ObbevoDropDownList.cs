@@ -67,7 +67,7 @@ namespace Obbevo.Web.Controls
                 //This code checks to see if we have any NULL entries built into the select tag itself
                 //The original, based his build the drop down list with dummy entries, but we do not have the luxry.
                 //So we recheck the postback
-                if (this.Page.IsPostBack)
+                if (this.Page.IsPostBack && string.IsNullOrEmpty(_valueForHidden))
                 {
                     string postbackName = this.ClientID.Replace(this.ClientIDSeparator, '$');
                     string postbackValue = System.Web.HttpContext.Current.Request.Form[postbackName];
@@ -170,7 +170,7 @@ namespace Obbevo.Web.Controls
                     if ((currGroup != newGroup) && (!String.IsNullOrEmpty(newGroup)))
                     {
                         writer.WriteBeginTag("optgroup");
-                        writer.WriteAttribute("label", newGroup);
+                        writer.WriteAttribute("label", newGroup, true);
                         writer.Write(">");
                         writer.WriteLine();
                     }
