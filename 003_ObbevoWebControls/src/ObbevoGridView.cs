@@ -600,8 +600,8 @@ namespace Obbevo.Web.Controls
                  Obbevo.Grid = function() { };
 
                 Obbevo.Grid.sort = function (c, g) {
-                    var oCC = Obbevo.Get('" + SortColumnEmsDataId + @"');
-                    var oCD = Obbevo.Get('" + SortDirectionEmsDataId + @"');
+                    var oCC = Obbevo.Get('ems_' + g + '_sortColumn');
+                    var oCD = Obbevo.Get('ems_' + g + '_sortDirection');
                     if(oCC && oCD) {
                         if(c === oCC.value) {
                             if(oCD.value === 'ASC') {
@@ -621,7 +621,7 @@ namespace Obbevo.Web.Controls
                     }
                 };
                 Obbevo.Grid.groupByChanged = function(c, g) {
-                    var oCGB = Obbevo.Get('" + GroupByEmsDataId + @"');
+                    var oCGB = Obbevo.Get('ems_' + g + '_groupBy');
                     if(oCGB) {
                         if(c == oCGB.value) {
                             return;
