@@ -70,11 +70,11 @@ namespace Obbevo.Web.Controls
         {
             string kp;
             if (FloatOnly)
-            { kp = "return Obbevo.floatMask(event);"; }
+            { kp = "if(!Obbevo.floatMask(event)) return false;"; }
             else
             {
                 if (NumericOnly)
-	            { kp = "return Obbevo.numberMask(event);"; }
+	            { kp = "if(!Obbevo.numberMask(event)) return false;"; }
                 else 
 	            { kp=string.Empty; }
             }
