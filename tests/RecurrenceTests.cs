@@ -32,6 +32,13 @@ namespace Obbevo.Tests
             r.AddSelectedDayToCollection("Monday");
             Assert.Equal(new[] { new DateTime(2024, 1, 1), new DateTime(2024, 1, 3), new DateTime(2024, 1, 8), new DateTime(2024, 1, 10) }, r.DatesFromRecurrence);
             Assert.Equal("MO,WE", r.ByDay);
+
+            // Every second week from a Wednesday: the Monday comes from the week after next, not from the week skipped.
+            r = new Recurrence { EventFrequency = Recurrence.Frequency.Weekly, Interval = 2, StartDate = new DateTime(2024, 1, 3),
+                                 EventEndOption = Recurrence.EndOption.AfterXOccurrences, Occurrences = 4 };
+            r.AddSelectedDayToCollection("Monday");
+            r.AddSelectedDayToCollection("Wednesday");
+            Assert.Equal(new[] { new DateTime(2024, 1, 3), new DateTime(2024, 1, 15), new DateTime(2024, 1, 17), new DateTime(2024, 1, 29) }, r.DatesFromRecurrence);
         }
 
         [Fact]

@@ -589,13 +589,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                         //loop from startdate start of week for week days selected
                         DateTime dt2 = startDatePopulate;
                         // This walks forward from the start date and collects the first date of
-                        // each selected day, stopping once the days reach the culture's first day
-                        // of week or every slot is filled. The stop compares DayOfWeek enum
-                        // values, which run Sunday = 0 to Saturday = 6. With a Sunday-first
-                        // culture the day value is never below the first day, so only the slot
-                        // count ends the loop.
+                        // each selected day, stopping once the walk reaches the culture's first
+                        // day of the following week or every slot is filled.
                         for (;
-                            dt2.DayOfWeek >= sweek && currentIndex < rows;
+                            (dt2 == startDatePopulate || dt2.DayOfWeek != sweek) && currentIndex < rows;
                             dt2 = dt2.AddDays(1))
                         {
                             // Selected days are matched against the current culture's full day
