@@ -178,6 +178,8 @@ namespace Obbevo.Tests
 
                 string book = _site.Callback(link, page, cookies, When(day, "10:00", "11:00") + ",\"FacilityId\":" + Id + ",\"Attendance\":5,\"router\":\"getBook\"");
                 Assert.Contains("bookHtml", book);
+                // The book shows the building by its description, as the setting asks.
+                Assert.Contains("Request Hall", book);
                 Assert.Contains("addRoomFromBook(event, " + (Id + 1), book);
 
                 string held = Raw(_site, link, page, cookies, When(day, "10:00", "11:00") + ",\"RoomId\":" + Id + ",\"SetupTypeId\":" + Id + ",\"Attendance\":5,\"router\":\"addRoom\"");

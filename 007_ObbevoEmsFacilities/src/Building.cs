@@ -310,9 +310,9 @@ namespace Obbevo.Ems.Facilities
         /// </summary>
         public string BuildDisplay(BuildingDisplay display)
         {
-           // The Code is returned when the setting is Description, and the Description otherwise;
+           // The Description is returned when the setting is Description, and the Code otherwise;
            // a building with an empty Code always falls back to Description.
-           if (display == BuildingDisplay.Description && !String.IsNullOrEmpty(Code))
+           if (display != BuildingDisplay.Description && !String.IsNullOrEmpty(Code))
             {
                 return Code;
             }
