@@ -45,6 +45,21 @@ namespace Obbevo.Configuration
 
 		}
 
+		private object ReadValue(string key, bool byParent, int parentId)
+		{
+			lock(_lock)
+			{
+				if (ParametersTable.Count == 0)
+				{
+					if (byParent)
+						Refresh(DatabaseObject,parentId);
+					else
+						Refresh(DatabaseObject);
+				}
+				return ParametersTable[key];
+			}
+		}
+
 		#endregion
 
 		#region Abstract methods & props
@@ -103,11 +118,9 @@ namespace Obbevo.Configuration
 		{
 			// An empty table triggers a full reload first, so a store whose database returns no
 			// rows queries it again on every read.
-			if (ParametersTable.Count == 0)
-				Refresh(DatabaseObject);
 			// Hashtable returns null for a missing key, which selects the default; a stored DBNull
 			// is not null and goes on to conversion.
-			object val = ParametersTable[key];
+			object val = ReadValue(key, false, 0);
 			if(val == null)
 				return defaultValue;
 			else
@@ -118,9 +131,7 @@ namespace Obbevo.Configuration
 		{
 			// The parent refresh runs only when the table is empty; once filled, the parentId
 			// argument has no effect.
-			if(ParametersTable.Count == 0)
-				Refresh(DatabaseObject,parentId);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, true, parentId);
 			if(val == null)
 				return defaultValue;
 			else
@@ -129,9 +140,7 @@ namespace Obbevo.Configuration
 
 		public int GetNumber(string key, int defaultValue)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, false, 0);
 			if(val==null)
 				return defaultValue; 
 			// Convert.ToInt32 throws on text that is not an integer in the current culture.
@@ -140,9 +149,7 @@ namespace Obbevo.Configuration
 
 		public int GetNumber(string key, int defaultValue,int parentId)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject,parentId);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, true, parentId);
 			if(val==null)
 				return defaultValue; 
 			return Convert.ToInt32(val,CultureInfo.CurrentCulture);
@@ -150,9 +157,7 @@ namespace Obbevo.Configuration
 
 		public double GetNumber(string key, double defaultValue)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, false, 0);
 			if(val==null)
 				return defaultValue; 
 			return Convert.ToDouble(val,CultureInfo.CurrentCulture);
@@ -160,9 +165,7 @@ namespace Obbevo.Configuration
 
 		public double GetNumber(string key, double defaultValue,int parentId)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject,parentId);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, true, parentId);
 			if(val==null)
 				return defaultValue; 
 			return Convert.ToDouble(val,CultureInfo.CurrentCulture);
@@ -171,9 +174,7 @@ namespace Obbevo.Configuration
 
 		public string GetString(string key, string defaultValue)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, false, 0);
 			if (val==null)
 				return defaultValue;
 			else
@@ -182,9 +183,7 @@ namespace Obbevo.Configuration
 
 		public string GetString(string key, string defaultValue,int parentId)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject,parentId);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, true, parentId);
 			if (val==null)
 				return defaultValue;
 			else
@@ -193,9 +192,7 @@ namespace Obbevo.Configuration
 
 		public bool GetBool(string key, bool defaultValue)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, false, 0);
 			if (val==null)
 				return defaultValue;
 			else
@@ -204,9 +201,7 @@ namespace Obbevo.Configuration
 
 		public bool GetBool(string key, bool defaultValue,int parentId)
 		{
-			if (ParametersTable.Count==0)
-				Refresh(DatabaseObject,parentId);
-			object val = ParametersTable[key];
+			object val = ReadValue(key, true, parentId);
 			if (val==null)
 				return defaultValue;
 			else
