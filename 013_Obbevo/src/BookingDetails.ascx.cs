@@ -75,16 +75,20 @@ public partial class Controls_BookingDetails : System.Web.UI.UserControl {
 	public override void DataBind() {
 		base.DataBind();
 		if (_bc.Count == 0) {
-			Booking b = new Booking();
-			// Rows[0] assumes the lookup returns at least one row; an id that is hidden from the
-			// web by the Enforce flags or does not exist gives an empty table and this throws.
-			b.Load(ReservationsDatabase.GetBookingById(this.BookingId, this.EnforceDisplayOnWeb, this.EnforceRoomDisplayOnWeb).Rows[0]);
-			_bc.Add(b);
+			var bookingTable = ReservationsDatabase.GetBookingById(this.BookingId, this.EnforceDisplayOnWeb, this.EnforceRoomDisplayOnWeb);
+			// An id that is hidden from the web by the Enforce flags or does not exist gives an
+			// empty table; nothing is loaded then.
+			if (bookingTable.Rows.Count > 0) {
+				Booking b = new Booking();
+				b.Load(bookingTable.Rows[0]);
+				_bc.Add(b);
+			}
 		}
 		Details.DataSource = _bc;
 		Details.DataBind();
 		// Visibility must be set after Details.DataBind, because binding rebuilds the rows.
-		SetVisibility();
+		if (_bc.Count > 0)
+			SetVisibility();
 	}
 	
 	protected void SetVisibility() {
