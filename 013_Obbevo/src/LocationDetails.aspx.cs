@@ -136,7 +136,8 @@ using Utilities = Obbevo.Web.Core.Utilities;
 
 		private string GetUdfAnswer(int udfId, DataTable udfAnswers)
 		{
-			return udfAnswers.AsEnumerable().FirstOrDefault(u => (int)u["UDFTypeID"] == udfId)["FieldValue"].ToString();
+			DataRow answer = udfAnswers.AsEnumerable().FirstOrDefault(u => (int)u["UDFTypeID"] == udfId);
+			return answer == null ? string.Empty : answer["FieldValue"].ToString();
 		}
 
 
