@@ -39,6 +39,7 @@ public partial class ObbevoLogin : BasePage
 	private int _bookingId = -1;
 	private string _action;
 	private int _statusId;
+	private bool _linkLoginFailed;
 	protected bool Timeout;
 
 	protected override void OnInit(EventArgs e)
@@ -83,10 +84,12 @@ public partial class ObbevoLogin : BasePage
 			//Navigate to Reconfirm screen
 			redirectUser(false);
 			//Not signed in: the sign-in form on Default keeps the link and follows it once the user signs in
-			Utilities.RedirectUser("Default.aspx", Request.Url.Query.TrimStart('?'));
+			if (!_linkLoginFailed)
+				Utilities.RedirectUser("Default.aspx", Request.Url.Query.TrimStart('?'));
 		}
 
-		Utilities.RedirectUser("Default.aspx");
+		if (!_linkLoginFailed)
+			Utilities.RedirectUser("Default.aspx");
 	}
 
 	protected override void OnPreRender(EventArgs e)
@@ -202,6 +205,7 @@ public partial class ObbevoLogin : BasePage
 			{
 				string bookingUserId = SecurityDatabase.GetLoginKeyForBooking(_bookingId);
 				handleLogin(bookingUserId, string.Empty);
+				_linkLoginFailed = true;
 			}
 
 
