@@ -541,9 +541,12 @@ public class MasterEms : BaseMasterPage
             if (cookie == null)
             {
                 var browserToLower = (Request.Browser.Browser.ToLowerInvariant());
-                // decimal.Parse throws on a version string that is not a plain number, which stops
-                // pre-render.
-                var version = decimal.Parse(Request.Browser.Version, System.Globalization.CultureInfo.InvariantCulture);
+                // A version string that is not a plain number falls back to the major version.
+                decimal version;
+                if (!decimal.TryParse(Request.Browser.Version, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out version))
+                {
+                    version = Request.Browser.MajorVersion;
+                }
                 switch (browserToLower)
                 {
                     case "chrome":
