@@ -161,8 +161,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     // A later matching category overwrites the same value with the same booking.
                     if (cat.ResourceCategoryTypeCode == "CAT" || cat.ResourceCategoryTypeCode == "RSO")
                     {
-                        viewModel.DefaultStartTime = viewModel.BookingList.First().EventStart;
-                        viewModel.DefaultEndTime = viewModel.BookingList.First().EventEnd;
+                        if (viewModel.BookingList != null && viewModel.BookingList.Any())
+                        {
+                            viewModel.DefaultStartTime = viewModel.BookingList.First().EventStart;
+                            viewModel.DefaultEndTime = viewModel.BookingList.First().EventEnd;
+                        }
                         // Within this branch the condition is always true, so AvailableService is
                         // set to true.
                         cat.AvailableService = (cat.ResourceCategoryTypeCode == "CAT" || cat.ResourceCategoryTypeCode == "RSO");
