@@ -37,7 +37,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
         #endregion 
         #region" Event Handlers "
-        public static string TemplateRules { get; set; }
+        public string TemplateRules { get; set; }
 
         public new Obbevo.Web.Core.BaseMasterPage Master
         {
