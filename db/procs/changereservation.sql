@@ -19,7 +19,7 @@ BEGIN
     SELECT IFNULL(r.CourseID, 0) AS CourseId, r.ChangeCounter, r.EventName, IFNULL(r.GroupID, 0) AS GroupId, r.BillingReference, r.PONumber AS PoNumber,
         IFNULL(r.EventTypeID, 0) AS EventTypeId, IFNULL(r.ContactID, 0) AS ContactId, COALESCE(c.Contact, r.TempContact) AS TempContact, r.Phone, r.Fax, r.EmailAddress,
         (SELECT g.Text FROM tblRegistry g WHERE g.KeyValue = 'DefaultPhone1Label') AS PhoneLabel, (SELECT g.Text FROM tblRegistry g WHERE g.KeyValue = 'DefaultPhone2Label') AS FaxLabel,
-        IFNULL(r.AltContactID, -1) AS AltContactId, COALESCE(a.Contact, r.AltTempContact) AS AltTempContact, r.AltPhone, r.AltFax, r.AltEmailAddress,
+        IFNULL(r.AltContactID, -1) AS AltContactId, COALESCE(a.Contact, r.AltTempContact) AS AltTempContact, r.AltPhone, r.AltFax, r.AltEmailAddress, IFNULL(r.TimeZoneID, 0) AS TimezoneId,
         EXISTS (SELECT 1 FROM tblServiceOrder o JOIN tblBooking b ON b.ID = o.BookingID JOIN tblCategory y ON y.ID = o.CategoryID
             WHERE b.ReservationID = r.ID AND o.Cancelled = 0 AND y.BillingReferenceRequired = 1) AS ServiceRequiresBillingReference,
         EXISTS (SELECT 1 FROM tblServiceOrder o JOIN tblBooking b ON b.ID = o.BookingID JOIN tblCategory y ON y.ID = o.CategoryID

@@ -141,7 +141,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     SecondContactEmail = HttpUtility.HtmlEncode(reservationRow["AltEmailAddress"]),
                     SecondContactPhoneOne = HttpUtility.HtmlEncode(reservationRow["AltPhone"]),
                     SecondContactPhoneTwo = HttpUtility.HtmlEncode(reservationRow["AltFax"]),
-                    TimezoneId = reservation.TimezoneId,
+                    TimezoneId = Utilities.GetInt(reservationRow["TimezoneId"]),
                     Comment = HttpUtility.HtmlEncode(reservation.Comment),
                 };
 
