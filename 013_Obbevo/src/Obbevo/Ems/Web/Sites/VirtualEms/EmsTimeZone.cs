@@ -40,9 +40,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
 			this._daylightStart = this._observesDaylight ? Utilities.GetDate(dr["DaylightStart"]) : DateTime.MinValue;
 			this._daylightBias = this._observesDaylight ? Utilities.GetInt(dr["DaylightMinutes"]) : 0;
-			// Zero when daylight is not observed, since _daylightBias is then 0; e.g. bias 300 and
+			// Zero when daylight is not observed; e.g. bias 300 and
 			// daylight 240 give 60.
-			this._daylightBiasFromStandard = _bias - _daylightBias;
+			this._daylightBiasFromStandard = this._observesDaylight ? _bias - _daylightBias : 0;
 		}
 
 		#endregion
