@@ -68,7 +68,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
                 foreach (DataRow row in resourcesTable.Rows)
                 {
                     var packageUpdateDv = new DataView(packagesRows, string.Format("PackageResourceId = {0} AND MaintainInventory = true", row["ResourceId"]), string.Empty, DataViewRowState.CurrentRows);
-                    int packageUpdateQtyAvailable = 0;
+                    int packageUpdateQtyAvailable = int.MaxValue;
 
                     if (packageUpdateDv.Count > 0)
                     {
@@ -76,10 +76,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
                         foreach (DataRowView packageUpdateResource in packageUpdateDv)
                         {
                             var calcMinAvailable = (int)Math.Floor(packageUpdateResource["QuantityAvailable"].GetDouble() / packageUpdateResource["Quantity"].GetDouble());
-                            // Zero doubles as "not set yet", so an item that yields 0 is replaced
-                            // by a later item's larger value. A Quantity of 0 makes the double
+                            // The running minimum starts at int.MaxValue, so an item that yields 0
+                            // keeps the package at 0. A Quantity of 0 makes the double
                             // division infinite or NaN before the int cast.
-                            if (packageUpdateQtyAvailable == 0 || (calcMinAvailable < packageUpdateQtyAvailable))
+                            if (calcMinAvailable < packageUpdateQtyAvailable)
                             {
                                 packageUpdateQtyAvailable = calcMinAvailable;
                             }
