@@ -30,9 +30,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
             {
                 var fileTime = File.GetLastWriteTime(HostingEnvironment.MapPath(rootRelativePath)); // we'll add that ticks value to the cache to make sure we get updates
                 var url1 = url.Content(rootRelativePath) + "?v=" + fileTime.Ticks;
-                // Sets both an absolute and a sliding expiration. ASP.NET's Cache.Add throws when
-                // both are set, so the first call for a key that is not yet cached fails.
-                HttpContext.Current.Cache.Add(rootRelativePath, url1, null, DateTime.Now.AddMinutes(5), new TimeSpan(0, 5, 0), System.Web.Caching.CacheItemPriority.Normal, null);
+                // Sets only an absolute expiration, since ASP.NET's Cache.Add throws when both an
+                // absolute and a sliding expiration are set.
+                HttpContext.Current.Cache.Add(rootRelativePath, url1, null, DateTime.Now.AddMinutes(5), System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.Normal, null);
             }
 
             // Reads the cache again instead of using the new value, so an entry evicted in between
@@ -49,7 +49,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
             {
                 var fileTime = File.GetLastWriteTime(HostingEnvironment.MapPath(rootRelativePath));
                 var fileTimeStr = fileTime.Ticks.ToString();
-                HttpContext.Current.Cache.Add(key, fileTimeStr, null, DateTime.Now.AddMinutes(5), new TimeSpan(0, 5, 0), System.Web.Caching.CacheItemPriority.Normal, null);
+                HttpContext.Current.Cache.Add(key, fileTimeStr, null, DateTime.Now.AddMinutes(5), System.Web.Caching.Cache.NoSlidingExpiration, System.Web.Caching.CacheItemPriority.Normal, null);
             }
 
             return System.Web.HttpContext.Current.Cache.Get(key) as string;
