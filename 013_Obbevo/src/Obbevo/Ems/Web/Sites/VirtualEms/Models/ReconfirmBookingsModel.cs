@@ -30,7 +30,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Models {
 
             this.BookingId = bookingId;
             this.ProcessTemplateId = templateId;
-            this.EventName = bookings.Any() ? bookings.First(b => b.Id == bookingId).EventName : string.Empty;
+            this.EventName = bookings.Where(b => b.Id == bookingId).Select(b => b.EventName).FirstOrDefault() ?? string.Empty;
             this.BookingList = bookings;
             this.SelectedBookingIds = new List<int>
             {
