@@ -156,7 +156,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // attendee edits already held in the cached Reservation.
                 var hadReservationInSession = false; //indicate if the session had been populated - this would indicate that a js error occured and that this is an add.
 
-                if (Session[resSessionKey] == null)
+                if (Session[resSessionKey] == null || (((Reservation)Session[resSessionKey]).Id != 0 && ((Reservation)Session[resSessionKey]).Id != _reservationId))
                 {
                     res = new Reservation();
                 }
