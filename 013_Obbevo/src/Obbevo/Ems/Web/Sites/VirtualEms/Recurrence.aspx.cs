@@ -670,6 +670,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 return false;
             }
 
+            if (null == rulesTemplate)
+            {
+                Master.OutMessage = Messages.SessionTimedOut;
+                randomDates.BindCalendar();
+                return false;
+            }
+
             // The booking count limit applies only outside invitation and submission modes.
             if ((rulesTemplate.TemplateMode != ProcessTemplateModes.Invitation) &&
                 (rulesTemplate.TemplateMode != ProcessTemplateModes.Submission))
@@ -792,6 +799,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         protected void RemoveRecurrence_Click(object sender, EventArgs e)
         {
             Reservation res = (Reservation)Session["Reservation" + _templateId];
+            if (null == res)
+            {
+                Master.OutMessage = Messages.SessionTimedOut;
+                return;
+            }
             res.ActiveRecurrence = null;
             Session["Reservation" + _templateId] = res;
             Session["ActiveRecurrenceOptions" + _templateId] = null;
