@@ -404,9 +404,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         var date = DateTime.Parse(baseDate);
                         var startTime = date.AddMinutes(int.Parse(addMinutes));
                         var endTime = date.AddMinutes(int.Parse(retainMinutes));
-                        // The session booking always takes the query timezone, but the loaded
-                        // booking takes it only when the id is positive.
-                        session.Bookings.GetById(_bookingId).TimeZoneId = timezoneId.GetInt();
+                        // The session booking, when the session holds it, always takes the query
+                        // timezone, but the loaded booking takes it only when the id is positive.
+                        var sessionBooking = session?.Bookings?.GetById(_bookingId);
+                        if (sessionBooking != null)
+                        {
+                            sessionBooking.TimeZoneId = timezoneId.GetInt();
+                        }
                         if (_booking != null && timezoneId.GetInt() > 0)
                         {
                             _booking.TimeZoneId = timezoneId.GetInt();
