@@ -180,7 +180,7 @@ public partial class Controls_PamBook : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
                 // Attendees with an empty email are rebuilt as room resources with a fixed
                 // free/busy string and moved to the end of the list. The sort that follows puts
                 // them back in order.
-                for (int i = 0; i < activeReservation.Attendees.Count; i++)
+                for (int i = activeReservation.Attendees.Count - 1; i >= 0; i--)
                 {
                     if (activeReservation.Attendees[i].Email.Length == 0)
                     {
