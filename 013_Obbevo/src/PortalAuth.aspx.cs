@@ -54,10 +54,12 @@ public partial class PortalAuth : BasePage
                     nsMan.AddNamespace("ds", "http://www.w3.org/2000/09/xmldsig#");
 
                     // --1 Validate signature if present
+                    XmlNode signedNode = samlDocument.DocumentElement;
                     XmlNode thisSig = samlDocument.SelectSingleNode(@"//ds:Signature", nsMan);
                     if (thisSig != null)
                     {
                         XmlElement signatureElement = (XmlElement)thisSig;
+                        signedNode = signatureElement.ParentNode;
 
                         // The signature id sits ABOVE the signature in the document, so we'll take what we need and 
                         // build a new document element from which we cna verify the doc
@@ -89,8 +91,7 @@ public partial class PortalAuth : BasePage
                             String certificateAsBase64 = ConfigurationManager.AppSettings["samlCert"];
                             if (!string.IsNullOrEmpty(certificateAsBase64))
                             {
-                                X509Certificate cert = new X509Certificate(Convert.FromBase64String(samlDocument.SelectSingleNode("//ds:X509Certificate", nsMan).InnerText));
-                                signingCertValid = (new X509Certificate(Convert.FromBase64String(certificateAsBase64)).Equals(cert));
+                                signingCertValid = signedXml.CheckSignature(new X509Certificate2(Convert.FromBase64String(certificateAsBase64)), true);
                             }
                             else
                             {
@@ -110,7 +111,7 @@ public partial class PortalAuth : BasePage
 
 
                     // --2 Validate Time ranges if present
-                    XmlNode conditionsNode = samlDocument.SelectSingleNode(@"//saml:Conditions", nsMan);
+                    XmlNode conditionsNode = signedNode.SelectSingleNode(@".//saml:Conditions", nsMan);
                     if (conditionsNode != null)
                     {
                         DateTime now = DateTime.UtcNow;
@@ -140,7 +141,7 @@ public partial class PortalAuth : BasePage
                     string configuredIssuer = ConfigurationManager.AppSettings["samlIssuer"];
                     if (!string.IsNullOrEmpty(configuredIssuer))
                     {
-                        XmlNode issuerNode = samlDocument.SelectSingleNode(@"//saml:Issuer", nsMan);
+                        XmlNode issuerNode = signedNode.SelectSingleNode(@".//saml:Issuer", nsMan);
                         if (issuerNode == null)
                         {
                             throw new ArgumentOutOfRangeException("issuerNode", "Issuer", "Missing Issuer node");
@@ -152,12 +153,12 @@ public partial class PortalAuth : BasePage
                     }
 
                     // --4 Process login
-                    XmlNode nameIdNode = samlDocument.SelectSingleNode(@"//saml:Subject", nsMan);
+                    XmlNode nameIdNode = signedNode.SelectSingleNode(@".//saml:Subject", nsMan);
 
                     // --4a Subject was not required before, but it probably is now, but we'll hedge our bets
                     if (nameIdNode == null)
                     {
-                        nameIdNode = samlDocument.DocumentElement;
+                        nameIdNode = signedNode;
                     }
 
                     string subjectUserIdField = ConfigurationManager.AppSettings["samlSubjectUserIdField"];
@@ -165,7 +166,7 @@ public partial class PortalAuth : BasePage
                         throw new ArgumentException("samlSubjectUserIdField not supplied");
                     }
 
-                    XmlNode loginNode = nameIdNode.SelectSingleNode(@"//saml:" + subjectUserIdField, nsMan);
+                    XmlNode loginNode = nameIdNode.SelectSingleNode(@".//saml:" + subjectUserIdField, nsMan);
                     if (loginNode == null)
                     {
                         throw new ArgumentOutOfRangeException("LoginNode", subjectUserIdField, "Could not locate node containing logon value");
