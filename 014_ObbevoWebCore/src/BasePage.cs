@@ -524,7 +524,7 @@ namespace Obbevo.Web.Core
 					case PortalAuthenticationMethod.ServerVariable :
 						if (this.Request.ServerVariables[searchFor] != null)
 							login = this.Request.ServerVariables[searchFor];
-						if (this.Request.Headers[searchFor] != null)
+						else if (this.Request.Headers[searchFor] != null)
 							login = this.Request.Headers[searchFor];
 						break;
 
