@@ -279,7 +279,7 @@ namespace Obbevo.Web.Core
 		{
 			foreach (String keyValuePair in queryString.Split('&'))
 			{
-				String[] keyAndValue = keyValuePair.Split('=');
+				String[] keyAndValue = keyValuePair.Split(new Char[] { '=' }, 2);
 				if (keyAndValue.Length == 2)
 				{
 					base.Add(keyAndValue[0], keyAndValue[1]);
