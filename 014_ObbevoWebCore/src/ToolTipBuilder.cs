@@ -74,6 +74,8 @@ namespace Obbevo.Web.Core
                                        TitleCssClass,
                                        server.HtmlEncode(tip));
 
+                _tooltips.Append("</div>");
+
                 _tooltipCollection.Add(toolTipId);
             }
         }
