@@ -51,7 +51,7 @@ namespace Obbevo.Tests
                 Assert.Contains("Maple Rehearsal", calendar);
                 Assert.Contains("Maple Concert", calendar);
 
-                string link = Regex.Match(day, "class=\\\\\"event\\\\\" href='(/BookingDetails.aspx\\?data=[^']*)'\\\\>Maple Rehearsal<").Groups[1].Value;
+                string link = Regex.Match(day, "class=\\\\\"event\\\\\" href='(/BookingDetails.aspx\\?data=[^']*)'\\\\u003eMaple Rehearsal<").Groups[1].Value;
                 Assert.NotEqual("", link);
                 Uri final;
                 string details = _site.Get(link, out final, cookies);

@@ -48,7 +48,7 @@ namespace Obbevo.Tests
                 Assert.Contains("<td>Jordan Rivers</td>", _site.Get(link, out final, cookies));
 
                 string madeDefault = _site.Callback(link, page, cookies, "\"router\":\"setDefaultContact\",\"contactId\":" + contactId);
-                Assert.Contains("Jordan Rivers</td\\><td\\>Yes</td\\>", madeDefault);
+                Assert.Contains("Jordan Rivers</td\\u003e<td\\u003eYes</td\\u003e", madeDefault);
                 Assert.Equal(1, Convert.ToInt32(Scalar("SELECT IsDefault FROM tblContact WHERE ID = " + contactId)));
             }
             finally

@@ -51,7 +51,7 @@ namespace Obbevo.Tests
                 Assert.True(final.AbsolutePath == "/GenerateCustomLink.aspx", final + _site.LoggedErrors);
 
                 string buildings = _site.Callback("GenerateCustomLink.aspx", page, cookies, "\"router\":\"filterTypeChanged\",\"filterType\":\"1\",\"ignoreDislayOnWeb\":0");
-                Assert.Contains("<option value=\\\"" + Id + "\\\"\\>Harbour Hall</option\\>", buildings);
+                Assert.Contains("<option value=\\\"" + Id + "\\\"\\u003eHarbour Hall</option\\u003e", buildings);
 
                 string answer = _site.Callback("GenerateCustomLink.aspx", page, cookies, "\"router\":\"generateLink\",\"filterType\":\"1\",\"ignoreDislayOnWeb\":0,\"itemId\":\"" + Id
                     + "\",\"displayFormat\":\"0\",\"logo\":\"\",\"linkTitle\":\"Harbour Events\",\"rollupToReservation\":0");

@@ -53,7 +53,7 @@ namespace Obbevo.Tests
 
                 string answer = _site.Callback("GroupCheckin.aspx", page, cookies, "\"router\": \"toggleCheckin\", \"groupId\": 990102, \"buildingId\": 990102, \"bookingId\": 990102");
                 Assert.StartsWith("0|{\"bookingsHtml\":", answer);
-                Assert.Contains("\\>Check Out</a\\>", answer);
+                Assert.Contains("\\u003eCheck Out</a\\u003e", answer);
                 Assert.EndsWith("\"checkinHtml\":\"Group Is Currently\"}", answer);
                 Assert.Equal("990102 1", Query("SELECT CONCAT(c.BookingID, ' ', b.CheckedIn) FROM tblGroupCheckIn c JOIN tblBooking b ON b.ID = c.BookingID WHERE c.GroupID = @Id AND c.CheckInDate = DATE(@Start)"));
                 Assert.EndsWith("\"checkinHtml\":\"Group Is Currently\"}", _site.Callback("GroupCheckin.aspx", page, cookies, "\"router\": \"getBookings\""));

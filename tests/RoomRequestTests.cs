@@ -144,7 +144,7 @@ namespace Obbevo.Tests
                 _site.Get(SignInAndOpen(_site, cookies), out _, cookies);
                 string lookup = "Contact_lookup.aspx?gId=" + Id + "&ProcessTemplateId=" + Id, contacts = _site.Get(lookup, out _, cookies);
                 Assert.Contains("setDefaultContact", contacts);
-                Assert.Contains("Theo Contact</td\\><td\\>Yes</td\\>", _site.Callback(lookup, contacts, cookies, "\"router\":\"setDefaultContact\",\"contactId\":" + (Id + 1)));
+                Assert.Contains("Theo Contact</td\\u003e<td\\u003eYes</td\\u003e", _site.Callback(lookup, contacts, cookies, "\"router\":\"setDefaultContact\",\"contactId\":" + (Id + 1)));
                 Assert.Equal("1|0", Convert.ToString(Scalar("SELECT CONCAT((SELECT IsDefault FROM tblContact WHERE ID = @Id + 1), '|', (SELECT IsDefault FROM tblContact WHERE ID = @Id))")));
             }
             finally

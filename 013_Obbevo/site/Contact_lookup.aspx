@@ -50,7 +50,7 @@
             return contactLookup("getGroupsContaining", values);
         }
         function contactLookupDone(result) {
-            var r = eval("(" + result + ")"); // the page escapes ">" as "\>", which JSON.parse refuses
+            var r = eval("(" + result + ")");
             if (r.contactsOnGroupsHtml) document.getElementById("currentContactsHolder").innerHTML = r.contactsOnGroupsHtml;
             if (r.availableGroupsHtml) document.getElementById("availableGroupsHolder").innerHTML = r.availableGroupsHtml;
             if (r.msg) alert(r.msg);

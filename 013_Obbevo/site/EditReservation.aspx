@@ -97,7 +97,7 @@
                 <%= CallbackReference %>;
             }
             window.editReservationDone = function (result, context) {
-                var r = eval("(" + result + ")"); // the page escapes ">" as "\>", which JSON.parse refuses
+                var r = eval("(" + result + ")");
                 if (r && r.success === "0") { page.success(false); page.message(r.msg); return; }
                 if (context == "contacts") {
                     page.contacts(r.Contacts); page.altContacts(r.AlternateContacts);

@@ -95,7 +95,7 @@
             return (e.keyCode || e.which) != 13;
         }
         function customLinkDone(result) {
-            var r = eval("(" + result + ")"); // the page escapes ">" as "\>", which JSON.parse refuses
+            var r = eval("(" + result + ")");
             if (r.msg) {
                 alert(r.msg);
                 if (r.sendToPage) location.href = r.sendToPage;

@@ -49,7 +49,7 @@
             return groupLookup("getGroupsContaining", values);
         }
         function groupLookupDone(result) {
-            var r = eval("(" + result + ")"); // the page escapes ">" as "\>", which JSON.parse refuses
+            var r = eval("(" + result + ")");
             if (r.groupsOnUserHtml) document.getElementById("groupsOnUserHolder").innerHTML = r.groupsOnUserHtml;
             if (r.availableGroupsHtml) document.getElementById("availableGroupsHolder").innerHTML = r.availableGroupsHtml;
             if (r.msg) alert(r.msg);

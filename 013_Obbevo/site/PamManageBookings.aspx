@@ -152,7 +152,7 @@
             }
         };
         function pamManageDone(result, done) {
-            var r = new Function("return " + result)(); // error answers escape ">" as "\>": a script literal, not JSON
+            var r = new Function("return " + result)();
             if (r.success === "0" || r.msg) { pm.message(r.msg); return; }
             pm.message("");
             done(r);

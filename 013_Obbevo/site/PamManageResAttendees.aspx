@@ -93,7 +93,7 @@
         function explodeGroup(guid) { pa.call("explodeGroup", { groupToExplode: guid }, pa.changed); return false; }
         function movePamBook(hours) { if (Math.abs(hours) >= 24) pa.days += hours / 24; else pa.hours += hours; pa.show(); return false; }
         function pamAttendeesDone(result, done) {
-            var r = new Function("return " + result)(); // error answers escape ">" as "\>": a script literal, not JSON
+            var r = new Function("return " + result)();
             if (r.success === "0" || r.msg) { pa.message(r.msg); return; }
             pa.message("");
             done(r);

@@ -129,7 +129,7 @@
             <%= InvitationCallback %>;
         }
         function invitationDone(result) {
-            var r = eval("(" + result + ")"), message = document.getElementById("icsMessage"); // error answers escape ">" as "\>"
+            var r = eval("(" + result + ")"), message = document.getElementById("icsMessage");
             message.textContent = r.msg; message.className = "alert " + (r.success === "0" ? "alert-danger" : "alert-success"); message.style.display = "";
         }
     </script>
@@ -190,7 +190,7 @@
                 send("updateSetup", { bookingId: p.setupBooking().Id, setupTypeId: p.setupTypeId() || 0, setupCount: p.setupCount() });
             };
             window.bookingActionDone = function (result, router) {
-                var r = eval("(" + result + ")"); // error answers escape ">" as "\>", which JSON.parse refuses
+                var r = eval("(" + result + ")");
                 if (r && r.success === "0") { p.message(r.msg); return; }
                 if (router == "getLocationsForHostChange") { p.hosts(r.Bookings); return; }
                 if (router == "getSetupsForBooking") {

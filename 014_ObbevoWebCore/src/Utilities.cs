@@ -251,7 +251,7 @@ namespace Obbevo.Web.Core
             }
             else
             {
-                Utilities.RedirectUser(Constants.Pages.Error);
+                Utilities.RedirectUser(Constants.Pages.Error, null, true, endResponse);
             }
         }
 
@@ -532,11 +532,13 @@ namespace Obbevo.Web.Core
             for (int i = 0; i < len; i += 1)
             {
                 c = toEncode[i];
-                if ((c == '\\') || (c == '"') || (c == '>'))
+                if ((c == '\\') || (c == '"'))
                 {
                     sb.Append('\\');
                     sb.Append(c);
                 }
+                else if (c == '>')
+                    sb.Append("\\u003e");
                 else if (c == '\b')
                     sb.Append("\\b");
                 else if (c == '\t')
