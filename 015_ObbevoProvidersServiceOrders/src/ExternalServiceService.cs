@@ -14,6 +14,7 @@ namespace Obbevo.Providers.ServiceOrders
       {
          get
          {
+            loadProviders();
             return _provider;
          }
       }
@@ -22,6 +23,7 @@ namespace Obbevo.Providers.ServiceOrders
       {
          get
          {
+            loadProviders();
             return _providers;
          }
       }
