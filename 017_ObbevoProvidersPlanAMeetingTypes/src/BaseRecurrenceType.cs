@@ -64,8 +64,8 @@ namespace Obbevo.Providers.PlanAMeeting.Types
                         // each subclass constructor sets.
                         WeeklyRecurrence weekly = (WeeklyRecurrence)this;
 
-                        // No INTERVAL is written for weekly patterns, so Interval is ignored here.
-                        str.Append("RRULE:FREQ=WEEKLY;BYDAY=");
+                        // INTERVAL is written before the weekly day list.
+                        str.AppendFormat("RRULE:FREQ=WEEKLY;INTERVAL={0};BYDAY=", weekly.Interval);
 
                         int count = 0;
 
@@ -113,9 +113,15 @@ namespace Obbevo.Providers.PlanAMeeting.Types
                         str.Append("BYDAY=");
 
                         // Takes the first two letters of the enum name, e.g. Tuesday gives "TU"
-                        // and Last then gives "-1TU". Day, Weekday and WeekendDay yield "DA", "WE"
-                        // and "WE".
-                        string dayAbbrev = relativeMonthly.DayOfWeek.ToString().Substring(0, 2);
+                        // and Last then gives "-1TU". Day, Weekday and WeekendDay are written as a
+                        // list of days with the index given in BYSETPOS.
+                        string dayAbbrev = relativeMonthly.DayOfWeek.ToString();
+                        dayAbbrev = dayAbbrev == "Weekday" ? "MO,TU,WE,TH,FR" : dayAbbrev == "WeekendDay" ? "SA,SU" : dayAbbrev == "Day" ? "SU,MO,TU,WE,TH,FR,SA" : dayAbbrev.Substring(0, 2);
+                        if (dayAbbrev.Contains(","))
+                        {
+                            str.AppendFormat("{0};BYSETPOS=", dayAbbrev);
+                            dayAbbrev = "";
+                        }
                         switch (relativeMonthly.DayOfWeekIndex)
                         {
                             case DayOfWeekIndexType.First:
@@ -160,9 +166,8 @@ namespace Obbevo.Providers.PlanAMeeting.Types
 
                         EndDateRecurrenceRange endDate = (EndDateRecurrenceRange)RecurrenceRange;
 
-                        // The date is formatted as it stands with a literal Z appended; it is not
-                        // converted to UTC first.
-                        str.AppendFormat("UNTIL={0};", endDate.EndDate.ToString("yyyyMMddTHHmmssZ"));
+                        // The date is converted to UTC and formatted with a literal Z appended.
+                        str.AppendFormat("UNTIL={0};", endDate.EndDate.ToUniversalTime().ToString("yyyyMMddTHHmmssZ"));
 
                         break;
 
