@@ -126,8 +126,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.ServiceOrders
                 this.PackageSodId = Utilities.GetInt(details["PackageSodId"]);
             }
 
-            // Invariant-culture conversion; a DBNull in this column throws.
-            if (details.Row.Table.Columns.Contains("NetPrice"))
+            // Invariant-culture conversion; a DBNull in this column leaves NetPrice at zero.
+            if (details.Row.Table.Columns.Contains("NetPrice") && details["NetPrice"] != DBNull.Value)
             {
                 this.NetPrice = Convert.ToDecimal(details["NetPrice"], System.Globalization.CultureInfo.InvariantCulture);
             }
