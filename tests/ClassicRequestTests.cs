@@ -5,7 +5,8 @@
 // one on the guest template (-1) once the captcha is answered right; changing the area lists that area's buildings and
 // the availability check marks the room booked at the requested time; an empty event name, an end before the start, an
 // unanswered required question or terms not accepted get the page's message and store nothing; a template not the
-// user's is refused, and the web methods serve only a form opened in the session. On a copy without the request
+// user's is refused, and the web methods serve only a form opened in the session; a template that excludes weekends
+// gives the working day its cutoff reaches as the form's first date. On a copy without the request
 // feature (port 8182) the form answers NoLicense.
 using System;
 using System.Collections.Generic;
@@ -90,6 +91,36 @@ namespace Obbevo.Tests
                 string thanks = _site.Get((string)saved["Url"], out final, cookies);
                 Assert.Equal("/WebRequestThankYou.aspx", final.AbsolutePath);
                 Assert.Contains("Your request has been received and will now be processed.", thanks);
+            }
+            finally
+            {
+                Cleanup(Id, Email);
+            }
+        }
+
+        [Fact]
+        public void TheFirstDateOfATemplateThatExcludesWeekendsIsTheWorkingDayItsCutoffGives()
+        {
+            Cleanup(Id, Email);
+            Setup(Id, Email);
+            try
+            {
+                // The cutoff time has passed, so one more day counts; each step goes to the next working day.
+                Execute("UPDATE tblWebTemplate SET UseMinDays = 1, MinUseCutoff = 1, MinCutoffTime = '1900-01-01 00:00' WHERE TemplateID = @Id;"
+                    + "INSERT INTO tblWebTemplateParameter (TemplateID, ParameterName, ParameterValue) VALUES (@Id, 'VEMS_DatesExcludeWeekends', '1')", Id, Email);
+                var cookies = new CookieContainer();
+                Assert.Contains("vems.isAuthd = true;", _site.SignIn(Email, cookies));
+                DateTime expected = DateTime.Today;
+                for (int days = 0; days < 5; days++)
+                {
+                    do
+                    {
+                        expected = expected.AddDays(1);
+                    }
+                    while (expected.DayOfWeek == DayOfWeek.Saturday || expected.DayOfWeek == DayOfWeek.Sunday);
+                    Execute("UPDATE tblWebTemplate SET MinCutoffDays = " + days + " WHERE TemplateID = @Id", Id, Email);
+                    Assert.Contains("\"MinDate\":\"" + expected.ToString("yyyy-MM-dd") + "\"", Open(Id, cookies));
+                }
             }
             finally
             {
@@ -289,7 +320,8 @@ namespace Obbevo.Tests
                 + "DELETE FROM sSecurityTemplateRole WHERE TemplateID = @Id; DELETE FROM sSecurityTemplate WHERE TemplateID = @Id;"
                 + "DELETE FROM tblRoomWebTemplate WHERE RoomID IN (@Id, @Id + 1, @Id + 2); DELETE FROM tblRoomSetup WHERE RoomID IN (@Id, @Id + 1, @Id + 2);"
                 + "DELETE FROM tblRoom WHERE ID IN (@Id, @Id + 1, @Id + 2); DELETE FROM tblBuilding WHERE ID IN (@Id, @Id + 1); DELETE FROM tblArea WHERE ID IN (@Id, @Id + 1);"
-                + "DELETE FROM tblSetupType WHERE ID = @Id; DELETE FROM tblEventType WHERE ID = @Id; DELETE FROM tblWebTemplate WHERE TemplateID = @Id", id, email);
+                + "DELETE FROM tblSetupType WHERE ID = @Id; DELETE FROM tblEventType WHERE ID = @Id; DELETE FROM tblWebTemplateParameter WHERE TemplateID = @Id;"
+                + "DELETE FROM tblWebTemplate WHERE TemplateID = @Id", id, email);
         }
 
         private static int Count(string sql, int id, string email)

@@ -281,10 +281,10 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 							{
 								switch (firstDate.DayOfWeek)
 								{
-									case DayOfWeek.Saturday:
+									case DayOfWeek.Friday:
 										firstDate = firstDate.AddDays(3);
 										break;
-									case DayOfWeek.Sunday:
+									case DayOfWeek.Saturday:
 										firstDate = firstDate.AddDays(2);
 										break;
 									default:
@@ -312,7 +312,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
 						{
 							//I know we could just use the hours to add days, but for now, we are going to use the "step" method, just so we dont have
 							//to worry about hour/wor days
-							DateTime firstDate=DateTime.Today;
+							DateTime firstDate=DateTime.Now;
 							for (int i = 0; i < AllowBookingsAfterThisManyHoursFromNow; i++)
 							{
 								firstDate = firstDate.AddHours(1);
