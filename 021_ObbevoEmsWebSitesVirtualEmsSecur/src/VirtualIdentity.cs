@@ -169,8 +169,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                 if (TimeZoneId > 0)
                 {
                     // TodaysGmtBias is a count of minutes added to UTC; a bias of -300 gives UTC
-                    // minus five hours. The result keeps the time of day, the same as NowForUser.
-                    return DateTime.UtcNow.AddMinutes((double)TodaysGmtBias);
+                    // minus five hours. The result is the start of that day, like DateTime.Today.
+                    return DateTime.UtcNow.AddMinutes((double)TodaysGmtBias).Date;
                 }
                 else
                 {
