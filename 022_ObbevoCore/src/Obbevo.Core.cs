@@ -383,10 +383,10 @@ namespace Obbevo.Core {
         /// string</param>
         /// <returns>The hashcode representation</returns>
         public int GetHashCode(object obj) {
-            // The hash is taken from the current culture's lowercase form while Equals may use
-            // another culture, so two keys the comparer calls equal could hash apart outside the
-            // invariant culture; a null key throws here.
-            return obj.ToString().ToLower().GetHashCode();
+            // The hash is taken from the invariant lowercase form so it does not depend on the
+            // thread culture; a comparer built with another culture could still call keys equal
+            // that hash apart; a null key throws here.
+            return obj.ToString().ToLowerInvariant().GetHashCode();
         }
 
         #endregion
