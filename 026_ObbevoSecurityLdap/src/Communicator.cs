@@ -239,7 +239,7 @@ namespace Obbevo.Security.Ldap
             var globalCatalog = new DirectorySearcher(root);
             try
             {
-                string[] sProps = { EMAIL_ADDRESS, LdapNameProperty, OBJECT_GUID, LdapPhoneProperty, MEMBER_OF };
+                string[] sProps = { EMAIL_ADDRESS, LdapNameProperty, OBJECT_GUID, LdapPhoneProperty, MEMBER_OF, DESCRIPTION };
                 globalCatalog.PropertiesToLoad.AddRange(sProps);
 
                 if(UseAD)
@@ -358,9 +358,13 @@ namespace Obbevo.Security.Ldap
                 searchForLastName = searchFor.Substring(searchFor.IndexOf(" "), searchFor.Length - searchForFirstName.Length).TrimStart();
                 ignoreFirstAndLastName = true;
             }
+            DirectoryEntry root = null;
+            DirectorySearcher globalCatalog = null;
+            SearchResultCollection collResults = null;
             try
             {
-                var globalCatalog = new DirectorySearcher(getDomainRoot());
+                root = getDomainRoot();
+                globalCatalog = new DirectorySearcher(root);
                 
                 if (ignoreFirstAndLastName)
                 {
@@ -388,13 +392,14 @@ namespace Obbevo.Security.Ldap
                     globalCatalog.PropertiesToLoad.Add(LdapGroupMemberUserName);
                 }
 
-                var collResults = globalCatalog.FindAll();
+                collResults = globalCatalog.FindAll();
 
                 foreach (SearchResult result in collResults)
                 {
                     ResultPropertyCollection rpc = result.Properties;
                     var user = new User();
-                    if (rpc[USER_ACCOUNT_CONTROL] == null || (bool)rpc[USER_ACCOUNT_CONTROL][0] & showAllUsers)
+                    // AD_ACCOUNTDISABLED is the account-disabled flag of userAccountControl.
+                    if (rpc[USER_ACCOUNT_CONTROL] == null || rpc[USER_ACCOUNT_CONTROL].Count == 0 || showAllUsers || (Convert.ToInt32(rpc[USER_ACCOUNT_CONTROL][0], CultureInfo.InvariantCulture) & AD_ACCOUNTDISABLED) == 0)
                     {
                         foreach (string propName in rpc.PropertyNames)
                         {
@@ -440,7 +445,7 @@ namespace Obbevo.Security.Ldap
                                 }
                                 else if (String.Compare(propName, OBJECT_GUID, true) == 0)
                                 {
-                                    user.ObjectGUID = property.ToString();
+                                    user.ObjectGUID = BytesToGuid((byte[])property).ToString();
                                     break;
                                 }
                                 else if (String.Compare(propName, DESCRIPTION, true) == 0)
@@ -459,6 +464,12 @@ namespace Obbevo.Security.Ldap
             catch (Exception e)
             {
                 throw new LdapException(Resources.LookupError, e);
+            }
+            finally
+            {
+                if (collResults != null) collResults.Dispose();
+                if (globalCatalog != null) globalCatalog.Dispose();
+                if (root != null) root.Dispose();
             }
         }
 
@@ -488,6 +499,8 @@ namespace Obbevo.Security.Ldap
 
             // Group type values other than All, Global and Universal match no case and give an
             // empty table.
+            try
+            {
             switch ((SecurityGroupType)grouptype)
             {
                 case SecurityGroupType.All:
@@ -553,6 +566,11 @@ namespace Obbevo.Security.Ldap
                         }
                     }
                     break;
+            }
+            }
+            finally
+            {
+                searchResultCollection.Dispose();
             }
             return table;
         }
@@ -637,6 +655,8 @@ namespace Obbevo.Security.Ldap
             // The entry comes from the search result, so it is bound with that search's connection
             // and not with root.
             var user = SearchResult.GetDirectoryEntry();
+            DirectorySearcher GroupSearch = null;
+            SearchResultCollection adGroups = null;
             try
             {
                 //search the global catalog for the user's security groups
@@ -673,8 +693,8 @@ namespace Obbevo.Security.Ldap
                 }
 
                 //search the Active Directory for the user security group information.
-                var GroupSearch = new DirectorySearcher(root, TokenGroupList.ToString(), new string[] { DISTINGUISHED_NAME, CN, OBJECT_GUID });
-                var adGroups = GroupSearch.FindAll();
+                GroupSearch = new DirectorySearcher(root, TokenGroupList.ToString(), new string[] { DISTINGUISHED_NAME, CN, OBJECT_GUID });
+                adGroups = GroupSearch.FindAll();
 
                 //return the user security group information in an array
                 var groups = new BaseWebLdap.GroupMembers[adGroups.Count];
@@ -692,6 +712,10 @@ namespace Obbevo.Security.Ldap
             }
             finally
             {
+                if (adGroups != null) adGroups.Dispose();
+                if (GroupSearch != null) GroupSearch.Dispose();
+                user.Dispose();
+                root.Dispose();
                 user = null;
                 root = null;
             }
@@ -712,6 +736,9 @@ namespace Obbevo.Security.Ldap
             {
                 var root = getDomainRoot();
                 var LdapGroupList = new DirectorySearcher(root);
+                SearchResultCollection results = null;
+                try
+                {
                
                 StringBuilder SecurityGroupsList = new StringBuilder("");
                 // Builds "(&(|(objectClass=X))(|(name=g1)(name=g2)))". This matches groups of the
@@ -730,7 +757,7 @@ namespace Obbevo.Security.Ldap
 
                 LdapGroupList.PropertiesToLoad.Add(LdapGroupMemberName);
                 LdapGroupList.PropertiesToLoad.Add(LdapGroupName);
-                var results = LdapGroupList.FindAll();
+                results = LdapGroupList.FindAll();
 
                 var groupMems = new System.Collections.Generic.List<BaseWebLdap.GroupMembers>();
                 int groupCounter = 0;
@@ -752,9 +779,14 @@ namespace Obbevo.Security.Ldap
                 var members = new BaseWebLdap.GroupMembers[groupCounter];
                 groupMems.CopyTo(members);
 
-                LdapGroupList.Dispose();
-                root.Dispose();
                 return members;
+                }
+                finally
+                {
+                    if (results != null) results.Dispose();
+                    LdapGroupList.Dispose();
+                    root.Dispose();
+                }
             }
             else
             {
@@ -791,9 +823,9 @@ namespace Obbevo.Security.Ldap
                             testvar = properties[PropertyInCollection.ToString()][i].ToString();
                         }
 
-                        // A group counts as a match when any member value contains cn anywhere in
-                        // it. It is a substring test and not an exact comparison.
-                        if (testvar.IndexOf(cn) > -1)
+                        // A group counts as a match when a member value equals cn, or is a DN
+                        // whose first RDN value equals cn.
+                        if (IsMemberValueMatch(testvar, cn))
                         {
                             return true;
                         }
@@ -801,6 +833,31 @@ namespace Obbevo.Security.Ldap
                 }
             }
             return false;
+        }
+
+        /// <summary>
+        /// Determines whether a group member value refers to the given name.
+        /// </summary>
+        /// <param name="memberValue">The member value.</param>
+        /// <param name="cn">The cn.</param>
+        /// <returns><c>true</c> if the value matches the name; otherwise, <c>false</c>.</returns>
+        private static bool IsMemberValueMatch(string memberValue, string cn)
+        {
+            if (String.CompareOrdinal(memberValue, cn) == 0)
+            {
+                return true;
+            }
+            int equalsIndex = memberValue.IndexOf('=');
+            if (equalsIndex < 0)
+            {
+                return false;
+            }
+            int commaIndex = memberValue.IndexOf(',');
+            if (commaIndex < 0)
+            {
+                commaIndex = memberValue.Length;
+            }
+            return commaIndex > equalsIndex && String.CompareOrdinal(memberValue.Substring(equalsIndex + 1, commaIndex - equalsIndex - 1).Trim(), cn) == 0;
         }
 
         /// <summary>
