@@ -631,7 +631,7 @@ namespace Obbevo.Security.Ldap
 		/// <returns>True is member is True</returns>
 		private bool IsUserInGroup(SearchResultEntry result, string cn)
 		{
-			// An empty cn would match every member string through IndexOf, so it is rejected.
+			// An empty cn is rejected so that it cannot match any member string.
 			if (string.IsNullOrEmpty(cn))
 			{
 				return false;
@@ -645,9 +645,9 @@ namespace Obbevo.Security.Ldap
 					// case-insensitive comparisons elsewhere.
 					if (searchAttribute.Name == this.LdapGroupMemberName)
 					{
-						// This is a substring test, so a cn that appears inside a longer member DN
-						// also counts as a match.
-						if (getAttributeValue(o).IndexOf(cn) > -1)
+						// The member value must equal cn, or be a DN whose first RDN value
+						// equals cn.
+						if (memberMatches(getAttributeValue(o), cn))
 						{
 							return true;
 						}
@@ -656,6 +656,36 @@ namespace Obbevo.Security.Ldap
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// Whether a member value is cn itself or a DN whose first RDN value is cn
+		/// </summary>
+		private static bool memberMatches(string member, string cn)
+		{
+			if (string.Equals(member, cn, StringComparison.OrdinalIgnoreCase))
+			{
+				return true;
+			}
+			int eq = member.IndexOf('=');
+			if (eq < 0)
+			{
+				return false;
+			}
+			int end = eq + 1;
+			while (end < member.Length && member[end] != ',' && member[end] != '+')
+			{
+				if (member[end] == '\\')
+				{
+					end++;
+				}
+				end++;
+			}
+			if (end > member.Length)
+			{
+				end = member.Length;
+			}
+			return string.Equals(member.Substring(eq + 1, end - eq - 1).Trim(), cn, StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
