@@ -76,7 +76,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                     // A positive BookingCheck marks a problem booking: every cell but the first
                     // gets the problem style, and the warning image shows.
                     var bookingcheck =  row.BookingCheck > 0 ;
-                    e.Row.Attributes.Add("id", "row" + DataKeys[e.Row.DataItemIndex].Value.ToString());
+                    e.Row.Attributes.Add("id", "row" + DataKeys[e.Row.RowIndex].Value.ToString());
                     if(bookingcheck)
                     {
                         int count =0;
@@ -336,9 +336,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                     if (row.ShowAddServices)
                     {
                         addServicesButton.Visible = true;
-                        // _qs is not cleared here, so keys set by the edit branches above still
+                        // _qs is cleared here, so keys set by the edit branches above never
                         // travel with this link.
+                        _qs.Clear();
                         _qs[BookingQueryStringConstant] = row.Id.ToString();
+                        _qs[ReservationQueryStringConstant] = row.ReservationId.ToString();
+                        _qs[ProcessTemplateQueryStringConstant] = ProcesssTemplateId.ToString();
                         addServicesButton.OnClientClick = "window.location.href = '" +
                                                           Obbevo.Web.Core.Utilities.BuildVirtualPath("AddServices.aspx?" + _qs.EncryptedString) +
                                                           "';return false;";
