@@ -41,7 +41,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                         Image addRoom = e.Row.FindControl("AddRoom") as Image;
                         // Arguments are the row's data key, the room type id and the image
                         // element; the values are numeric, so they are not quoted.
-                        addRoom.Attributes.Add("onclick", "addRoomToCart(event, " + DataKeys[e.Row.DataItemIndex].Value.ToString() + ", " + availableRoom.RoomTypeId.ToString() + ", this); ");
+                        addRoom.Attributes.Add("onclick", "addRoomToCart(event, " + DataKeys[e.Row.RowIndex].Value.ToString() + ", " + availableRoom.RoomTypeId.ToString() + ", this); ");
                         // Display is not encoded; the attribute collection handles HTML attribute
                         // encoding when rendered.
                         addRoom.Attributes.Add("alt", "Click to add " + availableRoom.Display + " to your selected locations");

@@ -25,7 +25,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Controls
                 case DataControlRowType.DataRow:
                     // The data key is inserted into a single-quoted script string without
                     // encoding, so key values must not contain quotes.
-                    e.Row.Attributes.Add("onclick", "selectRow(this, '" + DataKeys[e.Row.DataItemIndex].Value.ToString() + "'); getPersonalizationOptions();");
+                    e.Row.Attributes.Add("onclick", "selectRow(this, '" + DataKeys[e.Row.RowIndex].Value.ToString() + "'); getPersonalizationOptions();");
                     break;
 
             }
