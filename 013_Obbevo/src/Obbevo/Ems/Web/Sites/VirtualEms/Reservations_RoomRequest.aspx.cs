@@ -239,7 +239,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                                                (viewModel.ProcessTemplateData.Parameters.GetBoolParam("VEMS_Reservations_RequireContactPhone", EmsParameters.ReservationsRequireContactPhone) ||
                                                 viewModel.ProcessTemplateData.Parameters.GetBoolParam("VEMS_Reservations_RequireContactEmail", EmsParameters.ReservationsRequireContactEmail));
 
-                    // Bug #37964 - pull contacts for group if only one is in the list
+                    // pull contacts for group if only one is in the list
                     var groupContacts = GroupContactHelper.GetContactsModelForGroup(availableGroups
                         .Select(x => x.GroupId)
                         .FirstOrDefault(), TemplateId, includeFaxAndWebsite);
@@ -464,7 +464,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             BasePage.GetItemFromQueryString(ref _bookingId, "BookingId", QS, false);
             BasePage.GetItemFromQueryString(ref _templateId, "ProcessTemplateId", QS, false);
 
-            // Bug #33744 - send back to Calendar Fails - when they are creating a new reservation and selecting
+            // send back to Calendar Fails - when they are creating a new reservation and selecting
             // a booking time from the list of room availability, the querystring is updated with a default reservation
             // and booking id (-2) but the booking is set to the current BookingID property (which forwards on to _bookingId) -1
             // so, check the query string for the BookingId value
@@ -774,7 +774,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             foreach (var cat in cats)
             {
-                /* Bug 36658 */
                 if (cat.UseCutOff)
                 {
                     var date = cat.CutOffTime.GetDate();
