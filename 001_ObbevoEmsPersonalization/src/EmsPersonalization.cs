@@ -327,7 +327,7 @@ namespace Obbevo.Ems.Personalization
 		/// </summary>
 		public IDataReader GetParameters()
 		{
-			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName) as Database;
+			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName);
 			DbCommand command = db.GetStoredProcCommand(spGetPersonalizationOptions);
 			db.AddInParameter(command, "UserId", DbType.Int32, user.UserId);
 			return db.ExecuteReader(command);
@@ -381,7 +381,7 @@ namespace Obbevo.Ems.Personalization
 		/// </summary>
 		public void SavePersonzalizationOption(string key, string optionValue)
 		{
-			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName) as Database;
+			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName);
 			DbCommand command = db.GetStoredProcCommand("vcamp_Save_UserOption");
 			db.AddInParameter(command, "OptionName", DbType.String, key);
 			db.AddInParameter(command, "OptionValue", DbType.String, optionValue);
@@ -400,7 +400,7 @@ namespace Obbevo.Ems.Personalization
 		/// </summary>
 		public bool SavePersonzalizationOptions(string optionsXml, string oldPassword, string newPassword)
 		{
-			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName) as Database;
+			Database db = DatabaseFactory.CreateDatabase(Defaults.ConnectionName);
 			DbCommand command = db.GetStoredProcCommand("vcamp_Save_UserOptions");
 			db.AddInParameter(command, "OptionsXml", DbType.String, optionsXml);
 			// Both passwords are encrypted before they are sent. The stored procedure compares the

@@ -105,7 +105,7 @@ namespace Obbevo.Web.Controls
         {
             // With no explicit message set, the text is built from Prompt on every read, so
             // changing Prompt later also changes the default message.
-            get { return _errorMessage == null ? isRequiredText : _errorMessage.ToString(); }
+            get { return _errorMessage == null ? isRequiredText : _errorMessage; }
             set { _errorMessage = value; }
         }
         private string isRequiredText

@@ -54,7 +54,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "RollupToReservation", DbType.Boolean, rollupToReservation);
             // The explicit int cast makes the parameter value an Int32 whatever numeric type
             // UserId has.
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             var ds = new DataSet();
 
             // LoadDataSet names the result sets in the order the procedure returns them.
@@ -480,7 +480,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_Login_DoesWebUserOwnReservation");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             // The output parameter is Boolean, read back through GetBool. The size value only
             // reserves space for it.
             db.AddOutParameter(cmd, "IsWebUsers", DbType.Boolean, 2);
@@ -531,7 +531,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "EnforceDisplayOnWeb", DbType.Boolean, enforceDisplayOnWeb);
             db.AddInParameter(cmd, "EnforceRoomDisplayOnWeb", DbType.Boolean, enforceRoomDisplayOnWeb);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             var dataSet = db.ExecuteDataSet(cmd);
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, dataSet);
             return dataSet;
@@ -591,7 +591,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var db = getDb;
             var cmd = db.GetStoredProcCommand("webapp_ReservationSummary_LoadData");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             var ds = new DataSet();
             db.LoadDataSet(cmd, ds, new string[] { "ReservationDetails", "Bookings", "Holidays", "Comments", "CancelReasons", "Attachments", "UdfQuestions", "RoomSetupTypes" });
             var fieldsToExclude = new Collection<TableFieldExclusion>();
@@ -628,7 +628,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("[vems_UserDefinedFields_GetForViewing]");
             var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             // ServiceOrderId -1 is sent with every call from this method.
             db.AddInParameter(cmd, "ServiceOrderId", DbType.Int32, -1);
             db.LoadDataSet(cmd, ds, new string[] { "Questions", "Answers" });
@@ -750,7 +750,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "RowCount", DbType.Int32, rowCount);
             db.AddInParameter(cmd, "SortBy", DbType.String, orderBy);
             db.AddInParameter(cmd, "FacilityIdsXml", DbType.Xml, facilityIdsXml);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
 
 
             if (isVideoConference)
@@ -853,7 +853,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "TimeZoneId", DbType.Int32, timeZoneId);
             // Negative setup type ids, such as -1 for none chosen, are sent as 0.
             db.AddInParameter(cmd, "SetupTypeId", DbType.Int32, setupTypeId < 0 ? 0 : setupTypeId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
 
             // These table names are assigned by position. Other code that looks tables up by name
             // depends on this spelling and order.
@@ -924,7 +924,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("vems_RoomRequest_AddBookings");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservation.Id);
             db.AddInParameter(cmd, "AuditName", DbType.String, webUser.AuditName);
-            db.AddInParameter(cmd, "WebTemplateId", DbType.Int32, (int)reservation.RulesTemplate.Id);
+            db.AddInParameter(cmd, "WebTemplateId", DbType.Int32, reservation.RulesTemplate.Id);
             // The booking XML is built with the template's reserve, request and conflict status
             // ids, so the template must be set on the reservation before this call.
             db.AddInParameter(cmd, "BookingsXml", DbType.String, reservation.Bookings.ToXml(reservation.RulesTemplate.ReserveStatusId, reservation.RulesTemplate.RequestStatusId, reservation.RulesTemplate.ConflictStatusId));
@@ -960,7 +960,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "AltEmailAddress", DbType.String, reservation.AltEmailAddress);
             db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             db.AddInParameter(cmd, "AuditName", DbType.String, webUser.AuditName);
-            db.AddInParameter(cmd, "ProcessTemplateId", DbType.Int32, (int)reservation.RulesTemplate.Id);
+            db.AddInParameter(cmd, "ProcessTemplateId", DbType.Int32, reservation.RulesTemplate.Id);
             db.AddInParameter(cmd, "UdfsXml", DbType.String, reservation.Udfs.ToXml());
             db.AddInParameter(cmd, "BookingsXml", DbType.String, reservation.Bookings.ToXml(reservation.RulesTemplate.ReserveStatusId, reservation.RulesTemplate.RequestStatusId, reservation.RulesTemplate.ConflictStatusId));
             db.AddInParameter(cmd, "ServiceOrdersXml", DbType.String, reservation.ServiceOrders.ToXml());
@@ -1125,7 +1125,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("vems_ReconfirmBookings_LoadData");
             var ds = new DataSet();
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             db.LoadDataSet(cmd, ds, new string[] { "ReservationDetails", "Bookings" });
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, ds);
             return ds;
@@ -1139,7 +1139,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             // A userId of -1 falls back to the current thread user's id.
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId != -1 ? userId : (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId != -1 ? userId : currentWebUser.UserId);
             db.LoadDataSet(cmd, ds, new string[] { "ReservationDetails", "Bookings", "CancelReasons" });
             var fieldsToExclude = new Collection<TableFieldExclusion>();
             fieldsToExclude.Add(new TableFieldExclusion("CancelReasons", "CancelReason"));
@@ -1165,7 +1165,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("webapp_EditBookings_LoadData");
             var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId != -1 ? userId : (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, userId != -1 ? userId : currentWebUser.UserId);
             db.LoadDataSet(cmd, ds, new string[] { "ReservationDetails", "Bookings", "TimeZones" });
             var fieldsToExclude = new Collection<TableFieldExclusion>();
             fieldsToExclude.Add(new TableFieldExclusion("TimeZones", "TimeZone"));
@@ -1364,7 +1364,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
 
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             db.LoadDataSet(cmd, ds, new string[] { "Bookings", "CurrentHost" });
             var fieldsToExclude = new Collection<TableFieldExclusion>();
             // The Location column of Bookings is returned without encoding.
@@ -1392,7 +1392,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("vems_Common_GetReservationDetailsForEmail");
             var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             db.LoadDataSet(cmd, ds, new string[] { "ReservationDetails", "Bookings", "ServiceOrders", "ServiceOrderDetails", "HeaderMessage" });
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, ds);
             return ds;
@@ -1592,7 +1592,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_PamManageBookings_LoadData");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             db.AddInParameter(cmd, "WebTemplateId", DbType.Int32, webTemplateId);
             // Cleaned XML text is sent as an Xml-typed parameter.
@@ -1636,7 +1636,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "RequestedEnd", DbType.DateTime, newEventEnd);
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             db.AddInParameter(cmd, "BookingsXml", DbType.Xml, bookingsXml);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             db.AddInParameter(cmd, "AuditName", DbType.String, webUser.AuditName);
             db.AddInParameter(cmd, "WebTemplateId", DbType.Int32, webTemplateId);
             db.AddInParameter(cmd, "CancelBookingXml", DbType.Xml, cancelledBookingsXml);
@@ -1662,7 +1662,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var cmd = db.GetStoredProcCommand("vems_EditServiceOnlyBooking_LoadData");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             var ds = new DataSet();
             db.LoadDataSet(cmd, ds, new string[] { "EventDetails", "EventTypes", "ServiceOrders", "ServiceOrderDetails", "ResourceGroups", "ResourceItems" });
             var fieldsToExclude = new Collection<TableFieldExclusion>();
@@ -1677,7 +1677,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_PamManageResAttendees_LoadData");
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)currentWebUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, currentWebUser.UserId);
             var table = db.ExecuteDataSet(cmd).Tables[0];
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, table);
             return table;
@@ -1812,7 +1812,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
             db.AddInParameter(cmd, "EventStart", DbType.DateTime, Core.Utilities.GetTime(eventStart.ToString()));
             db.AddInParameter(cmd, "EventEnd", DbType.DateTime, Core.Utilities.GetTime(eventEnd.ToString()));
             db.AddInParameter(cmd, "TimeZoneId", DbType.Int32, timeZoneId);
-            db.AddInParameter(cmd, "WebUserId", DbType.Int32, (int)webUser.UserId);
+            db.AddInParameter(cmd, "WebUserId", DbType.Int32, webUser.UserId);
             var ds = db.ExecuteDataSet(cmd);
             Obbevo.Web.Core.Utilities.EncodeText(EmsParameters.EncodeText, ds);
             return ds;

@@ -34,9 +34,9 @@ namespace Obbevo.Web.HttpHandlers {
             string ext = ".jpg";
 
             if(context.Request["data"] == null) { return; }
-            fileIndex = context.Request["data"].ToString();
+            fileIndex = context.Request["data"];
             if(context.Request["ext"] != null) {
-                ext = context.Request["ext"].ToString();
+                ext = context.Request["ext"];
             }
             object temp = HttpContext.Current.Cache[fileIndex];
             if(temp == null) {

@@ -57,7 +57,7 @@ namespace Obbevo.Ems.Configuration {
                         }
                     }
                 }
-                return (Hashtable)_parameterTables[thisCampusConnectionString];
+                return _parameterTables[thisCampusConnectionString];
             }
         }
 

@@ -27,7 +27,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Facilities {
                 foreach (System.Data.DataRow building in buildings.Rows) {
                     T temp = new T();
                     temp.Load(building);
-                    base.Add((Building)temp);
+                    base.Add(temp);
                 }
             }
         }

@@ -116,11 +116,10 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
     {
         get
         {
-            // -1 means not yet computed; after the first read the field holds the parameter value
-            // cast to int.
+            // -1 means not yet computed; after the first read the field holds the parameter value.
             if (_capacityColumnWitdh == -1)
             {
-                _capacityColumnWitdh = (int)EmsParameters.HiddenBookCapacityColumnWidth;
+                _capacityColumnWitdh = EmsParameters.HiddenBookCapacityColumnWidth;
             }
             return _capacityColumnWitdh;
         }

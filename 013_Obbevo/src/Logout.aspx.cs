@@ -29,7 +29,7 @@ public partial class Logout : BasePage
 		SetCookie("EMSCookie", "loggedIn", "0");
 		if (ConfigurationManager.AppSettings["logoutOverrideUrl"] != null)
 		{
-			Response.Redirect(ConfigurationManager.AppSettings["logoutOverrideUrl"].ToString());
+			Response.Redirect(ConfigurationManager.AppSettings["logoutOverrideUrl"]);
 		}
 		else
 		{

@@ -110,7 +110,7 @@ namespace Obbevo.Providers.ServiceOrders
 
       private XmlNode rootNodeFromResponseDocument(Dictionary<string, object> emsData)
       {
-         string responseStr = emsData["Response"].ToString().TrimStart(string.Empty.ToCharArray());
+         string responseStr = emsData["Response"].ToString().TrimStart();
 
          XmlDocument responseDoc = new XmlDocument();
          responseDoc.XmlResolver = null;

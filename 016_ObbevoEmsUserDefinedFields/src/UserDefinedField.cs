@@ -119,7 +119,7 @@ namespace Obbevo.Ems.UserDefinedFields
         public int CompareTo(UserDefinedField other)
         {
             if (other == null) { throw new ArgumentNullException("other"); }
-            return ((IComparable)this.Sequence).CompareTo(other.Sequence);           
+            return this.Sequence.CompareTo(other.Sequence);           
         }
 
         #endregion

@@ -150,7 +150,7 @@ namespace Obbevo.Providers.PlanAMeeting.Types
 
 
                 // Recurrence Range
-                string className = RecurrenceRange.GetType().Name.ToString();
+                string className = RecurrenceRange.GetType().Name;
 
                 switch (className)
                 {

@@ -177,7 +177,7 @@ namespace Obbevo.Ems.Categories
       // CompareTo orders by WebSequence alone, so two groups with the same sequence compare equal
       // and List.Sort may leave them in any order. Use CategoryGroupsComparer when Description
       // should decide ties.
-      return ((IComparable)this.WebSequence).CompareTo(other.WebSequence);
+      return this.WebSequence.CompareTo(other.WebSequence);
     }
 
     private Collection<PropertySorter> propertySorters
@@ -241,7 +241,7 @@ namespace Obbevo.Ems.Categories
       if (other == null) { throw new ArgumentNullException("other"); }
       // CompareTo orders by WebSequence alone. Resources with equal sequences are not ordered
       // against each other unless ResourceComparer is used.
-      return ((IComparable)this.WebSequence).CompareTo(other.WebSequence);
+      return this.WebSequence.CompareTo(other.WebSequence);
     }
 
   }
@@ -291,7 +291,7 @@ namespace Obbevo.Ems.Categories
     {
       if (other == null) { throw new ArgumentNullException("other"); }
       // Groups order by SeqNo. Comparing with null throws instead of sorting the null first.
-      return ((IComparable)this.SeqNo).CompareTo(other.SeqNo);
+      return this.SeqNo.CompareTo(other.SeqNo);
     }
     #endregion
 
@@ -326,7 +326,7 @@ namespace Obbevo.Ems.Categories
     public Int32 CompareTo(ResourceItem other)
     {
       if (other == null) { throw new ArgumentNullException("other"); }
-      return ((IComparable)this.SeqNo).CompareTo(other.SeqNo);
+      return this.SeqNo.CompareTo(other.SeqNo);
     }
     #endregion
 

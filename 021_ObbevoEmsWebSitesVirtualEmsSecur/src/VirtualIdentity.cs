@@ -170,7 +170,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                 {
                     // TodaysGmtBias is a count of minutes added to UTC; a bias of -300 gives UTC
                     // minus five hours. The result is the start of that day, like DateTime.Today.
-                    return DateTime.UtcNow.AddMinutes((double)TodaysGmtBias).Date;
+                    return DateTime.UtcNow.AddMinutes(TodaysGmtBias).Date;
                 }
                 else
                 {
@@ -189,7 +189,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
                 {
                     // The bias holds for today only, so an instant on another day may need a
                     // different offset.
-                    return DateTime.UtcNow.AddMinutes((double)TodaysGmtBias);
+                    return DateTime.UtcNow.AddMinutes(TodaysGmtBias);
                 }
                 else
                 {

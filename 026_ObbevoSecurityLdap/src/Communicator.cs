@@ -749,7 +749,7 @@ namespace Obbevo.Security.Ldap
                 {
                     // Each group name is escaped so that characters such as "*" or "(" in a name
                     // cannot change the filter.
-                    SecurityGroupsList.AppendFormat("({0}={1})", LdapGroupName, EscapeLdapSearchFilter(securityGroup.ToString()));
+                    SecurityGroupsList.AppendFormat("({0}={1})", LdapGroupName, EscapeLdapSearchFilter(securityGroup));
                 }
                 SecurityGroupsList.Append("))");
 

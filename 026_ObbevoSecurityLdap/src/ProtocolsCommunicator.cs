@@ -553,7 +553,7 @@ namespace Obbevo.Security.Ldap
 					{
 						// Configured group names go into the filter unescaped, so they must
 						// already be valid filter values.
-						filter.AppendFormat("({0}={1})", this.LdapGroupName, ldapFilterforSecurityGroup.ToString());
+						filter.AppendFormat("({0}={1})", this.LdapGroupName, ldapFilterforSecurityGroup);
 					}
 
 					filter.Append("))");

@@ -91,7 +91,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             // do not get it.
             if ((WebUser.UserId <= 0) ||           // Request account
                 ((CurrentPrincipal.IsInRole(VemsRoles.createaccount) && (WebUser.UserId > 0)) || // Guest edit
-                ((int)WebUser.LoginResult == (int)LoginResult.NoWebUserDatabaseRecord))) // Login w/LDAP, no VEMS account
+                (WebUser.LoginResult == LoginResult.NoWebUserDatabaseRecord))) // Login w/LDAP, no VEMS account
             {// Enable account tab.
                 accountManagementModel.ShowAccountDetailsTab = true;
             }
@@ -128,7 +128,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 // An LDAP login without VEMS credentials creates an account even though UserId is
                 // positive.
-                accountManagementModel.IsCreate = WebUser.UserId <= 0 || (int)WebUser.LoginResult == (int)LoginResult.NoWebUserDatabaseRecord;
+                accountManagementModel.IsCreate = WebUser.UserId <= 0 || WebUser.LoginResult == LoginResult.NoWebUserDatabaseRecord;
                 accountManagementModel.CreateVsRequestText = ScreenText.RequestAccount;
                 accountManagementModel.AccountInstructionsText = ScreenText.AccountInstructionsRequest;
 

@@ -75,7 +75,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     Utilities.GetBool(reservationData.Tables["SecurityTemplateSettings"].Rows[0]["AllowAddContacts"]));
                 reservation.RulesTemplate = template;
 
-                VEMSEditReservation.ParentId = ((WebTemplate)reservation.RulesTemplate).Id;
+                VEMSEditReservation.ParentId = reservation.RulesTemplate.Id;
 
                 // The template parameter is read first. The site-wide comment type id is the
                 // fallback when the template doesn't set one.
@@ -180,7 +180,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
                 var groups =
                     AutoMapper.Mapper.DynamicMap<IDataReader, List<Group>>(
-                        GroupsDatabase.GetGroupsWebUserCanBookFor(((WebTemplate)reservation.RulesTemplate).Id, WebUser.UserId).CreateDataReader());
+                        GroupsDatabase.GetGroupsWebUserCanBookFor(reservation.RulesTemplate.Id, WebUser.UserId).CreateDataReader());
                 // An empty Group is placed first only when there is a real choice to make. A
                 // single group stays the only option.
                 if (groups.Count > 1)

@@ -70,8 +70,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // session for later requests.
                 _booking = new Booking(_bookingId);
                 _booking.ChangeCounter = Utilities.GetInt(eventRow["ChangeCounter"]);
-                ((Obbevo.Ems.Reservations.Booking)_booking).Room = new Room(Utilities.GetInt(eventRow["RoomId"]));
-                ((Obbevo.Ems.Reservations.Booking)_booking).SetupCount = Utilities.GetInt(eventRow["SetupCount"]);
+                _booking.Room = new Room(Utilities.GetInt(eventRow["RoomId"]));
+                _booking.SetupCount = Utilities.GetInt(eventRow["SetupCount"]);
                 _booking.SetupTypeId = Utilities.GetInt(eventRow["SetupTypeId"]);
                 Session["Booking"] = _booking;
 
@@ -104,7 +104,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     SummaryUrl = Obbevo.Web.Core.Utilities.BuildVirtualPath("ReservationSummary.aspx?" + QSBuilder.EncryptedString),
                     ReservationId =_reservationId,
                     BookingId = _bookingId,
-                    RoomId = ((Obbevo.Ems.Reservations.Booking)_booking).Room.Id,
+                    RoomId = _booking.Room.Id,
                     ChangeCounter = _booking.ChangeCounter
                 });
             }
@@ -122,7 +122,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             {
                 var booking = (Booking)Session["Booking"];
                 EditBookingResult result = ReservationsDatabase.EditBookingSave(_bookingId, _callbackParameters["eventName"].ToString(), Utilities.GetInt(_callbackParameters["setupCount"]),
-                    ((Obbevo.Ems.Reservations.Booking)booking).Room.Id, Utilities.GetDate(_callbackParameters["eventStart"]), Utilities.GetDate(_callbackParameters["eventEnd"]),
+                    booking.Room.Id, Utilities.GetDate(_callbackParameters["eventStart"]), Utilities.GetDate(_callbackParameters["eventEnd"]),
                     Utilities.GetInt(_callbackParameters["eventTypeId"]), booking.SetupTypeId, booking.ChangeCounter, WebUser);
                 QSBuilder["ReservationId"] = _reservationId.ToString();
                 _callbackResult = result.Success

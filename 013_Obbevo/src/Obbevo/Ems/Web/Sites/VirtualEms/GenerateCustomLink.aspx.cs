@@ -66,15 +66,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 FilterType.DataSource = displayLicenseAreaElements;
                 FilterType.DataBind();
                 
-                ((CheckBox)IgnoreDisplayOnWeb)
-                    .InputAttributes.Add("onclick", "reloadDrops();");
-                ((CheckBox)IgnoreDisplayOnWeb)
-                    .InputAttributes.Add("onkeypress", "return suppressSubmitOnReturn(event);");
+                IgnoreDisplayOnWeb.InputAttributes.Add("onclick", "reloadDrops();");
+                IgnoreDisplayOnWeb.InputAttributes.Add("onkeypress", "return suppressSubmitOnReturn(event);");
 
-                ((CheckBox)RollUpToReservation)
-                    .InputAttributes.Add("onclick", "clearLinks();");
-                ((CheckBox)RollUpToReservation)
-                    .InputAttributes.Add("onkeypress", "return suppressSubmitOnReturn(event);");
+                RollUpToReservation.InputAttributes.Add("onclick", "clearLinks();");
+                RollUpToReservation.InputAttributes.Add("onkeypress", "return suppressSubmitOnReturn(event);");
 
                 var sb = new StringBuilder();
                 // The message is placed inside a JavaScript string literal without escaping, so a

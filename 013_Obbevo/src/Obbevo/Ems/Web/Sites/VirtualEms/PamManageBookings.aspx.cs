@@ -246,7 +246,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     {
                         // Assumes every room returned in BookRooms matches a cached booking;
                         // GetByRoomId returning nothing here would throw.
-                        var ctxRoom = (Obbevo.Ems.Facilities.Room)res.Bookings.GetByRoomId(Utilities.GetInt(dr["RoomId"])).Room;
+                        var ctxRoom = res.Bookings.GetByRoomId(Utilities.GetInt(dr["RoomId"])).Room;
                         var dbRoom = new Obbevo.Ems.Web.Sites.VirtualEms.Facilities.Room();
                         dbRoom.Load(dr);
                         // Fresh room data replaces the cached room, but a description the user

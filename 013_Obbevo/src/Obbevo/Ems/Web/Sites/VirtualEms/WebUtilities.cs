@@ -607,7 +607,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 
             foreach (Booking b in bc)
             {
-                ((NameValueCollection)page.QSBuilder)["ReservationId"] = b.ReservationId.ToString(CultureInfo.InvariantCulture);
+                page.QSBuilder["ReservationId"] = b.ReservationId.ToString(CultureInfo.InvariantCulture);
 
                 JsonBuilder js = new JsonBuilder();
                 js.Append("id", b.ReservationId);
