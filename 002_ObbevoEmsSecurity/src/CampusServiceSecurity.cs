@@ -26,9 +26,7 @@ namespace Obbevo.Ems.Security
             privateKey.ToByteArray().CopyTo(bCombined, 16);
 
             SHA1Managed sha = new SHA1Managed();
-            byte[] data = sha.ComputeHash(bCombined);
-
-            return data;
+            return sha.ComputeHash(bCombined);
         }
         /// <summary>
         /// validate the hash is good.

@@ -1227,7 +1227,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_ReservationSummary_CancelBooking");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "AuditName", DbType.String, webUser.AuditName);
             db.AddInParameter(cmd, "BookingsXml", DbType.String, bookingsXml);
@@ -1245,7 +1244,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_ReservationSummary_BookingCheckin");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "SelectionType", DbType.Int32, selectionType);
             // Both defaults fall back to the current user: an empty auditName and a userId of -1.
@@ -1280,7 +1278,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_Common_GetConfirmationDetailsForTemplate");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             var table = db.ExecuteDataSet(cmd).Tables[0];
@@ -1293,7 +1290,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_ReservationSummary_EndNow");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "SelectionType", DbType.Int32, selectionType);
@@ -1310,7 +1306,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_ReservationSummary_UpdateODLocation");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "BookingId", DbType.Int32, bookingId);
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             db.AddInParameter(cmd, "SelectionType", DbType.Int32, selectionType);
@@ -1327,7 +1322,6 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
         {
             var db = getDb;
             var cmd = db.GetStoredProcCommand("vems_ReservationSummary_ChangeHost");
-            var ds = new DataSet();
             db.AddInParameter(cmd, "ReservationId", DbType.Int32, reservationId);
             // The value passed as bookingId is sent as NewHostId, so callers supply the booking
             // that becomes the new host.

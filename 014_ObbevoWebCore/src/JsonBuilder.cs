@@ -49,9 +49,7 @@ namespace Obbevo.Web.Core
 
 			// strip out all the whitespace used for readability
 			Regex rx = new Regex(@">[ \t\r\n\v\f]*<");
-			outerHtml = rx.Replace(outerHtml, "><");
-
-			return outerHtml;
+			return rx.Replace(outerHtml, "><");
 		}
 
 		/// <summary>

@@ -51,7 +51,7 @@ namespace Obbevo.Web.Core
                     {
                         return applicationPath;
                     }
-                    return applicationPath += "/";
+                    return applicationPath + "/";
                 }
                 return pathToRoot;
             }

@@ -130,8 +130,7 @@ namespace Obbevo.Security.Ldap
                 }
             }
 
-            Guid result = new Guid(guidBytes);
-            return result.ToString();
+            return new Guid(guidBytes).ToString();
         }
 
 		#endregion

@@ -288,8 +288,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
         public static Obbevo.Ems.Facilities.BuildingsCollection BuildingsDataSource(DataTable buildingsTable, bool suppressOptGroups)
         {
-            Obbevo.Ems.Facilities.BuildingsCollection coll = Obbevo.Ems.Facilities.BuildingsCollection.BuildingsDataSource(buildingsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
-            return coll;
+            return Obbevo.Ems.Facilities.BuildingsCollection.BuildingsDataSource(buildingsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
         }
 
         public static Obbevo.Ems.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable)
@@ -298,8 +297,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
         }
         public static Obbevo.Ems.Facilities.RoomsCollection RoomsDataSource(DataTable roomsTable, bool suppressOptGroups)
         {
-            Obbevo.Ems.Facilities.RoomsCollection coll = Obbevo.Ems.Facilities.RoomsCollection.RoomsDataSource(roomsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
-            return coll;
+            return Obbevo.Ems.Facilities.RoomsCollection.RoomsDataSource(roomsTable, suppressOptGroups, "Description", System.ComponentModel.ListSortDirection.Ascending);
         }
         #endregion
         #region System Page Methods
@@ -1411,8 +1409,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
             parts["ConfirmExpDate"] = System.DateTime.Now.AddHours(hoursTilExpiration).ToUniversalTime().ToString("u");
             parts["WebUserId"] = userId;
-            string fncUrl = string.Format("{0}{1}?{2}", Obbevo.Web.Core.Utilities.FullPathToRoot, page, parts.EncryptedString);
-            return fncUrl;
+            return string.Format("{0}{1}?{2}", Obbevo.Web.Core.Utilities.FullPathToRoot, page, parts.EncryptedString);
         }
 
         public string GenerateQsHash(string emailType, string emailAddr, string userId = "-1")

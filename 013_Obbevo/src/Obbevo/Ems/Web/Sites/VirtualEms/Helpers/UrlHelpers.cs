@@ -108,9 +108,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Helpers
 
             // Query values are encrypted into one string, so the page reads them through the same
             // secure query type and not as plain parameters.
-            var locationDetailsUrl = Obbevo.Web.Core.Utilities.BuildVirtualPath("LocationDetails.aspx?" + query.EncryptedString);
-
-            return locationDetailsUrl;
+            return Obbevo.Web.Core.Utilities.BuildVirtualPath("LocationDetails.aspx?" + query.EncryptedString);
         }
 
         public static string GetNavigateUrlForReservation(object reservationId, object webRequestId)
