@@ -297,7 +297,7 @@ namespace Obbevo.Ems.Configuration
             {
                 // The cast is unchecked. A stored number with no PamProviders member comes back as
                 // that raw number. With nothing stored, the result is the member whose value is 0.
-                return (PamProviders)_getter.GetNumber(Keys.Pam.Provider, 0);
+                return (PamProviders)_getter.GetNumber(Keys.Pam.Provider, Utilities.GetInt(PamProviders.ExchangePre2007Provider));
             }
         }
 
@@ -1732,7 +1732,7 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 // The cast is unchecked, and an unset key gives the member numbered 0.
-                return (ReservationBookBarText)_getter.GetNumber("VEMS_ResBook_ShowWhatInBar", 0);
+                return (ReservationBookBarText)_getter.GetNumber("VEMS_ResBook_ShowWhatInBar", Utilities.GetInt(ReservationBookBarText.None));
             }
         }
 
@@ -1767,13 +1767,13 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 // Reads the same key as RoomSortColumn, so the two always agree.
-                return (RoomSortColumns)_getter.GetNumber(Keys.RoomSort, 0);
+                return (RoomSortColumns)_getter.GetNumber(Keys.RoomSort, Utilities.GetInt(RoomSortColumns.RoomDescription));
             }
         }
 
         public static RoomSortColumns RoomSortColumn
         {
-            get { return (RoomSortColumns)_getter.GetNumber(Keys.RoomSort, 0); }
+            get { return (RoomSortColumns)_getter.GetNumber(Keys.RoomSort, Utilities.GetInt(RoomSortColumns.RoomDescription)); }
         }
 
         public static bool BookShowSetupTearDown
@@ -1788,7 +1788,7 @@ namespace Obbevo.Ems.Configuration
         {
             get
             {
-                return (SetupTypeValidationRules)_getter.GetNumber(Keys.SetupValidationRule, 0);
+                return (SetupTypeValidationRules)_getter.GetNumber(Keys.SetupValidationRule, Utilities.GetInt(SetupTypeValidationRules.None));
             }
         }
 
@@ -1895,7 +1895,7 @@ namespace Obbevo.Ems.Configuration
             {
                 return
                     (ConfirmationWebTemplateFormats)
-                    _getter.GetNumber(Keys.RoomRequest.AutoConfirmationFormat, 1);
+                    _getter.GetNumber(Keys.RoomRequest.AutoConfirmationFormat, Utilities.GetInt(ConfirmationWebTemplateFormats.Detail));
             }
         }
 
@@ -1921,7 +1921,7 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 return (BillingAndPOValidation)
-                    _getter.GetNumber(Keys.RoomRequest.BillingReferenceValidation, 0);
+                    _getter.GetNumber(Keys.RoomRequest.BillingReferenceValidation, Utilities.GetInt(BillingAndPOValidation.None));
             }
         }
         /// <summary>
@@ -1933,7 +1933,7 @@ namespace Obbevo.Ems.Configuration
             get
             {
                 return (BillingAndPOValidation)
-                    _getter.GetNumber(Keys.RoomRequest.PONumberValidation, 0);
+                    _getter.GetNumber(Keys.RoomRequest.PONumberValidation, Utilities.GetInt(BillingAndPOValidation.None));
             }
         }
         /// <summary>
@@ -1960,7 +1960,7 @@ namespace Obbevo.Ems.Configuration
             {
                 return
                     (SetupTypeValidationRules)
-                    _getter.GetNumber(Keys.RoomRequest.SetupTypeValidationRule, 0);
+                    _getter.GetNumber(Keys.RoomRequest.SetupTypeValidationRule, Utilities.GetInt(SetupTypeValidationRules.None));
             }
         }
 

@@ -156,7 +156,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
         {
             // This relies on the TabsIndex ordering, where every list tab is numbered below every
             // calendar tab.
-            if (tabNumber < 3)
+            if (tabNumber < (int)TabsIndex.WeeklyCalendar)
             {
                 BrowseEventsMultiView.ActiveViewIndex = 0;
             }
@@ -176,11 +176,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
         {
             // The weekly calendar (3) shares the weekly page size; the monthly tabs and any
             // unknown value use the monthly size.
-            if (tabNumber == 0)
+            if (tabNumber == (int)TabsIndex.DailyList)
             {
                 _pageSize = EmsParameters.BrowseNumberOfEventsToDisplayOnDailyView;
             }
-            else if (tabNumber == 1 || tabNumber == 3)
+            else if (tabNumber == (int)TabsIndex.WeeklyList || tabNumber == (int)TabsIndex.WeeklyCalendar)
             {
                 _pageSize = EmsParameters.BrowseNumberOfEventsToDisplayOnWeeklyView;
             }
@@ -320,7 +320,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
         {
             // Past events are only dropped on the daily list, and only when the day shown is the
             // user's today.
-            if (tabNumber > 0)
+            if (tabNumber > (int)TabsIndex.DailyList)
             {
                 return false;
             }
@@ -349,7 +349,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
 
             _bookings.Sort(new GenericComparer<Obbevo.Ems.Reservations.Booking>(compareBookingsProperty));
 
-            if (tabNumber < 3)
+            if (tabNumber < (int)TabsIndex.WeeklyCalendar)
             {
                 ListViewGrid.DataSource = _bookings;
                 ListViewGrid.GroupByColumnName = groupByColumn;
@@ -533,7 +533,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms {
                 }
                 // On weekly and monthly tabs, overflow links to that day's daily view; on the
                 // daily tab (0) it renders page controls instead.
-                if (tabIndex >= 1)
+                if (tabIndex >= (int)TabsIndex.WeeklyList)
                 {
                     if (asLink)
                     {
