@@ -650,13 +650,13 @@ namespace Obbevo.Web.Controls
             set { _groupBySortDirection = value; }
         }
 
-        private string _sortColumnHeader;
+        private string _groupByColumnHeader;
 
         /// <summary>
         /// Stays -1 until resolveGroupingData finds a field whose SortExpression equals
         /// GroupByColumnName. Render indexes cells with it, so such a field must exist.
         /// </summary>
-        private int _sortColumnIndex = -1;
+        private int _groupByColumnIndex = -1;
 
         /// <summary>
         /// Hides the grouping field and records its cell index. Cells include the checkbox but
@@ -673,11 +673,11 @@ namespace Obbevo.Web.Controls
                     // into the grouping row.
                     dcf.Visible = false;
 
-                    _sortColumnHeader = dcf.HeaderText;
-                    _sortColumnIndex = Columns.IndexOf(dcf);
+                    _groupByColumnHeader = dcf.HeaderText;
+                    _groupByColumnIndex = Columns.IndexOf(dcf);
 
-                    if (AutoGenerateCheckBoxColumn && CheckBoxColumnIndex <= _sortColumnIndex)
-                    { _sortColumnIndex++; }
+                    if (AutoGenerateCheckBoxColumn && CheckBoxColumnIndex <= _groupByColumnIndex)
+                    { _groupByColumnIndex++; }
                     break;
                 }
             }
@@ -788,14 +788,14 @@ namespace Obbevo.Web.Controls
                         if (GroupingRowForeColor != Color.Empty)
                         { newCell.ForeColor = GroupingRowForeColor; }
                         // Templated cells are rendered to markup; bound cells only have Text.
-                        if (row.Cells[_sortColumnIndex].Controls.Count > 0)
+                        if (row.Cells[_groupByColumnIndex].Controls.Count > 0)
                         {
                             var sw = new StringBuilder();
 
                             using (var stringWriter = new StringWriter(sw))
                             using (var htmlWriter = new HtmlTextWriter(stringWriter))
                             {
-                              foreach (Control c in row.Cells[_sortColumnIndex].Controls)
+                              foreach (Control c in row.Cells[_groupByColumnIndex].Controls)
                               { c.RenderControl(htmlWriter); }
 
                               htmlWriter.Flush();
@@ -804,7 +804,7 @@ namespace Obbevo.Web.Controls
                             }
                         }
                         else
-                        { newCell.Text = row.Cells[_sortColumnIndex].Text; }
+                        { newCell.Text = row.Cells[_groupByColumnIndex].Text; }
 
                         // AddAt at the row's own position places the grouping row directly above
                         // it.

@@ -644,18 +644,17 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                 bool whatTheSystemSays = this.RulesTemplate.GetParameter("VEMS_ShowPONumber", EmsParameters.ReservationsShowPONumber);
                 BillingAndPOValidation validation = (BillingAndPOValidation)this.RulesTemplate.GetParameter("VEMS_PONumberValidation", (int)EmsParameters.ReservationsPOValidation);
 
-                // Despite its name, this flag tracks service orders that require a PO number.
-                bool serviceOrderRequiredBillingReference = false;
+                bool serviceOrderRequiredPONumber = false;
                 foreach (ServiceOrder serviceOrder in this.ServiceOrders)
                 {
                     if (serviceOrder.PONumberRequired)
                     {
-                        serviceOrderRequiredBillingReference = true;
+                        serviceOrderRequiredPONumber = true;
                         break;
                     }
                 }
 
-                if (whatTheSystemSays || serviceOrderRequiredBillingReference)
+                if (whatTheSystemSays || serviceOrderRequiredPONumber)
                 {
                     switch (validation)
                     {

@@ -44,20 +44,20 @@ namespace Obbevo.Ems.Configuration {
             // The table is chosen by the current connection name, so the same instance yields
             // different tables when the connection changes.
             get {
-                string thisCampusConnectionString = DatabaseFactory.DatabaseConnectionName;
+                string connectionName = DatabaseFactory.DatabaseConnectionName;
 
-                if (!_parameterTables.ContainsKey(thisCampusConnectionString)) {
+                if (!_parameterTables.ContainsKey(connectionName)) {
                     lock (_lock) {
                         // Checked again inside the lock so two threads that both missed the first
                         // check cannot both add the same key, which would throw.
-                        if (!_parameterTables.ContainsKey(thisCampusConnectionString)) {
+                        if (!_parameterTables.ContainsKey(connectionName)) {
                             // Lookups use the current culture's comparer, and the table is wrapped
                             // so its own reads and writes are synchronized.
-                            _parameterTables.Add(thisCampusConnectionString, Hashtable.Synchronized(new Hashtable(211, new HashTableComparer(CultureInfo.CurrentCulture))));
+                            _parameterTables.Add(connectionName, Hashtable.Synchronized(new Hashtable(211, new HashTableComparer(CultureInfo.CurrentCulture))));
                         }
                     }
                 }
-                return _parameterTables[thisCampusConnectionString];
+                return _parameterTables[connectionName];
             }
         }
 

@@ -47,7 +47,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
     /// If the column should be hidden, this is initialized to 0, 
     /// but this is recalculated if the user sets the width of the time blocks.
     /// </summary>
-    private int _capacityColumnWitdh = -1;
+    private int _capacityColumnWidth = -1;
 
     /// <summary>
     /// Which screen use is using the book control to display rooms.
@@ -73,7 +73,7 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
     private int _bookGmtBias = 0;
     private int _buildingGmtBias = 0;
     private Dictionary<int, DataTable> _resourceBars = new Dictionary<int, DataTable>();
-    private Dictionary<int, ResourcesInUseCollection> _resourceAvailablity = new Dictionary<int, ResourcesInUseCollection>();
+    private Dictionary<int, ResourcesInUseCollection> _resourceAvailability = new Dictionary<int, ResourcesInUseCollection>();
 
     protected Literal loadmsg;
     protected HtmlGenericControl resBookDateNav;
@@ -117,11 +117,11 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
         get
         {
             // -1 means not yet computed; after the first read the field holds the parameter value.
-            if (_capacityColumnWitdh == -1)
+            if (_capacityColumnWidth == -1)
             {
-                _capacityColumnWitdh = EmsParameters.HiddenBookCapacityColumnWidth;
+                _capacityColumnWidth = EmsParameters.HiddenBookCapacityColumnWidth;
             }
-            return _capacityColumnWitdh;
+            return _capacityColumnWidth;
         }
     }
 
@@ -616,10 +616,10 @@ public class Controls_Book : Obbevo.Ems.Web.Sites.VirtualEms.BookBase
 
                     // Add throws on a duplicate key. The cache check above keeps each resource to
                     // a single add within one request.
-                    this._resourceAvailablity.Add(resourceId, resourcesInUse2);
+                    this._resourceAvailability.Add(resourceId, resourcesInUse2);
                     // The whole availability map is saved in session under a key tied to this
                     // template.
-                    Session["ResourcesInUse" + this.TemplateId.ToString()] = this._resourceAvailablity;
+                    Session["ResourcesInUse" + this.TemplateId.ToString()] = this._resourceAvailability;
 
                     DataTable roomResourceDataTable = new DataTable();
                     roomResourceDataTable.Columns.Add("Start");

@@ -23,7 +23,7 @@ public partial class Controls_MiniCalendar : System.Web.UI.UserControl {
 	private DateTime _startDate = DateTime.MinValue;
 	private DateTime _endDate = DateTime.MinValue;
 	private List<DateTime> _selectedDates = new List<DateTime>();
-	private bool _restictClickableDatesToWebUser = true;
+	private bool _restrictClickableDatesToWebUser = true;
 
     private MakeReservationProcessTemplate _rulesTemplate;
 
@@ -183,8 +183,8 @@ public partial class Controls_MiniCalendar : System.Web.UI.UserControl {
 	}
 	
 	public bool RestictClickableDatesToWebUser {
-		get { return _restictClickableDatesToWebUser; }
-		set { _restictClickableDatesToWebUser = value; }
+		get { return _restrictClickableDatesToWebUser; }
+		set { _restrictClickableDatesToWebUser = value; }
 	}
 	
 	protected void BindCalendarDates(Object sender, RepeaterItemEventArgs e) {

@@ -9,7 +9,7 @@ namespace Obbevo.Web.Core
     [Serializable]
     public class MobileSecureQueryStringRfc2898 : SecureQueryString
     {
-        private readonly byte[] _initailVector = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        private readonly byte[] _initialVector = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         private readonly byte[] _salt = new byte[] { 0, 0, 0, 0, 0, 0, 0, 0 };
 
         public MobileSecureQueryStringRfc2898(string querystring, string validationKey) : base(querystring, validationKey)
@@ -34,7 +34,7 @@ namespace Obbevo.Web.Core
 
                 var key = new Rfc2898DeriveBytes(keyBytes, _salt, 1000);
 
-                var des = new TripleDESCryptoServiceProvider { Key = key.GetBytes(24), IV = _initailVector };
+                var des = new TripleDESCryptoServiceProvider { Key = key.GetBytes(24), IV = _initialVector };
                 Byte[] outputByteArray = des.CreateEncryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length);
 
                 return Convert.ToBase64String(outputByteArray);
@@ -55,7 +55,7 @@ namespace Obbevo.Web.Core
                     var key = new Rfc2898DeriveBytes(keyBytes, _salt, 1000);
                     var des = new TripleDESCryptoServiceProvider();
                     des.Key = key.GetBytes(24);
-                    des.IV = _initailVector;
+                    des.IV = _initialVector;
                     Byte[] outputByteArray = des.CreateDecryptor().TransformFinalBlock(inputByteArray, 0, inputByteArray.Length);
                     return Encoding.ASCII.GetString(outputByteArray);
                 }

@@ -38,7 +38,7 @@ namespace Obbevo.Web.Core
 		/// Private field for the initialization vector that is used in 
 		/// the encryption and decryption of the querystring.
 		/// </summary>
-		readonly Byte[] _initailVector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+		readonly Byte[] _initialVector = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
 		/// <summary>
 		/// Initializes a new instance of the <see cref="SecureQueryString"/> class.
@@ -207,7 +207,7 @@ namespace Obbevo.Web.Core
 					desKey = deriveKey(true);
 					DESCryptoServiceProvider desProvider = new DESCryptoServiceProvider();
 					desProvider.Key = desKey;
-					desProvider.IV = _initailVector;
+					desProvider.IV = _initialVector;
 					return Convert.ToBase64String(desProvider.CreateEncryptor().TransformFinalBlock(toEncrypt, 0, toEncrypt.Length));
 				}
 				else
@@ -215,7 +215,7 @@ namespace Obbevo.Web.Core
 					desKey = deriveKey(false);
 					TripleDESCryptoServiceProvider objTDESProvider = new TripleDESCryptoServiceProvider();
 					objTDESProvider.Key = desKey;
-					objTDESProvider.IV = _initailVector;
+					objTDESProvider.IV = _initialVector;
 					return Convert.ToBase64String(objTDESProvider.CreateEncryptor().TransformFinalBlock(toEncrypt, 0, toEncrypt.Length));
 				}
 			}
@@ -246,13 +246,13 @@ namespace Obbevo.Web.Core
 						desKey = deriveKey(true);
 						DESCryptoServiceProvider desProvider = new DESCryptoServiceProvider();
 						desProvider.Key = desKey;
-						desProvider.IV = _initailVector;
+						desProvider.IV = _initialVector;
 						return Encoding.ASCII.GetString(desProvider.CreateDecryptor().TransformFinalBlock(toDecrypt, 0, toDecrypt.Length));
 					}
 					desKey = deriveKey(false);
 					TripleDESCryptoServiceProvider triDesProvider = new TripleDESCryptoServiceProvider();
 					triDesProvider.Key = desKey;
-					triDesProvider.IV = _initailVector;
+					triDesProvider.IV = _initialVector;
 					return Encoding.ASCII.GetString(triDesProvider.CreateDecryptor().TransformFinalBlock(toDecrypt, 0, toDecrypt.Length));
 				}
 				catch (CryptographicException)

@@ -475,16 +475,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Security
             XmlHelper.CleanUpWriter(userDSGroupsWriter);
             var loginDataSet = SecurityDatabase.GetVirtualIdentityData(loginName,
                 originalUserId, userDSGroupsStringBuilder.ToString());
-            DataTable checkForSingleBrowserTable = loginDataSet.Tables["CountOfUsers"];
-            int checkForSingleBrowser = 0;
+            DataTable countOfUsersTable = loginDataSet.Tables["CountOfUsers"];
+            int countOfUsers = 0;
 
-            if (checkForSingleBrowserTable != null)
+            if (countOfUsersTable != null)
             {
-                checkForSingleBrowser = Utilities.GetInt(checkForSingleBrowserTable.Rows[0][0]);
+                countOfUsers = Utilities.GetInt(countOfUsersTable.Rows[0][0]);
             }
 
             DataTable userTable = loginDataSet.Tables["User"];
-            switch (checkForSingleBrowser)
+            switch (countOfUsers)
             {
                 case 0: // 0 used for no user found on basic case
                     if (vemsIdentity.Authentication == AuthenticationMethod.Standard)

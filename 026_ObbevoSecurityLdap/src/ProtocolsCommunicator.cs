@@ -119,7 +119,7 @@ namespace Obbevo.Security.Ldap
 				ldapConnection.SessionOptions.ProtocolVersion = protocolVersion;
 			}
 			// The callback runs for every connection, including ones where SSL is off.
-			ldapConnection.SessionOptions.VerifyServerCertificate = new VerifyServerCertificateCallback(verifyServerCertifcate);
+			ldapConnection.SessionOptions.VerifyServerCertificate = new VerifyServerCertificateCallback(verifyServerCertificate);
 			return ldapConnection;
 		}
 
@@ -130,7 +130,7 @@ namespace Obbevo.Security.Ldap
 		/// <param name="connection">The LDAP connection. Unusued.</param>
 		/// <param name="certificate">The certificate passed back from LDAP</param>
 		/// <returns>Whether the certificate could be verified</returns>
-		private static bool verifyServerCertifcate(
+		private static bool verifyServerCertificate(
 			LdapConnection connection, 
 			X509Certificate certificate)
 		{
@@ -549,11 +549,11 @@ namespace Obbevo.Security.Ldap
 					// configured group.
 					filter.AppendFormat("(& (|(objectClass={0}) )(|", this.LdapGroupCategoryName);
 
-					foreach (string ldapFilterforSecurityGroup in securityGroups)
+					foreach (string securityGroup in securityGroups)
 					{
 						// Configured group names go into the filter unescaped, so they must
 						// already be valid filter values.
-						filter.AppendFormat("({0}={1})", this.LdapGroupName, ldapFilterforSecurityGroup);
+						filter.AppendFormat("({0}={1})", this.LdapGroupName, securityGroup);
 					}
 
 					filter.Append("))");

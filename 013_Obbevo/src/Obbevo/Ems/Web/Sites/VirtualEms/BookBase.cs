@@ -101,13 +101,13 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
 			if (RequestingStart != DateTime.MinValue && RequestingEnd != DateTime.MinValue) {
 				double barWidth = buildBarWidth(RequestingStart, RequestingEnd);
 				double barLeft = 0;
-				var lefty = RequestingStart.Subtract(BookStart);
-				if (lefty.TotalMinutes <= 0){
+				var startOffset = RequestingStart.Subtract(BookStart);
+				if (startOffset.TotalMinutes <= 0){
 					barLeft = 0;
 				}else{
 					// Days are not counted here, so a start more than 24 hours after BookStart
 					// wraps around. Example: 2h30m at width 6 gives 12 + 3 = 15%.
-					barLeft = (lefty.Hours * timeBlockWidth) + (lefty.Minutes / 60.0 * timeBlockWidth);
+					barLeft = (startOffset.Hours * timeBlockWidth) + (startOffset.Minutes / 60.0 * timeBlockWidth);
 				}
 				if (barWidth > 0) {
 					if (!isIE6 && !hoursDrawn) {

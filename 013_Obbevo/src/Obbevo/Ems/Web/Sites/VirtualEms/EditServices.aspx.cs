@@ -77,8 +77,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 DateTime bookingDateStart = DateTime.Now.Date;
                 var udfAnswers = data.Tables["UdfAnswers"].AsEnumerable().Select(row => new ServiceUdfAnswer { ServiceOrderId = row.Field<int>("ServiceOrderID"), FieldValue = row.Field<string>("FieldValue"), UdfTypeId = row.Field<int>("UDFTypeID") }).ToList();
 
-                var resourceTimes = (DateTime)reservation["TimeEventStart"];
-                var resourceTimee = (DateTime)reservation["TimeEventEnd"];
+                var eventStart = (DateTime)reservation["TimeEventStart"];
+                var eventEnd = (DateTime)reservation["TimeEventEnd"];
 
                 #region Defaulting
                 foreach (var cm in model.AvailableCategories)
@@ -86,8 +86,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                     if (cm.ResourceCategoryTypeCode == "CAT" || cm.ResourceCategoryTypeCode == "RSO")
                     {
                         cm.AvailableService = true;
-                        cm.ServiceStartTime = bookingDateStart.AddHours(resourceTimes.Hour).AddMinutes(resourceTimes.Minute);
-                        cm.ServiceEndTime = bookingDateStart.AddHours(resourceTimee.Hour).AddMinutes(resourceTimee.Minute);
+                        cm.ServiceStartTime = bookingDateStart.AddHours(eventStart.Hour).AddMinutes(eventStart.Minute);
+                        cm.ServiceEndTime = bookingDateStart.AddHours(eventEnd.Hour).AddMinutes(eventEnd.Minute);
                         cm.ServiceEstimatedCount = serviceCount;
                     }
 
@@ -119,8 +119,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                         {
                             cm.DefaultServeTypeId = category.ServiceTypeId;
                             cm.ServiceChosenServiceType = category.ServiceTypeId;
-                            cm.ServiceStartTime = bookingDateStart.AddHours(resourceTimes.Hour).AddMinutes(resourceTimes.Minute);
-                            cm.ServiceEndTime = bookingDateStart.AddHours(resourceTimee.Hour).AddMinutes(resourceTimee.Minute);
+                            cm.ServiceStartTime = bookingDateStart.AddHours(eventStart.Hour).AddMinutes(eventStart.Minute);
+                            cm.ServiceEndTime = bookingDateStart.AddHours(eventEnd.Hour).AddMinutes(eventEnd.Minute);
                             cm.TermsAndConditionsChecked = true;
                             cm.AvailableService = true;
                         }

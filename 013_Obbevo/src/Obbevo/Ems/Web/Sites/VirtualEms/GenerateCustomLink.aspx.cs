@@ -54,16 +54,16 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 Master.SuppressHelpText();
                 // Keys are strings, so SortedList orders them as text. That gives the right order
                 // only while every key is a single digit.
-                SortedList displayLicenseAreaElements = new SortedList(6);
+                SortedList filterTypeItems = new SortedList(6);
                 // Key "0" maps to FilterTypes.All, which means no filter.
-                displayLicenseAreaElements.Add("0",""); //same as "Select A (type)...
-                displayLicenseAreaElements.Add("1", EmsParameters.BuildingTitleSingular);
-                displayLicenseAreaElements.Add("2", EmsParameters.RoomTitleSingular);
-                displayLicenseAreaElements.Add("3", EmsParameters.GroupTitleSingular);
-                displayLicenseAreaElements.Add("4", String.Format(ScreenText.EventType, EmsParameters.EventsTitleSingular));
-                displayLicenseAreaElements.Add("5", ScreenText.Status);
-                displayLicenseAreaElements.Add("6", String.Format(ScreenText.GroupType, EmsParameters.GroupTitleSingular));
-                FilterType.DataSource = displayLicenseAreaElements;
+                filterTypeItems.Add("0",""); //same as "Select A (type)...
+                filterTypeItems.Add("1", EmsParameters.BuildingTitleSingular);
+                filterTypeItems.Add("2", EmsParameters.RoomTitleSingular);
+                filterTypeItems.Add("3", EmsParameters.GroupTitleSingular);
+                filterTypeItems.Add("4", String.Format(ScreenText.EventType, EmsParameters.EventsTitleSingular));
+                filterTypeItems.Add("5", ScreenText.Status);
+                filterTypeItems.Add("6", String.Format(ScreenText.GroupType, EmsParameters.GroupTitleSingular));
+                FilterType.DataSource = filterTypeItems;
                 FilterType.DataBind();
                 
                 IgnoreDisplayOnWeb.InputAttributes.Add("onclick", "reloadDrops();");

@@ -60,7 +60,7 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             }
 
             // iCalendar lines end with CRLF.
-            String kick = "\r\n";
+            String crlf = "\r\n";
 
             
             var dsData = ReservationsDatabase.GetReservationDetailsData(reservationId, showBookingsFromDate, enforceDisplayOnWeb, buildingId, groupTypeId, groupId, eventTypeId, roomId, statusId);
@@ -69,12 +69,12 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
             bcReservation.LoadCollectionFromTable(dsData.Tables[1]);
 
             StringBuilder outString = new StringBuilder();
-            outString.AppendFormat("BEGIN:VCALENDAR{0}", kick);
-            outString.AppendFormat("PRODID:-//Microsoft Corporation//Outlook 11.0 MIMEDIR//EN{0}", kick);
-            outString.AppendFormat("VERSION:2.0{0}", kick);
-            outString.AppendFormat("METHOD:PUBLISH{0}", kick);
+            outString.AppendFormat("BEGIN:VCALENDAR{0}", crlf);
+            outString.AppendFormat("PRODID:-//Microsoft Corporation//Outlook 11.0 MIMEDIR//EN{0}", crlf);
+            outString.AppendFormat("VERSION:2.0{0}", crlf);
+            outString.AppendFormat("METHOD:PUBLISH{0}", crlf);
             outString.Append(bcReservation.ToIcsEvents(true, generateTentative, bookingId));
-            outString.AppendFormat("END:VCALENDAR{0}", kick);
+            outString.AppendFormat("END:VCALENDAR{0}", crlf);
 
             HttpContext.Current.Response.Clear();
             HttpContext.Current.Response.AddHeader("Content-Type", "text/calendar");

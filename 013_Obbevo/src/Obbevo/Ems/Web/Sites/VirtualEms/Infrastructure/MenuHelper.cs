@@ -50,9 +50,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
             var allMenus = _virtualIdentity.Menu;
 
             //Sort by Sequence/Text from db
-            GenericComparer<MenuItem> mensorter = new GenericComparer<MenuItem>(new System.Collections.ObjectModel.Collection<Core.PropertySorter> { new Core.PropertySorter("Sequence", System.ComponentModel.ListSortDirection.Ascending),
+            GenericComparer<MenuItem> menuSorter = new GenericComparer<MenuItem>(new System.Collections.ObjectModel.Collection<Core.PropertySorter> { new Core.PropertySorter("Sequence", System.ComponentModel.ListSortDirection.Ascending),
                                                                                 new Core.PropertySorter("Text", System.ComponentModel.ListSortDirection.Ascending) });
-            allMenus.Sort(mensorter);
+            allMenus.Sort(menuSorter);
 
             var user = (BaseIdentity)_virtualIdentity;
 
@@ -109,9 +109,9 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
             var allMenus = _virtualIdentity.Menu;
 
             //Sort by Sequence/Text from db
-            GenericComparer<MenuItem> mensorter = new GenericComparer<MenuItem>(new System.Collections.ObjectModel.Collection<Core.PropertySorter> { new Core.PropertySorter("Sequence", System.ComponentModel.ListSortDirection.Ascending),
+            GenericComparer<MenuItem> menuSorter = new GenericComparer<MenuItem>(new System.Collections.ObjectModel.Collection<Core.PropertySorter> { new Core.PropertySorter("Sequence", System.ComponentModel.ListSortDirection.Ascending),
                                                                                 new Core.PropertySorter("Text", System.ComponentModel.ListSortDirection.Ascending) });
-            allMenus.Sort(mensorter);
+            allMenus.Sort(menuSorter);
 
             var user = (BaseIdentity)_virtualIdentity;
 
@@ -147,11 +147,11 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Infrastructure
 
         private string getMenuItemText(MenuItem item)
         {
-            WebTextCollection watexts = new WebTextCollection();
-            watexts.DatabaseObject = new Obbevo.Ems.WebText.EmsTextDatabase();
-            watexts.AllowEmpty = true;
+            WebTextCollection webTexts = new WebTextCollection();
+            webTexts.DatabaseObject = new Obbevo.Ems.WebText.EmsTextDatabase();
+            webTexts.AllowEmpty = true;
             int menuId = Core.Utilities.GetInt(item.MenuId.Substring(3));
-            Obbevo.Web.Text.WebText mi = watexts.GetByLookupKey("MenuItem", menuId, item.TemplateId == 0 ? ParentTypes.WebMenu : ParentTypes.WebTemplate, 0);
+            Obbevo.Web.Text.WebText mi = webTexts.GetByLookupKey("MenuItem", menuId, item.TemplateId == 0 ? ParentTypes.WebMenu : ParentTypes.WebTemplate, 0);
             if (!string.IsNullOrEmpty(mi.Text))
             {
                 return mi.Text;
