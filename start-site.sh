@@ -1,13 +1,13 @@
 #!/usr/bin/env bash
 # Builds the solution, sets up the database, copies the front-end libraries into the site and serves
-# 013_Obbevo/site on http://127.0.0.1:8080/ (Mono's FastCGI server behind nginx). Re-runnable: an
+# Obbevo.Ems.Web.Sites.VirtualEms/site on http://127.0.0.1:8080/ (Mono's FastCGI server behind nginx). Re-runnable: an
 # instance already running from the same run folder is stopped first.
 #   --no-build  only (re)start the servers      --stop  only stop them
 # SITE_DIR, SITE_PORT, FCGI_PORT and RUN_DIR choose another site folder, ports and run folder (tests
 # serve a copy of the site this way).
 set -eo pipefail
 cd "$(dirname "$0")"
-site=$(realpath "${SITE_DIR:-013_Obbevo/site}")
+site=$(realpath "${SITE_DIR:-Obbevo.Ems.Web.Sites.VirtualEms/site}")
 port=${SITE_PORT:-8080}
 fcgi=${FCGI_PORT:-9000}
 run=${RUN_DIR:-/tmp/obbevo-site}
@@ -33,7 +33,7 @@ if [ "$1" != "--no-build" ]; then
     bash db/setup.sh
     # Front-end libraries (package.json) under the names BundleConfig gives them.
     npm ci --prefer-offline --no-audit --no-fund
-    n=node_modules s=013_Obbevo/site
+    n=node_modules s=Obbevo.Ems.Web.Sites.VirtualEms/site
     ver() { node -p "require('./$n/$1/package.json').version"; }
     mkdir -p $s/Scripts/jqueryui.1.11.4 $s/Content/jqueryui.1.11.4 $s/fonts
     cp $n/jquery/dist/jquery.js "$s/Scripts/jquery-$(ver jquery).js"
@@ -51,7 +51,7 @@ fi
 
 mkdir -p "$run/mail"
 stop
-sed -e "s|@SITE@|$site|g; s|@RUN@|$run|g; s|@PORT@|$port|g; s|@FCGI@|$fcgi|g" 013_Obbevo/nginx.conf >"$run/nginx.conf"
+sed -e "s|@SITE@|$site|g; s|@RUN@|$run|g; s|@PORT@|$port|g; s|@FCGI@|$fcgi|g" Obbevo.Ems.Web.Sites.VirtualEms/nginx.conf >"$run/nginx.conf"
 nohup fastcgi-mono-server4 "/applications=/:$site" "/socket=tcp:127.0.0.1:$fcgi" </dev/null >"$run/fastcgi.log" 2>&1 &
 echo $! >"$run/fastcgi.pid"
 nginx -p "$run" -c "$run/nginx.conf" -e "$run/nginx-error.log" </dev/null >/dev/null 2>>"$run/nginx-error.log" ||

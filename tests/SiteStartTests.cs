@@ -1,4 +1,4 @@
-// The site starts (Mono's FastCGI server behind nginx, on copies of 013_Obbevo/site): without a licence
+// The site starts (Mono's FastCGI server behind nginx, on copies of Obbevo.Ems.Web.Sites.VirtualEms/site): without a licence
 // key every page answers NoLicense; behind the check (LicensedStateModule) Default.aspx signs in.
 using System;
 using Obbevo.Tests.SiteHost;

@@ -1,4 +1,4 @@
-// Serves a copy of 013_Obbevo/site (built, with the database set up) through start-site.sh on its own
+// Serves a copy of Obbevo.Ems.Web.Sites.VirtualEms/site (built, with the database set up) through start-site.sh on its own
 // ports and run folder; licensed copies get LicensedStateModule in their bin and web.config.
 using System;
 using System.Collections.Generic;
@@ -38,7 +38,7 @@ namespace Obbevo.Tests.SiteHost
             Stop();
             if (Directory.Exists(_folder))
                 Directory.Delete(_folder, true);
-            CopyFolder(Path.Combine(_root, "013_Obbevo", "site"), SiteFolder);
+            CopyFolder(Path.Combine(_root, "Obbevo.Ems.Web.Sites.VirtualEms", "site"), SiteFolder);
 
             string webConfig = Path.Combine(SiteFolder, "web.config");
             string config = File.ReadAllText(webConfig).Replace("/tmp/obbevo-site", _folder);
