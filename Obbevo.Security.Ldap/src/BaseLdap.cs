@@ -133,6 +133,38 @@ namespace Obbevo.Security.Ldap
             return new Guid(guidBytes).ToString();
         }
 
+        /// <summary>
+        /// Whether a group member value is cn itself, or a DN whose first RDN value is cn.
+        /// </summary>
+        /// <param name="memberValue">The member value.</param>
+        /// <param name="cn">The cn.</param>
+        protected static bool IsMemberValueMatch(string memberValue, string cn)
+        {
+            if (string.Equals(memberValue, cn, StringComparison.OrdinalIgnoreCase))
+            {
+                return true;
+            }
+            int equalsIndex = memberValue.IndexOf('=');
+            if (equalsIndex < 0)
+            {
+                return false;
+            }
+            int end = equalsIndex + 1;
+            while (end < memberValue.Length && memberValue[end] != ',' && memberValue[end] != '+')
+            {
+                if (memberValue[end] == '\\')
+                {
+                    end++;
+                }
+                end++;
+            }
+            if (end > memberValue.Length)
+            {
+                end = memberValue.Length;
+            }
+            return string.Equals(memberValue.Substring(equalsIndex + 1, end - equalsIndex - 1).Trim(), cn, StringComparison.OrdinalIgnoreCase);
+        }
+
 		#endregion
 
 		#region Public Properties

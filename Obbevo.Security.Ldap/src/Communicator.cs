@@ -836,31 +836,6 @@ namespace Obbevo.Security.Ldap
         }
 
         /// <summary>
-        /// Determines whether a group member value refers to the given name.
-        /// </summary>
-        /// <param name="memberValue">The member value.</param>
-        /// <param name="cn">The cn.</param>
-        /// <returns><c>true</c> if the value matches the name; otherwise, <c>false</c>.</returns>
-        private static bool IsMemberValueMatch(string memberValue, string cn)
-        {
-            if (String.CompareOrdinal(memberValue, cn) == 0)
-            {
-                return true;
-            }
-            int equalsIndex = memberValue.IndexOf('=');
-            if (equalsIndex < 0)
-            {
-                return false;
-            }
-            int commaIndex = memberValue.IndexOf(',');
-            if (commaIndex < 0)
-            {
-                commaIndex = memberValue.Length;
-            }
-            return commaIndex > equalsIndex && String.CompareOrdinal(memberValue.Substring(equalsIndex + 1, commaIndex - equalsIndex - 1).Trim(), cn) == 0;
-        }
-
-        /// <summary>
         /// Converts Bytes to an Hex Octet String Format used to query for objectSID's from Active Directory
         /// </summary>
         /// <param name="bytes">The bytes.</param>

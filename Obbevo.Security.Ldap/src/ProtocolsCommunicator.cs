@@ -647,7 +647,7 @@ namespace Obbevo.Security.Ldap
 					{
 						// The member value must equal cn, or be a DN whose first RDN value
 						// equals cn.
-						if (memberMatches(getAttributeValue(o), cn))
+						if (IsMemberValueMatch(getAttributeValue(o), cn))
 						{
 							return true;
 						}
@@ -656,36 +656,6 @@ namespace Obbevo.Security.Ldap
 			}
 
 			return false;
-		}
-
-		/// <summary>
-		/// Whether a member value is cn itself or a DN whose first RDN value is cn
-		/// </summary>
-		private static bool memberMatches(string member, string cn)
-		{
-			if (string.Equals(member, cn, StringComparison.OrdinalIgnoreCase))
-			{
-				return true;
-			}
-			int eq = member.IndexOf('=');
-			if (eq < 0)
-			{
-				return false;
-			}
-			int end = eq + 1;
-			while (end < member.Length && member[end] != ',' && member[end] != '+')
-			{
-				if (member[end] == '\\')
-				{
-					end++;
-				}
-				end++;
-			}
-			if (end > member.Length)
-			{
-				end = member.Length;
-			}
-			return string.Equals(member.Substring(eq + 1, end - eq - 1).Trim(), cn, StringComparison.OrdinalIgnoreCase);
 		}
 
 		/// <summary>
