@@ -3,7 +3,8 @@
 // page's message), also when MobileLink.aspx (twofa=1) leads there; PortalAuth.aspx signs in the user named by a SAML
 // response signed with a key pair and self-signed certificate the test makes (openssl), the copy's web.config naming
 // that certificate, the issuer and the subject field, and routes by EmsRoutingCookie; a response whose name was
-// changed after signing, an expired one and one from another issuer are refused with SamlValidationFailure.
+// changed after signing, an expired one and one from another issuer are refused with SamlValidationFailure, and so
+// is a signed one once web.config names no certificate.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -127,6 +128,14 @@ namespace Obbevo.Tests
                 + "&action=GroupCheckIn", "/", "127.0.0.1"));
             Post(Response(Fay, 5, Issuer, null), cookies, out final);
             Assert.Equal("/GroupCheckin.aspx", final.AbsolutePath);
+
+            // Without a certificate in web.config no signer is trusted, the test's own included.
+            string webConfig = Path.Combine(_site.SiteFolder, "web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<add key=\"samlCert\" value=\"" + Convert.ToBase64String(_entry.Certificate.RawData) + "\" />", ""));
+            _site.LicenseFeatures("VirtualEMS,IntegratedAuthentication");
+            page = Post(Response(Fay, 5, Issuer, null), new CookieContainer(), out final);
+            Assert.Equal("/Error.aspx", final.AbsolutePath);
+            Assert.DoesNotContain("vems.isAuthd = true;", page);
         }
 
         /// <summary>

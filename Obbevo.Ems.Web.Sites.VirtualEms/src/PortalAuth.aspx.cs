@@ -86,7 +86,7 @@ public partial class PortalAuth : BasePage
                         }
                         else
                         {
-                            // compare to cert if present
+                            // compare to the configured cert
                             Boolean signingCertValid = false;
                             String certificateAsBase64 = ConfigurationManager.AppSettings["samlCert"];
                             if (!string.IsNullOrEmpty(certificateAsBase64))
@@ -95,7 +95,8 @@ public partial class PortalAuth : BasePage
                             }
                             else
                             {
-                                signingCertValid = true;
+                                // No signer is trusted without a configured certificate.
+                                signingCertValid = false;
                             }
 
                             if (!signingCertValid)
@@ -104,9 +105,9 @@ public partial class PortalAuth : BasePage
                             }
                         }
                     }
-                    else if (!string.IsNullOrEmpty(ConfigurationManager.AppSettings["samlCert"]))
+                    else
                     {
-                        throw new ArgumentException("Saml document not signed, but a certificate for verification was supplied");
+                        throw new ArgumentException("Saml document not signed");
                     }
 
 
