@@ -2,9 +2,14 @@
 // licensed copy on port 8126 with the request feature the reservation summary asks for): the owner of a booking starting
 // now in a room that requires check-in follows the link, signs in, and the booking is checked in and the summary says so;
 // the link of a booking that has ended leads to the summary saying check-in is unavailable, the booking left as it was.
+// A booked booking in its check-in window gets the check-in button its booking lists carry; a request does not.
 using System;
+using System.Data;
 using System.Linq;
 using System.Net;
+using Obbevo.Ems.Configuration;
+using Obbevo.Ems.Web.Sites.VirtualEms.Reservations;
+using Obbevo.Ems.Web.Sites.VirtualEms.Security;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -58,6 +63,29 @@ namespace Obbevo.Tests
             {
                 Cleanup();
             }
+        }
+
+        [Fact]
+        public void TheCheckInButtonShowsForABookedBookingInItsWindowAndNotForARequest()
+        {
+            var user = new VirtualIdentity { Roles = "login|allowcheckin" };
+            var rows = new DataTable();
+            rows.Columns.Add("Id", typeof(int));
+            rows.Columns.Add("StatusTypeId", typeof(int));
+            rows.Columns.Add("RequiresCheckIn", typeof(bool));
+            rows.Columns.Add("CheckInMinutes", typeof(int));
+            rows.Columns.Add("CanCheckIn", typeof(bool));
+            foreach (string column in new[] { "TimeEventStart", "TimeEventEnd", "GmtStart", "GmtEnd" })
+                rows.Columns.Add(column, typeof(DateTime));
+            DateTime start = DateTime.UtcNow.AddMinutes(10);
+            foreach (int statusType in new[] { (int)StatusType.BookedSpace, (int)StatusType.Wait })
+                rows.Rows.Add(Id, statusType, true, 15, true, start, start.AddHours(1), start, start.AddHours(1));
+            var booked = new Booking();
+            booked.Load(rows.Rows[0]);
+            Assert.True(booked.DisplayCheckInCheckOutButton(user, null));
+            var requested = new Booking();
+            requested.Load(rows.Rows[1]);
+            Assert.False(requested.DisplayCheckInCheckOutButton(user, null));
         }
 
         /// <summary>

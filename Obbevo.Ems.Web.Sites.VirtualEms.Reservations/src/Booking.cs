@@ -357,9 +357,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms.Reservations
                 RoomRequiresCheckin == false) {
                 return false;
             }
-            // Only bookings in the Wait status whose end has not passed get the
-            // button.
-            if (StatusType != StatusType.Wait || GmtEnd < System.DateTime.UtcNow) {
+            // Only booked bookings whose end has not passed get the button.
+            if (StatusType != StatusType.BookedSpace || GmtEnd < System.DateTime.UtcNow) {
                 return false;
             }
             // The check-in window opens the configured number of minutes before the start. For
