@@ -92,7 +92,8 @@ INSERT IGNORE INTO tblRegistry (KeyValue, Memo) VALUES
 ('LDAP_LDAPRootPath', ''), ('LDAP_SecurityGroupQuery', ''), ('LDAP_UserQuery', ''), ('LDAP_UserQueryWithSpace', ''), ('LDAP_CertificatePath', ''),
 ('LDAP_ProtocolSearchRoot', ''), ('LDAP_ProtocolUserSearchFilter', ''), ('LDAP_ProtocolGroupSearchFilter', ''),
 ('MOBILE_EverydayAppConfigJson', '{}'), ('SAML_IdpCertPublicPath', ''), ('SAML_IdpIssuer', ''), ('SAML_IdpRedirectURL', ''),
-('SAML_SPCallbackURL', ''), ('SAML_SPCertPrivatePath', ''), ('SAML_SPCertPublicPath', ''), ('SAML_SPIssuer', '');
+('SAML_SPCallbackURL', ''), ('SAML_SPCertPrivatePath', ''), ('SAML_SPCertPublicPath', ''), ('SAML_SPIssuer', ''),
+('MOBILE_SAMLRequestURL', '');
 
 -- Time zones (MinuteBias/DaylightMinutes: minutes from UTC to local time in standard/daylight time)
 INSERT IGNORE INTO zstblTimeZone (TimeZoneID, TimeZone, TimeZoneName, Abbreviation, MinuteBias, DaylightSavings, DaylightMinutes) VALUES

@@ -1,7 +1,8 @@
 // The two admin settings views behind the authentication licence (a licensed copy on port 8124): an
 // administrator gets NoPageAccess from Admin/RestAdmin.aspx and Admin_LdapConfiguration.aspx while the
 // licence lacks IntegratedAuthentication; once the copy's web.config names it, RestAdmin shows the mobile
-// settings and the test's API log file, and the LDAP page the root path set in tblRegistry.
+// settings (with the mobile SAML request URL set in tblRegistry) and the test's API log file, and the LDAP page the
+// root path set in tblRegistry.
 using System;
 using System.IO;
 using System.Net;
@@ -32,7 +33,7 @@ namespace Obbevo.Tests
         public void AnAdministratorSeesTheSettingsOnlyWithTheAuthenticationLicence()
         {
             const string cleanup = "DELETE FROM sWebUser WHERE EmailAddress = @Admin; DELETE FROM sSecurityTemplateRole WHERE TemplateID = 9124; DELETE FROM sSecurityTemplate WHERE TemplateID = 9124;"
-                + "UPDATE tblRegistry SET Memo = '' WHERE KeyValue = 'LDAP_LDAPRootPath'";
+                + "UPDATE tblRegistry SET Memo = '' WHERE KeyValue IN ('LDAP_LDAPRootPath', 'MOBILE_SAMLRequestURL')";
             Execute(cleanup);
             Execute("INSERT INTO sSecurityTemplate (TemplateID, Description) VALUES (9124, 'Settings Test'); INSERT INTO sSecurityTemplateRole (TemplateID, RoleName) VALUES (9124, 'admin'), (9124, 'login');"
                 + "INSERT INTO sWebUser (UserName, EmailAddress, Password, SecurityStatus, Validated, TemplateID, TimeZoneID) VALUES ('Settings Admin', @Admin, @Password, 0, 1, 9124, 1)");
@@ -54,7 +55,8 @@ namespace Obbevo.Tests
                 }
 
                 // With the feature named in the copy's web.config the site restarts and reads the setting afresh.
-                Execute("UPDATE tblRegistry SET Memo = @RootPath WHERE KeyValue = 'LDAP_LDAPRootPath'");
+                Execute("UPDATE tblRegistry SET Memo = @RootPath WHERE KeyValue = 'LDAP_LDAPRootPath';"
+                    + "UPDATE tblRegistry SET Memo = 'https://idp.settings.test/mobile' WHERE KeyValue = 'MOBILE_SAMLRequestURL'");
                 _site.LicenseFeatures("VirtualEMS,IntegratedAuthentication");
                 string rest = null;
                 for (int i = 0; i < 60 && (rest == null || final.AbsolutePath != "/Admin/RestAdmin.aspx"); i++)
@@ -64,7 +66,7 @@ namespace Obbevo.Tests
                     rest = _site.Get("Admin/RestAdmin.aspx", out final, cookies);
                 }
                 Assert.True(final.AbsolutePath == "/Admin/RestAdmin.aspx", rest + _site.LoggedErrors);
-                Assert.Contains("\"MobileAuthMethod\":null,\"MobileAuthHeaderVariable\":\"\"", rest);
+                Assert.Contains("\"MobileAuthMethod\":null,\"MobileAuthHeaderVariable\":\"\",\"MobileSAMLRequestURL\":\"https://idp.settings.test/mobile\"", rest);
                 Assert.Contains("<a href='APILogFiles/settings-test.log' target='_blank'>settings-test.log</a>", rest);
 
                 string ldap = _site.Get("Admin_LdapConfiguration.aspx", out final, cookies);

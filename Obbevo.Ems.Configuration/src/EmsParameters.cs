@@ -2428,7 +2428,7 @@ namespace Obbevo.Ems.Configuration
                 public const string MobileAuthHeaderVariable = "Mobile_AuthHeaderVariable";
                 public const string MobileAuthIsPersistent = "MOBILE_PersistAuthentication";
                 public const string MobileAuthPersistMinutes = "MOBILE_MinutesToRememberLogin";
-                public const string SAMLRequestURL = "";
+                public const string SAMLRequestURL = "MOBILE_SAMLRequestURL";
             }
 
             public struct OpenID
