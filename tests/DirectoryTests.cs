@@ -6,12 +6,15 @@
 // their directory group maps to (sLdapGroupTemplate), is refused with a wrong one, and a domain from the domain list
 // goes before the id; a directory user the portal does not know is made a web user with their group's template
 // (VEMS_AutoCreateUsers) and kept up to date from the directory (LDAP_UdpateUserFromDS); the administrator saves the
-// mobile settings through ServerApi.asmx/SaveRestAdmin, which refuses a user who is no administrator. Shares the
-// settings rows with AdminSettingsTests, hence the collection.
+// mobile settings through ServerApi.asmx/SaveRestAdmin, which refuses a user who is no administrator; the communicator
+// lists the directory's groups by name when it is no Active Directory. Shares the settings rows with
+// AdminSettingsTests, hence the collection.
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -19,6 +22,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Obbevo.Security.Ldap;
 using Obbevo.Tests.SiteHost;
 using Xunit;
 
@@ -219,6 +223,15 @@ namespace Obbevo.Tests
         /// Gets the LDAP page as the administrator, sets the settings for the test directory (and the given values) in its
         /// JSON and saves it as the page's script does; gives the page the save answers with.
         /// </summary>
+        [Fact]
+        public void TheGroupsOfADirectoryThatIsNoActiveDirectoryAreListedByName()
+        {
+            var communicator = new Communicator("LDAP://127.0.0.1:" + TestDirectory.Port + "/dc=example,dc=org", "cn=admin,dc=example,dc=org", "secret", "displayname", "telephonenumber", "", "",
+                "(&(objectClass=groupOfNames)(cn={0}))", 0, false, "uid", "{0}", "groupOfNames", "cn", "member", "cn");
+            DataTable groups = communicator.GetAllUserGroups((int)SecurityGroupType.All, "staff");
+            Assert.Equal("staff", Assert.Single(groups.Rows.Cast<DataRow>())["Text"]);
+        }
+
         private string SaveLdapSettings(CookieContainer cookies, object values)
         {
             Uri final;

@@ -501,6 +501,17 @@ namespace Obbevo.Security.Ldap
             // empty table.
             try
             {
+            // Outside AD GetSecurityGroups loads no group type, only the group name, so every
+            // group found is listed with its name as both value and text.
+            if (!UseAD)
+            {
+                foreach (SearchResult searchResult in searchResultCollection)
+                {
+                    string name = Convert.ToString(searchResult.Properties[LdapGroupName][0], CultureInfo.InvariantCulture);
+                    table.Rows.Add(name, name);
+                }
+                return table;
+            }
             switch ((SecurityGroupType)grouptype)
             {
                 case SecurityGroupType.All:
