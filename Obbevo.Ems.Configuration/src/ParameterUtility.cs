@@ -16,11 +16,11 @@ namespace Obbevo.Ems.Configuration {
 
         /// <summary>
         /// One parameter table per database connection name, shared by every instance in the
-        /// process.
+        /// process; a Hashtable, as it may be read unlocked beside the one thread adding to it.
         /// </summary>
-        static Dictionary<string, Hashtable> _parameterTables = new Dictionary<string, Hashtable>(17);
+        static Hashtable _parameterTables = new Hashtable(17);
         /// <summary>
-        /// Guards creation of the per-connection tables only; reads of the dictionary are not
+        /// Guards creation of the per-connection tables only; reads of the table are not
         /// locked.
         /// </summary>
         static object _lock = new object();
@@ -57,7 +57,7 @@ namespace Obbevo.Ems.Configuration {
                         }
                     }
                 }
-                return _parameterTables[connectionName];
+                return (Hashtable)_parameterTables[connectionName];
             }
         }
 
