@@ -216,7 +216,7 @@ namespace Obbevo.Web.Controls
 
                     // Parameters are filled into the looked-up text here, before any edit link or
                     // centering markup wraps it.
-                    var parsedText = Obbevo.Core.Utilities.SafeStringFormat(result.Text, ParameterKeys);
+                    var parsedText = Obbevo.Core.Utilities.SafeStringFormat(result.Text, Utilities.buildParametersFromKeys(ParameterKeys, this));
 
                     // The edit link needs both the admin role and the EditWebText session flag; if
                     // the current user is null the role check is skipped and inRole stays false.
