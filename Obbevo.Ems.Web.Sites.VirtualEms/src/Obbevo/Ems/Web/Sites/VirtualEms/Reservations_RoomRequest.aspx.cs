@@ -325,8 +325,8 @@ namespace Obbevo.Ems.Web.Sites.VirtualEms
                 // above.
                 Attendees = JsonConvert.SerializeObject(session.Attendees.ToList());
                 PamOptions = JsonConvert.SerializeObject(new {
-                    reminder = session.PamOriginalSubject,
-                    timeRestriction = session.PamOriginalBody
+                    subject = session.PamOriginalSubject,
+                    body = session.PamOriginalBody
                 });
             }
             else
