@@ -146,7 +146,7 @@ namespace Obbevo.Web.Controls
             // block.
             Page.ClientScript.RegisterClientScriptBlock(this.GetType(), "LocalInfo", sb.ToString(), true);
 
-            Page.ClientScript.RegisterClientScriptInclude("DatePickerScript",
+            Page.ClientScript.RegisterClientScriptInclude("DateBoxScript",
                 Page.ClientScript.GetWebResourceUrl(this.GetType(),
                 "Obbevo.Web.Controls.EmbeddedResources.DateBox.js"));
             // The drop-down container is written into the page by document.write at startup; one
